@@ -1,0 +1,13 @@
+namespace ControlsBase
+{
+    public enum MessageFileType { Unknown, DeviceNet }
+    public interface IMessageWindow
+	{
+		void Print(string file, int line, int column, string message);
+        /// <summary>
+        /// The file type tells the window how to open the file at the given line and column.
+        /// </summary>
+        void Print(MessageFileType fileType, string file, int line, int column, string message);
+        void ClearAllMessages();
+	}
+}

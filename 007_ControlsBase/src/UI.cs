@@ -1,0 +1,13 @@
+using System;
+
+namespace ControlsBase
+{
+    public class UI
+    {
+        /// <summary>
+        /// Values combine as bits, so Enabled | Checked is 3 and Disabled means no bits set.
+        /// </summary>
+        [Flags]
+        public enum Status { Disabled=0, Enabled=1, Checked=2 };
+    }
+}

@@ -1,0 +1,7 @@
+using Eds.DeviceNet;
+using DeviceNetEdsEditor.Items;
+using Eds.DeviceNet.Collections;
+
+namespace DeviceNetEdsEditor
+{
+}

@@ -1,0 +1,13 @@
+using CanComm;
+
+namespace SysaTix.LogWindow
+{
+	/// <summary>
+	/// Check CanProvideSnapshot before calling GetLogSnapshot.
+	/// </summary>
+	public interface ILogSnapshotProvider
+	{
+		bool CanProvideSnapshot { get; }
+		IReadonlyCanLog GetLogSnapshot();
+	}
+}
