@@ -39,6 +39,8 @@ namespace ApplicationSettings
 
     } // End of class App
 
+    public enum ColorName { Standard, Black, Blue, Brown, DarkBlue, DarkGreen, DarkMagenta, DarkRed, Green, Orange, OrangeRed, Red }
+
     public class Colors
     {
 
@@ -1046,3 +1048,12 @@ namespace ApplicationSettings
 
     } // End of class Settings
 } // End of namespace ApplicationSettings
+
+namespace ApplicationSettings.Options
+{
+    public interface IOptionsDlgPanel
+    {
+        void Init(Settings settings);
+        void Apply();
+    }
+}

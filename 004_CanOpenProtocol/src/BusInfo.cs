@@ -11,14 +11,12 @@ using log4net;
 
 using Eds.ObjDir;
 
-using IDeviceInfo = Command.IDeviceInfo;
 using EdsReader = Eds.ObjDir.EdsReader;
 using ControlsBase;
-using CanUtils;
 
 using System.Globalization;
 using Eds;
-using CanOpenDeviceInfo;
+using Eds.DeviceNet.Collections;
 
 namespace CanOpenProtocol
 {

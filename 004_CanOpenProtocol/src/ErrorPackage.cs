@@ -25,6 +25,16 @@ namespace CanOpenProtocol
         /// Internal, so errors are created only inside this assembly; Level, Name and Description
         /// are fixed here, while Package and Stream stay settable.
         /// </summary>
+        internal ErrorPackage(CommBase.Protocol.ErrorLevel why, string name, CommBase.Protocol.IPackage can)
+            : this(why, name, can, null, string.Empty)
+        {
+        }
+
+        internal ErrorPackage(CommBase.Protocol.ErrorLevel why, string name, CommBase.Protocol.IPackage can, CommBase.Protocol.IStream stream)
+            : this(why, name, can, stream, string.Empty)
+        {
+        }
+
         internal ErrorPackage(CommBase.Protocol.ErrorLevel why, string name, CommBase.Protocol.IPackage can, CommBase.Protocol.IStream stream, string desc)
         {
             level = why;

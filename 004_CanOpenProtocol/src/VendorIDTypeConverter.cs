@@ -5,7 +5,6 @@ using CommBase;
 using DeviceNetObjectLibrary;
 using Eds;
 using Eds.ObjDir;
-using TreeListView;
 
 namespace CanOpenProtocol
 {

@@ -10,4 +10,8 @@ namespace CommBase
         /// </summary>
 		string Name { get;}
 	}
+
+	public interface IIncomingCommPackage : ICommPackage
+	{
+	}
 }

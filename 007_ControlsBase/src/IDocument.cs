@@ -3,8 +3,15 @@ using System.Windows.Forms;
 
 namespace ControlsBase
 {
+    /// <summary>
+    /// Kind of an open document. ObjectDirectory is the CANopen EDS/DCF document (also named Eds,
+    /// EdsFile, CanOpenDocument); CanCommands the CAN command document (CAN, CanDocument);
+    /// NotAssigned a document of no particular kind.
+    /// </summary>
     public enum DocumentType { ObjectDirectory, CanCommands, DeviceNetObjectLibrary, DeviceNetIOConnection, 
-    EdsConfiguration, DeviceNetEdsEditor, DeviceNetEdsTextEditor, EthernetCommands }    
+    EdsConfiguration, DeviceNetEdsEditor, DeviceNetEdsTextEditor, EthernetCommands, NotAssigned,
+    Eds = ObjectDirectory, EdsFile = ObjectDirectory, CanOpenDocument = ObjectDirectory,
+    CAN = CanCommands, CanDocument = CanCommands, IOConnection = DeviceNetIOConnection }    
     /// <summary>
     /// An open editor document that the document container tracks, shows errors for, and routes
     /// edit commands to.

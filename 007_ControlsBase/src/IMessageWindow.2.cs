@@ -1,6 +1,10 @@
 namespace ControlsBase
 {
-    public enum MessageFileType { Unknown, DeviceNet }
+    /// <summary>
+    /// Eds (messages about DeviceNet EDS files of the pool) and Error (syntax errors found while
+    /// reading a DeviceNet EDS) name DeviceNet files too.
+    /// </summary>
+    public enum MessageFileType { Unknown, DeviceNet, Eds = DeviceNet, Error = DeviceNet }
     public interface IMessageWindow
 	{
 		void Print(string file, int line, int column, string message);

@@ -16,5 +16,10 @@ namespace ControlsBase
         System.Windows.Forms.GridItem ParentGridItem{get;}
 	}
 
-    public enum ShowPropertyToolbar { None, Comment }
+    /// <summary>
+    /// Comment shows the editor's toolbar button that switches between values and comments; the
+    /// other names than None all mean Comment.
+    /// </summary>
+    public enum ShowPropertyToolbar { None, Comment,
+        Yes = Comment, True = Comment, ShowCommentButton = Comment, ShowColumnHeaders = Comment, Sometimes = Comment, Default = Comment }
 }

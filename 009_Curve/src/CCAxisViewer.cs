@@ -1,5 +1,6 @@
 using System.Drawing;
 using Curve.Helper;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace Curve
 {

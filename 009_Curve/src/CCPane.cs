@@ -5,6 +5,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace Curve
 {

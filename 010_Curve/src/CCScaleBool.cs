@@ -1,5 +1,4 @@
 using System;
-using Curve.UnitsOfMeasure;
 
 namespace Curve
 {

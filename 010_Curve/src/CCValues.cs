@@ -194,7 +194,7 @@ namespace Curve
                                 }
                             }
                             // Redrawn once, after all curves are updated.
-                            Axis.Pane.Curve.InvalidateCurveRegion(Helper.Invalid.Curve);
+                            Axis.Pane.Curve.InvalidateCurveRegion(Invalid.Curve);
                         }
                         finally
                         {

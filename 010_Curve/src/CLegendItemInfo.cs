@@ -1,4 +1,4 @@
-using Curve.CurveData.Helper;
+using CurveData.Helper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

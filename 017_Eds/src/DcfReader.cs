@@ -141,7 +141,7 @@ namespace Eds
 
 		private class DcfObjectSectionReader : ObjectSectionReader
 		{
-			private class DcfObjectInfoReader : ObjectInfoReader
+			internal class DcfObjectInfoReader : ObjectInfoReader
 			{
                 protected override ObjectInfo CreateObjectInfo(ICommandProcessor cp, ushort objectID)
 				{
@@ -293,6 +293,11 @@ namespace Eds
 		protected override ObjectSectionReader CreateObjectSectionReader(ICommandProcessor cp, LineReader lr)
 		{
 			return new DcfObjectSectionReader(cp, lr);
+		}
+
+		internal override ObjectInfoReader CreateObjectInfoReader(ICommandProcessor cp, LineReader lr)
+		{
+			return new DcfObjectSectionReader.DcfObjectInfoReader(cp, lr);
 		}
 
 		public DcfReader(ICommandProcessor cp) : base(cp)

@@ -9,6 +9,10 @@ namespace QuanoTia
         DetectBaudrateBaudrateDetected = 0x01,
         ActivateDeviceMode = 0x02,
         DeactivateDeviceMode = 0x03,
+        Init = ResetController,
+        ScanBaudrate = DetectBaudrateBaudrateDetected,
+        EnableDeviceMode = ActivateDeviceMode,
+        DisableDeviceMode = DeactivateDeviceMode,
     }
 
 }

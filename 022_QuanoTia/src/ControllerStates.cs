@@ -10,6 +10,8 @@ namespace QuanoTia
         Run = 1,
         Warning = 2,
         Error = 3,
-        Busoff = 4
+        Busoff = 4,
+        Running = Run,
+        BusOff = Busoff
     }
 }

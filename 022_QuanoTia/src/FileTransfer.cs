@@ -28,9 +28,19 @@ namespace QuanoTia
             //synonymes
             FileReadToDestination = FileRead,
             FileWriteFromSource = FileWrite,
-            FileWriteOverwriteFromSource = FileWriteOverwrite,
-            FileWriteWithMD5FromSource = FileWriteWithMD5,
-            FileWriteOverwriteWithMD5FromSource = FileWriteOverwriteWithMD5,
+            FileWriteFromSourceOverwrite = FileWriteOverwrite,
+            FileWriteFromSourceWithMd5 = FileWriteWithMD5,
+            FileWriteFromSourceWithMd5Overwrite = FileWriteOverwriteWithMD5,
+            ReadDirTree = DirRead,
+            FileGetSize = GetFileSize,
+
+            // names of the service: a read streams the file, which the service writes to the
+            // requested local file; the write variants stream the local file to the device
+            FileReadStream = FileRead,
+            FileReadStreamWriteLocal = FileRead,
+            FileWriteResetPosition = FileWriteOverwrite,
+            FileWriteStream = FileWriteWithMD5,
+            FileWriteStreamResetPosition = FileWriteOverwriteWithMD5,
         };
     }
 }

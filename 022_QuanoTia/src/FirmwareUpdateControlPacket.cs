@@ -26,6 +26,12 @@ namespace QuanoTia
      FirmwareUpdateEnd      = 0x20,
      FirmwareUpdateAborted  = 0x30,
      ErrorCodeInData        = 0xF0,
+     Start                  = FirmwareUpdateStart,
+     Abort                  = FirmwareUpdateAbort,
+     AckStart               = FirmwareUpdateStarted,
+     AckDone                = FirmwareUpdateEnd,
+     AckAbort               = FirmwareUpdateAborted,
+     Error                  = ErrorCodeInData,
    }
 
     public enum DataEnum : int

@@ -317,8 +317,10 @@ namespace QuanoTia
             bufferFilledEvent.Set();
             try
             {
-                // Handler exceptions are swallowed so they cannot end stream handling.
-                StreamPacketFinished(this, args);
+                // Raised through the same ordered queue as StreamStarting, so the start of a
+                // stream always reaches the handlers before its data. Handler exceptions are
+                // swallowed so they cannot end stream handling.
+                OnStreamPacketFinished(args.Data);
             }
             catch (Exception)
             {}

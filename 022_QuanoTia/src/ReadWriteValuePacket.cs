@@ -40,6 +40,16 @@ namespace QuanoTia
             #endregion
         };
 
+        /// <summary>
+        /// Subindices of a CAN controller's index (1: CAN0, 2: CAN1).
+        /// </summary>
+        public enum SubIndexEnum
+        {
+            BusSpeed = 1,
+            DeviceMode = 2,
+            TxLoopbackBitActive = 3
+        }
+
 
         
         public ReadWriteValuePacket()

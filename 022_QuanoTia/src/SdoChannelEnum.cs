@@ -9,6 +9,7 @@ namespace QuanoTia
         Channel1 = 1,
         Channel2 = 2,
         Channel3 = 3,
-        Channel4 = 4
+        Channel4 = 4,
+        None = Invalid
     }
 }

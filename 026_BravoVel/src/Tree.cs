@@ -1047,7 +1047,7 @@ namespace BravoVel {
                 return;
             var path = new[] { rootNode.GetChild(0) };
             var n1 = Locate(path);
-            if (!path.Equals(Path.Invalid)) {
+            if (!n1.Equals(Path.Invalid)) {
                 FocusedItemPath = n1;
                 RemoveSelection();
                 SetSelected(FocusedItemPath.GetNodes(), true);

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using QuanoTia;
 using QuanoTia.V03;
 using SelveRel.Tools.EventHandling;
-using Tools;
 
 /// <summary>
 /// Owns one serial port, a read thread and a write thread. Outgoing bytes queue in writeBytes and
@@ -336,7 +335,7 @@ public class Gateway : IDisposable
     /// set first, then the checksum, then RawData is copied, because the checksum is taken from
     /// RawData as it stands at that moment. Any exception drops the packet silently.
     /// </summary>
-    public void Write(ValbeVanPacket packet, bool setWriteCounter, bool ignoreWeakLock = false)
+    public void Write(ValbeVanPacket packet, bool setWriteCounter = true, bool ignoreWeakLock = false)
     {
         if (!ignoreWeakLock && this.isWeakLocked)
             return;

@@ -148,8 +148,13 @@ namespace ServiceCommons
                         connector = new Usb2CanConnector(gateway, allowedHardwareId);
                         connector.Init();
                         connector.ErrorHappened += new EventHandler<StringEventArgs>(usb2CanConnector_ErrorHappened);
+                        connector.ControlPacketReceived += Usb2CanConnector_ControlPacketReceived;
+                        gateway.CouplerStateCan0Updated += Gateway_CouplerStateCan0Updated;
+                        gateway.CouplerStateCan1Updated += Gateway_CouplerStateCan1Updated;
+                        gateway.CouplerStateSidUpdated += Gateway_CouplerStateSidUpdated;
 
                         this.connectors.Add(connector);
+                        gateway.Write(new StartupRequest());
 
                         Log.Info("Initialized manager for gateway " + gateway.ToString());
                     }
@@ -222,6 +227,8 @@ namespace ServiceCommons
             List<string> ports = new List<string>();
             RegistryKey rk1 = Registry.LocalMachine;
             RegistryKey rk2 = rk1.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum");
+            if (rk2 == null) // no Windows registry (Mono)
+                return new ReadOnlyCollection<string>(ports);
             foreach (string s3 in rk2.GetSubKeyNames())
             {
                 RegistryKey rk3 = rk2.OpenSubKey(s3);
@@ -474,7 +481,7 @@ namespace ServiceCommons
             if (connector == null)
                 return;
 
-            SendBusStatePacket(CanControllerInfoEnum.Can0, connector.FirmwareInformation.SerialNo);
+            SendBusStatePacket(CanControllerInfoEnum.CAN0, connector.FirmwareInformation.SerialNo);
         }
 
         private void Gateway_CouplerStateCan1Updated(object sender, EventArgs e)
@@ -487,7 +494,7 @@ namespace ServiceCommons
             if (connector == null)
                 return;
 
-            SendBusStatePacket(CanControllerInfoEnum.Can1, connector.FirmwareInformation.SerialNo);
+            SendBusStatePacket(CanControllerInfoEnum.CAN1, connector.FirmwareInformation.SerialNo);
         }
 
         private void Gateway_CouplerStateCan0Updated(object sender, EventArgs e)
@@ -500,7 +507,7 @@ namespace ServiceCommons
             if (connector == null)
                 return;
 
-            SendBusStatePacket(CanControllerInfoEnum.Can0, connector.FirmwareInformation.SerialNo);
+            SendBusStatePacket(CanControllerInfoEnum.CAN0, connector.FirmwareInformation.SerialNo);
         }
 
         private void controlCommunicator_PacketReceived(object sender, QuanoTia.ControlCommunication.ControlPacketEventArgs e)
@@ -560,7 +567,7 @@ namespace ServiceCommons
                     {
                         switch (((ConfigureGatewayPacket)e.Packet).Action)
                         {
-                            case ConfigureGatewayAction.ChangePort:
+                            case ConfigureGatewayAction.ChangePorts:
                                 #region changePorts
                                 {
                                     Log.Debug("ConfigureGatewayPacket: changePort");
@@ -652,10 +659,10 @@ namespace ServiceCommons
                             QuanoTia.ReadWriteValuePacket writeValuePacket = new QuanoTia.ReadWriteValuePacket();
                             switch (request.Device)
                             {
-                                case CanControllerInfoEnum.Can0:
+                                case CanControllerInfoEnum.CAN0:
                                     writeValuePacket.Index = 0x1;
                                     break;
-                                case CanControllerInfoEnum.Can1:
+                                case CanControllerInfoEnum.CAN1:
                                     writeValuePacket.Index = 0x2;
                                     break;
                                 default:
@@ -665,7 +672,7 @@ namespace ServiceCommons
 
                             writeValuePacket.SubIndex = (byte)QuanoTia.ReadWriteValuePacket.SubIndexEnum.BusSpeed;
                             writeValuePacket.Value = (int)request.Baudrate;
-                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.Write;
+                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten;
                             connector.Gateway.Write(writeValuePacket);
                             Log.Debug("sent " + writeValuePacket.ToString());
                         }
@@ -679,10 +686,10 @@ namespace ServiceCommons
                             QuanoTia.ReadWriteValuePacket writeValuePacket = new QuanoTia.ReadWriteValuePacket();
                             switch (request.Device)
                             {
-                                case CanControllerInfoEnum.Can0:
+                                case CanControllerInfoEnum.CAN0:
                                     writeValuePacket.Index = 0x1;
                                     break;
-                                case CanControllerInfoEnum.Can1:
+                                case CanControllerInfoEnum.CAN1:
                                     writeValuePacket.Index = 0x2;
                                     break;
                                 default:
@@ -692,7 +699,7 @@ namespace ServiceCommons
 
                             writeValuePacket.SubIndex = (byte)QuanoTia.ReadWriteValuePacket.SubIndexEnum.DeviceMode;
                             writeValuePacket.Value = (int)request._Mode;
-                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.Write;
+                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten;
                             connector.Gateway.Write(writeValuePacket);
                             Log.Debug("sent " + writeValuePacket.ToString());
                         }
@@ -706,10 +713,10 @@ namespace ServiceCommons
                             QuanoTia.ReadWriteValuePacket writeValuePacket = new QuanoTia.ReadWriteValuePacket();
                             switch (request.Device)
                             {
-                                case CanControllerInfoEnum.Can0:
+                                case CanControllerInfoEnum.CAN0:
                                     writeValuePacket.Index = 0x1;
                                     break;
-                                case CanControllerInfoEnum.Can1:
+                                case CanControllerInfoEnum.CAN1:
                                     writeValuePacket.Index = 0x2;
                                     break;
                                 default:
@@ -719,7 +726,7 @@ namespace ServiceCommons
 
                             writeValuePacket.SubIndex = (byte)QuanoTia.ReadWriteValuePacket.SubIndexEnum.TxLoopbackBitActive;
                             writeValuePacket.Value = (request.EnableTxEcho ? 1 : 0);
-                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.Write;
+                            writeValuePacket.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten;
                             connector.Gateway.Write(writeValuePacket);
                             Log.Debug("sent " + writeValuePacket.ToString());
                         }
@@ -807,7 +814,7 @@ namespace ServiceCommons
                 {
                     if (connector.Gateway.CouplerStateCan0 != null)
                     {
-                        if (controllerInfo == CanControllerInfoEnum.Can0)
+                        if (controllerInfo == CanControllerInfoEnum.CAN0)
                         {
                             bsp.DeviceModeActive = connector.Gateway.CouplerStateCan0.DeviceModeActive;
                             bsp.ControllerState = connector.Gateway.CouplerStateCan0.ControllerState;
@@ -826,7 +833,7 @@ namespace ServiceCommons
                     }
                     if (connector.Gateway.CouplerStateCan1 != null)
                     {
-                        if (controllerInfo == CanControllerInfoEnum.Can1)
+                        if (controllerInfo == CanControllerInfoEnum.CAN1)
                         {
                             bsp.DeviceModeActive = connector.Gateway.CouplerStateCan1.DeviceModeActive;
                             bsp.ControllerState = connector.Gateway.CouplerStateCan1.ControllerState;
@@ -845,7 +852,7 @@ namespace ServiceCommons
                     }
                     if (connector.Gateway.SidStatePacket != null)
                     {
-                        if (controllerInfo == CanControllerInfoEnum.Can0)
+                        if (controllerInfo == CanControllerInfoEnum.CAN0)
                         {
                             bsp.DeviceModeActive = connector.Gateway.SidStatePacket.DeviceModeActive;
                             bsp.ControllerState = connector.Gateway.SidStatePacket.ControllerState;
@@ -859,7 +866,7 @@ namespace ServiceCommons
                             bsp.FormError = connector.Gateway.SidStatePacket.FormError;
                             bsp.PassiveState = connector.Gateway.SidStatePacket.PassiveState;
                             bsp.StuffError = connector.Gateway.SidStatePacket.StuffError;
-                            bsp.InputData = connector.Gateway.SidStatePacket.InputData;
+                            bsp.InputData = (QuanoTia.CouplerStatePacket.InputDataEnum)connector.Gateway.SidStatePacket.InputData;
                         }
                     }
                 }

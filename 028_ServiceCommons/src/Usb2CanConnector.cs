@@ -8,13 +8,19 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Timers;
 using QuanoTia;
-using QuanoTia.FileTransfer;
+using static QuanoTia.FileTransfer;
 using SelveRel.Tools;
 using SelveRel.Tools.EventHandling;
 using QuanoTia.ControlCommunication;
 using QuanoTia.V03;
 using QuanoTia.V04;
 using ControlCanCouplerPacket = QuanoTia.ControlCommunication.ControlCanCouplerPacket;
+using PacketFactory = QuanoTia.PacketFactory;
+using PacketType = QuanoTia.PacketType;
+using Constants = QuanoTia.Constants;
+using AcknowledgePacket = QuanoTia.AcknowledgePacket;
+using SysaTixStatePacket = QuanoTia.SysaTixStatePacket;
+using SysaTixSidStatePacket = QuanoTia.V03.SysaTixSidStatePacket;
 using ErrorEventArgs = Tools.ErrorEventArgs;
 using Timer = System.Timers.Timer;
 
@@ -237,7 +243,7 @@ namespace ServiceCommons
       //erstelle UDP-Host zum UDP-Client-Kommunikation für Channel1
       udpHost1 = new UdpClient(this.gateway.Channel1Port, AddressFamily.InterNetwork);
       //SIO_UDP_CONNRESET (opcode setting: I, T==3) Windows: Ignore "Connection reset by peer" received from earlier UDP packet.
-      udpHost1.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null); 
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT) udpHost1.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null); 
 
       //erstelle UDP-Host zum UDP-Client-Kommunikation für Channel2
       if (hardwareId == HardwareIdEnum.SysaTixCoupler2)
@@ -246,7 +252,7 @@ namespace ServiceCommons
         // Four zero bytes turn off Windows' SIO_UDP_CONNRESET reporting. Without this, an ICMP
         // port-unreachable caused by a send to a client that has gone away makes the next Receive
         // throw a connection-reset SocketException.
-        udpHost2.Client.IOControl(unchecked( (int)(0x80000000 | 12 | ((uint)0x18 << 24)) ), new byte[] { 0, 0, 0, 0 }, null);
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT) udpHost2.Client.IOControl(unchecked( (int)(0x80000000 | 12 | ((uint)0x18 << 24)) ), new byte[] { 0, 0, 0, 0 }, null);
       }
 
       //erstelle Thread für Channel 1 in dem eingehende UDP-Pakete abgerufen werden
@@ -356,7 +362,7 @@ namespace ServiceCommons
       udpHost1.Close();
       udpHost1 = new UdpClient(this.gateway.Channel1Port, AddressFamily.InterNetwork);
       // The new socket needs the same connection-reset suppression as the one created in Init.
-      udpHost1.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null);
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT) udpHost1.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null);
 
       udpReadThreadEnabled1 = true;
     }
@@ -374,7 +380,7 @@ namespace ServiceCommons
       udpHost2.Close();
       udpHost2 = new UdpClient(this.gateway.Channel2Port, AddressFamily.InterNetwork);
       // The new socket needs the same connection-reset suppression as the one created in Init.
-      udpHost2.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null);
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT) udpHost2.Client.IOControl(unchecked((int)(0x80000000 | 12 | ((uint)0x18 << 24))), new byte[] { 0, 0, 0, 0 }, null);
 
       udpReadThreadEnabled2 = true;
     }
@@ -403,10 +409,10 @@ namespace ServiceCommons
       }
 
       // Acknowledgements from the device end here and are never forwarded to UDP clients.
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.AcknowledgeResponse)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.Acknowledge)
         return;
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.CouplerState)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.CouplerState)
       {
 
         var couplerState = e.Packet as QuanoTia.CouplerStatePacket;
@@ -425,12 +431,12 @@ namespace ServiceCommons
         {
           // Info is a flag set. A report with both channel bits set is stored for both CAN
           // channels.
-          if ((couplerState.Info & CouplerStatePacket.CouplerStateInfoEnum.Channel1) == CouplerStatePacket.CouplerStateInfoEnum.Channel1)
+          if ((couplerState.Info & CanControllerInfoEnum.CAN0) == CanControllerInfoEnum.CAN0)
           {
             gateway.CouplerStateCan0 = couplerState;
           }
 
-          if ((couplerState.Info & CouplerStatePacket.CouplerStateInfoEnum.Channel2) == CouplerStatePacket.CouplerStateInfoEnum.Channel2)
+          if ((couplerState.Info & CanControllerInfoEnum.CAN1) == CanControllerInfoEnum.CAN1)
           {
             gateway.CouplerStateCan1 = couplerState;
           }
@@ -439,7 +445,7 @@ namespace ServiceCommons
         return;
       }
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.SidState)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.SidState)
       {
         var sidState = e.Packet as QuanoTia.V03.SidStatePacket;
 
@@ -454,7 +460,7 @@ namespace ServiceCommons
 
         lock (gateway.CouplerStateAccessLocker)
         {
-          if ((sidState.Info & SidStatePacket.CouplerStateInfoEnum.Channel1) == SidStatePacket.CouplerStateInfoEnum.Channel1)
+          if ((sidState.Info & CanControllerInfoEnum.CAN0) == CanControllerInfoEnum.CAN0)
           {
             gateway.SidStatePacket = sidState;
           }
@@ -463,7 +469,7 @@ namespace ServiceCommons
         return;
       }
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.StartupFirmware)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.StartupFirmware)
       {
         var firmwareInfoPacket = e.Packet as QuanoTia.StartupFirmwarePacket;
 
@@ -488,7 +494,7 @@ namespace ServiceCommons
         sendOverChannel2 = true;
       }
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.FileTransferResponse)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.FileTransferResponse)
       {
         bool sendControlPacket = false;
         var receivedResponse = e.Packet as QuanoTia.V04.FileTransferResponsePacket;
@@ -634,7 +640,7 @@ namespace ServiceCommons
         }
       }
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.ControlCanCoupler)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.ControlCanCoupler)
       {
         var packet = new ControlCanCouplerPacket(e.Packet as QuanoTia.ControlCanCouplerPacket);
         OnControlPacketReceived(packet);
@@ -642,7 +648,7 @@ namespace ServiceCommons
         return;
       }
 
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.ControlReadWriteValue)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.ReadWriteValue)
       {
         var readWriteValuePacket = e.Packet as QuanoTia.ReadWriteValuePacket;
         if (readWriteValuePacket == null)
@@ -657,8 +663,8 @@ namespace ServiceCommons
       // CAN data goes only to the channel named in the packet. Every other packet that reaches
       // this point goes to both channels, including firmware info, read/write values and file
       // transfer responses.
-      if (e.Packet.Header.TelegramType == TelegramTypeEnum.CanDataStd ||
-          e.Packet.Header.TelegramType == TelegramTypeEnum.CanDataExt)
+      if (e.Packet.Header.TelegramType == (byte)PacketType.Can20aData ||
+          e.Packet.Header.TelegramType == (byte)PacketType.Can20bData)
       {
         var canDataPacket = e.Packet as CanDataPacket;
         if (canDataPacket == null)
@@ -668,9 +674,9 @@ namespace ServiceCommons
           return;
         }
 
-        if (canDataPacket.Channel == CanDataPacket.DataChannels.Channel1)
+        if (canDataPacket.Channel == CanDataPacket.DataChannels.Can0)
           sendOverChannel1 = true;
-        if (canDataPacket.Channel == CanDataPacket.DataChannels.Channel2)
+        if (canDataPacket.Channel == CanDataPacket.DataChannels.Can1)
           sendOverChannel2 = true;
       }
       else
@@ -821,7 +827,7 @@ namespace ServiceCommons
     /// <param name="e"></param>
     private void packetFactoryFromUdp1_PacketReceived(object sender, ValbeVanPacketEventArgs e)
     {
-      HandlePacketReceived(e.Packet, CanDataPacket.DataChannels.Channel1);
+      HandlePacketReceived(e.Packet, CanDataPacket.DataChannels.Can0);
     }
 
     /// <summary>
@@ -832,7 +838,7 @@ namespace ServiceCommons
     /// <param name="e"></param>
     private void packetFactoryFromUdp2_PacketReceived(object sender, ValbeVanPacketEventArgs e)
     {
-      HandlePacketReceived(e.Packet, CanDataPacket.DataChannels.Channel2);
+      HandlePacketReceived(e.Packet, CanDataPacket.DataChannels.Can1);
     }
 
     /// <summary>
@@ -1069,7 +1075,7 @@ namespace ServiceCommons
             Log.Debug("trying to put device to xmodem-mode");
             // try to set firmware into update mode
             var packet = new QuanoTia.ReadWriteValuePacket();
-            packet.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.WriteAction;
+            packet.Action = QuanoTia.ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten;
             packet.Index = 4;
             packet.SubIndex = 1;
             packet.Value = 1;

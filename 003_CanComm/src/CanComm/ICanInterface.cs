@@ -7,7 +7,7 @@ namespace CanComm
 	/// <summary>
 	/// Severity reported together with a warning text by GetWarningLevel.
 	/// </summary>
-	public enum WarningLevel { OK, Warning, Error };
+	public enum WarningLevel { OK, Warning, Error, No = OK, None = OK, Normal = OK, Minor = Warning, Important = Error, Fatal = Error };
 
 	/// <summary>
 	/// Contract for a CAN hardware interface: sending, status, bit rate and frame format options.

@@ -1,5 +1,5 @@
 using System;
-using Eds;
+using Eds.DeviceNet.Collections;
 
 namespace CanOpenProtocol.Collections {
 

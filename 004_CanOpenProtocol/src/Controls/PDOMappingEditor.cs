@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 namespace CanOpenProtocol.Controls {
   public class PDOMappingEditor : System.Windows.Forms.UserControl {
-    private CanOpenProtocol.Controls.PDOMappingList listBox1;
+    private PDOMappingList listBox1;
     private System.ComponentModel.Container components = null;
 
     // ------------------------------------------------------------------
@@ -22,7 +22,7 @@ namespace CanOpenProtocol.Controls {
 
     private void InitializeComponent() {
       this.Name = "PDOMappingEditor";
-      this.listBox1 = new CanOpenProtocol.Controls.PDOMappingList();
+      this.listBox1 = new PDOMappingList();
       this.SuspendLayout();
       // 
       // listBox1

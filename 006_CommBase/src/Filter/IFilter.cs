@@ -46,6 +46,41 @@ namespace CommBase.Filter
         /// Log this message to file.
         /// </summary>
         LogMessage, 
+        /// <summary>
+        /// Hide the filter comment; the message itself is displayed.
+        /// </summary>
+        Hide,
+        /// <summary>
+        /// Stop evaluating further filters; the message is displayed, the hit is not counted.
+        /// </summary>
+        HaltEvaluation,
+        /// <summary>
+        /// Sets a colour of the user's own choice.
+        /// </summary>
+        SetUserColor,
+        /// <summary>
+        /// Execute a script.
+        /// </summary>
+        Execute,
+        /// <summary>
+        /// Send a mail.
+        /// </summary>
+        Mail,
+        /// <summary>
+        /// Start the log.
+        /// </summary>
+        Start,
+
+        // Names the filter manager (CanComm) and the log windows use for the actions above.
+        Delete = Discard, Reject = Discard,
+        Pass = DiscardAll, DoNothing = DiscardAll,
+        Show = Display, LogShow = Display, PassThru = Display,
+        Stop = FreezeLog, StopLog = FreezeLog,
+        IgnoreDeviceNet = DumpLogFile,
+        IgnoreCanOpen = DumpLogWhenMissing,
+        SetColor = ColorPacket, Highlight = ColorPacket, CanIdColor = ColorPacket,
+        Comment = LogMessage, SetComment = LogMessage, LogFilterComment = LogMessage, FilterProtocol = LogMessage,
+        LogHide = Hide,
     }
     /// <summary>
     /// Represents a filter for a control device. Must be added with Add

@@ -27,7 +27,11 @@ namespace CommBase.Protocol
         /// <summary>
         /// Just a text description of the package.
         /// </summary>
-        Description
+        Description,
+        OK,
+        Interpretation,
+        Fatal,
+        Information
     }
 
     /// <summary>

@@ -22,7 +22,12 @@ namespace CommBase.Protocol
         /// <summary>
         /// Stream has been aborted.
         /// </summary>
-        Abort
+        Abort,
+        Error,
+        None = Open, Pending = Open, Waiting = Open,
+        Completed = Complete, Received = Complete,
+        Timeover = Timeout, Timeouted = Timeout,
+        Aborted = Abort
     }
 
     /// <summary>

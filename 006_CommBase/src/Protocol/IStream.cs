@@ -56,5 +56,7 @@ namespace CommBase.Protocol
         /// Get the current stream status.
         /// </summary>
         Status Status { get;}
+
+        ICommPackage CommPackage { get;}
     }
 }

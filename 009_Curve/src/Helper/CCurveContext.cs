@@ -140,7 +140,7 @@ namespace Curve.Helper
             Point point = cc.PointToClient(new Point(Left, Top));
             // A zero-size rectangle at the click point works as a point-in-bounds test against the
             // legend area.
-            if (cc.Title.Legend != null && cc.Title.Legend.Bounds.IntersectsWith(new Rectangle(point, Size.Empty)))
+            if (cc.Title.Legend != null && cc.Title.Legend.Bounds.IntersectsWith(new System.Drawing.Rectangle(point, System.Drawing.Size.Empty)))
             {
                 // Store selected curve
                 if (cc.Title.Legend.SelectedLegendItem != null)

@@ -1,10 +1,6 @@
 /* imports *************************************************************** */
 using System.Windows.Forms;
 
-using Curve.Rtf;
-using Curve.Helper;
-using CCVector = Curve.Helper.TVector<double>;
-using CSize = Curve.Helper.Size;
 
 namespace Curve.Export
 {

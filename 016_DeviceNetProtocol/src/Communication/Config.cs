@@ -164,7 +164,7 @@ namespace DeviceNetProtocol.Communication
 					if (fragmented.Type != FragmentationProtocol.Fragment.Ack) {
 						continue;
 					}
-					if (fragmented.AckStatus != FragmentationProtocol.AckStatusType.Success) {
+					if (fragmented.AckStatus != FragmentationProtocol.Ack.Success) {
 						errorPackage = package;
 						errorReceived.Set();
 						break;
@@ -424,7 +424,9 @@ namespace DeviceNetProtocol.Communication
 			MulticastPoll = 0x08,
 			ChangeOfState = 0x10,
 			Cyclic     = 0x20,
-			AckSuppress= 0x40
+			AckSuppress= 0x40,
+			ExplicitMessaging = Explicit, ExplicitMessage = Explicit,
+			PollMessaging = Polled, CyclicIo = Cyclic, NoAck = AckSuppress
 		}
 
 		IConfig commConfig;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using Eds.ObjDir;
-using Eds.Resources;
 
 
 namespace Eds.CODB

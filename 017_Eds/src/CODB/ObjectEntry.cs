@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Eds.ObjDir;
-using Eds.Resources;
 
 
 namespace Eds.CODB

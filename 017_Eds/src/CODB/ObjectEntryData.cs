@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using Eds.ObjDir;
-using Eds.Resources;
 
 
 namespace Eds.CODB

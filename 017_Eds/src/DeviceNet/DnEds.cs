@@ -187,7 +187,7 @@ namespace Eds.DeviceNet
 				// gives 5. With no groups the result is 0.
 				if (GroupsSection.Groups == null || GroupsSection.Groups.Count <= 0)
 					return 0;
-				GroupNode g = GroupsSection.Groups[GroupsSection.Groups.Count - 1];
+				GroupEntry g = GroupsSection.Groups[GroupsSection.Groups.Count - 1];
 				return g.GrpNumber + 1;
 			}
 		}

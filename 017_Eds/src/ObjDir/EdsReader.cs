@@ -73,6 +73,11 @@ namespace Eds.ObjDir
             return new ObjectSectionReader(cp, lr);
         }
 
+        internal virtual ObjectInfoReader CreateObjectInfoReader(Command.ICommandProcessor cp, LineReader lr)
+        {
+            return new ObjectInfoReader(cp, lr);
+        }
+
         protected FileInfo fileInfo = null;
         protected DeviceInfo deviceInfo = null;
         protected DummyUsageInfo dummyUsage = null;
@@ -112,7 +117,7 @@ namespace Eds.ObjDir
                         // unknown section.
                         if ((section == Section.Unknown) && IsObject(lr, out ushort index))
                         {
-                            ObjectInfo objectInfo = new ObjectInfoReader(cp, lr).Read();
+                            ObjectInfo objectInfo = CreateObjectInfoReader(cp, lr).Read();
                             // objectList stays sorted because each object is inserted at the
                             // complement of BinarySearch's result. A second object with the same
                             // ID is reported with the line of the first and dropped.
@@ -1033,7 +1038,7 @@ namespace Eds.ObjDir
                     if (readedIndex != index)
                         Print(lr.Line, string.Format(RM.GetString("msg.theSubindexListForObjectContainsObjectID"),
                             Convert.ToString(index, 16), Convert.ToString(readedIndex, 16)));
-                    SubindexInfo subindexInfo = new SubindexInfoReader(cp, lr).Read();
+                    SubindexInfo subindexInfo = CreateSubindexInfoReader(cp, lr).Read();
                     ret.Items.Add(subindexInfo);
                 }
 

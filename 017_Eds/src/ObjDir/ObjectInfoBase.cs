@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using Command;
-using Eds.ObjectDir;
 using Eds.CODB;
 using System.Windows.Forms;
 

@@ -1,4 +1,3 @@
-using Eds.ObjectDir;
 
 namespace Eds.ObjDir
 {

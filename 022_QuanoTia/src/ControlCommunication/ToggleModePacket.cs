@@ -18,7 +18,9 @@ namespace QuanoTia.ControlCommunication
             LoopBackSilent = 0x18,
             TxLow = 0x40,
             TxHigh = 0x60,
-            RxSample = 0x80
+            RxSample = 0x80,
+            ActiveMode = Normal,
+            RestMode = SilentMode
         }
 
 

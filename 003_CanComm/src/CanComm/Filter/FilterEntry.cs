@@ -9,7 +9,7 @@ using ControlsBase;
 using CommBase;
 using CommBase.Filter;
 using ApplicationSettings;
-using FilterLoader;
+using static CanComm.Filter.FilterLoader;
 using CanUserFilter;
 
 namespace CanComm.Filter

@@ -7,7 +7,6 @@ using System.Text;
 using ApplicationSettings;
 using CanComm.Filter.Collections;
 using CommBase.Filter;
-using CommonSniffer;
 
 namespace CanComm.Filter
 {
@@ -215,7 +214,7 @@ namespace CanComm.Filter
 				//
 				// Alle zu filternden Nachrichten zu checken
 				//
-				foreach (var entry in Filters)
+				foreach (FilterEntry entry in Filters)
 				{
 					//here only active filters
 					if (!entry.Enabled) continue;
@@ -458,7 +457,7 @@ namespace CanComm.Filter
 
 		bool HasActivatedFilters(bool enabled)
 		{
-			foreach (var filterEntry in Filters) if (filterEntry.Enabled == enabled) return true;
+			foreach (FilterEntry filterEntry in Filters) if (filterEntry.Enabled == enabled) return true;
 			return false;
 		}
 
@@ -474,7 +473,7 @@ namespace CanComm.Filter
 
 		void SetAllEnabled(bool enable)
 		{
-			foreach (var filterEntry in Filters) filterEntry.Enabled = enable;
+			foreach (FilterEntry filterEntry in Filters) filterEntry.Enabled = enable;
 			RaiseModified();
 		}
 
@@ -482,7 +481,7 @@ namespace CanComm.Filter
 
 		public void ResetCounters()
 		{
-			foreach (var filterEntry in Filters)
+			foreach (FilterEntry filterEntry in Filters)
 			{
 				filterEntry.Hits = 0;
 			}

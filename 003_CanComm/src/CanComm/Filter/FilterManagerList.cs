@@ -116,7 +116,7 @@ namespace CanComm.Filter
 				{
 					// A failing factory is reported and skipped, so the remaining managers still
 					// get their classes.
-					messageWindow.Print(e.Source, CommBase.MessageLogEditLine.EventType.Error, -1, e.Message);
+					messageWindow.Print(e.Source, -1, -1, e.Message);
 				}
 			}
 		}

@@ -26,7 +26,7 @@ namespace Eds.DeviceNet.OptionalTypes {
 		protected void Init (AST ast) {
 		    if (ast == null) {
 			    Clear();
-		    } else if (ast.Type == (int)ConfigFileParser.Invalid) {
+		    } else if (ast.Type == Reader.EdsReaderParserTokenTypes.EMPTY) {
 			    AssignAst(ast);
 		    } else {
 			    base.Init(ast);

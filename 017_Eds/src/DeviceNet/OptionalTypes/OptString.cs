@@ -33,7 +33,7 @@ namespace Eds.DeviceNet.OptionalTypes {
 		protected void Init (AST ast) {
 		    if (ast == null) {
 			    Clear();
-		    } else if (ast.Type == (int)ConfigFileParser.Invalid) {
+		    } else if (ast.Type == Reader.EdsReaderParserTokenTypes.EMPTY) {
 			    AssignAst(ast);
 		    } else {
 			    base.Init(ast);
@@ -53,7 +53,7 @@ namespace Eds.DeviceNet.OptionalTypes {
 				Clear();
 				// This is written through the base setter, so valid stays false as Clear left it.
 				base.Value = repl;
-			} else if (ast.Type != (int)ConfigFileParser.Invalid && ast.getText() == string.Empty) {
+			} else if (ast.Type != Reader.EdsReaderParserTokenTypes.EMPTY && ast.getText() == string.Empty) {
 				base.Value = repl;
 			}
 		}

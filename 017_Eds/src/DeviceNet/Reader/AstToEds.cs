@@ -1818,8 +1818,8 @@ namespace Eds.DeviceNet.Reader
         }
 
         /// <summary>
-        /// A brace opens a nested list that must close with C_CURLY. Anything else must be a single
-        /// item.
+        /// A brace opens a nested list (the children of the O_CURLY node). Anything else must be a
+        /// single item.
         /// </summary>
         public void field(antlr.collections.AST _t)
         {
@@ -1828,11 +1828,9 @@ namespace Eds.DeviceNet.Reader
                 if (_t == null) _t = ASTNULL;
                 if (_t.Type == O_CURLY)
                 {
+                    // The parser makes the braced list the O_CURLY node's children.
                     match(_t, O_CURLY);
-                    _t = _t.getNextSibling();
-                    fields(_t);
-                    _t = retTree_;
-                    match(_t, C_CURLY);
+                    fields(_t.getFirstChild());
                     _t = _t.getNextSibling();
                 }
                 else if (IsOneOf(_t.Type, ItemTokens))

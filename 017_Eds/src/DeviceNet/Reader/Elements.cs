@@ -90,8 +90,8 @@ namespace Eds.DeviceNet.Reader {
 
 
       public void Check(MyAST ast) {
-        // Type 14 marks an empty field; it is an error only when the field is required.
-        if (ast.Type != 14) ast.CheckType(type);
+        // An EMPTY node marks an empty field; it is an error only when the field is required.
+        if (ast.Type != EdsReaderParserTokenTypes.EMPTY) ast.CheckType(type);
         else if (bRequired) ast.SetError(ChkMsg.MsgId.Expecting, name);
         ast.Description = this;
       }

@@ -8,9 +8,9 @@ namespace Eds.DeviceNet.Reader
 		/// <summary>
 		/// Returns the names of items that can be added under the given node.
 		/// </summary>
-		string[] CanAdd(Eds.DeviceNet.MyAST ast);
-		bool CanRemove(Eds.DeviceNet.MyAST ast);
-		Eds.DeviceNet.MyAST Add(Eds.DeviceNet.MyAST ast);
-		void Remove(Eds.DeviceNet.MyAST ast);
+		string[] CanAdd(Eds.DeviceNet.Reader.MyAST ast);
+		bool CanRemove(Eds.DeviceNet.Reader.MyAST ast);
+		Eds.DeviceNet.Reader.MyAST Add(Eds.DeviceNet.Reader.MyAST ast);
+		void Remove(Eds.DeviceNet.Reader.MyAST ast);
 	}
 }

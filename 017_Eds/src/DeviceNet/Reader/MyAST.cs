@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
-using Eds.DeviceNet.Entities;
 using System.ComponentModel;
 using System.Text;
 using antlr;
 using antlr.collections;
+using EdsParserTokenTypes = Eds.DeviceNet.Reader.EdsReaderParserTokenTypes;
 
 namespace Eds.DeviceNet.Reader {
 	/// <summary>

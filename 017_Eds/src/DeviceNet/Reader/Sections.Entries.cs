@@ -186,7 +186,7 @@ namespace Eds.DeviceNet.Reader {
           uint cnt=0;
           // Accepts at most nArray values; nArray of -1 allows any count because cnt never reaches
           // it.
-          for (;cnt < nArray && val != null; ++cnt) {
+          for (;cnt < (uint)nArray && val != null; ++cnt) {
             val.Description = this;
             val.CheckType(type);
             if ((entry=val.getFirstChild()) != null) ast.SetError(ChkMsg.MsgId.Unexpected,ast.getText()+"."+val.getText()+"."+entry.getText());
@@ -265,7 +265,7 @@ namespace Eds.DeviceNet.Reader {
         try {
           for (MyAST val = ast.getFirstChild(); val != null; val = val.getNextSibling()) {
             if (val.Description.Name == element) {
-              if (val.Type == 14) {
+              if (val.Type == EdsReaderParserTokenTypes.EMPTY) {
                 return 0;
               }
               return val.GetNumValue();

@@ -1,4 +1,4 @@
-namespace Pellelix.ObjDir
+namespace Eds.ObjDir
 {
     public class SortedObjectInfoCollection : ObjectInfoCollection
     {

@@ -46,7 +46,19 @@ namespace System.Windows.Forms
         /// <summary>
         /// Double-clicks never expand or collapse.
         /// </summary>
-        None
+        None,
+        /// <summary>
+        /// A single click on the item expands or collapses it.
+        /// </summary>
+        SingleClick,
+        /// <summary>
+        /// A double-click anywhere on the row expands or collapses it; expanding opens every level below too.
+        /// </summary>
+        AllLevels,
+        /// <summary>
+        /// Items are never expanded by the mouse, so their children never become visible that way.
+        /// </summary>
+        NeverVisible
     }
     #endregion
 

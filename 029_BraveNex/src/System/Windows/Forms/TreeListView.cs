@@ -15,7 +15,7 @@ namespace System.Windows.Forms
 	/// TreeListView zusammen mit TreeListViewItem erstellt eine ListView
 	/// mit baumartigen Eigenschaften
 	/// </summary>
-	public class TreeListView : TreeListViewBase
+	public partial class TreeListView : TreeListViewBase
 	{
 		#region Local Structures
     

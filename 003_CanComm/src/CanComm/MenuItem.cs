@@ -1,0 +1,9 @@
+namespace CanComm
+{
+	/// <summary>
+	/// A command an IProvideMenu component offers for its menu.
+	/// </summary>
+	public class MenuItem
+	{
+	}
+}

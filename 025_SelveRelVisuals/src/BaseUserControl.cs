@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace SelveRel.Visuals
+{
+    /// <summary>
+    /// Common base of the user controls.
+    /// </summary>
+    public class BaseUserControl : UserControl
+    {
+    }
+}

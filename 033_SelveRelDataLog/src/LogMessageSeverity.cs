@@ -1,0 +1,11 @@
+namespace SelveRel.Data.Log
+{
+    public enum LogMessageSeverity
+    {
+        Info,
+        Warning,
+        Error,
+        Conflict,
+        Done,
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace SysaTix.Tests.App
+{
+    public class StartTests
+    {
+        // J1: the main window starts with its menu; File > Exit closes it and writes the settings.
+        [Fact]
+        public void MainWindowExitSavesSettings()
+        {
+            string config = Path.Combine(Application.UserAppDataPath, "SysaTix.config");
+            File.Delete(config);
+
+            using (MainFrame frame = new MainFrame(new string[0]))
+            {
+                frame.Show();
+                ToolStripMenuItem file = (ToolStripMenuItem)frame.MainMenuStrip.Items[0];
+                ToolStripItem exit = file.DropDownItems.Cast<ToolStripItem>().Last();
+                exit.PerformClick();
+                Application.DoEvents();
+                Assert.False(frame.Visible);
+            }
+
+            XmlDocument doc = new XmlDocument();
+            doc.Load(config);
+            Assert.Equal("SysaTixConfig", doc.DocumentElement.Name);
+        }
+
+        // J2: an unhandled exception is logged and reported once in the crash report.
+        [Fact]
+        public void UnhandledExceptionIsLoggedAndReportedOnce()
+        {
+            var memory = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(memory);
+
+            Type program = typeof(MainFrame).Assembly.GetType("SysaTix.SysaTix");
+            MethodInfo handler = program.GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static);
+            int shown = 0;
+            string reportText = null;
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                        if (f is ReportExceptionForm)
+                        {
+                            shown++;
+                            reportText = string.Join("\n", f.Controls.Cast<Control>().Select(c => c.Text));
+                            f.Close();
+                        }
+                };
+                timer.Start();
+                var error = new InvalidOperationException("outer", new ArgumentException("inner"));
+                handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(error) });
+                handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new Exception("later")) });
+            }
+
+            Assert.Equal(1, shown);
+            Assert.Contains("outer", reportText);
+            Assert.Contains("inner", reportText);
+            Assert.Equal("outer", memory.GetEvents().First(e => e.LoggerName == "unhandled_exception").ExceptionObject.Message);
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using ControlsBase;
+using Xunit;
+
+namespace SysaTix.Tests.Base
+{
+    public class ControlsTests
+    {
+        [Fact]
+        public void PropertyBag_ValuesGoThroughTheTypeDescriptorAsInThePropertyGrid()
+        {
+            var bag = new PropertyTable();
+            var speed = new PropertySpec("Speed", typeof(int), "Drive", "Rotations per minute", 0);
+            var name = new PropertySpec("Name", typeof(string), "Drive", "Name of the drive");
+            name.ReadOnly = true;
+            bag.Properties.Add(speed);
+            bag.Properties.Add(name);
+            bag["Name"] = "Axis 1";
+
+            PropertyDescriptorCollection props = TypeDescriptor.GetProperties(bag);
+            Assert.Equal(new[] { "Speed", "Name" }, props.Cast<PropertyDescriptor>().Select(p => p.Name));
+            Assert.Equal(typeof(int), props["Speed"].PropertyType);
+            Assert.Equal("Drive", props["Speed"].Category);
+            Assert.True(props["Name"].IsReadOnly);
+            Assert.Equal("Axis 1", props["Name"].GetValue(bag));
+
+            // A value that differs from the spec's default is shown bold (serialized).
+            props["Speed"].SetValue(bag, 1500);
+            Assert.Equal(1500, bag["Speed"]);
+            Assert.True(props["Speed"].ShouldSerializeValue(bag));
+            props["Speed"].ResetValue(bag);
+            Assert.Equal(0, bag["Speed"]);
+        }
+
+        [Fact]
+        public void BitPool_NodeNIsBitNMod8OfByteNDiv8()
+        {
+            var data = new byte[8];
+            var bits = new BitPool(data);
+            bits[9] = true;
+            bits[63] = true;
+            Assert.Equal(0x02, data[1]);
+            Assert.Equal(0x80, data[7]);
+            Assert.True(new BitPool(data)[9]);
+            bits[9] = false;
+            Assert.Equal(0, data[1]);
+        }
+
+        class LazyItem : TreeListViewItem
+        {
+            public LazyItem(string text) : base(text) { }
+            public override bool DrawPlus { get { return true; } }
+            // Children are made on expand and dropped on collapse, as the CODB browser does.
+            public override void OnBeforeExpand(TreeListViewCancelEventArgs e)
+            {
+                Items.Add(new TreeListViewItem(Text + ".1"));
+                Items.Add(new TreeListViewItem(Text + ".2"));
+            }
+            public override void OnAfterCollapse(TreeListViewEventArgs e) { Items.Clear(); }
+        }
+
+        static string[] Rows(TreeListView tree)
+        {
+            return tree.VisibleItems.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        [Fact]
+        public void TreeListView_ExpandShowsChildRowsBelowTheItemAndCollapseHidesThem()
+        {
+            using (var tree = new TreeListView())
+            {
+                var a = new LazyItem("A");
+                var b = new LazyItem("B");
+                tree.Items.Add(a);
+                tree.Items.Add(b);
+                Assert.Equal(new[] { "A", "B" }, Rows(tree));
+
+                a.Expand();
+                Assert.Equal(new[] { "A", "A.1", "A.2", "B" }, Rows(tree));
+                a.Items[1].Items.Add(new TreeListViewItem("hidden"));
+                Assert.Equal(4, tree.VisibleItems.Count);
+
+                // A child added to an open item gets its row at once, after its previous sibling.
+                a.Items.MyInsert(1, new TreeListViewItem("A.new"));
+                Assert.Equal(new[] { "A", "A.1", "A.new", "A.2", "B" }, Rows(tree));
+                Assert.Equal(1, a.Items[1].Level);
+                Assert.Same(a, a.Items[1].Parent);
+
+                b.Expand();
+                a.Collapse();
+                Assert.Equal(new[] { "A", "B", "B.1", "B.2" }, Rows(tree));
+                Assert.Equal(0, a.Items.Count);
+
+                b.Items[0].Remove();
+                Assert.Equal(new[] { "A", "B", "B.2" }, Rows(tree));
+                // The list view keeps a selection only once its window exists.
+                Assert.NotEqual(System.IntPtr.Zero, tree.Handle);
+                tree.SingleSelect(2);
+                Assert.Same(b.Items[0], tree.SelectedItems[0]);
+            }
+        }
+    }
+}
