@@ -26,5 +26,13 @@ namespace ControlsBase
 		{
 			get { return control; }
 		}
+
+		/// <summary>
+		/// The layout file names each window by the type of its control.
+		/// </summary>
+		protected override string GetPersistString()
+		{
+			return control.GetType().ToString();
+		}
 	}
 }
