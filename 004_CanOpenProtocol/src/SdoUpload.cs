@@ -425,12 +425,34 @@ namespace CanOpenProtocol
       public int Subindex { get { return GetSubindex(canPackage); } }
       public int SdoNumber { get { return sdoNumber; } }
 
+      private SdoUpload stream;
+
       /// <summary>
       /// Decodes the frame without a device or stream, as a waiter that already matched it needs.
       /// </summary>
       public static InitiateBlockUploadResponse MakeLoose(ICanPackage canPackage)
       {
         return new InitiateBlockUploadResponse(canPackage);
+      }
+      internal static IPackage Make(ICanPackage canPackage, IDeviceInfo deviceInfo, SdoUpload stream, ref IError[] error)
+      {
+        AnySdo.LenChk ok = AnySdo.CheckSdoLen(4, canPackage, deviceInfo, ref error);
+        if (ok == AnySdo.LenChk.Nok)
+          return AnySdo.MakeInvalidSdo(canPackage, stream, AnySdo.Type.Length, ref error);
+        IPackage package = new InitiateBlockUploadResponse(canPackage) { stream = stream, node = stream.Node, sdoNumber = stream.SdoNumber };
+        AnySdo.CheckError(ref package, 8, ref error, ok);
+        return package;
+      }
+      /// <summary>
+      /// A block upload response belongs to a stream when it names the stream's index and
+      /// subindex.
+      /// </summary>
+      public static bool Check(ICanPackage canPackage, IStream stream)
+      {
+        if ((!Check(canPackage)) || (canPackage.Data.Length < 4)) return false;
+        ISdoPackage pkg = (ISdoPackage)stream;
+        return pkg.Index == GetIndex(canPackage) &&
+               pkg.Subindex == GetSubindex(canPackage);
       }
       private InitiateBlockUploadResponse(ICanPackage canPackage)
       {
@@ -457,7 +479,7 @@ namespace CanOpenProtocol
       }
 
       #region IPackage Members
-      public IStream Stream { get { return null; } }
+      public IStream Stream { get { return stream; } }
       public int Node { get { return node; } }
       public ICommPackage CommPackage { get { return canPackage; } }
       public string Object { get { return "SDO Block Upload Init Response"; } }
@@ -484,6 +506,198 @@ namespace CanOpenProtocol
       }
       #endregion
     }
+
+    /// <summary>
+    /// The block upload messages after the initiation: the client's start (cs 3), sub-block
+    /// acknowledge (cs 2) and end response (cs 1), and the server's end request (scs 6, ss 1)
+    /// with the unused bytes of the last segment and the CRC.
+    /// </summary>
+    internal class BlockUplControl : ISdoPackage, ICanOpenPackage, IPackage
+    {
+      public enum Kind { Start, SubBlockAck, EndRequest, EndResponse }
+
+      private SdoUpload stream;
+      private ICanPackage canPackage;
+      private Kind kind;
+
+      public BlockUplControl(ICanPackage canPackage, SdoUpload stream, Kind kind)
+      {
+        this.canPackage = canPackage;
+        this.stream = stream;
+        this.kind = kind;
+      }
+
+      public static IPackage Make(ICanPackage canPackage, IDeviceInfo deviceInfo, SdoUpload stream, Kind kind, ref IError[] error)
+      {
+        AnySdo.LenChk ok = AnySdo.CheckSdoLen(kind == Kind.SubBlockAck ? 3 : (kind == Kind.EndRequest ? 3 : 1), canPackage, deviceInfo, ref error);
+        if (ok == AnySdo.LenChk.Nok)
+          return AnySdo.MakeInvalidSdo(canPackage, stream, AnySdo.Type.Length, ref error);
+        IPackage package = new BlockUplControl(canPackage, stream, kind);
+        AnySdo.CheckError(ref package, kind == Kind.SubBlockAck ? 3 : (kind == Kind.EndRequest ? 3 : 1), ref error, ok);
+        return package;
+      }
+
+      /// <summary>
+      /// ccs 5 from the client with the given client subcommand (bits 0-1).
+      /// </summary>
+      public static bool CheckClient(ICanPackage canPackage, int cs)
+      {
+        return (canPackage.Data[0] >> 5) == 5 && (canPackage.Data[0] & 3) == cs;
+      }
+
+      /// <summary>
+      /// scs 6, ss 1: the server ends the block upload.
+      /// </summary>
+      public static bool CheckEndRequest(ICanPackage canPackage)
+      {
+        return (canPackage.Data[0] >> 5) == 6 && (canPackage.Data[0] & 3) == 1;
+      }
+
+      public Kind Type { get { return kind; } }
+      public KindOf KindOf { get { return kind == Kind.EndRequest ? KindOf.SdoUploadSegmentConfirm : KindOf.SdoUploadSegmentRequest; } }
+      public int SdoNumber { get { return stream.SdoNumber; } }
+      public int Index { get { return stream.Index; } }
+      public int Subindex { get { return stream.Subindex; } }
+      public int X { get { return kind == Kind.EndRequest ? (canPackage.Data[0] >> 1) & 1 : (canPackage.Data[0] >> 2) & 7; } }
+      /// <summary>
+      /// Sequence number of the last segment received correctly (sub-block acknowledge).
+      /// </summary>
+      public int AckSeq { get { return canPackage.Data[1]; } }
+      /// <summary>
+      /// Number of segments of the next block (sub-block acknowledge).
+      /// </summary>
+      public int BlockSize { get { return canPackage.Data[2]; } }
+      /// <summary>
+      /// Number of bytes in the last segment that hold no data (end request).
+      /// </summary>
+      public int N { get { return (canPackage.Data[0] >> 2) & 7; } }
+      /// <summary>
+      /// CRC over the whole data, little-endian in bytes 1 and 2 (end request).
+      /// </summary>
+      public int CRC { get { return canPackage.Data[1] | (canPackage.Data[2] << 8); } }
+
+      #region IPackage Members
+      public IStream Stream { get { return stream; } }
+      public int Node { get { return stream.Node; } }
+      public ICommPackage CommPackage { get { return canPackage; } }
+
+      public string Object
+      {
+        get
+        {
+          switch (kind)
+          {
+            case Kind.Start: return "SDO Block Upload Start";
+            case Kind.SubBlockAck: return "SDO Block Upload Sub Block Ack";
+            case Kind.EndRequest: return "SDO Block Upload End Request";
+            default: return "SDO Block Upload End Response";
+          }
+        }
+      }
+
+      public string Description
+      {
+        get
+        {
+          switch (kind)
+          {
+            case Kind.SubBlockAck: return string.Format("AckSeq: {0}, BlockSize: {1}", AckSeq, BlockSize);
+            case Kind.EndRequest: return string.Format("CRC: {0:X4}", CRC);
+            default: return string.Empty;
+          }
+        }
+      }
+
+      public IField[] GetFields()
+      {
+        switch (kind)
+        {
+          case Kind.SubBlockAck:
+            return new IField[] {
+              new Field(0xE000000000000000, "ccs", "5", RM.GetString("field.desc.clientCommandSpecifier")),
+              new Field(0x0300000000000000, "cs", "2", RM.GetString("field.desc.clientCommandSpecifier")),
+              new Field(0x00FF000000000000, "AckSeq", AckSeq.ToString(CultureInfo.CurrentUICulture), RM.GetString("field.desc.ackSeq")),
+              new Field(0x0000FF0000000000, "BlockSize", BlockSize.ToString(CultureInfo.CurrentUICulture), RM.GetString("field.desc.blockSize")) };
+          case Kind.EndRequest:
+            return new IField[] {
+              new Field(0xE000000000000000, "scs", "6", RM.GetString("field.desc.serverCommandSpecifier")),
+              new Field(0x1C00000000000000, "n", N.ToString(CultureInfo.CurrentUICulture), RM.GetString("field.desc.cntBytesInLastSegment")),
+              new Field(0x0300000000000000, "ss", "1", RM.GetString("field.desc.dataserverSubCommandSpecifier")),
+              new Field(0x00FFFF0000000000, "CRC", CRC.ToString("X4", CultureInfo.CurrentUICulture), "CRC") };
+          default:
+            return new IField[] {
+              new Field(0xE000000000000000, "ccs", "5", RM.GetString("field.desc.clientCommandSpecifier")),
+              new Field(0x0300000000000000, "cs", (canPackage.Data[0] & 3).ToString(CultureInfo.CurrentUICulture), RM.GetString("field.desc.clientCommandSpecifier")) };
+        }
+      }
+
+      public object Properties
+      {
+        get { return new PackagePropertyBag(this); }
+      }
+      #endregion
+    }
+
+    /// <summary>
+    /// One data segment of a block upload: sequence number in bits 0-6, bit 7 set on the last
+    /// segment of the transfer, 7 bytes of data.
+    /// </summary>
+    internal class BlockUplSegment : ISdoPackage, ICanOpenPackage, IPackage
+    {
+      private SdoUpload stream;
+      private ICanPackage canPackage;
+
+      public static IPackage Make(ICanPackage canPackage, IDeviceInfo deviceInfo, SdoUpload stream, ref IError[] error)
+      {
+        AnySdo.LenChk ok = AnySdo.CheckSdoLen(1, canPackage, deviceInfo, ref error);
+        if (ok == AnySdo.LenChk.Nok)
+          return AnySdo.MakeInvalidSdo(canPackage, stream, AnySdo.Type.Length, ref error);
+        return new BlockUplSegment(canPackage, stream);
+      }
+      private BlockUplSegment(ICanPackage canPackage, SdoUpload stream)
+      {
+        this.canPackage = canPackage;
+        this.stream = stream;
+      }
+
+      public KindOf KindOf { get { return KindOf.SdoUploadSegmentConfirm; } }
+      public int SdoNumber { get { return stream.SdoNumber; } }
+      public int Index { get { return stream.Index; } }
+      public int Subindex { get { return stream.Subindex; } }
+      public int X { get { return 0; } }
+      public int SequenceNo { get { return canPackage.Data[0] & 0x7F; } }
+      public bool IsLastSegment { get { return (canPackage.Data[0] & 0x80) > 0; } }
+      /// <summary>
+      /// Set when the client acknowledged the segment.
+      /// </summary>
+      public bool IsAcked { get; set; }
+      /// <summary>
+      /// 7 until the end request tells how many bytes of the last segment hold data.
+      /// </summary>
+      public int Length { get; set; } = 7;
+      public byte[] Data { get { return Rest(canPackage, 1).Take(Length).ToArray(); } }
+
+      #region IPackage Members
+      public IStream Stream { get { return stream; } }
+      public int Node { get { return stream.Node; } }
+      public ICommPackage CommPackage { get { return canPackage; } }
+      public string Object { get { return $"SDO Block Upload Segment ({SequenceNo})" + (IsLastSegment ? " - Last" : ""); } }
+      public string Description { get { return string.Format(RM.GetString("cntBytes"), Length) + (IsAcked ? " - Acked" : ""); } }
+
+      public IField[] GetFields()
+      {
+        return new IField[] {
+          new Field(0x8000000000000000, "c", IsLastSegment ? "1" : "0", RM.GetString("field.desc.indicatesUploadSegments")),
+          new Field(0x7F00000000000000, "seqno", SequenceNo.ToString(CultureInfo.CurrentUICulture), RM.GetString("field.desc.ackSeq")),
+          new Field(0xffffffffffffff, RM.GetString("field.segData"), StringToBinary.ToString(Rest(canPackage, 1)), RM.GetString("field.desc.atmost7Bytes")) };
+      }
+
+      public object Properties
+      {
+        get { return new PackagePropertyBag(this); }
+      }
+      #endregion
+    }
     #endregion
 
     private ICanPackage canPackage;
@@ -496,6 +710,8 @@ namespace CanOpenProtocol
     private int expectedBytes = -1;
     private int transmitedBytes = 0;
     private bool expedited;
+    private bool isBlockTransfer;
+    private bool? blockTransferCrcOk;
     private AnySdo.Sequence sequence = AnySdo.Sequence.InitResponse;
     private Status status = Status.Pending;
     private List<IPackage> packages = new List<IPackage>();
@@ -518,7 +734,7 @@ namespace CanOpenProtocol
     /// </summary>
     public static bool Check(ICanPackage canPackage)
     {
-      return (canPackage.Data[0] & 0xE0) == 0x40;
+      return (canPackage.Data[0] & 0xE0) == 0x40 || BlockUplControl.CheckClient(canPackage, 0);
     }
 
     public static IPackage Make(ICanPackage canPackage, IDeviceInfo deviceInfo, ref IError[] error)
@@ -538,6 +754,8 @@ namespace CanOpenProtocol
       node = deviceInfo.Node;
       sdoNumber = deviceInfo.GetRSdoFromCobID(canPackage.COBID);
       tcob = deviceInfo.GetCobIDForTSdo(sdoNumber);
+      // A block upload request (ccs 5) starts a block transfer.
+      isBlockTransfer = BlockUplControl.CheckClient(canPackage, 0);
     }
 
     #region ISdoProperty
@@ -561,7 +779,10 @@ namespace CanOpenProtocol
             return packages.Any() ? RM.GetString("status.inProgress") : RM.GetString("desc.waitingForResponse");
           }
         case Status.Completed:
-          return RM.GetString("status.complete");
+          string text = RM.GetString("status.complete");
+          if (isBlockTransfer)
+            text += $", {((blockTransferCrcOk ?? false) ? "CRC OK" : (blockTransferCrcOk != null ? "CRC ERROR" : "no CRC"))}";
+          return text;
         case Status.Timeout:
           return RM.GetString("desc.timedOut");
         case Status.Aborted:
@@ -587,6 +808,8 @@ namespace CanOpenProtocol
       foreach (IPackage pkg in pkgs)
         if (pkg is SegmentResponse)
           data.AddRange(((SegmentResponse)pkg).Data);
+        else if (pkg is BlockUplSegment && ((BlockUplSegment)pkg).IsAcked)
+          data.AddRange(((BlockUplSegment)pkg).Data);
       return data.ToArray();
     }
     #endregion
@@ -631,6 +854,46 @@ namespace CanOpenProtocol
         }
         sequence = AnySdo.Sequence.SegmentRequest;
       }
+      else if (package is InitiateBlockUploadResponse)
+      {
+        if (sequence != AnySdo.Sequence.InitResponse)
+          error_sequence = true;
+        else
+        {
+          add_package = true;
+          sequence = AnySdo.Sequence.BlockTransferSegmentRequest;
+        }
+      }
+      else if (package is BlockUplControl)
+      {
+        // start -> segments -> acknowledge -> ... -> end request -> end response
+        switch (((BlockUplControl)package).Type)
+        {
+          case BlockUplControl.Kind.Start:
+            error_sequence = sequence != AnySdo.Sequence.BlockTransferSegmentRequest;
+            sequence = AnySdo.Sequence.BlockTransferSegment;
+            break;
+          case BlockUplControl.Kind.SubBlockAck:
+            error_sequence = sequence != AnySdo.Sequence.BlockTransferSegment && sequence != AnySdo.Sequence.BlockTransferSubBlockResponse;
+            sequence = AnySdo.Sequence.BlockTransferSegment;
+            break;
+          case BlockUplControl.Kind.EndRequest:
+            error_sequence = sequence != AnySdo.Sequence.BlockTransferSegment;
+            sequence = AnySdo.Sequence.BlockTransferEndRequest;
+            break;
+          default:
+            error_sequence = sequence != AnySdo.Sequence.BlockTransferEndRequest;
+            break;
+        }
+        add_package = !error_sequence;
+      }
+      else if (package is BlockUplSegment)
+      {
+        if (sequence != AnySdo.Sequence.BlockTransferSegment)
+          error_sequence = true;
+        else
+          add_package = true;
+      }
       else if (package is Abort)
       {
         sequence = AnySdo.Sequence.Abort;
@@ -664,6 +927,40 @@ namespace CanOpenProtocol
     }
 
     /// <summary>
+    /// The server ends the block upload only after the segment with the last flag was
+    /// acknowledged.
+    /// </summary>
+    private bool LastSegmentAcked()
+    {
+      lock (packagesLocker)
+      {
+        return packages.Any(p => p is BlockUplSegment && ((BlockUplSegment)p).IsLastSegment && ((BlockUplSegment)p).IsAcked);
+      }
+    }
+
+    /// <summary>
+    /// The end request tells how many bytes of the last segment hold no data; the CRC is checked
+    /// when the server announced it in its initiate response.
+    /// </summary>
+    private void EndBlockUpload(BlockUplControl end)
+    {
+      BlockUplSegment last;
+      InitiateBlockUploadResponse response;
+      lock (packagesLocker)
+      {
+        last = packages.LastOrDefault(p => p is BlockUplSegment && ((BlockUplSegment)p).IsAcked) as BlockUplSegment;
+        response = packages.FirstOrDefault(p => p is InitiateBlockUploadResponse) as InitiateBlockUploadResponse;
+      }
+      if (last != null)
+      {
+        last.Length = 7 - end.N;
+        transmitedBytes -= end.N;
+      }
+      if (response != null && response.SC)
+        blockTransferCrcOk = Tools.Crc.CalcCrc16(((ISdoProperty)this).GetData(), 0, 0x1021) == end.CRC;
+    }
+
+    /// <summary>
     /// Routes one CAN frame into this transfer by COB-ID: request COB-ID client to server, tcob
     /// server to client; any other frame only drives the timeout check. Returns null when the
     /// frame does not belong to this transfer.
@@ -679,10 +976,47 @@ namespace CanOpenProtocol
       {
         if (!AnySdo.CheckSdoLen(cpkg))
           return AnySdo.MakeInvalidSdo(cpkg, this, AnySdo.Type.Length, ref error);
-        if (SegmentRequest.Check(cpkg))
+        if (!isBlockTransfer && SegmentRequest.Check(cpkg))
         {
           package = SegmentRequest.Make(cpkg, deviceInfo, this, ref error);
           this.AddPackage(package, ref error);
+          return package;
+        }
+        else if (isBlockTransfer && !Abort.Check(cpkg, this))
+        {
+          if (BlockUplControl.CheckClient(cpkg, 3))
+            package = BlockUplControl.Make(cpkg, deviceInfo, this, BlockUplControl.Kind.Start, ref error);
+          else if (BlockUplControl.CheckClient(cpkg, 2))
+            package = BlockUplControl.Make(cpkg, deviceInfo, this, BlockUplControl.Kind.SubBlockAck, ref error);
+          else if (BlockUplControl.CheckClient(cpkg, 1))
+            package = BlockUplControl.Make(cpkg, deviceInfo, this, BlockUplControl.Kind.EndResponse, ref error);
+          else
+            return null;
+          if (this.AddPackage(package, ref error) && package is BlockUplControl)
+          {
+            BlockUplControl control = (BlockUplControl)package;
+            if (control.Type == BlockUplControl.Kind.SubBlockAck)
+            {
+              // The acknowledge confirms the segments of the last block up to AckSeq; the
+              // segments after it are sent again by the server.
+              List<BlockUplSegment> block = new List<BlockUplSegment>();
+              lock (packagesLocker)
+              {
+                // The acknowledge itself was just added last.
+                for (int i = packages.Count - 2; i >= 0 && !(packages[i] is BlockUplControl); i--)
+                  if (packages[i] is BlockUplSegment)
+                    block.Insert(0, (BlockUplSegment)packages[i]);
+              }
+              foreach (BlockUplSegment segment in block)
+                if (segment.SequenceNo <= control.AckSeq && !segment.IsAcked)
+                {
+                  segment.IsAcked = true;
+                  transmitedBytes += segment.Length;
+                }
+            }
+            else if (control.Type == BlockUplControl.Kind.EndResponse)
+              status = Status.Completed;
+          }
           return package;
         }
       }
@@ -691,6 +1025,32 @@ namespace CanOpenProtocol
       {
         if (!AnySdo.CheckSdoLen(cpkg))
           return AnySdo.MakeInvalidSdo(cpkg, this, AnySdo.Type.Length, ref error);
+        // A last segment may start with 0x80 to 0x9F like an abort, so only an abort naming this
+        // transfer's object counts as one.
+        if (isBlockTransfer && !Abort.Check(cpkg, this))
+        {
+          if (sequence == AnySdo.Sequence.InitResponse && InitiateBlockUploadResponse.Check(cpkg, this))
+          {
+            package = InitiateBlockUploadResponse.Make(cpkg, deviceInfo, this, ref error);
+            if (this.AddPackage(package, ref error) && package is InitiateBlockUploadResponse)
+              expectedBytes = ((InitiateBlockUploadResponse)package).Size;
+          }
+          else if (sequence == AnySdo.Sequence.BlockTransferSegment && BlockUplControl.CheckEndRequest(cpkg)
+                   && LastSegmentAcked())
+          {
+            package = BlockUplControl.Make(cpkg, deviceInfo, this, BlockUplControl.Kind.EndRequest, ref error);
+            if (this.AddPackage(package, ref error) && package is BlockUplControl)
+              EndBlockUpload((BlockUplControl)package);
+          }
+          else if (sequence == AnySdo.Sequence.BlockTransferSegment)
+          {
+            package = BlockUplSegment.Make(cpkg, deviceInfo, this, ref error);
+            this.AddPackage(package, ref error);
+          }
+          else
+            return null;
+          return package;
+        }
         // The response must name the stream's index and subindex.
         if (InitiateUplResponse.Check(cpkg, this))
         {
@@ -772,7 +1132,7 @@ namespace CanOpenProtocol
     public IStream Stream { get { return null; } }
     public int Node { get { return node; } }
     public ICommPackage CommPackage { get { return canPackage; } }
-    public string Object { get { return "Initiate SDO-Upload"; } }
+    public string Object { get { return isBlockTransfer ? "Initiate SDO Block Upload" : "Initiate SDO-Upload"; } }
     public string Description
     {
       get { return String.Format(RM.GetString("desc.sub"), Index, Subindex); }

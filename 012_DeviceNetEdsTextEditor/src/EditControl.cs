@@ -4,7 +4,7 @@ using Eds.DeviceNet;
 using System.IO;
 using System.Windows.Forms;
 using Command;
-using ControlsBase.UI;
+using static ControlsBase.UI;
 using ControlsBase;
 
 namespace DeviceNetEdsTextEditor
@@ -156,7 +156,7 @@ namespace DeviceNetEdsTextEditor
 
         public ControlsBase.DocumentType Type
 		{
-			get { return DocumentType.NotAssigned; }
+			get { return DocumentType.DeviceNetEdsTextEditor; }
 		}
         public bool Load(string fileName)
         {

@@ -47,7 +47,7 @@ namespace SysaTix
         private ToolStripMenuItem menuFile, menuFileNew, menuFileOpen, menuFileSave, menuFileSaveAs, menuFileSaveAll, menuFileExit;
         private ToolStripSeparator menuFileMruSeparator;
         private ToolStripMenuItem menuEdit, menuEditUndo, menuEditRedo, menuEditCut, menuEditCopy, menuEditPaste, menuEditProperties;
-        private ToolStripMenuItem menuView, menuViewMessages, menuViewProperties, menuViewNextErr, menuViewPrevErr, menuViewResetWindows;
+        private ToolStripMenuItem menuView, menuViewMessages, menuViewProperties, menuViewNextErr, menuViewPrevErr, menuViewResetWindows, menuViewOptions;
         private ToolStripMenuItem menuVersatile;
         private ToolStripMenuItem menuHelp;
         private ToolStrip toolBar;
@@ -104,7 +104,7 @@ namespace SysaTix
         {
             Text = Application.ProductName;
             ClientSize = new Size(1024, 700);
-            Icon = Icon.FromHandle(((Bitmap)Images.Images["SysaTixLogo"]).GetHicon());
+            Icon = Icon.FromHandle(((Bitmap)Picture("SysaTixLogo")).GetHicon());
 
             mainMenu = new MenuStrip();
             menuFile = MenuItem("menu.file", null);
@@ -132,23 +132,24 @@ namespace SysaTix
             menuViewNextErr = MenuItem("menu.view.NextErr", (s, e) => messageWindow.GotoNextError(), null, Keys.F4);
             menuViewPrevErr = MenuItem("menu.view.PrevErr", (s, e) => messageWindow.GotoPrevError(), null, Keys.Shift | Keys.F4);
             menuViewResetWindows = MenuItem("menu.view.ResetWindows", (s, e) => DefaultLayout());
-            menuView.DropDownItems.AddRange(new ToolStripItem[] { menuViewMessages, menuViewProperties, new ToolStripSeparator(), menuViewNextErr, menuViewPrevErr, new ToolStripSeparator(), menuViewResetWindows });
+            menuViewOptions = MenuItem("menu.view.options", OnViewOptions, "Options");
+            menuView.DropDownItems.AddRange(new ToolStripItem[] { menuViewMessages, menuViewProperties, new ToolStripSeparator(), menuViewNextErr, menuViewPrevErr, new ToolStripSeparator(), menuViewResetWindows, new ToolStripSeparator(), menuViewOptions });
 
             menuVersatile = new ToolStripMenuItem { Visible = false };
             menuHelp = MenuItem("menu.help", null);
             menuHelp.DropDownItems.Add(MenuItem("menu.help.about", OnHelpAbout));
             mainMenu.Items.AddRange(new ToolStripItem[] { menuFile, menuEdit, menuView, menuVersatile, menuHelp });
 
-            toolBar = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, ImageList = Images };
+            toolBar = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
             toolSave = ToolButton("TTT.Save", OnFileSave, "FileSave", "&Save");
             toolCut = ToolButton("menu.edit.cut", (s, e) => ActiveDocument()?.EditCut(), "EditCut", "C&ut");
             toolCopy = ToolButton("menu.edit.copy", (s, e) => ActiveDocument()?.EditCopy(), "EditCopy", "&Copy");
             toolPaste = ToolButton("menu.edit.paste", (s, e) => ActiveDocument()?.EditPaste(), "EditPaste", "&Paste");
-            toolUndo = new ToolStripSplitButton { ToolTipText = RM.GetString("TTT.undo"), ImageKey = "Undo", Tag = "Undo" };
+            toolUndo = new ToolStripSplitButton { ToolTipText = RM.GetString("TTT.undo"), Image = Picture("Undo"), Tag = "Undo" };
             toolUndo.ButtonClick += (s, e) => UndoRedo(false, 1);
             toolUndo.DropDownOpening += (s, e) => UndoRedoList(false);
             toolUndo.DropDownItems.Add(new ToolStripMenuItem());
-            toolRedo = new ToolStripSplitButton { ToolTipText = RM.GetString("TTT.redo"), ImageKey = "Redo", Tag = "Redo" };
+            toolRedo = new ToolStripSplitButton { ToolTipText = RM.GetString("TTT.redo"), Image = Picture("Redo"), Tag = "Redo" };
             toolRedo.ButtonClick += (s, e) => UndoRedo(true, 1);
             toolRedo.DropDownOpening += (s, e) => UndoRedoList(true);
             toolRedo.DropDownItems.Add(new ToolStripMenuItem());
@@ -167,6 +168,11 @@ namespace SysaTix
         }
 
 
+        private static Image Picture(string name)
+        {
+            return Images.Images[Array.IndexOf(ImageNames, name)];
+        }
+
         private static ImageList CreateImages()
         {
             // Placeholder pictures: each a framed square with the first letters of its name.
@@ -181,7 +187,7 @@ namespace SysaTix
                         g.DrawRectangle(Pens.Gray, 0, 0, 15, 15);
                         g.DrawString(name.Substring(0, 2), font, Brushes.Black, 1, 3);
                     }
-                    images.Images.Add(name, bitmap);
+                    images.Images.Add(bitmap);
                 }
             }
             return images;
@@ -198,7 +204,7 @@ namespace SysaTix
         /// </summary>
         private ToolStripMenuItem MenuItem(string key, EventHandler click, string image = null, Keys keys = Keys.None, string tag = null)
         {
-            ToolStripMenuItem item = new ToolStripMenuItem(RM.GetString(key), image == null ? null : Images.Images[image], click);
+            ToolStripMenuItem item = new ToolStripMenuItem(RM.GetString(key), image == null ? null : Picture(image), click);
             item.ShortcutKeys = keys;
             item.Tag = tag;
             return item;
@@ -206,7 +212,7 @@ namespace SysaTix
 
         private ToolStripButton ToolButton(string key, EventHandler click, string image, string tag)
         {
-            ToolStripButton button = new ToolStripButton { ToolTipText = StripMnemonic(RM.GetString(key)), ImageKey = image, Tag = tag };
+            ToolStripButton button = new ToolStripButton { ToolTipText = StripMnemonic(RM.GetString(key)), Image = Picture(image), Tag = tag };
             button.Click += click;
             return button;
         }
@@ -509,6 +515,22 @@ namespace SysaTix
             ShowToolWindow(propertyContainer, DockState.DockRight);
             ActiveDocument()?.UpdatePropertyEditor();
             propertyEditor.Focus();
+        }
+
+        private void OnViewOptions(object sender, EventArgs e)
+        {
+            using (Options.OptionsDlg dialog = new Options.OptionsDlg(Settings.Instance, OptionPages()))
+                dialog.ShowDialog(this);
+        }
+
+        private Tuple<string, ApplicationSettings.Options.IOptionsDlgPanel>[] OptionPages()
+        {
+            return new[]
+            {
+                Tuple.Create(RM.GetString("options.advanced"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.AdvancedOptionsPanel()),
+                Tuple.Create(RM.GetString("options.logFile"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.LogFilePanel()),
+                Tuple.Create(RM.GetString("options.logDump"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.LogDumpPanel()),
+            };
         }
 
         private void OnHelpAbout(object sender, EventArgs e)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
 
-using SelveRel.UI;
-
 namespace EvraRel
 {
     public class GatewayInfo
@@ -56,13 +54,13 @@ namespace EvraRel
             // GatewayInfo per line.
             switch (line)
             {
-                case QuanoTia.CanControllerInfoEnum.CAN1:
+                case QuanoTia.CanControllerInfoEnum.CAN0:
                     this.Port = packet.Port1;
                     break;
-                case QuanoTia.CanControllerInfoEnum.CAN2:
+                case QuanoTia.CanControllerInfoEnum.CAN1:
                     this.Port = packet.Port2;
                     break;
-                // Any line other than CAN1 or CAN2 leaves Port at zero and forces IsActive to
+                // Any line other than CAN0 or CAN1 leaves Port at zero and forces IsActive to
                 // false, even if the packet reported the gateway active.
                 default:
                     this.IsActive = false;

@@ -10,6 +10,7 @@ namespace EvraRel {
     using QuanoTia;
     using QuanoTia.ControlCommunication;
     using SelveRel.Tools.EventHandling;
+    using ControlCanCouplerPacket = QuanoTia.ControlCommunication.ControlCanCouplerPacket;
 
     /// <summary>
     /// displays hardware capabilities

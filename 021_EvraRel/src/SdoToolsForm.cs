@@ -529,7 +529,7 @@ namespace EvraRel
                 {
                     // CheckFileExists already enforces this in the dialog; the second check covers
                     // a file removed after it closed.
-                    if (openFileDialog1.ShowDialog() == DialogResult.OK && File.Exists(openFileDialog1.FileName))
+                    if (openFileDialog1.ShowDialog() == DialogResult.OK && System.IO.File.Exists(openFileDialog1.FileName))
                         LoadConfig(openFileDialog1.FileName);
                 }
                 catch (SerializationException ex)

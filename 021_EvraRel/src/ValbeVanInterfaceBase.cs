@@ -18,6 +18,9 @@ using QuanoTia;
 using QuanoTia.ControlCommunication;
 using Tools;
 using CanIncoming = CanComm.CanIncoming;
+using AcknowledgePacket = QuanoTia.ControlCommunication.AcknowledgePacket;
+using ControlCanCouplerPacket = QuanoTia.ControlCommunication.ControlCanCouplerPacket;
+using ReadWriteValuePacket = QuanoTia.ControlCommunication.ReadWriteValuePacket;
 using MenuItem = CanComm.MenuItem;
 using Timer = System.Threading.Timer;
 using SelveRel.Tools.EventHandling;
@@ -269,8 +272,7 @@ namespace EvraRel
 
 					DateTime startWaitingTime = DateTime.Now;
 
-					// ReSharper disable once UnusedVariable
-					ResultCodeEnum result = controlCommunicator.Send(new RequestGatewaysPacket());
+					controlCommunicator.Send(new RequestGatewaysPacket());
 
 					while ((DateTime.Now - startWaitingTime).TotalMilliseconds < ScanForGatewaysTimeout)
 					{
@@ -588,7 +590,7 @@ namespace EvraRel
 				ccp.Control = ControlEnum.Init;
 				ccp.Device = CommLine;
 
-				ResultCodeEnum result = controlCommunicator.Send(ccp);
+				controlCommunicator.Send(ccp);
 
 				initialized = true;
 				Online = true;
@@ -618,7 +620,7 @@ namespace EvraRel
 							? SupportedBaudRates.First().Bps
 							: 0)
 				};
-				ResultCodeEnum result = controlCommunicator.Send(ccp);
+				controlCommunicator.Send(ccp);
 			}
 			catch
 			{
@@ -635,7 +637,7 @@ namespace EvraRel
 				SubIndex = 1,
 			};
 
-			ResultCodeEnum result = controlCommunicator.Send(rwp);
+			controlCommunicator.Send(rwp);
 		}
 
 		public IBaudRate[] SupportedBaudRates
@@ -675,7 +677,7 @@ namespace EvraRel
 					Device = CommLine,
 				};
 
-				ResultCodeEnum result = controlCommunicator.Send(sbrp);
+				controlCommunicator.Send(sbrp);
 
 				StartReadBaudrate();
 			}
@@ -872,7 +874,7 @@ namespace EvraRel
 						SetBaudratePacket set = new SetBaudratePacket(baudrate.Bitrate.Rate);
 						set.Device = CommLine;
 
-						var result = controlCommunicator.Send(set);
+						controlCommunicator.Send(set);
 
 						var tmp = new ToggleModePacket();
 						tmp.Device = CommLine;
@@ -884,7 +886,7 @@ namespace EvraRel
 						{
 							tmp.Mode = ToggleModePacket.Modes.ActiveMode;
 						}
-						result = controlCommunicator.Send(tmp);
+						controlCommunicator.Send(tmp);
 
 						var ttxem = new ToggleTxEchoModePacket();
 						ttxem.Device = CommLine;
@@ -896,7 +898,7 @@ namespace EvraRel
 						{
 							ttxem.EnableTxEcho = false;
 						}
-						result = controlCommunicator.Send(ttxem);
+						controlCommunicator.Send(ttxem);
 					}
 				}
 				catch (Exception ex)

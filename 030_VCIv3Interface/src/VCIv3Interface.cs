@@ -592,7 +592,8 @@ namespace VCIv3Interface
 				{
 					if (initialized)
 					{
-						result= !canControl.LineStatus.IsBusOff;
+						// A stopped line (init mode) is offline as well.
+						result= !canControl.LineStatus.IsBusOff && !canControl.LineStatus.IsInInitMode;
 					}
 					return result;
 				}

@@ -47,10 +47,6 @@ namespace CommBase.Filter
         /// </summary>
         LogMessage, 
         /// <summary>
-        /// Hide the filter comment; the message itself is displayed.
-        /// </summary>
-        Hide,
-        /// <summary>
         /// Stop evaluating further filters; the message is displayed, the hit is not counted.
         /// </summary>
         HaltEvaluation,
@@ -72,7 +68,7 @@ namespace CommBase.Filter
         Start,
 
         // Names the filter manager (CanComm) and the log windows use for the actions above.
-        Delete = Discard, Reject = Discard,
+        Delete = Discard, Reject = Discard, Hide = Discard, LogHide = Discard,
         Pass = DiscardAll, DoNothing = DiscardAll,
         Show = Display, LogShow = Display, PassThru = Display,
         Stop = FreezeLog, StopLog = FreezeLog,
@@ -80,7 +76,6 @@ namespace CommBase.Filter
         IgnoreCanOpen = DumpLogWhenMissing,
         SetColor = ColorPacket, Highlight = ColorPacket, CanIdColor = ColorPacket,
         Comment = LogMessage, SetComment = LogMessage, LogFilterComment = LogMessage, FilterProtocol = LogMessage,
-        LogHide = Hide,
     }
     /// <summary>
     /// Represents a filter for a control device. Must be added with Add

@@ -147,8 +147,11 @@ namespace Eds.DeviceNet
             formatter.KeywordC("DescText", desc).EntryC(desc);
             formatter.KeywordC("CreateDate", createDate).EntryC(createDate);
             formatter.KeywordC("CreateTime", createTime).EntryC(createTime);
-            formatter.KeywordC("ModDate", lastModDate).EntryC(lastModDate);
-            formatter.KeywordC("ModTime", lastModTime).EntryC(lastModTime);
+            // The modification stamp is optional; it is written once it is known.
+            if (lastModDate.Value.Length > 0)
+                formatter.KeywordC("ModDate", lastModDate).EntryC(lastModDate);
+            if (lastModTime.Value.Length > 0)
+                formatter.KeywordC("ModTime", lastModTime).EntryC(lastModTime);
             formatter.KeywordC("Revision", revision).EntryC(revision);
             formatter.KeywordOptS("HomeURL", homeUrl);
             foreach (UnknownKey uk in unknownKeys)

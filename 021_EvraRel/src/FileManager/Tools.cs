@@ -1,7 +1,7 @@
 using ValbeVanCommunication;
 using QuanoTia;
 using QuanoTia.ControlCommunication;
-using QuanoTia.FileTransfer;
+using static QuanoTia.FileTransfer;
 using SelveRel.Tools.EventHandling;
 using System;
 using System.Collections.Generic;

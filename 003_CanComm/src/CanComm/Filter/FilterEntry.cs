@@ -593,23 +593,23 @@ namespace CanComm.Filter
 			// Filter above is set through the property so the capability interfaces are derived
 			// again after loading. filterFactory is not restored here, so PostSerialize has to run
 			// before CreateFilter or the filter name drop-down is used.
-			_do = (FilterAction)info.GetValue("_do", typeof(FilterAction));
+			_do = (FilterAction)info.GetInt32("_do");
 			enabled = (bool)info.GetValue("enabled", typeof(bool));
 			try
 			{
-				color = (ColorName)info.GetValue("color", typeof(ColorName));
+				color = (ColorName)info.GetInt32("color");
 			}
 			catch { }
 
 			try
 			{
-				colorSetting = (ColorName)info.GetValue("colorSetting", typeof(ColorName));
+				colorSetting = (ColorName)info.GetInt32("colorSetting");
 			}
 			catch { }
 
 			try
 			{
-				_do2 = (FilterAction)info.GetValue("_do2", typeof(FilterAction));
+				_do2 = (FilterAction)info.GetInt32("_do2");
 			}
 			catch { }
 
@@ -663,11 +663,13 @@ namespace CanComm.Filter
 			// values are written, so after loading Hits is 0, LastHit is the DateTime default and
 			// there are no ChangedEvent subscribers.
 			info.AddValue("filter", Filter);
-			info.AddValue("_do", _do);
-			info.AddValue("_do2", _do2);
+			// The enums are stored as numbers: Mono's SOAP reader loses enum values of ISerializable
+			// objects (they read back as 0).
+			info.AddValue("_do", (int)_do);
+			info.AddValue("_do2", (int)_do2);
 			info.AddValue("enabled", enabled);
-			info.AddValue("color", color);
-			info.AddValue("colorSetting", colorSetting);
+			info.AddValue("color", (int)color);
+			info.AddValue("colorSetting", (int)colorSetting);
 			info.AddValue("suppressAll", suppressAll);
 			info.AddValue("inhibitTime", inhibitTime);
 			info.AddValue("followupPacketCount", followupPacketCount);

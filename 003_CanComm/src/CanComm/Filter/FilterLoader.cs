@@ -160,17 +160,18 @@ namespace CanComm.Filter {
 				string dir = App.Dir;
 
 				CompilerParameters cp = new CompilerParameters();
-				cp.ReferencedAssemblies.Add("system.dll");
-				cp.ReferencedAssemblies.Add("system.windows.forms.dll");
-				cp.ReferencedAssemblies.Add("system.drawing.dll");
-				cp.ReferencedAssemblies.Add("system.data.dll");
-				cp.ReferencedAssemblies.Add("system.xml.dll");
-				cp.ReferencedAssemblies.Add("system.linq.dll");
-				cp.ReferencedAssemblies.Add("system.core.dll");
+				// File names in their exact case: the compiler looks them up on a case-sensitive file
+				// system. System.Core holds the Linq types.
+				cp.ReferencedAssemblies.Add("System.dll");
+				cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
+				cp.ReferencedAssemblies.Add("System.Drawing.dll");
+				cp.ReferencedAssemblies.Add("System.Data.dll");
+				cp.ReferencedAssemblies.Add("System.Xml.dll");
+				cp.ReferencedAssemblies.Add("System.Core.dll");
 				// Application assemblies are taken from the application directory so scripts can
 				// use the CAN and protocol types.
-				cp.ReferencedAssemblies.Add(Path.Combine(dir, "cancomm.dll"));
-				cp.ReferencedAssemblies.Add(Path.Combine(dir, "commbase.dll"));
+				cp.ReferencedAssemblies.Add(Path.Combine(dir, "CanComm.dll"));
+				cp.ReferencedAssemblies.Add(Path.Combine(dir, "CommBase.dll"));
 				cp.ReferencedAssemblies.Add(Path.Combine(dir, "CanOpenProtocol.dll"));
 				cp.ReferencedAssemblies.Add(Path.Combine(dir, "DeviceNetProtocol.dll"));
 

@@ -1,0 +1,357 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using QuanoTia;
+using QuanoTia.ControlCommunication;
+using ValbeVanCommunication;
+using Xunit;
+
+namespace SysaTix.Tests.Gateway
+{
+    /// <summary>
+    /// socat's pseudo-terminal pair, the USB-to-CAN device stand-in on one end and the gateway
+    /// service (its host program running ServiceMain) on the other, its UDP channel on free ports.
+    /// </summary>
+    public sealed class GatewayBench : IDisposable
+    {
+        public const uint Serial = 4711;
+        public readonly int Channel1Port = FreeUdpPort();
+        public readonly string Eds = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Usb2CanDevice.eds");
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "sysatix-gw-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        private Process socat;
+        private Process device;
+        private Process service;
+
+        public GatewayBench()
+        {
+            try
+            {
+                Open();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        private void Open()
+        {
+            Directory.CreateDirectory(folder);
+            string servicePort = Path.Combine(folder, "gw"), devicePort = Path.Combine(folder, "dev");
+            socat = Start("socat", "pty,raw,echo=0,link=" + servicePort + " pty,raw,echo=0,link=" + devicePort);
+            for (int i = 0; i < 50 && !(File.Exists(servicePort) && File.Exists(devicePort)); i++)
+                Thread.Sleep(100);
+            var ready = new ManualResetEvent(false);
+            device = Start("Usb2CanDevice.exe", devicePort + " --serial " + Serial, ready);
+            // the device reports on its output once it answers on the line: the service drops a
+            // gateway that says nothing in its first second
+            Assert.True(ready.WaitOne(15000), "device stand-in did not start");
+
+            // the port is the hardware id's: another running service would answer in our place
+            var probe = new TcpListener(IPAddress.Any, (int)ControlPorts.ValbeVanService);
+            probe.Start();
+            probe.Stop();
+            File.WriteAllText(Path.Combine(folder, "config.xml"),
+                "<Configuration><Options><ProbeAllPorts>False</ProbeAllPorts></Options><Gateways><Gateway>" +
+                "<Nr>1</Nr><Title>Bench</Title><Port>" + servicePort + "</Port><Baudrate>115200</Baudrate><Parity>None</Parity>" +
+                "<DataBits>8</DataBits><StopBits>One</StopBits><Channel1Port>" + Channel1Port + "</Channel1Port>" +
+                "<Channel2Port>" + FreeUdpPort() + "</Channel2Port><IsEnabled>True</IsEnabled></Gateway></Gateways></Configuration>");
+            service = Start("ValbeVanService.exe", "\"" + folder + "\" SysaTixTestGatewayService SysaTixTests", ready = new ManualResetEvent(false));
+            // it writes its first line once its control channel listens
+            Assert.True(ready.WaitOne(15000), "gateway service did not start");
+        }
+
+        /// <summary>Starts a program (a .exe of the tests' folder under mono); ready is set at its first output line.</summary>
+        private static Process Start(string file, string arguments, ManualResetEvent ready = null)
+        {
+            if (file.EndsWith(".exe"))
+            {
+                arguments = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file) + "\" " + arguments;
+                file = "mono";
+            }
+            var process = new Process
+            {
+                StartInfo = new ProcessStartInfo(file, arguments)
+                {
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                },
+            };
+            process.StartInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+            process.OutputDataReceived += (sender, e) => ready?.Set();
+            process.ErrorDataReceived += (sender, e) => { };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        private static int FreeUdpPort()
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
+        public void Dispose()
+        {
+            if (service != null)
+            {
+                // the service stops at the end of its input
+                service.StandardInput.Close();
+                service.WaitForExit(10000);
+            }
+            foreach (Process process in new[] { service, device, socat }.Where(p => p != null))
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.WaitForExit(5000);
+                process.Dispose();
+            }
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>A client of the service's TCP control channel, as the gateway CAN interface is one.</summary>
+    internal sealed class ControlClient : IDisposable
+    {
+        private readonly ControlChannelCommunicator communicator = new ControlChannelCommunicator();
+        private readonly BlockingCollection<ControlPacket> received = new BlockingCollection<ControlPacket>();
+
+        public ControlClient()
+        {
+            communicator.Init();
+            communicator.PacketReceived += (sender, e) => received.Add(e.Packet);
+            communicator.Connect("127.0.0.1", (int)ControlPorts.ValbeVanService);
+        }
+
+        public void Send(ControlPacket packet)
+        {
+            communicator.Send(packet);
+        }
+
+        /// <summary>The first packet of type T that matches, or null after the timeout.</summary>
+        public T Await<T>(Func<T, bool> match, int milliseconds = 5000) where T : ControlPacket
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            ControlPacket packet;
+            while (received.TryTake(out packet, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+            {
+                var found = packet as T;
+                if (found != null && match(found))
+                    return found;
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+            communicator.Dispose();
+        }
+    }
+
+    public class GatewayServiceTests : IClassFixture<GatewayBench>
+    {
+        private readonly GatewayBench bench;
+
+        public GatewayServiceTests(GatewayBench bench)
+        {
+            this.bench = bench;
+        }
+
+        /// <summary>Asks for the gateway list until the service has taken the device (after its startup telegram).</summary>
+        private static GatewayInfoPacket AwaitGateway(ControlClient client)
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                client.Send(new RequestGatewaysPacket());
+                var info = client.Await<GatewayInfoPacket>(p => true, 1000);
+                if (info != null)
+                    return info;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void GatewayList_NamesTheDeviceWithItsSerialNumberAndDataPort()
+        {
+            using (var client = new ControlClient())
+            {
+                GatewayInfoPacket info = AwaitGateway(client);
+
+                Assert.NotNull(info);
+                Assert.Equal((ushort)HardwareIdEnum.LCM_300_USB2_1xCAN_1xLIN, info.HwId);
+                Assert.Equal(GatewayBench.Serial, info.HwSerialNo);
+                Assert.Equal((uint)bench.Channel1Port, info.Port1);
+                Assert.True(info.IsActive);
+            }
+        }
+
+        [Fact]
+        public void BusState_ReportsTheRunningCanController()
+        {
+            using (var client = new ControlClient())
+            {
+                Assert.NotNull(AwaitGateway(client));
+                client.Send(new RequestBusStatePacket { HwSerialNo = GatewayBench.Serial, Info = CanControllerInfoEnum.CAN0 });
+
+                BusStatePacket state = client.Await<BusStatePacket>(p => p.HwSerialNo == GatewayBench.Serial);
+
+                Assert.NotNull(state);
+                Assert.Equal(CanControllerInfoEnum.CAN0, state.Info);
+                Assert.Equal(ControllerStates.Running, state.ControllerState);
+            }
+        }
+
+        [Fact]
+        public void Baudrates_AreListedInParts()
+        {
+            using (var client = new ControlClient())
+            {
+                client.Send(new RequestBaudratesPacket());
+                var rates = new List<BaudrateInfoPacket>();
+                BaudrateInfoPacket rate;
+                while (rates.Count < 10 && (rate = client.Await<BaudrateInfoPacket>(p => true, 3000)) != null)
+                    rates.Add(rate);
+
+                Assert.Equal(10, rates.Count);
+                Assert.All(rates, r => Assert.Equal(10, r.Parts));
+                Assert.Contains(rates, r => r.Baudrate == 250000 && r.Name.Contains("250"));
+            }
+        }
+
+        [Fact]
+        public void SetBaudrate_ReachesTheDeviceAndReadsBack()
+        {
+            using (var client = new ControlClient())
+            {
+                Assert.NotNull(AwaitGateway(client));
+                try
+                {
+                    client.Send(new SetBaudratePacket(125000) { HwSerialNo = GatewayBench.Serial, Device = CanControllerInfoEnum.CAN0 });
+                    Assert.NotNull(client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.Action == QuanoTia.ControlCommunication.ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten && p.Value == 125000));
+
+                    client.Send(new QuanoTia.ControlCommunication.ReadWriteValuePacket { Index = 1, SubIndex = 1, Action = QuanoTia.ControlCommunication.ReadWriteValuePacket.ReadWriteActionEnum.Read });
+                    var read = client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.Action == QuanoTia.ControlCommunication.ReadWriteValuePacket.ReadWriteActionEnum.Read);
+
+                    Assert.NotNull(read);
+                    Assert.Equal(125000, read.Value);
+                }
+                finally
+                {
+                    client.Send(new SetBaudratePacket(250000) { HwSerialNo = GatewayBench.Serial, Device = CanControllerInfoEnum.CAN0 });
+                    client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.Value == 250000);
+                }
+            }
+        }
+
+        /// <summary>The data channel: device-format CAN telegrams over UDP, after a one-byte hello.</summary>
+        private sealed class DataChannel : IDisposable
+        {
+            private readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            private readonly int port;
+            private readonly List<byte> buffer = new List<byte>();
+
+            public DataChannel(int port)
+            {
+                this.port = port;
+                udp.Client.ReceiveTimeout = 200;
+                udp.Send(new byte[1], 1, "127.0.0.1", port);
+            }
+
+            public void Send(uint cobId, params byte[] data)
+            {
+                var packet = new Can20aDataPacket { CobId = cobId, CanData = data, CanDataLen = (byte)data.Length };
+                packet.Channel = CanDataPacket.DataChannels.Can0;
+                byte[] frame = new byte[] { 0xAF, 0xFE }.Concat(packet.RawData).ToArray();
+                udp.Send(frame, frame.Length, "127.0.0.1", port);
+            }
+
+            /// <summary>The first CAN telegram that matches, or null after the timeout.</summary>
+            public CanDataPacket Await(Func<CanDataPacket, bool> match, int milliseconds = 5000)
+            {
+                var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+                while (DateTime.UtcNow < until)
+                {
+                    ValbeVanPacket packet;
+                    while ((packet = QuanoTia.PacketFactory.TryToInterpretPacket(null, buffer)) != null)
+                    {
+                        var can = packet as CanDataPacket;
+                        if (can != null && match(can))
+                            return can;
+                    }
+                    try
+                    {
+                        var from = new IPEndPoint(IPAddress.Any, 0);
+                        buffer.AddRange(udp.Receive(ref from));
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }
+                return null;
+            }
+
+            public void Dispose()
+            {
+                udp.Close();
+            }
+        }
+
+        [Fact]
+        public void SdoUploadOverTheDataChannel_ReturnsTheVendorIdOfTheEds()
+        {
+            string vendor = Regex.Match(File.ReadAllText(bench.Eds), @"\[1018sub1\][^\[]*DefaultValue=0x([0-9A-Fa-f]+)").Groups[1].Value;
+            using (var client = new ControlClient())
+            using (var data = new DataChannel(bench.Channel1Port))
+            {
+                Assert.NotNull(AwaitGateway(client));
+                data.Send(0x605, 0x40, 0x18, 0x10, 0x01, 0, 0, 0, 0);
+
+                CanDataPacket answer = data.Await(p => p.CobId == 0x585 && p.CanData[0] != 0x80);
+
+                Assert.NotNull(answer);
+                Assert.Equal(new byte[] { 0x43, 0x18, 0x10, 0x01 }, answer.CanData.Take(4));
+                Assert.Equal(uint.Parse(vendor, NumberStyles.HexNumber), BitConverter.ToUInt32(answer.CanData, 4));
+                Assert.False(answer.IsTxEcho);
+            }
+        }
+
+        [Fact]
+        public void TxEcho_SentFramesComeBackMarked()
+        {
+            using (var client = new ControlClient())
+            using (var data = new DataChannel(bench.Channel1Port))
+            {
+                Assert.NotNull(AwaitGateway(client));
+                try
+                {
+                    client.Send(new ToggleTxEchoModePacket(true) { HwSerialNo = GatewayBench.Serial, Device = CanControllerInfoEnum.CAN0 });
+                    Assert.NotNull(client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.SubIndex == 3 && p.Value == 1));
+                    // NMT "start" to the node: it comes back as echo, then the node's heartbeat says operational
+                    data.Send(0x000, 0x01, 0x05);
+
+                    Assert.NotNull(data.Await(p => p.CobId == 0x000 && p.IsTxEcho));
+                    Assert.NotNull(data.Await(p => p.CobId == 0x705 && p.CanData[0] == 0x05, 3000));
+                }
+                finally
+                {
+                    client.Send(new ToggleTxEchoModePacket(false) { HwSerialNo = GatewayBench.Serial, Device = CanControllerInfoEnum.CAN0 });
+                    client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.SubIndex == 3 && p.Value == 0);
+                    data.Send(0x000, 0x80, 0x05);
+                }
+            }
+        }
+    }
+}
