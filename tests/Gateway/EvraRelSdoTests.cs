@@ -10,7 +10,7 @@ using QuanoTia;
 using QuanoTia.V02;
 using ValbeVanCommunication;
 using Xunit;
-using Command = QuanoTia.V02.SdoRequestControlPacket.ControlEnum;
+using SdoControl = QuanoTia.V02.SdoRequestControlPacket.ControlEnum;
 using Status = QuanoTia.V02.SdoRequestStatusPacket.StatusEnum;
 
 namespace SysaTix.Tests.Gateway
@@ -43,7 +43,7 @@ namespace SysaTix.Tests.Gateway
                 if (packet == null)
                     return;
                 commands.Enqueue(packet);
-                if (packet.Control != Command.GetStatus)
+                if (packet.Control != SdoControl.GetStatus)
                     return;
                 if (packet.SdoChannel == SdoChannelEnum.Channel2)
                     device.Send(new SdoRequestStatusPacket { SdoChannel = SdoChannelEnum.Channel2, Status = Status.AbortSdoFailure, SdoError = SdoRequestStatusPacket.SdoErrorEnum.ObjectDoesNotExistInOBD });
@@ -74,12 +74,12 @@ namespace SysaTix.Tests.Gateway
                 device.Dispose();
             }
 
-            var setup = commands.Where(c => c.SdoChannel == SdoChannelEnum.Channel1 && c.Control != Command.GetStatus).ToList();
-            Assert.Equal(new[] { Command.SetDriveLabel, Command.SetDirectory, Command.SetFilename, Command.SetDeviceData, Command.StartDownload }, setup.Select(c => c.Control).ToArray());
+            var setup = commands.Where(c => c.SdoChannel == SdoChannelEnum.Channel1 && c.Control != SdoControl.GetStatus).ToList();
+            Assert.Equal(new[] { SdoControl.SetDriveLabel, SdoControl.SetDirectory, SdoControl.SetFilename, SdoControl.SetDeviceData, SdoControl.StartDownload }, setup.Select(c => c.Control).ToArray());
             Assert.Equal("/logs/", System.Text.Encoding.ASCII.GetString(setup[1].SdoData).TrimEnd('\0'));
             Assert.Equal("a.bin", System.Text.Encoding.ASCII.GetString(setup[2].SdoData).TrimEnd('\0'));
             Assert.Equal(new byte[] { 1, 5, 0x00, 0x20, 1, 1 }, setup[3].SdoData.Take(6).ToArray());
-            var start2 = commands.Last(c => c.SdoChannel == SdoChannelEnum.Channel2 && c.Control == Command.StartUpload);
+            var start2 = commands.Last(c => c.SdoChannel == SdoChannelEnum.Channel2 && c.Control == SdoControl.StartUpload);
             Assert.Equal(1, start2.SdoData[0]);
 
             Assert.Equal(new[] { 25 }, progress.ToArray());
