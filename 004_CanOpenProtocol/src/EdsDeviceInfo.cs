@@ -181,7 +181,7 @@ namespace CanOpenProtocol
 
 				public bool ReadOnly
 				{
-					get { return this.sub.AccessType == ObjectInfoBase.Access.ReadOnly || this.sub.AccessType == ObjectInfoBase.Access.Const; }
+					get { return this.sub.AccessType == ObjectInfoBase.Access.RO || this.sub.AccessType == ObjectInfoBase.Access.CONST; }
 				}
 
 				#endregion

@@ -25,6 +25,7 @@ namespace SysaTix.Tests.App
         public void OptionsDialogAppliesPanelsToTheSettings()
         {
             bool before = Settings.Instance.UseDeviceNet;
+            Settings.Instance.UseDeviceNet = true;
             using (MainFrame frame = new MainFrame(new string[0]))
             using (var timer = new Timer { Interval = 100 })
             {
@@ -32,10 +33,11 @@ namespace SysaTix.Tests.App
                 timer.Tick += (s, e) =>
                 {
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Options.OptionsDlg);
-                    if (dialog == null)
+                    // The panels fill their controls from the settings when they load.
+                    if (dialog == null || !((CheckBox)Find(dialog, "cbUseDeviceNet")).Checked || ((TextBox)Find(dialog, "logDumpNoOfPackets")).Text == "")
                         return;
                     timer.Stop();
-                    ((CheckBox)Find(dialog, "cbUseDeviceNet")).Checked = !before;
+                    ((CheckBox)Find(dialog, "cbUseDeviceNet")).Checked = false;
                     ((TextBox)Find(dialog, "logDumpNoOfPackets")).Text = "77";
                     dialog.DialogResult = DialogResult.OK;
                 };
@@ -44,7 +46,7 @@ namespace SysaTix.Tests.App
                 view.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == RMText("menu.view.options")).PerformClick();
                 frame.Close();
             }
-            Assert.Equal(!before, Settings.Instance.UseDeviceNet);
+            Assert.False(Settings.Instance.UseDeviceNet);
             Assert.Equal(77, Settings.Instance.logDumpNoOfPackets);
             Settings.Instance.UseDeviceNet = before;
         }

@@ -61,6 +61,16 @@ namespace SysaTix.Tests.App
                 handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(error) });
                 handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new Exception("later")) });
             }
+            // Each call ends the program with Application.Exit: its quit messages are taken by
+            // message loops here, so they don't end the next test's dialogs.
+            for (int i = 0; i < 2; i++)
+                using (Form drain = new Form())
+                using (var close = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    close.Tick += (s, e) => drain.Close();
+                    close.Start();
+                    Application.Run(drain);
+                }
 
             Assert.Equal(1, shown);
             Assert.Contains("outer", reportText);
