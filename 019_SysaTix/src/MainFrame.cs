@@ -74,12 +74,21 @@ namespace SysaTix
             InitializeComponent();
 
             messageWindow = new MessageWindow(this);
-            messageContainer = new DockContainer(messageWindow) { Text = StripMnemonic(RM.GetString("menu.view.messages")) };
+            messageContainer = new DockContainer(messageWindow) { Text = StripMnemonic(RM.GetString("menu.view.messages")), HideOnClose = true };
             messageWindow.Content = messageContainer;
             propertyEditor = new PropertyEditorControl();
-            propertyContainer = new DockContainer(propertyEditor) { Text = StripMnemonic(RM.GetString("menu.view.properties")) };
+            propertyContainer = new DockContainer(propertyEditor) { Text = StripMnemonic(RM.GetString("menu.view.properties")), HideOnClose = true };
             CommonWindows.Instance.MessageWindow = messageWindow;
             CommonWindows.Instance.PropertyEditor = propertyEditor;
+
+            JoinInterface();
+            JoinLogWindows();
+            JoinCurves();
+            JoinCanOpen();
+            JoinDeviceNet();
+            JoinObjectDirectory();
+            JoinCommandTrees();
+            JoinDeviceNetEds();
 
             RestoreLayout();
             UpdateMruMenu();
@@ -530,7 +539,7 @@ namespace SysaTix
                 Tuple.Create(RM.GetString("options.advanced"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.AdvancedOptionsPanel()),
                 Tuple.Create(RM.GetString("options.logFile"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.LogFilePanel()),
                 Tuple.Create(RM.GetString("options.logDump"), (ApplicationSettings.Options.IOptionsDlgPanel)new Options.LogDumpPanel()),
-            };
+            }.Concat(optionPages.Select(p => p())).ToArray();
         }
 
         private void OnHelpAbout(object sender, EventArgs e)
@@ -599,31 +608,92 @@ namespace SysaTix
 
         #region Parts that join the main window (MainFrame.*.cs)
 
+        // Each part joins in its own MainFrame.<Part>.cs, in the order the constructor calls them:
+        // it adds its menus, tool windows, document kinds and option pages to the lists below.
+        partial void JoinInterface();
+        partial void JoinLogWindows();
+        partial void JoinCurves();
+        partial void JoinCanOpen();
+        partial void JoinDeviceNet();
+        partial void JoinObjectDirectory();
+        partial void JoinCommandTrees();
+        partial void JoinDeviceNetEds();
+
+        /// <summary>
+        /// A tool window and the place it docks to by default.
+        /// </summary>
+        private readonly List<Tuple<DockContainer, DockState>> toolWindows = new List<Tuple<DockContainer, DockState>>();
+
+        /// <summary>
+        /// A kind of document that File Open knows: filter text, extensions (".ccd") and its creator.
+        /// </summary>
+        private readonly List<Tuple<string, string[], Func<IDocument>>> documentKinds = new List<Tuple<string, string[], Func<IDocument>>>();
+
+        private readonly List<Func<Tuple<string, ApplicationSettings.Options.IOptionsDlgPanel>>> optionPages = new List<Func<Tuple<string, ApplicationSettings.Options.IOptionsDlgPanel>>>();
+
+        /// <summary>
+        /// Raised on idle with the active document, so parts can set their menu items.
+        /// </summary>
+        private event Action<IDocument> UpdatingUI;
+
+        /// <summary>
+        /// Raised when a document was closed.
+        /// </summary>
+        private event Action<IDocument> DocumentClosed;
+
+        /// <summary>
+        /// A part's own top-level menu, before the active document's menu and Help.
+        /// </summary>
+        private void AddMenu(ToolStripMenuItem menu)
+        {
+            mainMenu.Items.Insert(mainMenu.Items.IndexOf(menuVersatile), menu);
+        }
+
+        /// <summary>
+        /// Hosts a part's tool window, docked to state by default, with its item in the View menu
+        /// (text from the resource key).
+        /// </summary>
+        private DockContainer AddToolWindow(string key, Control control, DockState state)
+        {
+            DockContainer container = new DockContainer(control) { Text = StripMnemonic(RM.GetString(key)), HideOnClose = true };
+            toolWindows.Add(Tuple.Create(container, state));
+            menuView.DropDownItems.Insert(menuView.DropDownItems.IndexOf(menuViewProperties) + 1, MenuItem(key, (s, e) => ShowToolWindow(container, state == DockState.Hidden ? DockState.DockBottom : state)));
+            return container;
+        }
+
         private IEnumerable<DockContainer> MoreToolWindows()
         {
-            return Enumerable.Empty<DockContainer>();
+            return toolWindows.Select(w => w.Item1);
         }
 
         private void DefaultLayoutMore()
         {
+            foreach (Tuple<DockContainer, DockState> window in toolWindows)
+                if (window.Item2 != DockState.Hidden && window.Item2 != DockState.Unknown)
+                    window.Item1.Show(dockPanel, window.Item2);
         }
 
         private void DocumentClosedMore(IDocument document)
         {
+            DocumentClosed?.Invoke(document);
         }
 
         private void UpdateUIMore(IDocument document)
         {
+            UpdatingUI?.Invoke(document);
         }
 
         private string OpenFilter()
         {
-            return "*.*|*.*";
+            List<string> filters = documentKinds.Select(k => k.Item1 + "|" + string.Join(";", k.Item2.Select(e => "*" + e))).ToList();
+            filters.Add("*.*|*.*");
+            return string.Join("|", filters);
         }
 
         private IDocument CreateDocument(string extension)
         {
-            return null;
+            Tuple<string, string[], Func<IDocument>> kind = documentKinds.FirstOrDefault(k => k.Item2.Contains(extension));
+            return kind == null ? null : kind.Item3();
         }
 
         #endregion
@@ -644,6 +714,8 @@ namespace SysaTix
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             Application.Idle -= Application_Idle;
+            // The parts' FormClosed handlers write their state into the settings before they are saved.
+            base.OnFormClosed(e);
             Settings settings = Settings.Instance;
             settings.openDocuments.Clear();
             settings.openDocuments.AddRange(Documents().Select(d => d.FileName).Where(f => !string.IsNullOrEmpty(f)));
@@ -657,7 +729,6 @@ namespace SysaTix
                 log.Warn("window layout", ex);
             }
             settings.SaveAppSettings();
-            base.OnFormClosed(e);
         }
     }
 }
