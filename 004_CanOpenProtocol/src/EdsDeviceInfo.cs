@@ -84,7 +84,10 @@ namespace CanOpenProtocol
 
 		public object Clone()
 		{
-			return new StdObjectDir((ObjectDirectory)dir.Clone(), node);
+			// ObjectDirectory (Eds) has no Clone, so the copy shares the directory, as a CODB
+			// directory's copy shares its CODB. Only writeable directories are cloned by
+			// DeviceInfoFromObjDir.Clone, and this one is not.
+			return new StdObjectDir(dir, node);
 		}
 
 		#endregion

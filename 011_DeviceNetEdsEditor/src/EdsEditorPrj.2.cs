@@ -4,4 +4,7 @@ using Eds.DeviceNet.Collections;
 
 namespace DeviceNetEdsEditor
 {
+    public partial class EdsEditorPrj
+    {
+    }
 }

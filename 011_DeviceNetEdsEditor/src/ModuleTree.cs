@@ -498,7 +498,7 @@ namespace DeviceNetEdsEditor {
 			}
 			public override bool DrawPlus { get { return true; } }
 			private void DeviceSection_Modified(object sender, DeviceSection.ModifiedArgs args) {
-				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProductName) return;
+				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProdName) return;
 				UpdateItemText();
 			}
 			private void UpdateItemText() {
@@ -540,7 +540,7 @@ namespace DeviceNetEdsEditor {
 				UpdateItemText();
 			}
 			private void DeviceSection_Modified(object sender, DeviceSection.ModifiedArgs args) {
-				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProductName) return;
+				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProdName) return;
 				UpdateItemText();
 			}
 			private void UpdateItemText() {
@@ -611,7 +611,7 @@ namespace DeviceNetEdsEditor {
 				this.Text = linear.Eds.DeviceSection.ProdName;
 			}
 			private void DeviceSection_Modified(object sender, DeviceSection.ModifiedArgs args) {
-				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProductName) return;
+				if(args.Modified != DeviceSection.ModifiedArgs.ModifiedEle.ProdName) return;
 				UpdateItemText();
 			}
 			public EdsEditorPrj.EdsItem EdsItem { get { return linear; } }

@@ -90,9 +90,20 @@ namespace SysaTix
             JoinCommandTrees();
             JoinDeviceNetEds();
 
-            RestoreLayout();
             UpdateMruMenu();
+            this.args = args;
+            Application.Idle += Application_Idle;
+        }
 
+        private readonly string[] args;
+
+        /// <summary>
+        /// The window layout and the documents of the last run come back once the window exists.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            RestoreLayout();
             foreach (string file in Settings.Instance.openDocuments.Concat(args).ToArray())
             {
                 SplashScreen.SetStatus(string.Format(RM.GetString("splash.openDocument"), Path.GetFileName(file)));
@@ -102,8 +113,6 @@ namespace SysaTix
             IDocument focused = GetDocument(Settings.Instance.focusedDocument);
             if (focused != null)
                 Activate(focused);
-
-            Application.Idle += Application_Idle;
             SplashScreen.CloseForm();
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace SysaTix
@@ -12,7 +11,6 @@ namespace SysaTix
     public class SplashScreen : Form
     {
         static SplashScreen splash = null;
-        static Thread thread = null;
 
         private Label labelTitle;
         private Label labelLicence;
@@ -51,29 +49,34 @@ namespace SysaTix
             return string.Empty;
         }
 
+        /// <summary>
+        /// Shown on the thread that starts the program (Windows Forms under Mono draws on one thread
+        /// only); each status text repaints it.
+        /// </summary>
         public static void ShowSplashScreen()
         {
             if (splash != null)
                 return;
-            thread = new Thread(() => { splash = new SplashScreen(); Application.Run(splash); });
-            thread.IsBackground = true;
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            splash = new SplashScreen();
+            splash.Show();
+            splash.Refresh();
         }
 
         public static void SetStatus(string status)
         {
             SplashScreen form = splash;
-            if (form != null && form.IsHandleCreated)
-                form.BeginInvoke((MethodInvoker)delegate { form.labelStatus.Text = status; });
+            if (form == null)
+                return;
+            form.labelStatus.Text = status;
+            form.Refresh();
         }
 
         public static void CloseForm()
         {
             SplashScreen form = splash;
-            if (form != null && form.IsHandleCreated)
-                form.BeginInvoke((MethodInvoker)delegate { form.Close(); });
             splash = null;
+            if (form != null)
+                form.Close();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Eds.DeviceNet.Collections;
 
 namespace DeviceNetEdsEditor.Collections
 {

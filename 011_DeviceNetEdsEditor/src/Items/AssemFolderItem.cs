@@ -264,7 +264,7 @@ namespace DeviceNetEdsEditor.Items
             int count = Items.Count;
             for (int i = 0; i < count; i++)
                 if (((ProxyAssemItem)Items[i]).AssemNode == obj)
-                    return Items[i];
+                    return (EdsTree.Item)Items[i];
             return null;
         }
 
@@ -362,7 +362,7 @@ namespace DeviceNetEdsEditor.Items
             int count = Items.Count;
             for (int i = 0; i < count; i++)
                 if (((ProxiedAssemItem)Items[i]).AssemNode == obj)
-                    return Items[i];
+                    return (EdsTree.Item)Items[i];
             return null;
         }
 

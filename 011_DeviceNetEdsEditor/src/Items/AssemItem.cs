@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Eds.DeviceNet;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using ControlsBase;
 using Command;
 using Eds.DeviceNet.Collections;
@@ -31,7 +31,7 @@ namespace DeviceNetEdsEditor.Items
 		{
 		    this.cp = cp;
 		    this.assemNode = assemNode;
-		    this.ImageIndex = (int)DnEds.Icons.Assem;
+		    this.ImageIndex = (int)EdsTree.Icon.Assembly;
 
 			UpdateItemText();
 		    // These three handlers must be detached again in Remove, or the node keeps this item

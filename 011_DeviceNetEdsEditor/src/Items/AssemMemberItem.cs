@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using Eds.DeviceNet;
 
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 
 using Command;
 using ControlsBase;
@@ -114,7 +114,7 @@ namespace DeviceNetEdsEditor.Items
 				// property bag is offered.
 				if (this.ListView == null) return null;
 
-				DnEds eds = ((EdsTree.EdsTree)ListView).Eds;
+				DnEds eds = ((EdsTree)ListView).Eds;
 
 				// A new bag on each request, so the reference list reflects the file's current
 				// parameters and assemblies.

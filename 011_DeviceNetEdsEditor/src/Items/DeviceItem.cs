@@ -5,7 +5,7 @@ using System.Globalization;
 using ControlsBase;
 using Command;
 using Eds.DeviceNet;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using BraveNex;
 
 namespace DeviceNetEdsEditor.Items

@@ -1,6 +1,6 @@
 namespace DeviceNetEdsEditor.Items {
     using System;
-    using EdsTree;
+    using static DeviceNetEdsEditor.EdsTree;
     using Eds.DeviceNet;
     using ControlsBase;
     using Command;
@@ -22,7 +22,7 @@ namespace DeviceNetEdsEditor.Items {
             // The item stays subscribed to its group entry, so text follows edits made by commands
             // from any source.
             groupEntry.Modified += new GroupEntry.ModifiedDelegate(groupEntry_Modified);
-            this.ImageIndex = (int)ImageRes.Item;
+            this.ImageIndex = (int)EdsTree.Icon.Group;
         }
 
         void UpdateItemText(){
@@ -35,7 +35,7 @@ namespace DeviceNetEdsEditor.Items {
             switch (args.Modified){
                 case GroupEntry.ModifiedArgs.ModifiedEle.Number:
                 case GroupEntry.ModifiedArgs.ModifiedEle.Name:
-                case GroupEntry.ModifiedArgs.ModifiedEle.Members:
+                case GroupEntry.ModifiedArgs.ModifiedEle.Param:
                     UpdateItemText();
                     break;
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Eds.DeviceNet;
 using Eds.DeviceNet.Collections;
 using Command;

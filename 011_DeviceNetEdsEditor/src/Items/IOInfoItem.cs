@@ -1,5 +1,5 @@
 using System;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using System.Windows.Forms;
 using Eds.DeviceNet;
 using System.Text;
@@ -86,7 +86,7 @@ namespace DeviceNetEdsEditor.Items {
         public IoInfoFolder( ICommandProcessor cp, DnEds eds) : base("IO-Infos") {
             this.cp = cp;
             IoInfoFolder.eds = eds;
-            this.ImageIndex = (int)ImageRes.Folder;
+            this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
             eds.IoInfoSection.Input.Inserted += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(inInserted);
             eds.IoInfoSection.Input.Removed += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
             eds.IoInfoSection.Output.Inserted += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(outInserted);
@@ -109,7 +109,7 @@ namespace DeviceNetEdsEditor.Items {
         public override bool DrawPlus { get { return true; } }
 
         public override void OnBeforeExpand(System.Windows.Forms.TreeListViewCancelEventArgs e) {
-            this.ImageIndex = (int)ImageRes.FolderOpen;
+            this.ImageIndex = (int)EdsTree.Icon.FolderOpen;
             // Child items are built on every expand and cleared on collapse, so the collapsed
             // folder holds no children and needs none kept in sync.
             foreach (ConnectionEntry con in eds.IoInfoSection.Input) Items.Add(new IoConItem(true, cp, con, eds));
@@ -118,7 +118,7 @@ namespace DeviceNetEdsEditor.Items {
         }
 
         public override void OnAfterCollapse(System.Windows.Forms.TreeListViewEventArgs e) {
-            this.ImageIndex = (int)ImageRes.Folder;
+            this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
             base.OnAfterCollapse(e);
             // Children are dropped after the base collapse has run.
             Items.Clear();
@@ -241,11 +241,11 @@ namespace DeviceNetEdsEditor.Items {
             protected override void OnGetValue(PropertySpecEventArgs e) {
                 string name = e.Property.Name;
                 if (name == defConn) e.Value = eds.IoInfoSection.Default;
-                else if (name == infos[(int)infoIdx.Poll]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.DeviceInfo, cp, eds);
-                else if (name == infos[(int)infoIdx.Strobe]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.StrobeInfo, cp, eds);
-                else if (name == infos[(int)infoIdx.Cos]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.CosInfo, cp, eds);
-                else if (name == infos[(int)infoIdx.Cyclic]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.CyclicInfo, cp, eds);
-                else if (name == infos[(int)infoIdx.MultiCast]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.MultiCastPoll, cp, eds);
+                else if (name == infos[(int)infoIdx.Poll]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.Poll, cp, eds);
+                else if (name == infos[(int)infoIdx.Strobe]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.Strobe, cp, eds);
+                else if (name == infos[(int)infoIdx.Cos]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.COS, cp, eds);
+                else if (name == infos[(int)infoIdx.Cyclic]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.Cyclic, cp, eds);
+                else if (name == infos[(int)infoIdx.MultiCast]) e.Value = new IoInfoItem(IoInfo.ModifiedArgs.ModifiedEle.MultiCast, cp, eds);
                 else base.OnGetValue(e);
             }
 
@@ -290,25 +290,25 @@ namespace DeviceNetEdsEditor.Items {
                             // for poll, 2 for strobe, change of state and cyclic, and 4 for
                             // multicast poll.
                             if (name == infos[(int)infoIdx.Poll])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.DeviceInfo, IoInfo.Component.mask, (ushort)1);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Poll, IoInfo.Component.Type, (ushort)1);
                             else if (name == infos[(int)infoIdx.Strobe])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.StrobeInfo, IoInfo.Component.mask, (ushort)2);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Strobe, IoInfo.Component.Type, (ushort)2);
                             else if (name == infos[(int)infoIdx.Cos])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.CosInfo, IoInfo.Component.mask, (ushort)2);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.COS, IoInfo.Component.Type, (ushort)2);
                             else if (name == infos[(int)infoIdx.Cyclic])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.CyclicInfo, IoInfo.Component.mask, (ushort)2);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Cyclic, IoInfo.Component.Type, (ushort)2);
                             else if (name == infos[(int)infoIdx.MultiCast])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.MultiCastPoll, IoInfo.Component.mask, (ushort)4);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.MultiCast, IoInfo.Component.Type, (ushort)4);
                             else
                                 return false;
                         }
                         else {
                             // Disabling removes the whole entry instead of clearing its mask.
-                            if (name == infos[(int)infoIdx.Poll]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.DeviceInfo);
-                            else if (name == infos[(int)infoIdx.Strobe]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.StrobeInfo);
-                            else if (name == infos[(int)infoIdx.Cos]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.CosInfo);
-                            else if (name == infos[(int)infoIdx.Cyclic]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.CyclicInfo);
-                            else if (name == infos[(int)infoIdx.MultiCast]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.MultiCastPoll);
+                            if (name == infos[(int)infoIdx.Poll]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.Poll);
+                            else if (name == infos[(int)infoIdx.Strobe]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.Strobe);
+                            else if (name == infos[(int)infoIdx.Cos]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.COS);
+                            else if (name == infos[(int)infoIdx.Cyclic]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.Cyclic);
+                            else if (name == infos[(int)infoIdx.MultiCast]) eds.IoInfoSection.Remove(IoInfo.ModifiedArgs.ModifiedEle.MultiCast);
                             else
                                 return false;
                         }
@@ -395,9 +395,9 @@ namespace DeviceNetEdsEditor.Items {
             }
 
             public bool GetTheValue(string name, out object value) {
-                if (name == ioTypeMask) value = eds.IoInfoSection.GetData(info, IoInfo.Component.mask);
-                else if (name == defProdCon) value = eds.IoInfoSection.GetData(info, IoInfo.Component.out_);
-                else if (name == defConsCon) value = eds.IoInfoSection.GetData(info, IoInfo.Component.in_);
+                if (name == ioTypeMask) value = eds.IoInfoSection.GetData(info, IoInfo.Component.Type);
+                else if (name == defProdCon) value = eds.IoInfoSection.GetData(info, IoInfo.Component.Producing);
+                else if (name == defConsCon) value = eds.IoInfoSection.GetData(info, IoInfo.Component.Consuming);
                 else {
                     value = null;
                     return false;
@@ -415,9 +415,9 @@ namespace DeviceNetEdsEditor.Items {
             public bool SetTheValue(string name, object value) {
                 // The casts expect ushort values from the editors; another type throws here,
                 // before any command is made.
-                if (name == ioTypeMask) DoSetProperty(info, IoInfo.Component.mask, (ushort)value);
-                else if (name == defProdCon) DoSetProperty(info, IoInfo.Component.out_, (ushort)value);
-                else if (name == defConsCon) DoSetProperty(info, IoInfo.Component.in_, (ushort)value);
+                if (name == ioTypeMask) DoSetProperty(info, IoInfo.Component.Type, (ushort)value);
+                else if (name == defProdCon) DoSetProperty(info, IoInfo.Component.Producing, (ushort)value);
+                else if (name == defConsCon) DoSetProperty(info, IoInfo.Component.Consuming, (ushort)value);
                 else return false;
                 return true;
             }

@@ -1,4 +1,4 @@
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 
 namespace DeviceNetEdsEditor.Items
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using ControlsBase;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Command;
 using Eds.DeviceNet;
 

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using ControlsBase;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Eds.DeviceNet;
 using Command;
 using BraveNex;
@@ -320,8 +320,8 @@ namespace DeviceNetEdsEditor.Items
 						int basis;
 						if (value is String)
 						{
-							val = (UInt16)Reader.MyAST.GetNumValue((string)value);
-							basis = Reader.MyAST.GetNumBase((string)value);
+							val = (UInt16)Eds.DeviceNet.Reader.MyAST.GetNumValue((string)value);
+							basis = Eds.DeviceNet.Reader.MyAST.GetNumBase((string)value);
 						}
 						else
 						{
@@ -341,7 +341,7 @@ namespace DeviceNetEdsEditor.Items
 								newval |= 1ul << i;
 						}
 						if (value is String)
-							value = Reader.MyAST.NumValueToString((int)newval, basis);
+							value = Eds.DeviceNet.Reader.MyAST.NumValueToString((int)newval, basis);
 						else
 							value = (UInt16)newval;
 					}

@@ -2,7 +2,7 @@ using System;
 using BraveNex;
 using ControlsBase;
 using Command;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Eds.DeviceNet;
 
 namespace DeviceNetEdsEditor.Items

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Eds.DeviceNet;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Command;
 
 namespace DeviceNetEdsEditor.Items
@@ -24,7 +24,7 @@ namespace DeviceNetEdsEditor.Items
         public ProxiedAssemItem(ICommandProcessor cp, ProxiedAssemNode assemNode) : base(cp, assemNode)
 		{
 			// Runs after the base constructor has set the plain assembly icon, so this icon wins.
-			ImageIndex = (int)DnEds.Icons.ProxiedAssem;
+			ImageIndex = (int)EdsTree.Icon.ProxiedAssem;
 	    }
 
 		#region Commands

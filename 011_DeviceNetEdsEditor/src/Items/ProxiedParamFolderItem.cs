@@ -5,7 +5,6 @@ using Command;
 
 using ControlsBase;
 
-using Eds.DeviceNet.Error;
 using Eds.DeviceNet;
 using Eds.DeviceNet.Collections;
 
@@ -32,7 +31,7 @@ namespace DeviceNetEdsEditor.Items
             this.cp = cp;
             this.proxiedParamNodes = proxiedParamNodes;
             this.eds = eds;
-            this.ImageIndex = Descriptor.Picture.Folder;
+            this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
 
             // Handlers must be removed again in Remove, or the collection keeps this folder alive.
             proxiedParamNodes.Inserted += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(proxiedParamNodes_Inserted);
@@ -56,7 +55,7 @@ namespace DeviceNetEdsEditor.Items
         /// </summary>
         public override void OnBeforeExpand(TreeListViewCancelEventArgs e)
         {
-            this.ImageIndex = Descriptor.Picture.OpenFolder;
+            this.ImageIndex = (int)EdsTree.Icon.FolderOpen;
             foreach (ProxiedParamNode proxiedParamNode in proxiedParamNodes)
                 this.Items.Add(new ProxiedParamItem(cp, proxiedParamNode, eds));
 
@@ -65,7 +64,7 @@ namespace DeviceNetEdsEditor.Items
 
         public override void OnAfterCollapse(TreeListViewEventArgs e)
         {
-            this.ImageIndex = Descriptor.Picture.Folder;
+            this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
             base.OnAfterCollapse(e);
             this.Items.Clear();
         }

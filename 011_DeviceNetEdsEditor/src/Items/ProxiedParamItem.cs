@@ -2,13 +2,10 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using ControlsBase;
-using ControlsBase.PropertyBag;
 using Command;
-using LanguageResources;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using DeviceNetEdsTextEditor;
 using Eds.DeviceNet;
-using RM = LanguageResources.ResourceManagers;
 
 namespace DeviceNetEdsEditor.Items
 {
@@ -212,7 +209,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (p == RM.GetString("properties.linkPathSize")) e.Value = param.LinkPathSize;
 				else if (p == RM.GetString("properties.linkPath")) e.Value = param.LinkPath;
 				else if (p == RM.GetString("properties.descriptor")) e.Value = param.Descriptor;
-				else if (p == RM.GetString("properties.dataType")) e.Value = new OptionalTypes.TypeData(param.DataType);
+				else if (p == RM.GetString("properties.dataType")) e.Value = new Eds.DeviceNet.OptionalTypes.TypeData(param.DataType);
 				else if (p == RM.GetString("properties.dataSize")) e.Value = param.DataSize;
 				else if (p == RM.GetString("properties.name")) e.Value = param.ParameterName;
 				else if (p == RM.GetString("properties.unitsString")) e.Value = param.UnitsString;
@@ -297,7 +294,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (property == RM.GetString("properties.descriptor")) param.Descriptor = (string)value;
 				else if (property == RM.GetString("properties.dataType")) 
 				{
-					((OptionalTypes.TypeData)value).SetParam(param);
+					((Eds.DeviceNet.OptionalTypes.TypeData)value).SetParam(param);
 					// Changing the data type can change which rows or values apply, so the grid is
 					// refreshed at once rather than waiting for the next selection.
 					CommonWindows.Instance.PropertyEditor.Refresh();

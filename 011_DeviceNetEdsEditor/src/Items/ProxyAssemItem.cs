@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Eds.DeviceNet;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Command;
 using Eds.DeviceNet.Collections;
 using ControlsBase;
@@ -29,7 +29,7 @@ namespace DeviceNetEdsEditor.Items
 		{
 		    this.cp = cp;
 		    this.assemNode = assemNode;
-			this.ImageIndex = (int)DnEds.Icons.ProxyAssem;
+			this.ImageIndex = (int)EdsTree.Icon.ProxyAssem;
 
 			UpdateItemText();
 			// Detached again in Remove. Otherwise the node keeps calling back into a row that has

@@ -31,7 +31,7 @@ namespace DeviceNetEdsEditor.Items
 			this.cp = cp;
 			this.proxyParamNodes = proxyParamNodes;
 			this.eds = eds;
-			this.ImageIndex = Descriptor.Picture.Folder;
+			this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
 
 			// The folder follows later inserts and removals through these events; they must be
 			// detached again in Remove or the collection keeps the folder alive.
@@ -57,7 +57,7 @@ namespace DeviceNetEdsEditor.Items
 
 		public override void OnBeforeExpand(TreeListViewCancelEventArgs e)
 		{
-			this.ImageIndex = Descriptor.Picture.OpenFolder;
+			this.ImageIndex = (int)EdsTree.Icon.FolderOpen;
 			// Children are rebuilt from the collection on every expand; collapse clears them, so
 			// they never duplicate.
 			foreach (ProxyParamNode proxyParamNode in proxyParamNodes)
@@ -68,7 +68,7 @@ namespace DeviceNetEdsEditor.Items
 
 		public override void OnAfterCollapse(TreeListViewEventArgs e)
 		{
-			this.ImageIndex = Descriptor.Picture.Folder;
+			this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
 			base.OnAfterCollapse (e);
 			// Clearing after the base collapse keeps the folder's contents from going stale while
 			// it is closed.

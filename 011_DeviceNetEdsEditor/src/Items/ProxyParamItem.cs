@@ -9,7 +9,6 @@ using Command;
 
 using Eds.DeviceNet;
 using Eds.DeviceNet.Collections;
-using Eds.DeviceNet.Error;
 using Eds.DeviceNet.OptionalTypes;
 
 namespace DeviceNetEdsEditor.Items
@@ -36,7 +35,7 @@ namespace DeviceNetEdsEditor.Items
 			this.param = param;
 			this.eds = eds;
 
-			this.ImageIndex = Descriptor.Picture.Param;
+			this.ImageIndex = (int)EdsTree.Icon.ProxyParam;
 
 			UpdateItemText();
 
@@ -56,7 +55,7 @@ namespace DeviceNetEdsEditor.Items
 			switch(args.Modified)
 			{
 				case ProxyParamNode.ModifiedArgs.ModifiedEle.Number:
-				case ProxyParamNode.ModifiedArgs.ModifiedEle.ParameterName:
+				case ProxyParamNode.ModifiedArgs.ModifiedEle.Name:
 					UpdateItemText();
 					break;
 			}

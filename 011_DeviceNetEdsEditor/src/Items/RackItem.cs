@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.ComponentModel;
 using System.Windows.Forms;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Command;
 using ControlsBase;
 using BraveNex;
@@ -160,11 +160,11 @@ namespace DeviceNetEdsEditor.Items
         {
             switch (args.Modified)
             {
-                case RackFields.ModifiedArgs.ModifiedEle.VENDOR_ID:
-                case RackFields.ModifiedArgs.ModifiedEle.PROD_TYPE:
-                case RackFields.ModifiedArgs.ModifiedEle.PROD_CODE:
-                case RackFields.ModifiedArgs.ModifiedEle.MAJOR_REV:
-                case RackFields.ModifiedArgs.ModifiedEle.MINOR_REV:
+                case RackFields.ModifiedArgs.ModifiedEle.VendorID:
+                case RackFields.ModifiedArgs.ModifiedEle.ProductType:
+                case RackFields.ModifiedArgs.ModifiedEle.ProductCode:
+                case RackFields.ModifiedArgs.ModifiedEle.MajorRev:
+                case RackFields.ModifiedArgs.ModifiedEle.MinorRev:
                     UpdateItemText();
                     break;
             }

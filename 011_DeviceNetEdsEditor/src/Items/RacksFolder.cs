@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Eds;
 using Eds.DeviceNet;
 using Eds.DeviceNet.Collections;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 
 using ControlsBase;
 using BraveNex;

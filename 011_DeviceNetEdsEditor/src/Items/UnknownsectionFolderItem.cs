@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using EdsTree;
+using static DeviceNetEdsEditor.EdsTree;
 using Eds.DeviceNet;
 using Eds.DeviceNet.Collections;
 
