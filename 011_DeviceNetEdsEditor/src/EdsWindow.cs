@@ -63,6 +63,7 @@ namespace DeviceNetEdsEditor
 		/// </summary>
 		private EdsEditorPrj.EdsItem	sourceItem;
 		private string					sourceText;
+		private bool					sourceShown;
 		private bool					modified;
 		private bool					disposed;
 
@@ -105,8 +106,8 @@ namespace DeviceNetEdsEditor
 			splitter.Dock = DockStyle.Left;
 			edsTree.Dock = DockStyle.Fill;
 			textView.Dock = DockStyle.Fill;
-			textView.Visible = false;
 			edsPanel.Controls.AddRange(new Control[] { edsTree, textView, toolBar1 });
+			// The tree and the source text fill the same place; the one in front is shown.
 			edsPanel.Dock = DockStyle.Fill;
 			Controls.AddRange(new Control[] { edsPanel, splitter, modulePanel });
 
@@ -186,9 +187,9 @@ namespace DeviceNetEdsEditor
 				ShowSource(args.Eds);
 			else
 			{
-				textView.Visible = false;
 				edsTree.Init(edsEditorPrj, args.Eds);
-				edsTree.Visible = true;
+				sourceShown = false;
+				edsTree.BringToFront();
 			}
 			RaiseModifiedChanged();
 		}
@@ -199,8 +200,8 @@ namespace DeviceNetEdsEditor
 			sourceText = item.Eds.SaveText();
 			textView.Text = sourceText;
 			textView.Modified = false;
-			edsTree.Visible = false;
-			textView.Visible = true;
+			sourceShown = true;
+			textView.BringToFront();
 		}
 
 		/// <summary>
@@ -210,7 +211,7 @@ namespace DeviceNetEdsEditor
 		/// </summary>
 		private bool ApplySource()
 		{
-			if (sourceItem == null || !textView.Visible)
+			if (sourceItem == null || !sourceShown)
 				return true;
 			string text = textView.Text;
 			if (text.TrimEnd() == sourceText.TrimEnd())
@@ -267,7 +268,7 @@ namespace DeviceNetEdsEditor
 						break;
 				}
 			}
-			DnEds eds = edsTree.Visible ? edsTree.Eds : null;
+			DnEds eds = sourceShown ? null : edsTree.Eds;
 			foreach (ToolBarButton button in toolBar1.Buttons)
 				button.Enabled = eds != null && ToolEnabled((Icon)button.ImageIndex, eds);
 		}
@@ -389,7 +390,7 @@ namespace DeviceNetEdsEditor
 		/// </summary>
 		public void ShowError(int line, int column, string message)
 		{
-			if (!textView.Visible)
+			if (!sourceShown)
 			{
 				if (edsTree.EdsItem == null)
 					return;
@@ -406,12 +407,12 @@ namespace DeviceNetEdsEditor
 					return Modified ? UI.Status.Enabled : UI.Status.Disabled;
 				case "Undo":
 				case "Redo":
-					if (textView.Visible)
+					if (sourceShown)
 						return textView.UpdateUI(UIElement);
 					return (UIElement == "Undo" ? UndoStack : RedoStack).Length > 0 ? UI.Status.Enabled : UI.Status.Disabled;
 				case "&Copy":
 				case "&Paste":
-					return edsTree.Visible && edsTree.Eds != null ? UI.Status.Enabled : UI.Status.Disabled;
+					return !sourceShown && edsTree.Eds != null ? UI.Status.Enabled : UI.Status.Disabled;
 				case "P&roperties":
 					return UI.Status.Enabled;
 			}
@@ -420,13 +421,13 @@ namespace DeviceNetEdsEditor
 
 		public void EditCut()
 		{
-			if (edsTree.Visible)
+			if (!sourceShown)
 				edsTree.EditCut();
 		}
 
 		public void EditCopy()
 		{
-			if (edsTree.Visible)
+			if (!sourceShown)
 				edsTree.EditCopy();
 		}
 
@@ -435,7 +436,7 @@ namespace DeviceNetEdsEditor
 		/// </summary>
 		public void EditPaste()
 		{
-			if (!edsTree.Visible || edsTree.EdsItem == null)
+			if (sourceShown || edsTree.EdsItem == null)
 				return;
 			edsTree.EditPaste();
 			edsTree.EdsItem.Modified = true;
@@ -462,7 +463,7 @@ namespace DeviceNetEdsEditor
 		/// </summary>
 		private ICommandProcessor Processor
 		{
-			get { return textView.Visible ? (ICommandProcessor)textView : commandProcessor; }
+			get { return sourceShown ? (ICommandProcessor)textView : commandProcessor; }
 		}
 
 		public ICommand[] UndoStack

@@ -258,9 +258,11 @@ namespace DeviceNetEdsEditor {
 		/// </summary>
 		protected override void OnMouseDown(MouseEventArgs e) {
 			rDown = e.Button == MouseButtons.Right;
+			base.OnMouseDown(e);
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e) {
+			base.OnMouseUp(e);
 			bool r = rDown;
 			rDown = false;
 			if(e.Button != MouseButtons.Right || !r) return;
@@ -457,7 +459,7 @@ namespace DeviceNetEdsEditor {
 		/// focus. Changes made in code while another control has focus do not notify them.
 		/// </summary>
 		protected override void OnSelectedIndexChanged (EventArgs e) {
-			if (Focused) ShowSelectedEds ();
+			if (ContainsFocus) ShowSelectedEds ();
 			base.OnSelectedIndexChanged (e);
 		}
 

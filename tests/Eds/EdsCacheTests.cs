@@ -9,7 +9,7 @@ namespace SysaTix.Tests.Eds
         [Fact]
         public void CacheKeepsRacksModulesAndFitsInSqlite()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "edscache_test");
+            string dir = Path.Combine(Path.GetTempPath(), "edscache_" + System.Guid.NewGuid().ToString("N"));
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             EdsCache.PathToDb = dir;
             var rack = new ElectronicKey(1, 12, 1, 1, 0);

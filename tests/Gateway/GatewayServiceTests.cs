@@ -68,6 +68,11 @@ namespace SysaTix.Tests.Gateway
             service = Start("ValbeVanService.exe", "\"" + folder + "\" SysaTixTestGatewayService SysaTixTests", ready = new ManualResetEvent(false));
             // it writes its first line once its control channel listens
             Assert.True(ready.WaitOne(15000), "gateway service did not start");
+            // the bench is ready once a client gets the gateway list
+            for (int i = 0; i < 6; i++)
+                using (var client = new ControlClient())
+                    if (GatewayServiceTests.AwaitGateway(client, 5) != null)
+                        return;
         }
 
         /// <summary>Starts a program (a .exe of the tests' folder under mono); ready is set at its first output line.</summary>
@@ -171,9 +176,9 @@ namespace SysaTix.Tests.Gateway
         }
 
         /// <summary>Asks for the gateway list until the service has taken the device (after its startup telegram).</summary>
-        private static GatewayInfoPacket AwaitGateway(ControlClient client)
+        internal static GatewayInfoPacket AwaitGateway(ControlClient client, int tries = 20)
         {
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < tries; i++)
             {
                 client.Send(new RequestGatewaysPacket());
                 var info = client.Await<GatewayInfoPacket>(p => true, 1000);
