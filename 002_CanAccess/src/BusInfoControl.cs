@@ -330,7 +330,7 @@ namespace CanAccess
         private void Application_Idle(object sender, EventArgs e)
         {
             if (!Visible) return;
-            toolBar1.Items[3].Enabled = !scanInrogress && CanInterface != null && CanInterface.Active.Online;
+            scanBusButton.Enabled = !scanInrogress && CanInterface != null && CanInterface.Active.Online;
 
             // Both the setting and the current visibility are checked, so visibility is only
             // toggled when the setting and the toolbar disagree.
@@ -715,7 +715,7 @@ namespace CanAccess
         /// </summary>
         private void busInfo_DeviceChanged(BusInfo.Device sender, BusInfo.Device.ChangedElement changed)
         {
-            if (changed != BusInfo.Device.ChangedElement.NodeID)
+            if (changed != BusInfo.Device.ChangedElement.NodeNumber)
                 return;
             if (documents.Active != null &&
                 documents.Active.Type == DocumentType.CanOpenDocument &&

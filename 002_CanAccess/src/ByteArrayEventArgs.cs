@@ -2,7 +2,6 @@ using System;
 using Cn = CanComm;
 using Co = CanOpenProtocol;
 using Ty = Tools;
-using Can = CanComm;
 
 namespace CanAccess
 {

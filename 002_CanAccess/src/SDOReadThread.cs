@@ -68,15 +68,15 @@ namespace CanAccess
         #region public types
         public enum SaveToFile
         {
-            Discard,
-            AskUser
+            None,
+            Function
         }
         #endregion public types
 
         #region public fields
         public EndianHelpers.DataType DataType { get; set; }
         public Boolean DisplayASCII = false;
-        public SaveToFile Save = SaveToFile.Discard;
+        public SaveToFile Save = SaveToFile.None;
         /// <summary>
         /// Stays empty when a read fails or times out, so a verify then sees a length mismatch.
         /// </summary>
@@ -164,7 +164,7 @@ namespace CanAccess
                 if (DoSegmentedUpload(messageString, size, out data, this.DisplayASCII))
                 {
                     this.ReceivedData = data;
-                    if (this.Save == SaveToFile.AskUser) // save to file if requested
+                    if (this.Save == SaveToFile.Function) // save to file if requested
                     {
                         OnSaveData(this, data);
                     }
@@ -326,9 +326,9 @@ namespace CanAccess
             }
             ICanIncoming blockUploadFinishedResponseInc2 = respone.Package;
 
-            // Bits 2-4 of the end frame give the bytes of the last segment that hold no data; the
-            // extra 1 is subtracted as well before they are cut from the collected data.
-            int notValidBytes = ((blockUploadFinishedResponseInc2.Data[0] >> 2) & 7) - 1;
+            // Bits 2-4 of the end frame give the bytes of the last segment that hold no data; they
+            // are cut from the collected data.
+            int notValidBytes = (blockUploadFinishedResponseInc2.Data[0] >> 2) & 7;
             int countData = data.Count - notValidBytes;
             if (countData < 0) countData = 0;
 
@@ -392,7 +392,7 @@ namespace CanAccess
             }
             else
             {
-                if (this.Save == SaveToFile.AskUser) // save to file if requested
+                if (this.Save == SaveToFile.Function) // save to file if requested
                 {
                     OnSaveData(this, ReceivedData);
                 }

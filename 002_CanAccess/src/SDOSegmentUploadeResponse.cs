@@ -2,7 +2,6 @@ using System;
 using Cn = CanComm;
 using Co = CanOpenProtocol;
 using Ty = Tools;
-using Can = CanComm;
 
 namespace CanAccess
 {
@@ -32,7 +31,7 @@ namespace CanAccess
 
 
 		#region Constructors
-		public SDOSegmentUploadeResponse(Can.ICanInterface canInterface, int nodeNumber, ushort objectIndex, byte subindex, bool t): 
+		public SDOSegmentUploadeResponse(Cn.ICanInterface canInterface, int nodeNumber, ushort objectIndex, byte subindex, bool t): 
 			 base(canInterface, nodeNumber, objectIndex, subindex)
 		{
 			this.t = t;

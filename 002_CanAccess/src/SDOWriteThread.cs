@@ -258,8 +258,8 @@ namespace CanAccess
             // end transfer in block mode
             byte[] endBlockDownloadSDORequest = new byte[8];
             // Bits 2-4 give how many bytes of the last 7-byte segment are unused, e.g. 10 bytes:
-            // last segment starts at 7, 3 bytes used, 8 - 3 = 5 stored; bit 0 marks the end.
-            endBlockDownloadSDORequest[0] = (byte)(0xc0 | ((8 - (this.transmitData.Length - (i2 - 7))) << 2) | (1 << 0) /* completeness flag */);
+            // last segment starts at 7, 3 bytes used, 7 - 3 = 4 stored; bit 0 marks the end.
+            endBlockDownloadSDORequest[0] = (byte)(0xc0 | ((7 - (this.transmitData.Length - (i2 - 7))) << 2) | (1 << 0) /* completeness flag */);
             // CRC-16 with polynomial 0x1021 over all data, starting at 0, as the server checks it.
             ushort crc = Tools.Crc.CalcCrc16(this.transmitData, 0, 0x1021);
             Tools.EndianHelpers.SetUInt16LittleEndian(endBlockDownloadSDORequest, 1, crc);

@@ -27,6 +27,7 @@ namespace CanAccess
 			EndianHelpers.SetUInt16LittleEndian(abortPackageData, 1, (ushort)index);
 			EndianHelpers.SetUInt32LittleEndian(abortPackageData, 4, (uint)sdoError);
 			CanOutgoing abortPackage = new CanOutgoing(message, cobId, abortPackageData);
+			canInterface.Send(abortPackage);
 		}
 	}
 }

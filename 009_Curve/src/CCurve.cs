@@ -568,7 +568,8 @@ namespace Curve
         /// </summary>
         private void LayoutCurve()
         {
-            if (layouting)
+            // A disposed control has nothing to lay out (its settings may still be saved then).
+            if (layouting || IsDisposed)
                 return;
             layouting = true;
             try

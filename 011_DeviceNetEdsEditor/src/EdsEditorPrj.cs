@@ -114,7 +114,10 @@ namespace DeviceNetEdsEditor
                 }
 
             // Once saved, new items count as pooled entries. A later Delete then removes them from
-            // the pool instead of only dropping them from these lists.
+            // the pool instead of only dropping them from these lists. The saved racks join the
+            // rack cache, so later lookups hand out the same objects and their flags.
+            foreach (Rack rack in newRacks)
+                racksTable[rack.EdsInfo] = rack;
             newRacks.Clear();
             newModules.Clear();
             newLinear.Clear();

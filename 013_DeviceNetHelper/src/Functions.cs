@@ -40,8 +40,7 @@ namespace DeviceNetHelper
         }
         public byte[] RxIOMessage(string name, int cobID, int expectedLength)
         {
-            // Unlike the other calls, this one does not take the instance's config.
-            RxIOMessage r = new RxIOMessage(name, cobID, expectedLength);
+            RxIOMessage r = new RxIOMessage(config, name, cobID, expectedLength);
             return r.GetData();
         }
         public void TxIOMessage(string name, int cobID, byte[] data)

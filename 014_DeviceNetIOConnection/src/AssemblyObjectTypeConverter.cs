@@ -4,8 +4,6 @@ using System.Text;
 
 using DeviceNetProtocol.Communication;
 using DeviceNetProtocol;
-using Eds.File;
-using DeviceNetProtocol.Dcl;
 using Can;
 using CanComm;
 

@@ -97,10 +97,10 @@ namespace DeviceNetIOConnection
             {
                 if (settings.Acknowledged)
                 {
-                    // Acknowledge identifier, 0x403 | (target node << 3); for example node 10
-                    // gives 0x453. The data is sent on only after the acknowledge goes out.
+                    // Master's acknowledge identifier, 0x402 | (target node << 3); for example
+                    // node 10 gives 0x452. The data is sent on only after the acknowledge goes out.
                     if (!canInterface.Active.Send(new CanOutgoing(RM.GetString("cyclicAck"),
-                        0x403 | (settings.TargetNode << 3), new byte[0])))
+                        0x402 | (settings.TargetNode << 3), new byte[0])))
                     {
                         RaiseAborted(RM.GetString("error.sendingAckFailed"));
                         return;

@@ -56,7 +56,7 @@ namespace SysaTix
         private DockPanel dockPanel;
         private DocumentManager documents;
 
-        private MessageWindow messageWindow;
+        private ObjDir.DorveVikMessageWindow messageWindow;
         private DockContainer messageContainer;
         private PropertyEditorControl propertyEditor;
         private DockContainer propertyContainer;
@@ -73,7 +73,7 @@ namespace SysaTix
             SplashScreen.SetStatus(RM.GetString("splash.CreateWindows"));
             InitializeComponent();
 
-            messageWindow = new MessageWindow(this);
+            messageWindow = new ObjDir.DorveVikMessageWindow(this);
             messageContainer = new DockContainer(messageWindow) { Text = StripMnemonic(RM.GetString("menu.view.messages")), HideOnClose = true };
             messageWindow.Content = messageContainer;
             propertyEditor = new PropertyEditorControl();
@@ -263,6 +263,14 @@ namespace SysaTix
                 try
                 {
                     dockPanel.LoadFromXml(file, persistString => ToolWindows().FirstOrDefault(w => w.Control.GetType().ToString() == persistString));
+                    // Windows the file doesn't name (of a part new since) take their default places.
+                    if (messageContainer.DockPanel == null)
+                        messageContainer.Show(dockPanel, DockState.DockBottom);
+                    if (propertyContainer.DockPanel == null)
+                        propertyContainer.Show(dockPanel, DockState.DockRight);
+                    foreach (Tuple<DockContainer, DockState> window in toolWindows)
+                        if (window.Item1.DockPanel == null && window.Item2 != DockState.Hidden && window.Item2 != DockState.Unknown)
+                            window.Item1.Show(dockPanel, window.Item2);
                     return;
                 }
                 catch (Exception e)
@@ -276,7 +284,8 @@ namespace SysaTix
         private void DefaultLayout()
         {
             foreach (DockContainer window in ToolWindows())
-                window.DockPanel?.Controls.Remove(window);
+                if (window.DockPanel != null)
+                    window.DockHandler.DockPanel = null;
             messageContainer.Show(dockPanel, DockState.DockBottom);
             propertyContainer.Show(dockPanel, DockState.DockRight);
             DefaultLayoutMore();

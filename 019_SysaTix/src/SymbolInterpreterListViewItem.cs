@@ -1,10 +1,10 @@
 using SysaTix.CANOpenTree;
-using SysaTix.CanOpen;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 
 namespace SysaTix
 {

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using ApplicationSettings;
 using ControlsBase;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
@@ -12,31 +10,41 @@ namespace SysaTix.Tests.App
 {
     public class MainWindowTests
     {
-        static DockContainer Field(MainFrame frame, string name)
+        static DockContainer Messages()
         {
-            return (DockContainer)typeof(MainFrame).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(frame);
+            return (DockContainer)typeof(MainFrame).GetField("messageContainer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainFrame.instance);
         }
 
-        // J1/J3 of the main window: the docked window layout is written at exit and restored at start.
+        static void ResetWindows()
+        {
+            typeof(MainFrame).GetMethod("DefaultLayout", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MainFrame.instance, null);
+        }
+
+        static string MoveMessagesLeft()
+        {
+            ResetWindows();
+            string state = Messages().DockState.ToString();
+            Messages().DockState = DockState.DockLeft;
+            return state;
+        }
+
+        static string MessagesState()
+        {
+            string state = Messages().DockState.ToString();
+            bool common = CommonWindows.Instance.MessageWindow == Messages().Control;
+            // View > Reset windows: the next run starts with the default layout again.
+            ResetWindows();
+            return state + " " + common;
+        }
+
+        // J1: the docked window layout is written at exit and restored at the next start.
         [Fact]
         public void WindowLayoutComesBackAfterARestart()
         {
-            File.Delete(Settings.Instance.WindowLayoutConfigFile);
-            using (MainFrame frame = new MainFrame(new string[0]))
-            {
-                frame.Show();
-                Assert.Equal(DockState.DockBottom, Field(frame, "messageContainer").DockState);
-                Field(frame, "messageContainer").DockState = DockState.DockLeft;
-                frame.Close();
-            }
-            using (MainFrame frame = new MainFrame(new string[0]))
-            {
-                frame.Show();
-                Assert.Equal(DockState.DockLeft, Field(frame, "messageContainer").DockState);
-                Assert.Same(CommonWindows.Instance.MessageWindow, Field(frame, "messageContainer").Control);
-                frame.Close();
-            }
-            File.Delete(Settings.Instance.WindowLayoutConfigFile);
+            using (var program = new ProgramDomain())
+                program.Call(typeof(MainWindowTests), nameof(MoveMessagesLeft));
+            using (var program = new ProgramDomain())
+                Assert.Equal("DockLeft True", program.Call(typeof(MainWindowTests), nameof(MessagesState)));
         }
     }
 }

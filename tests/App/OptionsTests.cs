@@ -24,12 +24,16 @@ namespace SysaTix.Tests.App
         [Fact]
         public void OptionsDialogAppliesPanelsToTheSettings()
         {
+            using (var program = new ProgramDomain())
+                Assert.Equal("False 77", program.Call(typeof(OptionsTests), nameof(ChangeOptions)));
+        }
+
+        static string ChangeOptions()
+        {
             bool before = Settings.Instance.UseDeviceNet;
             Settings.Instance.UseDeviceNet = true;
-            using (MainFrame frame = new MainFrame(new string[0]))
             using (var timer = new Timer { Interval = 100 })
             {
-                frame.Show();
                 timer.Tick += (s, e) =>
                 {
                     Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Options.OptionsDlg);
@@ -42,13 +46,12 @@ namespace SysaTix.Tests.App
                     dialog.DialogResult = DialogResult.OK;
                 };
                 timer.Start();
-                ToolStripMenuItem view = frame.MainMenuStrip.Items.Cast<ToolStripMenuItem>().First(m => m.Text == RMText("menu.view"));
+                ToolStripMenuItem view = MainFrame.instance.MainMenuStrip.Items.Cast<ToolStripMenuItem>().First(m => m.Text == RMText("menu.view"));
                 view.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == RMText("menu.view.options")).PerformClick();
-                frame.Close();
             }
-            Assert.False(Settings.Instance.UseDeviceNet);
-            Assert.Equal(77, Settings.Instance.logDumpNoOfPackets);
+            string result = Settings.Instance.UseDeviceNet + " " + Settings.Instance.logDumpNoOfPackets;
             Settings.Instance.UseDeviceNet = before;
+            return result;
         }
 
         static string RMText(string key)

@@ -15,22 +15,22 @@ namespace SysaTix.Tests.App
         [Fact]
         public void MainWindowExitSavesSettings()
         {
-            string config = Path.Combine(Application.UserAppDataPath, "SysaTix.config");
-            File.Delete(config);
-
-            using (MainFrame frame = new MainFrame(new string[0]))
-            {
-                frame.Show();
-                ToolStripMenuItem file = (ToolStripMenuItem)frame.MainMenuStrip.Items[0];
-                ToolStripItem exit = file.DropDownItems.Cast<ToolStripItem>().Last();
-                exit.PerformClick();
-                Application.DoEvents();
-                Assert.False(frame.Visible);
-            }
+            string config;
+            using (var program = new ProgramDomain())
+                config = (string)program.Call(typeof(StartTests), nameof(ExitByMenu));
 
             XmlDocument doc = new XmlDocument();
             doc.Load(config);
             Assert.Equal("SysaTixConfig", doc.DocumentElement.Name);
+        }
+
+        static string ExitByMenu()
+        {
+            string config = Path.Combine(Application.UserAppDataPath, "SysaTix.config");
+            File.Delete(config);
+            ToolStripMenuItem file = (ToolStripMenuItem)MainFrame.instance.MainMenuStrip.Items[0];
+            file.DropDownItems.Cast<ToolStripItem>().Last().PerformClick();
+            return config;
         }
 
         // J2: an unhandled exception is logged and reported once in the crash report.

@@ -5,7 +5,7 @@ using ApplicationSettings;
 using CanComm;
 using Xunit;
 
-namespace SysaTix.Tests.Can
+namespace SysaTix.Tests.CanBus
 {
     public class CanLogTests
     {

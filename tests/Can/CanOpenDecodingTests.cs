@@ -6,7 +6,7 @@ using CommBase.Protocol;
 using Xunit;
 using KindOf = CanUserFilter.CanOpenInfo.KindOf;
 
-namespace SysaTix.Tests.Can
+namespace SysaTix.Tests.CanBus
 {
     /// <summary>
     /// CANopen decoding as the log windows get it: one CanOpenProtocol per log, frames in order.

@@ -4,9 +4,9 @@ using CanComm;
 using CommBase.Protocol;
 using DeviceNetProtocol;
 using Xunit;
-using static SysaTix.Tests.Can.CanOpenDecodingTests;
+using static SysaTix.Tests.CanBus.CanOpenDecodingTests;
 
-namespace SysaTix.Tests.Can
+namespace SysaTix.Tests.CanBus
 {
     /// <summary>
     /// DeviceNet decoding as the log windows get it: one DeviceNetProtocol per log, frames in order.

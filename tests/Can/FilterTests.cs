@@ -7,7 +7,7 @@ using CanUserFilter;
 using CommBase.Filter;
 using Xunit;
 
-namespace SysaTix.Tests.Can
+namespace SysaTix.Tests.CanBus
 {
     /// <summary>
     /// A user filter class as the filter scripts define them: matches one COB-ID.

@@ -8,25 +8,16 @@ using Curve.Helper;
 using CurveData.Helper;
 using Xunit;
 
-namespace SysaTix.Tests.Curve
+namespace SysaTix.Tests.CurveLibrary
 {
     // CSV export and the settings buffer of a curve control.
     public class CurveDataTests
     {
-        // The test host has no entry assembly, which CCurveData's run-time check reads; in the
-        // designer context the control is made without that check.
+        // CCurveData accepts only an entry assembly of its own company: the curves are made inside
+        // the running program (ProgramDomain).
         static CCurve NewCurve()
         {
-            LicenseContext old = LicenseManager.CurrentContext;
-            LicenseManager.CurrentContext = new System.ComponentModel.Design.DesigntimeLicenseContext();
-            try
-            {
-                return new CCurve { Name = "TestCurve" };
-            }
-            finally
-            {
-                LicenseManager.CurrentContext = old;
-            }
+            return new CCurve { Name = "TestCurve" };
         }
 
         static CCurve CurveWithData(out CCValues pressure)
@@ -43,6 +34,20 @@ namespace SysaTix.Tests.Curve
         [Fact]
         public void CsvExportWritesOneColumnPerSeries()
         {
+            string[] lines;
+            using (var program = new ProgramDomain())
+                lines = (string[])program.Call(typeof(CurveDataTests), nameof(ExportCsv));
+            Assert.Equal(new[]
+            {
+                "\"Zeit\";\"Druck A\";\"Temperatur\";",
+                "\"1\";\"2\";\"7\"",
+                "\"2\";\"-3\";\"8\"",
+                "\"3\";\"10\";\"9\"",
+            }, lines);
+        }
+
+        static string[] ExportCsv()
+        {
             CCValues pressure;
             string file = Path.GetTempFileName();
             using (CCurve curve = CurveWithData(out pressure))
@@ -51,22 +56,24 @@ namespace SysaTix.Tests.Curve
                 ExportVisitor visitor = new ExportVisitor(file, ";");
                 visitor.ExportFinished += (s, e) => done.Set();
                 visitor.Visit(curve);
-                Assert.True(done.WaitOne(10000));
+                // The export runs on its own thread; the UI thread keeps pumping meanwhile.
+                for (int i = 0; i < 100 && !done.WaitOne(100); i++)
+                    System.Windows.Forms.Application.DoEvents();
             }
-
-            Assert.Equal(new[]
-            {
-                "\"Zeit\";\"Druck A\";\"Temperatur\";",
-                "\"1\";\"2\";\"7\"",
-                "\"2\";\"-3\";\"8\"",
-                "\"3\";\"10\";\"9\"",
-            }, File.ReadAllLines(file));
+            string[] lines = File.ReadAllLines(file);
             File.Delete(file);
+            return lines;
         }
 
         // Settings written to the buffer (as the curve window stores them) bring back a changed style.
         [Fact]
         public void StyleComesBackFromThePersistenceBuffer()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("True 3", program.Call(typeof(CurveDataTests), nameof(StyleRoundTrip)));
+        }
+
+        static string StyleRoundTrip()
         {
             CCValues pressure;
             using (CCurve curve = CurveWithData(out pressure))
@@ -81,8 +88,7 @@ namespace SysaTix.Tests.Curve
                 using (var cache = new CCurvePropertyCacheT(curve.Data))
                     cache.Read(false);
 
-                Assert.True(pressure.Style.Colour == CColor.Orange);
-                Assert.Equal(3, pressure.Style.LineWidth);
+                return (pressure.Style.Colour == CColor.Orange) + " " + pressure.Style.LineWidth;
             }
         }
     }

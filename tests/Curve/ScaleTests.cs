@@ -3,7 +3,7 @@ using System.Linq;
 using Curve;
 using Xunit;
 
-namespace SysaTix.Tests.Curve
+namespace SysaTix.Tests.CurveLibrary
 {
     // The scale rules the curve plot rests on: tick steps, value-to-pixel mapping and zoom.
     public class ScaleTests

@@ -3,7 +3,7 @@ using Eds.DeviceNet;
 using Eds.DeviceNet.Reader;
 using Xunit;
 
-namespace SysaTix.Tests.Eds
+namespace SysaTix.Tests.EdsLibrary
 {
     // One class: the EDS parser allows only one instance at a time (static comment state).
     public class DeviceNetEdsTests

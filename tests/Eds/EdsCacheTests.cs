@@ -2,7 +2,7 @@ using System.IO;
 using Eds.DeviceNet;
 using Xunit;
 
-namespace SysaTix.Tests.Eds
+namespace SysaTix.Tests.EdsLibrary
 {
     public class EdsCacheTests
     {

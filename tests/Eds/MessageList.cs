@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using ControlsBase;
 
-namespace SysaTix.Tests.Eds
+namespace SysaTix.Tests.EdsLibrary
 {
     /// <summary>
     /// Message window of the Eds tests: keeps every message with its line.

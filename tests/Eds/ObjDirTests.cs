@@ -3,7 +3,7 @@ using Eds.CODB;
 using Eds.ObjDir;
 using Xunit;
 
-namespace SysaTix.Tests.Eds
+namespace SysaTix.Tests.EdsLibrary
 {
     // One class: the EDS reader reports to a static message window.
     public class ObjDirTests

@@ -5,7 +5,7 @@ using System.Linq;
 using ControlsBase;
 using DeviceNetEdsTextEditor;
 using ScintillaNET;
-using SysaTix.Tests.Eds;
+using SysaTix.Tests.EdsLibrary;
 using Xunit;
 
 namespace SysaTix.Tests.EdsText

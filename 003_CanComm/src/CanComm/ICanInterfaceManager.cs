@@ -10,5 +10,6 @@ namespace CanComm
     ICanLog CanLog {get; set;}
     void SetCanInterface(ICanInterface canInterface);
     void ClearBuffers();
+    ActiveCanInterface GetActiveCanInterface();
   }
 }

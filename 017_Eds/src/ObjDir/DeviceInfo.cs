@@ -110,7 +110,8 @@ namespace Eds.ObjDir
             /// Count is a sentinel that only sizes the array. It gives 8 slots, one per rate above.
             /// New rates must go before Count so that the array grows with the enum.
             /// </summary>
-            Count
+            Count,
+            Baud10 = k10, Baud20 = k20, Baud50 = k50, Baud125 = k125, Baud250 = k250, Baud500 = k500, Baud800 = k800, Baud1000 = k1000
         }
         /// <summary>
         /// One flag per BaudRate value, all false at first. For example, k250 is slot 4.

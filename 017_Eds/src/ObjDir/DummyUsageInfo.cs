@@ -14,7 +14,8 @@ namespace Eds.ObjDir
             /// Count is a sentinel that sizes the flag array, so new members must go above it;
             /// indices 0..6 map one-to-one to the flags.
             /// </summary>
-            Count
+            Count,
+            dBool = Boolean, dInt8 = Integer8, dInt16 = Integer16, dInt32 = Integer32, dUInt8 = Unsigned8, dUInt16 = Unsigned16, dUInt32 = Unsigned32
         }
 
         public class DummyUsageInfoEventArgs : EventArgs

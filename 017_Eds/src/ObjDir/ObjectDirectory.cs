@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using Command;
 using Eds.CODB;
 
@@ -9,7 +11,7 @@ namespace Eds.ObjDir
 	/// The object dictionary of one device as an EDS/DCF describes it: file, device and dummy
 	/// usage info, the objects (sorted by index) and the sections no reader knows.
 	/// </summary>
-	public class ObjectDirectory
+	public class ObjectDirectory : ICloneable
 	{
 		private FileInfo fileInfo;
 		private DeviceInfo deviceInfo;
@@ -72,6 +74,26 @@ namespace Eds.ObjDir
 			if (objectID >= 0x2000 && objectID < 0x6000)
 				return ObjectSectionInfo.Section.Manufacturer;
 			return ObjectSectionInfo.Section.Optional;
+		}
+
+		/// <summary>
+		/// A copy whose objects (with their subindexes), device info and dummy usage change
+		/// without touching this directory; file info and unknown sections are shared.
+		/// </summary>
+		public object Clone()
+		{
+			SortedObjectInfoCollection copies = new SortedObjectInfoCollection();
+			BinaryFormatter formatter = new BinaryFormatter();
+			foreach (ObjectInfo objectInfo in objects)
+				using (MemoryStream stream = new MemoryStream())
+				{
+					formatter.Serialize(stream, objectInfo);
+					stream.Position = 0;
+					ObjectInfo copy = (ObjectInfo)formatter.Deserialize(stream);
+					copy.InitDeserialized(objectInfo.CP);
+					copies.Add(copy);
+				}
+			return new ObjectDirectory(fileInfo, (DeviceInfo)deviceInfo.Clone(), (DummyUsageInfo)dummyUsageInfo.Clone(), copies, unknownSections);
 		}
 
 		#region Value texts

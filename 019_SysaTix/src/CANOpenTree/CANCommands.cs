@@ -12,9 +12,7 @@ using System.Runtime.Serialization;
 using Can;
 using CanComm;
 using CanComm.Filter;
-using CanComm.Properties;
 using ControlsBase;
-using Properties;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Text;
@@ -22,13 +20,6 @@ using log4net;
 
 namespace SysaTix.CANOpenTree
 {
-    public interface ICANBase
-    {
-           CANFolder castCANFolder();
-        CANCommand castCANCommand();
-        Symbol castSymbol();
-     }
-    
     [Serializable()]
     public class CANCommand : ICANBase, ICloneable, ISerializable
     {
@@ -201,15 +192,17 @@ namespace SysaTix.CANOpenTree
                            .ToList();
 
  
-                cp.ReferencedAssemblies.Add("system.dll");
-                cp.ReferencedAssemblies.Add("system.windows.forms.dll");
-                cp.ReferencedAssemblies.Add("system.drawing.dll");
-                cp.ReferencedAssemblies.Add("system.data.dll");
-                cp.ReferencedAssemblies.Add("system.linq.dll");
-                cp.ReferencedAssemblies.Add("system.xml.dll");
+                // File names in their exact case (the compiler looks them up on a case-sensitive
+                // file system); System.Core holds the Linq types.
+                cp.ReferencedAssemblies.Add("System.dll");
+                cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
+                cp.ReferencedAssemblies.Add("System.Drawing.dll");
+                cp.ReferencedAssemblies.Add("System.Data.dll");
+                cp.ReferencedAssemblies.Add("System.Core.dll");
+                cp.ReferencedAssemblies.Add("System.Xml.dll");
                 cp.ReferencedAssemblies.Add(Path.Combine(dllPath, "CommBase.dll"));
                 cp.ReferencedAssemblies.Add(Path.Combine(dllPath, "CanComm.dll"));
-                cp.ReferencedAssemblies.Add(Path.Combine(dllPath, "DorveVik.dll"));
+                cp.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
                 cp.ReferencedAssemblies.Add(Path.Combine(dllPath, "DeviceNetHelper.dll"));
 
                 cp.GenerateExecutable = false;

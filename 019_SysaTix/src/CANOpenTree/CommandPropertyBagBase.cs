@@ -3,10 +3,9 @@ using System.Windows.Forms;
 
 using ControlsBase;
 using BraveNex;
-using BravoVelListView;
 using Command;
 using DeviceNetProtocol;
-using DeviceNetProtocol.DeviceNetPackage;
+using static DeviceNetProtocol.DeviceNetPackage;
 
 namespace SysaTix.CANOpenTree
 {

@@ -9,15 +9,12 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using BraveNex.TreeListInplaceEdit;
-using CANOpen.MainFrame;
 using Command;
 using CanComm;
 using CanOpenProtocol;
-using TreeListView;
 using System.Collections.Generic;
 using XmlFileTools;
 using System.Linq;
-using ControlsBase.CanTreeControls;
 using UI = ControlsBase.UI;
 
 namespace SysaTix.CANOpenTree
@@ -69,6 +66,11 @@ namespace SysaTix.CANOpenTree
 			MK_SHIFT		= 4,
 			MK_CONTROL		= 8,
 			MK_MBUTTON		= 16
+		}
+		private enum WM_MESSAGE
+		{
+			WM_LBUTTONDOWN		= 0x201,
+			WM_LBUTTONDBLCLK	= 0x203
 		}
 		public struct LVHITTESTINFO
 		{
@@ -202,6 +204,7 @@ namespace SysaTix.CANOpenTree
 
 			//drag & drop support
 			dragDrop = new CommandTreeDragDrop(this);
+			AllowDrop = true;
 
 			CANRootFolder.ItemAdded += new CANFolder.CANFolderDelegate (this.CANRootFolder_ItemAdded);
 			CANRootFolder.ItemRemoved += new CANFolder.CANFolderDelegate (this.CANRootFolder_ItemRemoved);
@@ -230,7 +233,7 @@ namespace SysaTix.CANOpenTree
 			base.Dispose (disposing);
 		}
 
-		public ControlsBase.CanTreeControls.ICTBase CreateItem (ICANBase canBase)
+		public ICTBase CreateItem (ICANBase canBase)
 		{
 			return itemFactory.Create (canBase);
 		}
@@ -245,7 +248,7 @@ namespace SysaTix.CANOpenTree
 
 		private void	CANRootFolder_ItemAdded (CANFolder folder, ICANBase item)
 		{
-			ControlsBase.CanTreeControls.ICTBase ct = CreateItem(item);
+			ICTBase ct = CreateItem(item);
 			Items.MyInsert(folder.Items.IndexOf(item), ct.TreeItem);
 				
 			Check();
@@ -256,7 +259,7 @@ namespace SysaTix.CANOpenTree
 			// here.
 			foreach (TreeListViewItem tie in Items)
 			{
-				if (((ControlsBase.CanTreeControls.ICTBase)tie).CANBase == item)
+				if (((ICTBase)tie).CANBase == item)
 				{
 					tie.Remove();
 					// Returning on a match means Check is reached only when no item matched.
@@ -280,7 +283,7 @@ namespace SysaTix.CANOpenTree
 			TreeListViewItem selectedItem = (TreeListViewItem)this.FocusedItem;
 
 			if (selectedItem == null) command = this.CreateInsertCANBaseCommand (newFolder, CANRootFolder, null);
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTCommand() != null)
+			else if (((ICTBase)selectedItem).castCTCommand() != null)
 			{
 				CTCommand ctCommand = (CTCommand)selectedItem;
 				CANFolder into = ctCommand.canCommand.Owner;
@@ -291,7 +294,7 @@ namespace SysaTix.CANOpenTree
 
 				command = CreateInsertCANBaseCommand (newFolder, into, before);
 			}
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTSymbol() != null)
+			else if (((ICTBase)selectedItem).castCTSymbol() != null)
 			{
 				CTSymbol ctFolder = (CTSymbol)selectedItem;
 				CANFolder into = ctFolder.symbol.Owner;
@@ -300,7 +303,7 @@ namespace SysaTix.CANOpenTree
 
 				command = CreateInsertCANBaseCommand (newFolder, into, before);
 			}
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTFolder() != null)
+			else if (((ICTBase)selectedItem).castCTFolder() != null)
 			{
 				// When a folder is focused, the new item is appended inside it and the folder is
 				// expanded to show it.
@@ -314,7 +317,7 @@ namespace SysaTix.CANOpenTree
 
 			SetModified (true);
 
-			ControlsBase.CanTreeControls.ICTBase insertedItem = this.Find (newFolder);
+			ICTBase insertedItem = this.Find (newFolder);
 			SingleSelect (insertedItem.TreeItem.Index);
 			UpdatePropertyGrid();
 			PropertyEditor.Select (RM.GetString ("properties.name"));
@@ -343,7 +346,7 @@ namespace SysaTix.CANOpenTree
 			ICommand command = null;
 
 			if (selectedItem == null) command = this.CreateInsertCANBaseCommand (newItem, CANRootFolder, null);
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTCommand() != null)
+			else if (((ICTBase)selectedItem).castCTCommand() != null)
 			{
 				CTCommand ctCommand = (CTCommand)selectedItem;
 				CANFolder into = ctCommand.canCommand.Owner;
@@ -352,7 +355,7 @@ namespace SysaTix.CANOpenTree
 
 				command = CreateInsertCANBaseCommand (newItem, into, before);
 			}
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTSymbol() != null)
+			else if (((ICTBase)selectedItem).castCTSymbol() != null)
 			{
 				CTSymbol ctSymbol = (CTSymbol)selectedItem;
 				CANFolder into = ctSymbol.symbol.Owner;
@@ -361,7 +364,7 @@ namespace SysaTix.CANOpenTree
 
 				command = CreateInsertCANBaseCommand(newItem, into, before);
 			}
-			else if (((ControlsBase.CanTreeControls.ICTBase)selectedItem).castCTFolder() != null)
+			else if (((ICTBase)selectedItem).castCTFolder() != null)
 			{
 				CTFolder ctFolder = (CTFolder)selectedItem;
 				command = CreateInsertCANBaseCommand (newItem, ctFolder.canFolder, null);
@@ -373,7 +376,7 @@ namespace SysaTix.CANOpenTree
 
 			SetModified (true);
 
-			ControlsBase.CanTreeControls.ICTBase insertedItem = this.Find (newItem);
+			ICTBase insertedItem = this.Find (newItem);
 			SingleSelect (insertedItem.TreeItem.Index);
 			UpdatePropertyGrid();
 			PropertyEditor.Select (RM.GetString ("properties.name"));
@@ -388,7 +391,7 @@ namespace SysaTix.CANOpenTree
 		private void Check()
 		{
 			int i = 0;
-			foreach (ControlsBase.CanTreeControls.ICTBase tie in Items)
+			foreach (ICTBase tie in Items)
 			{
 				if (tie.castCTFolder() != null)
 				{
@@ -403,7 +406,7 @@ namespace SysaTix.CANOpenTree
 		public void Check (CANFolder canFolder, CTFolder ctFolder)
 		{
 			int i=0;
-			foreach (ControlsBase.CanTreeControls.ICTBase tie in ctFolder.TreeItem.Items)
+			foreach (ICTBase tie in ctFolder.TreeItem.Items)
 			{
 				if (tie.castCTFolder() != null)
 				{
@@ -421,7 +424,7 @@ namespace SysaTix.CANOpenTree
 				{
 					// True only when every selected item can be sent, which also holds when
 					// nothing is selected.
-					if (!((ControlsBase.CanTreeControls.ICTBase)tie).IsToSend) return false;
+					if (!((ICTBase)tie).IsToSend) return false;
 				}
 				return true;
 			}
@@ -434,7 +437,7 @@ namespace SysaTix.CANOpenTree
 				foreach (TreeListViewItem tie in SelectedItems)
 				{
 					// True when at least one selected item is being sent.
-					if (((ControlsBase.CanTreeControls.ICTBase)tie).IsSended) return true;
+					if (((ICTBase)tie).IsSended) return true;
 				}
 				return false;
 			}
@@ -447,12 +450,12 @@ namespace SysaTix.CANOpenTree
 
 		private void Send (bool bWithFolders)
 		{
-			foreach (TreeListViewItem tie in SelectedItems) ((ControlsBase.CanTreeControls.ICTBase)tie).Send (CANInterface.Active, bWithFolders);
+			foreach (TreeListViewItem tie in SelectedItems) ((ICTBase)tie).Send (CANInterface.Active, bWithFolders);
 		}
 
-		private void Stop()
+		public void Stop()
 		{
-			foreach (TreeListViewItem tie in SelectedItems) ((ControlsBase.CanTreeControls.ICTBase)tie).Stop();
+			foreach (TreeListViewItem tie in SelectedItems) ((ICTBase)tie).Stop();
 		}
 
 		private void DeleteSelected()
@@ -486,7 +489,7 @@ namespace SysaTix.CANOpenTree
 
 			CANBaseCollection items = new CANBaseCollection();
 
-			foreach (TreeListViewItem tie in selectedItems) if (tie is ControlsBase.CanTreeControls.ICTBase) items.Add (((ControlsBase.CanTreeControls.ICTBase)tie).CANBase);
+			foreach (TreeListViewItem tie in selectedItems) if (tie is ICTBase) items.Add (((ICTBase)tie).CANBase);
 
 			Delete (items);
 		}
@@ -495,7 +498,7 @@ namespace SysaTix.CANOpenTree
 		{
 			if ((items == null) || (!(items.Count > 0))) return;
 
-			ControlsBase.CanTreeControls.CANOpenTreeCompoundCommand command = new ControlsBase.CanTreeControls.CANOpenTreeCompoundCommand (string.Format (RM.GetString ("command.cutItems"), items.Count));
+			CANOpenTreeCompoundCommand command = new CANOpenTreeCompoundCommand (string.Format (RM.GetString ("command.cutItems"), items.Count));
 			foreach (ICANBase canBase in items)
 			{
 				// Each item is prepared before its delete command is built.
@@ -510,7 +513,7 @@ namespace SysaTix.CANOpenTree
 			Check();
 		}
 
-		public ControlsBase.CanTreeControls.ICTBase Find (ICANBase canBase)
+		public ICTBase Find (ICANBase canBase)
 		{
 			//create a list of parents starting with canBase
 			ArrayList list = new ArrayList();
@@ -525,7 +528,7 @@ namespace SysaTix.CANOpenTree
 			}
 
 			//parse the list in reverse order, start with the root
-			ControlsBase.CanTreeControls.ICTBase result = null;
+			ICTBase result = null;
 			TreeListViewItemCollection findIn = Items;
 
 			// Starts at Count-2 to skip the root folder, which has no item of its own in the view.
@@ -551,9 +554,9 @@ namespace SysaTix.CANOpenTree
 			return result;
 		}
 
-		private ControlsBase.CanTreeControls.ICTBase Find (ICANBase canBase, TreeListViewItemCollection findIn)
+		private ICTBase Find (ICANBase canBase, TreeListViewItemCollection findIn)
 		{
-			foreach (ControlsBase.CanTreeControls.ICTBase tie in findIn)
+			foreach (ICTBase tie in findIn)
 			{
 				if (tie.CANBase == canBase) return tie;
 			}
@@ -705,15 +708,15 @@ namespace SysaTix.CANOpenTree
 			{
 				ToolStripMenuItem editcut = new ToolStripMenuItem (RM.GetString("menu.edit.cut"), null, new EventHandler (this.OnEditCut));
 				editcut.Tag = "C&ut";
-				editcut.Image = SysaTix.Properties.Resources.cut;
+				editcut.Image = global::SysaTix.Properties.Resources.cut;
 
 				ToolStripMenuItem editcopy = new ToolStripMenuItem (RM.GetString("menu.edit.copy"), null, new EventHandler (this.OnEditCopy));
 				editcopy.Tag = "&Copy";
-				editcopy.Image = SysaTix.Properties.Resources.copy;
+				editcopy.Image = global::SysaTix.Properties.Resources.copy;
 
 				ToolStripMenuItem editpaste = new ToolStripMenuItem (RM.GetString("menu.edit.paste"), null, new EventHandler (this.OnEditPaste));
 				editpaste.Tag = "&Paste";
-				editpaste.Image = SysaTix.Properties.Resources.Paste;
+				editpaste.Image = global::SysaTix.Properties.Resources.Paste;
 
 				ContextMenuStrip menu = new ContextMenuStrip();
 				menu.Items.AddRange (new ToolStripMenuItem[] {editcut, editcopy, editpaste});
@@ -726,7 +729,7 @@ namespace SysaTix.CANOpenTree
 
 					ToolStripMenuItem send = new ToolStripMenuItem (RM.GetString ("menu.send"), null, new EventHandler (this.OnSendItems));
 					send.Tag = "Send";
-					send.Image = CANOpen.MainFrame.MainFrame.Images.Images[ (int)Images.Send ];
+					send.Image = MainFrame.Images.Images[ (int)Images.Send ];
 					menu.Items.Add (send);
 				}
 
@@ -984,8 +987,9 @@ namespace SysaTix.CANOpenTree
 			if (items == null) return;
 
 			// The cut items are placed on the clipboard before they are deleted; unlike copy, the
-			// data is not kept after the application exits.
-			Clipboard.SetDataObject (items);
+			// data is not kept after the application exits. The data object holds them under their
+			// type's name (Mono's clipboard takes no other objects).
+			Clipboard.SetDataObject (new DataObject (items));
 
 			Delete (items);
 		}
@@ -997,7 +1001,7 @@ namespace SysaTix.CANOpenTree
 
 			if (items == null) return;
 
-			Clipboard.SetDataObject (items, true);
+			Clipboard.SetDataObject (new DataObject (items), true);
 		}
 		private CANBaseCollection GetClipboardData()
 		{
@@ -1060,7 +1064,7 @@ namespace SysaTix.CANOpenTree
 				beforeCommand = null;
 			}
 
-			ControlsBase.CanTreeControls.CANOpenTreeCompoundCommand command = new ControlsBase.CanTreeControls.CANOpenTreeCompoundCommand (string.Format (RM.GetString ("command.pasteItems"), canBases.Count));
+			CANOpenTreeCompoundCommand command = new CANOpenTreeCompoundCommand (string.Format (RM.GetString ("command.pasteItems"), canBases.Count));
 			foreach (ICANBase canBase in canBases)
 			{
 				canBase.PostSerialize (this, this);
@@ -1075,7 +1079,7 @@ namespace SysaTix.CANOpenTree
 			RemoveSelection();
 			foreach (ICANBase cb in canBases) 
 			{
-				ControlsBase.CanTreeControls.ICTBase cti = Find (cb);
+				ICTBase cti = Find (cb);
 				if (cti == null)
 				{
 					System.Diagnostics.Debug.WriteLine ("CommandTree::CANRoot_OnNewCommand ... Hmmm, il manque un tie.");
@@ -1091,6 +1095,14 @@ namespace SysaTix.CANOpenTree
 
 
 		#endregion
+
+		/// <summary>
+		/// Unselects every row.
+		/// </summary>
+		private void RemoveSelection()
+		{
+			((ListView)this).SelectedItems.Clear();
+		}
 
 		#region Entry point
 		public void UpdatePropertyEditor()
@@ -1130,7 +1142,7 @@ namespace SysaTix.CANOpenTree
 
 		#region INodeNumberProvider implementation
 		public delegate void FolderDelegate (CANFolder folder);
-		public delegate void ItemDelegate (CanOpenProtocol.CANCommand command);
+		public delegate void ItemDelegate (CANCommand command);
 
 		private int preferedNode = 1;
 		public int NodeNumber
@@ -1143,12 +1155,12 @@ namespace SysaTix.CANOpenTree
 				preferedNode = value;
 
 				//update all cobid's
-				foreach (ControlsBase.CanTreeControls.ICTBase ctTie in Items)
+				foreach (ICTBase ctTie in Items)
 				{
-					if (ctTie is ControlsBase.CanTreeControls.CTFolder) UpdateAutoNodeCOBID ((ControlsBase.CanTreeControls.CTFolder)ctTie);
-					else if (ctTie is ControlsBase.CanTreeControls.CTCommand)
+					if (ctTie is CTFolder) UpdateAutoNodeCOBID ((CTFolder)ctTie);
+					else if (ctTie is CTCommand)
 					{
-						if (((ControlsBase.CanTreeControls.CTCommand)ctTie).canCommand.cobID.IsNodeAuto) ((ControlsBase.CanTreeControls.CTCommand)ctTie).UpdateCOBID();
+						if (((CTCommand)ctTie).canCommand.cobID.IsNodeAuto) ((CTCommand)ctTie).UpdateCOBID();
 					}
 				}
 
@@ -1156,14 +1168,14 @@ namespace SysaTix.CANOpenTree
 			}
 		}
 
-		private void UpdateAutoNodeCOBID (ControlsBase.CanTreeControls.CTFolder folder)
+		private void UpdateAutoNodeCOBID (CTFolder folder)
 		{
-			foreach (ControlsBase.CanTreeControls.ICTBase ctTie in folder.TreeItem.Items)
+			foreach (ICTBase ctTie in folder.TreeItem.Items)
 			{
-				if (ctTie is ControlsBase.CanTreeControls.CTFolder) UpdateAutoNodeCOBID ((ControlsBase.CanTreeControls.CTFolder)ctTie);
-				else if (ctTie is ControlsBase.CanTreeControls.CTCommand)
+				if (ctTie is CTFolder) UpdateAutoNodeCOBID ((CTFolder)ctTie);
+				else if (ctTie is CTCommand)
 				{
-					if (((ControlsBase.CanTreeControls.CTCommand)ctTie).canCommand.cobID.IsNodeAuto) ((ControlsBase.CanTreeControls.CTCommand)ctTie).UpdateCOBID();
+					if (((CTCommand)ctTie).canCommand.cobID.IsNodeAuto) ((CTCommand)ctTie).UpdateCOBID();
 				}
 			}
 		}
@@ -1175,15 +1187,15 @@ namespace SysaTix.CANOpenTree
 
 		public void ExtendVersatileMenu (ToolStripMenuItem item)
 		{
-			ToolStripMenuItem send = new ToolStripMenuItem (RM.GetString ("menu.send"), null, new EventHandler (CANOpen.MainFrame.MainFrame.instance.OnInterfaceSend));
+			ToolStripMenuItem send = new ToolStripMenuItem (RM.GetString ("menu.send"), null, new EventHandler (MainFrame.instance.OnInterfaceSend));
 			send.Tag = "Send";
-			send.Image = CANOpen.MainFrame.MainFrame.Images.Images[ (int)Images.Send ];
+			send.Image = MainFrame.Images.Images[ (int)Images.Send ];
 			// Send is enabled only with an active interface and a selection made up only of
 			// commands.
 			send.Enabled = (canInterface.IsActive && (SelectedItems.Count > 0));
 			foreach (object o in SelectedItems)
 			{
-				if (!(o is ControlsBase.CanTreeControls.CTCommand))
+				if (!(o is CTCommand))
 				{
 					send.Enabled = false;
 					break;
@@ -1402,14 +1414,14 @@ namespace SysaTix.CANOpenTree
 
 				if (treeCommand.SelectFolder != null)
 				{
-					ControlsBase.CanTreeControls.ICTBase tie = Find (treeCommand.SelectFolder);
+					ICTBase tie = Find (treeCommand.SelectFolder);
 					if (tie == null) continue;
 					SingleSelect (tie.TreeItem.Index);
 					return;
 				}
 				if (treeCommand.SelectCommand != null)
 				{
-					ControlsBase.CanTreeControls.ICTBase tie = Find (treeCommand.SelectCommand);
+					ICTBase tie = Find (treeCommand.SelectCommand);
 					if (tie == null) continue;
 					SingleSelect (tie.TreeItem.Index);
 					return;
@@ -1569,9 +1581,10 @@ namespace SysaTix.CANOpenTree
 				}
 				else
 				{
-					// Every non-folder entry is cast to CANCommand here; a symbol in the folder
-					// makes this cast throw.
-					CANCommand c = (CANCommand)o;
+					// Symbols have no node; commands whose node follows the preferred node number
+					// are left out, as in CollectUsedNodeNr.
+					CANCommand c = o as CANCommand;
+					if (c == null || c.cobID.IsNodeAuto) continue;
 					if (c.cobID.Node == oldNr) command.Add (new ChangeNodeNrCommand (c, newNr));
 				}
 			}

@@ -78,7 +78,7 @@ namespace SysaTix.CANOpenTree
 			// buttonInfo
 			// 
 			this.buttonInfo.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.buttonInfo.Image = SysaTix.Properties.Resources.comment;
+			this.buttonInfo.Image = global::SysaTix.Properties.Resources.comment;
 			this.buttonInfo.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.buttonInfo.Name = "buttonInfo";
 			this.buttonInfo.Size = new System.Drawing.Size(23, 22);
@@ -88,7 +88,7 @@ namespace SysaTix.CANOpenTree
 			// buttonViewmode
 			// 
 			this.buttonViewmode.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.buttonViewmode.Image = SysaTix.Properties.Resources.View_32x;
+			this.buttonViewmode.Image = global::SysaTix.Properties.Resources.View_32x;
 			this.buttonViewmode.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.buttonViewmode.Name = "buttonViewmode";
 			this.buttonViewmode.Size = new System.Drawing.Size(29, 22);
@@ -201,7 +201,7 @@ namespace SysaTix.CANOpenTree
 			// toolStripButtonAdd
 			// 
 			this.toolStripButtonAdd.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.toolStripButtonAdd.Image = SysaTix.Properties.Resources.newTag_32x;
+			this.toolStripButtonAdd.Image = global::SysaTix.Properties.Resources.newTag_32x;
 			this.toolStripButtonAdd.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.toolStripButtonAdd.Name = "toolStripButtonAdd";
 			this.toolStripButtonAdd.Size = new System.Drawing.Size(23, 22);
@@ -212,7 +212,7 @@ namespace SysaTix.CANOpenTree
 			// toolStripButtonRemove
 			// 
 			this.toolStripButtonRemove.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-			this.toolStripButtonRemove.Image = SysaTix.Properties.Resources.icon_delete;
+			this.toolStripButtonRemove.Image = global::SysaTix.Properties.Resources.icon_delete;
 			this.toolStripButtonRemove.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.toolStripButtonRemove.Name = "toolStripButtonRemove";
 			this.toolStripButtonRemove.Size = new System.Drawing.Size(23, 22);

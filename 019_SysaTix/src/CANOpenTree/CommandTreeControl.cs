@@ -14,7 +14,6 @@ using CanComm;
 using Curve;
 using SelveRel.Tools.EventHandling;
 using ControlsBase;
-using ControlsBase.UI;
 using XmlFileTools;
 using SysaTix;
 using SysaTix.LogWindow;
@@ -148,13 +147,13 @@ namespace SysaTix.CANOpenTree
 			XAxisValues.Style.Changed += Style_Changed;
 
 			this.buttonViewmode.ToolTipText = RM.GetString("viewmode.tooltip");
-			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.standard"), SysaTix.Properties.Resources.document_32xLG);
-			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.command"), SysaTix.Properties.Resources.CANCommand);
-			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.trend"), SysaTix.Properties.Resources.curve);
+			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.standard"), global::SysaTix.Properties.Resources.document_32xLG);
+			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.command"), global::SysaTix.Properties.Resources.CANCommand);
+			this.buttonViewmode.DropDownItems.Add(RM.GetString("viewmode.trend"), global::SysaTix.Properties.Resources.curve);
 		}
 		#endregion
 
-		private void Style_Changed(object sender, PropertyChangedEventArgs e)
+		private void Style_Changed(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{ Modified = true; }
 
 		#region Eventverarbeitung
@@ -290,7 +289,7 @@ namespace SysaTix.CANOpenTree
 		}
 		#endregion
 
-		private void SymbolInterpreter_Changed(object sender, PropertyChangedEventArgs e)
+		private void SymbolInterpreter_Changed(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// Style changes do not alter data, so the curve is not rebuilt for them.
 			if (e.PropertyName == "Style")
@@ -526,7 +525,7 @@ namespace SysaTix.CANOpenTree
 		{
 			if (item == null)
 				return;
-			item.Changed += new EventHandler<PropertyChangedEventArgs>(SymbolInterpreter_Changed);
+			item.Changed += new EventHandler<System.ComponentModel.PropertyChangedEventArgs>(SymbolInterpreter_Changed);
 
 			// A new item is padded with nulls up to the length of the existing items, so its
 			// indices line up with theirs. For example, if existing items hold 120 entries, the
@@ -823,7 +822,7 @@ namespace SysaTix.CANOpenTree
 			}
 			catch (Exception e)
 			{
-				ILog logger = LogManager.GetLogger("ccd");
+				ILog logger = log4net.LogManager.GetLogger("ccd");
 				logger.Error(e.Message, e);
 				return false;
 			}
@@ -959,7 +958,7 @@ namespace SysaTix.CANOpenTree
 			if (ex == null)
 				return;
 
-			ILog logger = LogManager.GetLogger("ccd");
+			ILog logger = log4net.LogManager.GetLogger("ccd");
 			logger.Error(ex.Message, ex);
 		}
 		#endregion

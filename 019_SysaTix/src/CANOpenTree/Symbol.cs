@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace SysaTix.CANOpenTree {
+    [Serializable]
     public class Symbol : ICANBase, ICloneable {
         /// <summary>
         /// Undoable property edit, with the property looked up by name through reflection. An
@@ -76,9 +77,12 @@ namespace SysaTix.CANOpenTree {
         private int bitLength;
         private ViewMode viewMode;
 
+        [NonSerialized]
         private CANFolder owner = null;
+        [NonSerialized]
         private ICommandProcessor cp = null;
 
+        [field: NonSerialized]
         public event EventHandler<PropertyChangedEventArgs> PropertyChanged;
         public ICommandProcessor CP { get => cp; }
         public int ID { get => id; }
@@ -177,6 +181,7 @@ namespace SysaTix.CANOpenTree {
             }
         }
 
+        [NonSerialized]
         private IUseCanInterface useCanInterface;
 
         //Constructor
@@ -303,9 +308,16 @@ namespace SysaTix.CANOpenTree {
 
         // ICloneable interface
         public Object Clone() {
-            // Only the name is carried over. The copy gets a fresh ID, factor 1, every other field
-            // at its default, and no owner.
+            // The copy gets a fresh ID and no owner; the other fields are carried over.
             Symbol c = new Symbol(cp, useCanInterface, name);
+            c.unit = unit;
+            c.factor = factor;
+            c.offset = offset;
+            c.bitStart = bitStart;
+            c.bitLength = bitLength;
+            c.viewMode = viewMode;
+            c.endian = endian;
+            c.dataType = dataType;
             c.Owner = null;
             return c;
         }

@@ -6,8 +6,7 @@ using System.Windows.Forms;
 using System.Collections;
 using CanComm;
 using ControlsBase;
-using Tools.EndianHelpers;
-using SysaTix.LogWindow;
+using Tools;
 
 namespace SysaTix.CANOpenTree
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using BravoVelDragDrop;
 using Eds.CODB;
 
 namespace SysaTix.CODB

@@ -23,11 +23,11 @@ namespace SysaTix.ChkEDS
 			try
 			{
 				// Run the validator
-				string fileName = "\"" + System.IO.Path.Combine(System.Windows.Forms.Application.UserAppDataPath, @"CANchkEDS\CANchkEDS.exe") + "\"";
+				string fileName = System.IO.Path.Combine(System.Windows.Forms.Application.UserAppDataPath, @"CANchkEDS\CANchkEDS.exe");
 				string argument = "-e \"" + edsTmpFile + "\"";
 					
 				foreach( string s in codb.Profile.CODBs )
-					argument += string.Format(" -d \"{0}\"", System.IO.Path.Combine(System.Windows.Forms.Application.UserAppDataPath, s));
+					argument += string.Format(" -d \"{0}\"", System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Eds.CODB.Codb).Assembly.Location), s));
 
 				System.Diagnostics.Process checkEdsProcess = new System.Diagnostics.Process();
 				checkEdsProcess.StartInfo.FileName = fileName;

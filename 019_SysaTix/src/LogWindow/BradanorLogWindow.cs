@@ -15,7 +15,6 @@ using ControlsBase;
 using SelveRel.Tools.EventHandling;
 using BravoVel;
 using BravoVel.Header;
-using MainFrame;
 
 namespace SysaTix.LogWindow
 {
@@ -2414,15 +2413,15 @@ namespace SysaTix.LogWindow
 			}
 
 			ToolStripMenuItem itemOpenLog=new ToolStripMenuItem(RM.GetString("log.openCanLog"));
-			itemOpenLog.Image=Images.Images[1];
+			itemOpenLog.Image=MainFrame.Images.Images[1];
 			itemOpenLog.Click+=OnOpen;
 
 			ToolStripMenuItem itemOpenLogWithFilters=new ToolStripMenuItem(RM.GetString("log.openCanLogWithFilter"));
-			itemOpenLogWithFilters.Image=Images.Images[1];
+			itemOpenLogWithFilters.Image=MainFrame.Images.Images[1];
 			itemOpenLogWithFilters.Click+=OnOpenWithFilter;
 			
 			ToolStripMenuItem itemSaveLog=new ToolStripMenuItem(RM.GetString("log.saveCanLog"));
-			itemSaveLog.Image=Images.Images[0];
+			itemSaveLog.Image=MainFrame.Images.Images[0];
 			itemSaveLog.Enabled=(saveLog!=null) && saveLog.CanProvideSnapshot;
 			itemSaveLog.Click+=OnSave;
 			
@@ -2553,11 +2552,11 @@ namespace SysaTix.LogWindow
 		OnAddPackageToCurve(((ToolStripMenuItem) sender).Tag as ICanPackage);
 	}
 
-	private void OnOpen(object sender, EventArgs e)
+	public void OnOpen(object sender, EventArgs e)
 	{
 		if (logBrowser==null) return;
 		
-		((logBrowser as LogManager)?.Clear());
+		(logBrowser as LogManager)?.Clear();
 		
 		string fileName;
 		using (OpenFileDialog dlg=new OpenFileDialog()) 
@@ -2591,11 +2590,11 @@ namespace SysaTix.LogWindow
 		}
 	}
 	
-	private void OnOpenWithFilter(object sender, EventArgs e)
+	public void OnOpenWithFilter(object sender, EventArgs e)
 	{
 		if (logBrowser==null) return;
 
-		((logBrowser as LogManager)?.Clear());
+		(logBrowser as LogManager)?.Clear();
 
 		string fileName;
 
@@ -2660,7 +2659,7 @@ namespace SysaTix.LogWindow
 		}
 	}
 	
-	private void OnSave(object sender, EventArgs e)
+	public void OnSave(object sender, EventArgs e)
 	{
 		if (saveLog==null || !saveLog.CanProvideSnapshot) return;
 		using (IReadonlyCanLog log=saveLog.GetLogSnapshot()) 

@@ -100,9 +100,9 @@ namespace SysaTix.LogWindow
 		public bool AssignData(byte[] canPackageData)
 		{
 			long data = 0x0;
-			// Builds a mask of the lowest Length bits. At Length 64 the shift count wraps to 0, so
-			// the mask becomes 0 and every value is masked to 0.
-			long bitmask = ~((long)-1 << Length); // z.B.: length = 3 -> bitmask = 0x0007: 00000000 00000111
+			// Builds a mask of the lowest Length bits; a shift by 64 would wrap to 0, so Length 64
+			// keeps all bits.
+			long bitmask = Length < 64 ? ~((long)-1 << Length) : -1; // z.B.: length = 3 -> bitmask = 0x0007: 00000000 00000111
 												  // Ueberlauf (über das achte Bit hinaus) verhindern
 			if (Startbit + Length > canPackageData.Length * 8)
 			{
@@ -168,16 +168,12 @@ namespace SysaTix.LogWindow
 				}
 				else
 				{
-					// With firstValue 0, datas starts as [null, null], so GetRange skips those two
-					// and the range ends two samples before the last.
+					// As with the raw data: with firstValue 0 a leading null comes first, and the last
+					// value is repeated, so the list is two longer than the data.
 					List<double?> datas = new List<double?>();
 					if (firstValue == 0)
 					{
 						datas.Add(default(double?));
-					}
-					if (datas.Any())
-					{
-						datas.Add(datas.Last());
 					}
 
 					for (int i = 0; i < Data.Count; i++)
@@ -194,9 +190,8 @@ namespace SysaTix.LogWindow
 							datas.Add(default(double?));
 						}
 					}
-					// The range length is Data.Count - firstValue, taken from a list that may hold
-					// two extra leading entries.
-					Values.SetValues(datas.GetRange(firstValue, Data.Count - firstValue).ToArray());
+					datas.Add(datas.Last());
+					Values.SetValues(datas.GetRange(firstValue, datas.Count - firstValue).ToArray());
 				}
 				return true;
 			}

@@ -811,11 +811,16 @@ namespace SysaTix.LogWindow
         }
 
         /// <summary>
-        /// Overrides disposal; the window does not release its resources here.
+        /// Releases the components and the controls; disposing the graph saves the channels.
         /// </summary>
         /// <param name="disposing">Call from user or garbage collecor.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         #region ILogWindow implementation

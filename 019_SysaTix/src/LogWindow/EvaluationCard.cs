@@ -74,10 +74,9 @@ namespace SysaTix.LogWindow
         }
 
         /// <summary>
-        /// This is a relative path, so it resolves against the current working directory, not the
-        /// user data folder.
+        /// The standard cards ship beside the exe, not in the user data folder.
         /// </summary>
-        public static string EvalStandardCardsFile => @"evalCardStandardValues.xml";
+        public static string EvalStandardCardsFile => Path.Combine(ApplicationSettings.App.Dir, "evalCardStandardValues.xml");
 
         static EvaluationCard()
         {

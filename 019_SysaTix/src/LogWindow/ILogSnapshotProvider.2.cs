@@ -5,7 +5,7 @@ namespace SysaTix.LogWindow
 	/// <summary>
 	/// Check CanProvideSnapshot before calling GetLogSnapshot.
 	/// </summary>
-	public interface ILogSnapshotProvider
+	public partial interface ILogSnapshotProvider
 	{
 		bool CanProvideSnapshot { get; }
 		IReadonlyCanLog GetLogSnapshot();

@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using SelveRel.Tools.EventHandling;
 using SelveRel.Visuals;
-using Eds.Compiler;
 using Eds.CODB;
 using Eds.ObjDir;
 using ControlsBase;
@@ -23,10 +23,10 @@ namespace SysaTix.ObjDir
 
 
 		/// <summary>
-		/// One step, the EDS write; it sets the progress bar maximum, so each OnStepProgressed must
-		/// match a step.
+		/// Four steps, the EDS, the HTML documentation, the C header and the C table; it sets the
+		/// progress bar maximum, so each OnStepProgressed must match a step.
 		/// </summary>
-		public int Steps { get { return 1; } }
+		public int Steps { get { return 4; } }
 
 		private string edsFileName;
 		private int idxStart;
@@ -94,6 +94,7 @@ namespace SysaTix.ObjDir
 
 		private void CreateFilesProc( object state )
 		{
+			ObjectDirectory range = null;
 			try
 			{
 				// Set on the worker, so until the thread starts a Close click closes the form
@@ -113,8 +114,10 @@ namespace SysaTix.ObjDir
 				OnLogMessage( string.Format( RM.GetString( "msg.writingFile" ), edsFileName ) );
 				messageWindowInvoker.Print( "", -1, -1, string.Format( RM.GetString( "msg.writingFile" ), edsFileName ) );
 
+				// Every output file holds the objects of the index range.
+				range = RangeDirectory();
 				EdsWriter edsWriter = new EdsWriter();
-                edsWriter.Write(edsFileName, directory, codb, true);
+                edsWriter.Write(edsFileName, range, codb, true);
 
                 OnStepProgressed();
 
@@ -128,6 +131,17 @@ namespace SysaTix.ObjDir
 					return;
 				}
 
+				// The HTML documentation, the C header and the C table go beside the EDS, each
+				// with its own extension.
+				if ( !WriteOutput( ".html", file => new HTMLdocWriter.HTMLdocWriter( messageWindowInvoker ).Write( file, range, codb ) )
+					|| !WriteOutput( ".h", file => new HeaderWriter.HeaderWriter( messageWindowInvoker ).Write( file, range, codb ) )
+					|| !WriteOutput( ".c", file => new SelveRelODConverter.Writer( messageWindowInvoker ).Write( file, range, codb, idxStart, idxEnd ) ) )
+				{
+					messageWindowInvoker.Print( string.Empty, -1, -1, RM.GetString( "msg.exportCancelled" ) );
+					OnGenerationCancelled();
+					return;
+				}
+				messageWindowInvoker.Print( string.Empty, -1, -1, RM.GetString( "msg.exportComplete" ) );
 			}
 			catch( Exception ex )
 			{
@@ -135,10 +149,41 @@ namespace SysaTix.ObjDir
 			}
 			finally
 			{
+				// The range's list lets go of the objects it watched for index changes.
+				if ( range != null )
+					range.Objects.Clear();
 				// Always signals finish, even after cancel or error, so the button is always
 				// re-enabled and the cursor reset.
 				OnWritingFinished();
 			}
+		}
+
+		/// <summary>
+		/// The directory with only the objects from idxStart to idxEnd (inclusive).
+		/// </summary>
+		private ObjectDirectory RangeDirectory()
+		{
+			SortedObjectInfoCollection objects = new SortedObjectInfoCollection();
+			foreach ( ObjectInfo objectInfo in directory.Objects )
+				if ( objectInfo.ObjectID >= idxStart && objectInfo.ObjectID <= idxEnd )
+					objects.Add( objectInfo );
+			return new ObjectDirectory( directory.FileInfo, directory.DeviceInfo, directory.DummyUsageInfo, objects, directory.UnknownSections );
+		}
+
+		/// <summary>
+		/// Writes one output file, named like the EDS with the extension; false, writing nothing,
+		/// when the generation was cancelled.
+		/// </summary>
+		private bool WriteOutput( string extension, Action<string> write )
+		{
+			if ( breakGeneration )
+				return false;
+			string file = Path.ChangeExtension( edsFileName, extension );
+			OnLogMessage( string.Format( RM.GetString( "msg.writingFile" ), file ) );
+			messageWindowInvoker.Print( "", -1, -1, string.Format( RM.GetString( "msg.writingFile" ), file ) );
+			write( file );
+			OnStepProgressed();
+			return true;
 		}
 
 

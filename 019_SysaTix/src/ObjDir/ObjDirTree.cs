@@ -6,11 +6,10 @@ using System.Drawing;
 using System.Linq;
 using Tools;
 using ControlsBase;
-using ControlsBase.UI;
+using static ControlsBase.UI;
 using System.Text;
 using CanComm;
 using System.Collections;
-using Eds.Scanner;
 using Command;
 using Eds.ObjDir;
 using SysaTix.LogWindow;
@@ -19,7 +18,6 @@ using System.IO;
 using SysaTix.CODB;
 using Eds.CODB;
 using ApplicationSettings;
-using Settings=SysaTix.Properties.Settings;
 using System.Threading;
 using CanAccess;
 using DataType = Tools.EndianHelpers.DataType;
@@ -91,7 +89,7 @@ namespace SysaTix.ObjDir
 		private SDOConfig sdoConfig = new SDOConfig();
 		private ToolTip multilineCommentToolTip = new ToolTip();
 
-		private SysaTix.LogWindow.CurveWindow CurveWindow { get; set; }
+		private global::SysaTix.LogWindow.CurveWindow CurveWindow { get; set; }
 
 		protected override void Dispose(bool disposing)
 		{
@@ -652,6 +650,14 @@ namespace SysaTix.ObjDir
 			return (ObjectInfoBase[]) data.GetData(typeof (ObjectInfoBase[]));
 		}
 
+		/// <summary>
+		/// Unselects every row.
+		/// </summary>
+		private void RemoveSelection()
+		{
+			((ListView)this).SelectedItems.Clear();
+		}
+
 		#endregion
 
 		#region Edit
@@ -678,7 +684,7 @@ namespace SysaTix.ObjDir
 				// A new object always starts at 0x1000 as a Var; its index is meant to be changed
 				// right after through the property editor that gets focus.
 				Eds.ObjDir.ObjectInfo objectInfo = new Eds.ObjDir.ObjectInfo(CP, (ushort) 0x1000);
-				objectInfo.ObjectType = Eds.ObjDir.ObjectInfoBase.Type.Var;
+				objectInfo.ObjectType = Eds.ObjDir.ObjectInfoBase.Type.VAR;
 				CP.Do(CreateInsertObjectCommand(objectDirectory, objectInfo));
 				SingleSelect(GetObjectItem(objectInfo, true).Index);
 			}
@@ -1166,7 +1172,7 @@ namespace SysaTix.ObjDir
 			// SaveData event once the read completes.
 			switch ((Eds.ObjDir.ObjectInfoBase.DataTypes)dataType)
 			{
-				case Eds.ObjDir.ObjectInfoBase.DataTypes.VisibleString:
+				case Eds.ObjDir.ObjectInfoBase.DataTypes.VISIBLE_STRING:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer16:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer24:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer32:
@@ -1294,7 +1300,7 @@ namespace SysaTix.ObjDir
 			if (dataObject != null)
 			{
 				dataSize = (int) dataObject;
-				SysaTix.ObjDir.SDOAccess.SDOWriteValue dlg = new SDOAccess.SDOWriteValue((Eds.ObjDir.ObjectInfoBase.DataTypes) dataType);
+				global::SysaTix.ObjDir.SDOAccess.SDOWriteValue dlg = new SDOAccess.SDOWriteValue((Eds.ObjDir.ObjectInfoBase.DataTypes) dataType);
 				dlg.Text = String.Format("Set: {0:X4}sub{1} - {2}", objectIndex, subindex, name);
 				if (dlg.ShowDialog() != DialogResult.OK) return;
 
@@ -1309,9 +1315,9 @@ namespace SysaTix.ObjDir
 				}
 				data = newData;
 			}
-			else if ((Eds.ObjDir.ObjectInfoBase.DataTypes)dataType == Eds.ObjDir.ObjectInfoBase.DataTypes.VisibleString)
+			else if ((Eds.ObjDir.ObjectInfoBase.DataTypes)dataType == Eds.ObjDir.ObjectInfoBase.DataTypes.VISIBLE_STRING)
 			{
-				SysaTix.ObjDir.SDOAccess.SdoWriteString dlg = new SDOAccess.SdoWriteString();
+				global::SysaTix.ObjDir.SDOAccess.SdoWriteString dlg = new SDOAccess.SdoWriteString();
 				dlg.Text = String.Format("Set: {0:X4}sub{1} - {2}", objectIndex, subindex, name);
 				if (dlg.ShowDialog() != DialogResult.OK)
 				{

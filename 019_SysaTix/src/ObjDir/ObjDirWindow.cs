@@ -395,10 +395,8 @@ namespace SysaTix.ObjDir
             if (FileName == string.Empty) return;
 
             var widthForm = new ODExportForm();
-            widthForm.ShowDialog();
+            if (widthForm.ShowDialog() != DialogResult.OK) return;
 
-            // The index range is read from the export form whatever way the form was closed. No
-            // dialog result is checked.
             var form = new GenerateOutputForm(objDirTree.ObjectDirectory, codb, messageWindow, this.EDSFileName, widthForm.IdxStart, widthForm.IdxEnd);
             form.ShowDialog();
         }

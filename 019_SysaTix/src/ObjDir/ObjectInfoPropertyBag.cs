@@ -22,17 +22,17 @@ namespace SysaTix.ObjDir
             switch (type)
             {
                 case ObjectType.NULL:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Null;
+                    return Eds.ObjDir.ObjectInfoBase.Type.NULL;
                 case ObjectType.VAR:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Var;
+                    return Eds.ObjDir.ObjectInfoBase.Type.VAR;
                 case ObjectType.ARRAY:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Array;
+                    return Eds.ObjDir.ObjectInfoBase.Type.ARRAY;
                 case ObjectType.RECORD:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Record;
+                    return Eds.ObjDir.ObjectInfoBase.Type.RECORD;
                 case ObjectType.DOMAIN:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Domain;
+                    return Eds.ObjDir.ObjectInfoBase.Type.DOMAIN;
                 default:
-                    return Eds.ObjDir.ObjectInfoBase.Type.Var;
+                    return Eds.ObjDir.ObjectInfoBase.Type.VAR;
             }
         }
         /// <summary>
@@ -43,15 +43,15 @@ namespace SysaTix.ObjDir
         {
             switch (type)
             {
-                case Eds.ObjDir.ObjectInfoBase.Type.Null:
+                case Eds.ObjDir.ObjectInfoBase.Type.NULL:
                     return ObjectType.NULL;
-                case Eds.ObjDir.ObjectInfoBase.Type.Var:
+                case Eds.ObjDir.ObjectInfoBase.Type.VAR:
                     return ObjectType.VAR;
-                case Eds.ObjDir.ObjectInfoBase.Type.Array:
+                case Eds.ObjDir.ObjectInfoBase.Type.ARRAY:
                     return ObjectType.ARRAY;
-                case Eds.ObjDir.ObjectInfoBase.Type.Record:
+                case Eds.ObjDir.ObjectInfoBase.Type.RECORD:
                     return ObjectType.RECORD;
-                case Eds.ObjDir.ObjectInfoBase.Type.Domain:
+                case Eds.ObjDir.ObjectInfoBase.Type.DOMAIN:
                     return ObjectType.DOMAIN;
                 default:
                     return ObjectType.VAR;
@@ -178,9 +178,9 @@ namespace SysaTix.ObjDir
             //
             // CompactSubObj      for DEFSTRUCT, ARRAY and RECORD objects
             //
-            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DefStruct ||
-                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Array ||
-                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Record)
+            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DEFSTRUCT ||
+                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.ARRAY ||
+                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.RECORD)
             {
                 // Only DEFSTRUCT, ARRAY and RECORD have sub-entries that can be compacted.
                 this.Properties.Add(new ControlsBase.PropertySpec(RM.GetString("properties.compactSubObj"), typeof(byte), RM.GetString("properties.misc"), RM.GetString("properties.desc.compactSubObj"), new CompactSubObjTypeConverter()));
@@ -192,12 +192,12 @@ namespace SysaTix.ObjDir
             //
             // Mappable           for VAR and DEFTYPE objects, and for DEFSTRUCT, ARRAY and RECORD objects if CompactSubObj != 0
             //
-            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Var ||
-                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DefType ||
+            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.VAR ||
+                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DEFTYPE ||
                 (objectInfo.CompactSubObj != 0 &&
-                 (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DefStruct ||
-                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Array ||
-                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Record)))
+                 (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DEFSTRUCT ||
+                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.ARRAY ||
+                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.RECORD)))
             {
                 this.Properties.Add(new ControlsBase.PropertySpec(RM.GetString("properties.mappable"), typeof(bool), RM.GetString("properties.misc"), RM.GetString("properties.desc.mappable")));
             }
@@ -212,13 +212,13 @@ namespace SysaTix.ObjDir
             //
             // Access             for VAR, DEFTYPE and DOMAIN objects, and for DEFSTRUCT, ARRAY and RECORD objects if CompactSubObj != 0
             //
-            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Var ||
-                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DefType ||
-                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Domain ||
+            if (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.VAR ||
+                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DEFTYPE ||
+                objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DOMAIN ||
                 (objectInfo.CompactSubObj != 0 &&
-                 (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DefStruct ||
-                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Array ||
-                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.Record)))
+                 (objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.DEFSTRUCT ||
+                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.ARRAY ||
+                  objectInfo.ObjectType == Eds.ObjDir.ObjectInfoBase.Type.RECORD)))
             {
                 this.Properties.Add(new ControlsBase.PropertySpec(RM.GetString("properties.access"), typeof(Eds.ObjDir.ObjectInfoBase.Access), RM.GetString("properties.type"), string.Empty));
             }

@@ -140,26 +140,27 @@ namespace SysaTix.ObjDir
         {
             switch (args.Changed)
             {
-                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Focused:
+                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.ObjectIndex:
+                    Update();
                     ObjectItem focusedObject = ListView.CheckItem(this, true) as ObjectItem;
                     if (focusedObject == null) break;
-                    // Focus events for this object reach every row that shows it. The matching row
-                    // selects itself and stops here; other rows hand over their bag to it.
+                    // A new index moves the row to its place; a row created there selects itself
+                    // and takes over this row's bag.
                     if (focusedObject == this) return;
                     focusedObject.ListView.SingleSelect(focusedObject.Index);
                     focusedObject.propertyBag = this.propertyBag;
                     break;
 
-                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Reset:
-                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Name:
-                    // A reset or a name change can change which rows the sheet shows, so the bag
-                    // is rebuilt.
+                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.ObjectType:
+                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.CompactSubObj:
+                    // The object type and CompactSubObj decide which rows the sheet shows, so the
+                    // bag is rebuilt.
                     RecreatePropertyBag();
                     break;
-                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.ObjectID:
+                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.ParameterName:
                     Update();
                     break;
-                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Set:
+                case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Comment:
                     Update();
                     RecreatePropertyBag();
                     break;
@@ -178,13 +179,15 @@ namespace SysaTix.ObjDir
         }
 
         /// <summary>
-        /// Tells the sheet that still shows the old bag to switch to the new one.
+        /// Tells the sheet that still shows the old bag to switch to the new one; a row whose bag
+        /// was never asked for has nobody to tell.
         /// </summary>
         void RecreatePropertyBag()
         {
             CanPropertyBag oldpb = propertyBag;
             propertyBag = new ObjectInfoPropertyBag(ObjectInfo);
-            oldpb.RaiseReplaced(propertyBag);
+            if (oldpb != null)
+                oldpb.RaiseReplaced(propertyBag);
         }
 
         //

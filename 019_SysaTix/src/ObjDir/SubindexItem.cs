@@ -72,9 +72,13 @@ namespace SysaTix.ObjDir
 		{
 			switch (args.Changed)
 			{
-				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.CanOpenNodeRefId:
+				// The Index spec got its default from the subindex number at construction, so the
+				// bag is rebuilt to pick up the new number.
+				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Subindex:
 				{
-					//New CanOpenNode referenced. Maybe we have to update remote access configuration
+					//Subindexnumber changed. Update list display, recreate the PropertyBag and move the row to its place
+					Update();
+					RecreatePropertyBag();
 					SubindexItem newSelect = ListView.CheckItem(this);
 					// On null nothing is moved. A different item takes over this bag, so the grid
 					// keeps showing the same bag, and that item becomes the selection.
@@ -86,17 +90,9 @@ namespace SysaTix.ObjDir
 					newSelect.ListView.SingleSelect(newSelect.Index);
 					break;
 				}
-				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Name:
+				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.ParameterName:
 					//Name changed. Update list display
 					Update();
-					break;
-				// The Index spec got its default from the subindex number at construction, so the
-				// bag is rebuilt to pick up the new number.
-				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.SubindexNumber:
-					//Subindexnumber changed. Update list display
-					Update();
-					//recreate the PropertyBag
-					RecreatePropertyBag();
 					break;
 				case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.Comment:
 					//comment changed. Just raise the property changed event to indicate

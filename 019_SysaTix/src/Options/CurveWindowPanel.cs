@@ -35,7 +35,7 @@ namespace SysaTix.Options
         private PropertyEditorControl PEditor;
         private System.Windows.Forms.GroupBox gbxGeneralProperties;
         private System.Windows.Forms.Label label1;
-        private NumberTextBox tbRefreshInterval;
+        private SelveRel.Visuals.NumberTextBox tbRefreshInterval;
 
         /// <summary>
         /// Required designer variable.

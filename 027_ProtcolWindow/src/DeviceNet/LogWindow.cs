@@ -5,7 +5,6 @@ using BravoVel;
 using BravoVel.Header;
 
 using CommBase;
-using CommBase.Devices;
 using CommBase.Protocol;
 using CommBase.Filter;
 

@@ -218,6 +218,14 @@ namespace SysaTix.Filter.Controls
       ((FilterItem)Items[index]).Remove();
     }
 
+    /// <summary>
+    /// Unselects every row (TreeListView has no such method).
+    /// </summary>
+    private void RemoveSelection()
+    {
+      ((ListView)this).SelectedItems.Clear();
+    }
+
     private FilterItem Find(FilterEntry filterEntry)
     {
       foreach (FilterItem item in Items) if (item.Filter == filterEntry) return item;

@@ -5,7 +5,6 @@ using Eds.ObjDir;
 using NVelocity;
 using NVelocity.App;
 using NVelocity.Exception;
-using NVelocity.Runtime;
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -37,7 +36,7 @@ namespace SysaTix.ObjDir.HTMLdocWriter
 			ve.Init();
 
 			VelocityContext vc = new VelocityContext();
-			vc.Put("ObjectDirectory", new SysaTix.ObjDir.HeaderWriter.VelocityObjectDirectory(objectDirectory));
+			vc.Put("ObjectDirectory", new global::SysaTix.ObjDir.HeaderWriter.VelocityObjectDirectory(objectDirectory));
 			vc.Put("Codb", codb);
 			vc.Put("Utility", new VelocityUtility());
 

@@ -5,7 +5,6 @@ using Eds.ObjDir;
 using NVelocity;
 using NVelocity.App;
 using NVelocity.Exception;
-using NVelocity.Runtime;
 using System;
 using System.IO;
 using System.Windows.Forms;

@@ -55,97 +55,97 @@ namespace SysaTix.ObjDir.SDOAccess
                 Bytes  = 1;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER8 :
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer8 :
                 Min    = -0x80;
                 Max    = 0x7F;
                 Bytes  = 1;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER16:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer16:
                 Min    = -0x8000;
                 Max    = 0x7FFF;
                 Bytes  = 2;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER24:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer24:
                 Min    = -0x800000;
                 Max    = 0x7FFFFF;
                 Bytes  = 3;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER32:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer32:
                 Min    = -0x80000000;
                 Max    = 0x7FFFFFFF;
                 Bytes  = 4;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER40:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer40:
                 Min    = -0x8000000000;
                 Max    = 0x7FFFFFFFFF;
                 Bytes  = 5;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER48:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer48:
                 Min    = -0x800000000000;
                 Max    = 0x7FFFFFFFFFFF;
                 Bytes  = 6;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER56:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer56:
                 Min    = -0x80000000000000;
                 Max    = 0x7FFFFFFFFFFFFF;
                 Bytes  = 7;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.INTEGER64:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer64:
                 Min    = long.MinValue;
                 Max    = long.MaxValue;
                 Bytes  = 8;
                 Signed = true;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED8 :
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned8 :
                 Min    = 0;
                 Max    = 0xFF;
                 Bytes  = 1;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED16:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned16:
                 Min    = 0;
                 Max    = 0xFFFF;
                 Bytes  = 2;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED24:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned24:
                 Min    = 0;
                 Max    = 0xFFFFFF;
                 Bytes  = 3;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED32:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned32:
                 Min    = 0;
                 Max    = 0xFFFFFFFF;
                 Bytes  = 4;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED40:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned40:
                 Min    = 0;
                 Max    = 0xFFFFFFFFFF;
                 Bytes  = 5;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED48:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned48:
                 Min    = 0;
                 Max    = 0xFFFFFFFFFFFF;
                 Bytes  = 6;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED56:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned56:
                 Min    = 0;
                 Max    = 0xFFFFFFFFFFFFFF;
                 Bytes  = 7;
                 Signed = false;
                 break;
-            case Eds.ObjDir.ObjectInfoBase.DataTypes.UNSIGNED64:
+            case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned64:
                 Min    = 0;
                 Max    = ulong.MaxValue;
                 Bytes  = 8;

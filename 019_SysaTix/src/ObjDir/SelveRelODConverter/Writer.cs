@@ -4,7 +4,6 @@ using Eds.CODB;
 using Eds.ObjDir;
 using NVelocity;
 using NVelocity.App;
-using NVelocity.Runtime;
 using System;
 using System.IO;
 using System.Windows.Forms;
@@ -48,7 +47,7 @@ namespace SysaTix.ObjDir.SelveRelODConverter
 					// Only the first two entries of an array object are written: entry 0 as a
 					// plain row, entry 1 as the array row whose last subindex column is
 					// Items.Count - 1. With five items that column is 0x04.
-					if ((objectInfo.ObjectType == ObjectInfoBase.Type.Array) && (objectInfo.Items.Count > 1))
+					if ((objectInfo.ObjectType == ObjectInfoBase.Type.ARRAY) && (objectInfo.Items.Count > 1))
 					{
 						for (int j = 0; j < 2; j++)
 						{
@@ -143,19 +142,19 @@ namespace SysaTix.ObjDir.SelveRelODConverter
 			string access = string.Empty;
 			switch (info.AccessType)
 			{
-				case ObjectInfoBase.Access.ReadOnly:
+				case ObjectInfoBase.Access.RO:
 					access = "CO_OBD_ATTR_RD";
 					break;
-				case ObjectInfoBase.Access.WriteOnly:
+				case ObjectInfoBase.Access.WO:
 					access = "CO_OBD_ATTR_WR";
 					break;
-				case ObjectInfoBase.Access.ReadWrite:
+				case ObjectInfoBase.Access.RW:
 					access = "CO_OBD_ATTR_RW";
 					break;
-				case ObjectInfoBase.Access.PdoReadWhenReadOnly:
+				case ObjectInfoBase.Access.RWR:
 					access = "CO_OBD_ATTR_PDO_RWR";
 					break;
-				case ObjectInfoBase.Access.PdoReadWhenReadWrite:
+				case ObjectInfoBase.Access.RWW:
 					access = "CO_OBD_ATTR_PDO_RWW";
 					break;
 			}

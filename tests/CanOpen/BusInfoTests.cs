@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CanAccess;
+using CanComm;
+using CanOpenProtocol;
+using Xunit;
+
+namespace SysaTix.Tests.CanOpen
+{
+    public class BusInfoTests
+    {
+        static BusInfoTests()
+        {
+            // vendor.xml and products.xml beside the tests, not beside the test host
+            VendorDB.PathName = AppDomain.CurrentDomain.BaseDirectory;
+        }
+
+        private static void Invoke(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        /// <summary>The bus info window on an interface with the simulated node, shown.</summary>
+        private static BusInfoControl Open(Form form, SimulatedNode node, ActiveCanInterface canInterface)
+        {
+            canInterface.Active = node;
+            node.Online = true;
+            var control = new BusInfoControl(new NoDocuments()) { CanInterface = canInterface, Dock = DockStyle.Fill };
+            control.BusInfo = new BusInfo();
+            form.Controls.Add(control);
+            form.Show();
+            return control;
+        }
+
+        // J18: the scan button finds the node and lists it with the names from vendor.xml/products.xml.
+        [Fact]
+        public void ScanButton_ListsTheNodeWithVendorAndProductName()
+        {
+            using (var node = new SimulatedNode(1, 1))
+            using (var canInterface = new ActiveCanInterface())
+            using (var form = new Form())
+            {
+                BusInfoControl control = Open(form, node, canInterface);
+                var toolBar = control.Controls.OfType<ToolStrip>().Single();
+                ToolStripItem scan = toolBar.Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == "Scan");
+                Invoke(toolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(scan));
+
+                Assert.True(Ui.Pump(() => control.BusInfo.Devices.Length > 0 && scan.Enabled, 10000));
+                BusInfo.Device device = control.BusInfo.Devices.Single();
+                Assert.Equal(SimulatedNode.Node, device.NodeNumber);
+                Assert.Equal("Demo Devices", VendorDB.Instance[device.VendorID].Name);
+                Assert.Equal("Demo I/O node", device.Name);
+            }
+        }
+
+        // J19: NMT commands of the bus info menu, to the selected node or to all, change what its heartbeat says.
+        [Fact]
+        public void NmtCommands_ChangeTheHeartbeatOfTheNode()
+        {
+            using (var node = new SimulatedNode(1, 1))
+            using (var canInterface = new ActiveCanInterface())
+            using (var form = new Form())
+            {
+                BusInfoControl control = Open(form, node, canInterface);
+                control.BusInfo.AddDevice(new BusInfo.Device { NodeNumber = SimulatedNode.Node });
+                control.SelectedDevice = control.BusInfo.Devices[0];
+                var heartbeats = new System.Collections.Concurrent.ConcurrentQueue<byte>();
+                canInterface.PackageReceivedUnfiltered += frames =>
+                {
+                    foreach (var frame in frames.Where(f => f.COBID == 0x700 + SimulatedNode.Node))
+                        heartbeats.Enqueue(frame.Data[0]);
+                };
+                Func<string, byte, bool> after = (command, state) =>
+                {
+                    byte b;
+                    while (heartbeats.TryDequeue(out b)) { }
+                    Invoke(control, command, null, EventArgs.Empty);
+                    return Ui.Pump(() => heartbeats.Contains(state), 2000);
+                };
+
+                Assert.True(after("start_Click", 0x05));
+                Assert.True(after("stop_Click", 0x04));
+                Assert.True(after("reset_Click", 0x00));   // boot-up, then pre-operational
+                Assert.True(Ui.Pump(() => heartbeats.Contains((byte)0x7F), 2000));
+                Assert.True(after("startAll_Click", 0x05));
+                Assert.True(after("stopAll_Click", 0x04));
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Text;
+using CanAccess;
+using Xunit;
+
+namespace SysaTix.Tests.CanOpen
+{
+    public class SdoTransferTests
+    {
+        // The SDO threads the object directory uses: a block download with verify (a block upload)
+        // of 41 bytes, whose last segment holds 6 of 7 bytes, stores and reads back exactly them.
+        [Fact]
+        public void BlockWriteWithVerify_StoresAndReadsBackExactlyTheBytes()
+        {
+            byte[] text = Encoding.ASCII.GetBytes("41 bytes: six segments, the last has six.");
+            var messages = new Messages();
+            using (var node = new SimulatedNode(1, 1))
+            {
+                node.Online = true;
+                var config = new SDOConfig { NodeNumber = SimulatedNode.Node, SdoBlockTransferSize = 127, Timeout = 1000, Verify = true };
+                new SDOWriteThread(config, node, "label", 0x2001, 0, text, messages, true, false).ThreadProc();
+
+                Assert.Equal(text, node.Label);
+                Assert.True(Ui.Pump(() => messages.Lines.Contains("Received response from all expected devices"), 2000), string.Join("\n", messages.Lines));
+            }
+        }
+    }
+}

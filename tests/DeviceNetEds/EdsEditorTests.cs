@@ -1,0 +1,192 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ApplicationSettings;
+using ControlsBase;
+using DeviceNetEdsEditor;
+using Eds.DeviceNet;
+using Xunit;
+
+namespace SysaTix.Tests.DeviceNetEds
+{
+    // Through the program: each test runs SysaTix in a ProgramDomain and its steps on the UI thread.
+    public class EdsEditorTests
+    {
+        /// <summary>
+        /// A pool with no files and no cache, so each test starts from what it saves itself.
+        /// </summary>
+        static void EmptyPool()
+        {
+            Pool.Reset();
+            string dir = Path.GetDirectoryName(typeof(Pool).Assembly.Location);
+            foreach (string folder in new[] { Settings.Instance.ModularEdsPoolLocation, Settings.Instance.LinearEdsPoolLocation })
+                if (Directory.Exists(Path.Combine(dir, folder)))
+                    Directory.Delete(Path.Combine(dir, folder), true);
+            File.Delete(EdsCache.DBName);
+        }
+
+        /// <summary>
+        /// Lets the program put its main window on the screen before the steps dock documents in it.
+        /// </summary>
+        internal static void Settle()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+
+        internal static string Text(Type part, string key)
+        {
+            return (string)part.Assembly.GetType(part.Namespace + ".RM").GetMethod("GetString").Invoke(null, new object[] { key });
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        static ToolStripMenuItem Menu(ToolStripItemCollection items, string key)
+        {
+            return items.OfType<ToolStripMenuItem>().First(i => i.Text == Text(typeof(MainFrame), key));
+        }
+
+        /// <summary>
+        /// File > New > item, picking the first vendor in the vendor dialog.
+        /// </summary>
+        internal static IDocument New(string key)
+        {
+            MainFrame frame = MainFrame.instance;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    SelectVendorDlg dialog = Application.OpenForms.OfType<SelectVendorDlg>().FirstOrDefault();
+                    if (dialog == null)
+                        return;
+                    // OK is enabled on idle once a vendor is selected.
+                    Field<ListBox>(dialog, "vendorListBox").SelectedIndex = 0;
+                    if (!Field<Button>(dialog, "okButton").Enabled)
+                        return;
+                    timer.Stop();
+                    Field<Button>(dialog, "okButton").PerformClick();
+                };
+                timer.Start();
+                Menu(Menu(frame.MainMenuStrip.Items, "menu.file").DropDownItems, "menu.file.new").DropDownItems
+                    .OfType<ToolStripMenuItem>().First(i => i.Text == Text(typeof(MainFrame), key)).PerformClick();
+            }
+            return frame.ActiveDocument();
+        }
+
+        static void Click(EdsWindow window, string toolBar, EdsWindow.Icon icon)
+        {
+            ToolBar bar = Field<ToolBar>(window, toolBar);
+            ToolBarButton button = bar.Buttons.Cast<ToolBarButton>().First(b => b.ImageIndex == (int)icon);
+            typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(button) });
+        }
+
+        /// <summary>
+        /// The item reached through the texts' beginnings, expanding the items on the way.
+        /// </summary>
+        static TreeListViewItem Item(TreeListView tree, params string[] path)
+        {
+            TreeListViewItemCollection items = tree.Items;
+            TreeListViewItem item = null;
+            foreach (string text in path)
+            {
+                item = items.Cast<TreeListViewItem>().First(i => i.Text.StartsWith(text));
+                item.Expand();
+                items = item.Items;
+            }
+            return item;
+        }
+
+        /// <summary>
+        /// What the property editor does with an edited row.
+        /// </summary>
+        static void Set(TreeListViewItem item, string key, object value)
+        {
+            CanPropertyBag bag = ((IHaveProperties)item).Property;
+            TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), key)].SetValue(bag, value);
+        }
+
+        // J34: a vendor's rack and module are made in the editor, edited in the property editor,
+        // copied and pasted, saved into the pool and come back the same in a new editor.
+        [Fact]
+        public void RackAndModuleAreEditedSavedIntoThePoolAndReopened()
+        {
+            using (var program = new ProgramDomain())
+                program.Call(typeof(EdsEditorTests), nameof(EditSaveReopen));
+        }
+
+        static void EditSaveReopen()
+        {
+            Settle();
+            EmptyPool();
+            MainFrame frame = MainFrame.instance;
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            Assert.Equal(DocumentType.DeviceNetEdsEditor, window.Type);
+            TreeListView edsTree = Field<TreeListView>(window, "edsTree");
+            ModuleTree moduleTree = Field<ModuleTree>(window, "moduleTree");
+
+            Click(window, "toolBar2", EdsWindow.Icon.NewRack);
+            Set(Item(edsTree, "Device"), "properties.productName", "Rack A");
+            Set(Item(edsTree, "Device"), "properties.productCode", (ushort)1);
+            Click(window, "toolBar1", EdsWindow.Icon.Param);
+            TreeListViewItem param = Item(edsTree, "Params", "Param", "1 -");
+            Set(param, "properties.name", "Speed");
+            Set(param, "properties.helpString", "Drive speed");
+            Set(param, "properties.maximumValue", "2");
+            Set(param, "properties.enum", "0=\"Stop\" 1=\"Slow\" 2=\"Fast\"");
+            Click(window, "toolBar1", EdsWindow.Icon.Group);
+            Set(Item(edsTree, "Groups", "0 -"), "properties.name", "Setup");
+            Click(window, "toolBar1", EdsWindow.Icon.Assem);
+            Set(Item(edsTree, "Assemblies", "Assem", "1 -"), "properties.name", "Status");
+            Assert.True(window.Modified);
+            Assert.Equal("Rack A", moduleTree.Items[0].Text);
+
+            Item(edsTree, "Params", "Param", "1 - Speed").Selected = true;
+            window.EditCopy();
+            moduleTree.SingleSelect(0);
+            Click(window, "toolBar2", EdsWindow.Icon.NewModule);
+            window.EditPaste();
+            Assert.NotNull(Item(edsTree, "Params", "Param", "1 - Speed"));
+            Set(Item(edsTree, "Device"), "properties.productCode", (ushort)2);
+
+            Menu(Menu(frame.MainMenuStrip.Items, "menu.file").DropDownItems, "menu.file.Save").PerformClick();
+            Assert.False(window.Modified);
+            string rack = window.EditorPrj.GetRacks()[0].Eds.SaveText();
+            string module = window.EditorPrj.GetAllModules()[0].Eds.SaveText();
+            Assert.Contains("Enum1", rack);
+            Assert.Contains("\"Setup\"", rack);
+            Assert.Contains("\"Status\"", rack);
+
+            Pool.Reset();
+            EdsWindow reopened = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            Assert.NotSame(window, reopened);
+            EdsEditorPrj.Rack[] racks = reopened.EditorPrj.GetRacks();
+            Assert.Single(racks);
+            Assert.Equal(rack, racks[0].Eds.SaveText());
+            Assert.Equal(module, reopened.EditorPrj.GetModules(racks[0]).Single().Eds.SaveText());
+        }
+
+        // The configuration opens the vendor's pool files to edit; it neither makes nor deletes files.
+        [Fact]
+        public void ConfigurationEditsThePoolFilesOnly()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("EdsConfiguration False", program.Call(typeof(EdsEditorTests), nameof(NewConfiguration)));
+        }
+
+        static string NewConfiguration()
+        {
+            Settle();
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsConfiguration");
+            return window.Type + " " + Field<ToolBar>(window, "toolBar2").Visible;
+        }
+    }
+}

@@ -1,0 +1,399 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ControlsBase;
+using Eds.CODB;
+using Eds.ObjDir;
+using SysaTix.CODB;
+using SysaTix.ObjDir;
+using Xunit;
+
+namespace SysaTix.Tests.ObjDir
+{
+    /// <summary>
+    /// CANopen EDS/DCF documents in the main window (J22-J25).
+    /// </summary>
+    public class ObjDirDocumentTests
+    {
+        internal const string Eds =
+@"[FileInfo]
+FileName=node.eds
+FileVersion=1
+FileRevision=0
+EDSVersion=4.0
+Description=Test node
+CreationTime=09:30AM
+CreationDate=01-15-2021
+CreatedBy=Tester
+ModificationTime=02:15PM
+ModificationDate=02-16-2021
+ModifiedBy=Tester
+
+[DeviceInfo]
+VendorName=Test Vendor
+VendorNumber=0x1A2
+ProductName=Test Node
+ProductNumber=7
+RevisionNumber=1
+OrderCode=TN-1
+BaudRate_250=1
+
+[MandatoryObjects]
+SupportedObjects=2
+1=0x1000
+2=0x1001
+
+[1000]
+ParameterName=Device type
+ObjectType=0x7
+DataType=0x0007
+AccessType=ro
+DefaultValue=0x191
+
+[1001]
+ParameterName=Error register
+ObjectType=0x7
+DataType=0x0005
+AccessType=ro
+DefaultValue=0
+
+[ManufacturerObjects]
+SupportedObjects=3
+1=0x2000
+2=0x2001
+3=0x2100
+
+[2000]
+ParameterName=Speed
+ObjectType=0x7
+DataType=0x0005
+AccessType=rw
+DefaultValue=300
+
+[2001]
+ParameterName=Label
+ObjectType=0x7
+DataType=0x0009
+AccessType=rw
+
+[2100]
+ParameterName=Limits
+ObjectType=0x8
+SubNumber=2
+
+[2100sub0]
+ParameterName=Number of entries
+ObjectType=0x7
+DataType=0x0005
+AccessType=ro
+DefaultValue=1
+
+[2100sub1]
+ParameterName=Limit 1
+ObjectType=0x7
+DataType=0x0006
+AccessType=rw
+DefaultValue=10
+";
+
+        internal static string Temp(string name, string text = null)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sysatix-objdir");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, name);
+            if (text != null)
+                File.WriteAllText(file, text);
+            return file;
+        }
+
+        internal static ToolStripMenuItem Item(ToolStripItemCollection items, string text)
+        {
+            return items.OfType<ToolStripMenuItem>().First(i => i.Text.Replace("&", "").Contains(text));
+        }
+
+        internal static object Call(object target, string method, params object[] args)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo m = type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (m != null)
+                    return m.Invoke(target, args);
+            }
+            throw new MissingMethodException(method);
+        }
+
+        internal static ObjDirWindow Open(MainFrame frame, string file)
+        {
+            frame.OpenFile(file);
+            return (ObjDirWindow)frame.GetDocument(file);
+        }
+
+        /// <summary>
+        /// The main window, without the documents of an earlier run.
+        /// </summary>
+        internal static MainFrame Frame()
+        {
+            ApplicationSettings.Settings.Instance.openDocuments.Clear();
+            MainFrame frame = new MainFrame(new string[0]);
+            frame.Show();
+            return frame;
+        }
+
+        static ushort[] Indexes(ObjDirWindow window)
+        {
+            return window.ObjDirTree.ObjectDirectory.Objects.Cast<ObjectInfo>().Select(o => o.ObjectID).ToArray();
+        }
+
+        // J22/J23: File > New gives an EDS with the profile's mandatory objects; saved and opened
+        // again it is the same.
+        [Fact]
+        public void NewEdsHoldsTheMandatoryObjectsAndComesBackEqual()
+        {
+            using (Dialogs("0", "0"))
+            using (MainFrame frame = Frame())
+            {
+                ToolStripMenuItem fileNew = Item(((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems, "New");
+                Item(fileNew.DropDownItems, "EDS/DCF").PerformClick();
+                ObjDirWindow window = (ObjDirWindow)frame.ActiveDocument();
+                Assert.Equal(new ushort[] { 0x1000, 0x1001, 0x1018 }, Indexes(window));
+                Assert.Equal(5, window.ObjDirTree.ObjectDirectory.FindObject(0x1018).Items.Count);
+                Assert.True(window.Modified);
+
+                string file = Temp("new.eds"), again = Temp("again.eds");
+                Assert.True(window.Save(file));
+                Assert.True(frame.Close(window));
+                Assert.True(Open(frame, file).Save(again));
+                Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
+                frame.Close();
+            }
+        }
+
+        // J22: an opened EDS is a tree; an object's name edited in the property editor is undone
+        // and redone from the Edit menu.
+        [Fact]
+        public void PropertyEditIsUndoneAndRedone()
+        {
+            using (Dialogs("0", "0"))
+            using (MainFrame frame = Frame())
+            {
+                ObjDirWindow window = Open(frame, Temp("edit.eds", Eds));
+                SysaTix.ObjDir.ObjectItem item = window.ObjDirTree.GetObjectItem(0x2000, true);
+                Assert.Equal("2000 - Speed", item.Text);
+
+                TypeDescriptor.GetProperties(item.Property)["Name"].SetValue(item.Property, "Set speed");
+                Assert.Equal("2000 - Set speed", item.Text);
+                Assert.True(window.Modified);
+
+                ToolStripItemCollection edit = ((ToolStripMenuItem)frame.MainMenuStrip.Items[1]).DropDownItems;
+                edit.Cast<ToolStripItem>().First(i => (string)i.Tag == "Undo").PerformClick();
+                Assert.Equal("Speed", window.ObjDirTree.ObjectDirectory.FindObject(0x2000).ParameterName);
+                Assert.Equal("2000 - Speed", window.ObjDirTree.GetObjectItem(0x2000, true).Text);
+                edit.Cast<ToolStripItem>().First(i => (string)i.Tag == "Redo").PerformClick();
+                Assert.Equal("Set speed", window.ObjDirTree.ObjectDirectory.FindObject(0x2000).ParameterName);
+                window.Modified = false;
+                frame.Close();
+            }
+        }
+
+        // J23: objects of the object database come in by Enter in the browser and by a drop on
+        // the tree, with their subindexes; one undo takes an import back.
+        [Fact]
+        public void CodbObjectsAreImportedByEnterAndByDrop()
+        {
+            using (Dialogs("0", "0"))
+            using (MainFrame frame = Frame())
+            {
+                ObjDirWindow window = Open(frame, Temp("import.eds", Eds));
+                CODBBrowser browser = window.Controls.OfType<CODBBrowser>().Single();
+                Func<ushort, SysaTix.CODB.ObjectItem> entry = id => browser.Items.Cast<ListViewItem>().OfType<SysaTix.CODB.ObjectItem>().First(i => i.ObjectEntry.ObjectID == id);
+
+                browser.SingleSelect(entry(0x1017).Index);
+                Call(browser, "KeyPressed", Keys.Return);
+                Assert.NotNull(window.ObjDirTree.ObjectDirectory.FindObject(0x1017));
+
+                var data = new DataObject(CODBDataObject.Format.Name, new CODBDataObject(new[] { entry(0x1010).ObjectEntry }, new ImportSubindexEntry[0]));
+                Call(window.ObjDirTree, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.Equal(2, window.ObjDirTree.ObjectDirectory.FindObject(0x1010).Items.Count);
+
+                window.Undo(1);
+                Assert.Null(window.ObjDirTree.ObjectDirectory.FindObject(0x1010));
+                Assert.NotNull(window.ObjDirTree.ObjectDirectory.FindObject(0x1017));
+                window.Modified = false;
+                frame.Close();
+            }
+        }
+
+        internal static Control Find(Control parent, string name)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c.Name == name)
+                    return c;
+                Control inner = Find(c, name);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Answers the modal dialogs: message boxes are closed, the export form gets the index
+        /// range, the output form is closed once it is done, the SDO dialogs get node 5, 1500
+        /// and a text.
+        /// </summary>
+        internal static Timer Dialogs(string start, string end)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                {
+                    if (form is SysaTix.ObjDir.SelveRelODConverter.ODExportForm)
+                    {
+                        Find(form, "idxStart").Text = start;
+                        Find(form, "idxEnd").Text = end;
+                        ((Button)Find(form, "button_ODExport")).PerformClick();
+                    }
+                    else if (form is SysaTix.ObjDir.SDOAccess.SDOConfigDlg)
+                    {
+                        Find(form, "nodeNumberEdit").Text = SdoNode.Node.ToString();
+                        ((Button)Find(form, "OKButton")).PerformClick();
+                    }
+                    else if (form is SysaTix.ObjDir.SDOAccess.SDOWriteValue)
+                    {
+                        Find(form, "decimalTextBox").Text = "1500";
+                        ((Button)Find(form, "OKButton")).PerformClick();
+                    }
+                    else if (form is SysaTix.ObjDir.SDOAccess.SdoWriteString)
+                    {
+                        ((SysaTix.ObjDir.SDOAccess.SdoWriteString)form).Message = "written over SDO by SysaTix";
+                        form.DialogResult = DialogResult.OK;
+                    }
+                    else if (form is GenerateOutputForm)
+                    {
+                        Button close = (Button)Find(form, "buttonClose");
+                        if (close.Enabled && close.Text == "Close")
+                            close.PerformClick();
+                    }
+                    else
+                        form.Close();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        static ToolStripMenuItem EdsMenu(MainFrame frame, string text)
+        {
+            // the active document's menu comes on idle
+            Application.RaiseIdle(EventArgs.Empty);
+            ToolStripMenuItem eds = frame.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "E&DS");
+            return Item(eds.DropDownItems, text);
+        }
+
+        // J24/J5: Check EDS runs the checker on the document; its finding is a message whose
+        // double-click selects the object.
+        [Fact]
+        public void CheckEdsMessageOpensTheObject()
+        {
+            // installed like the program's checker, in the user's application data folder
+            string checker = Path.Combine(Application.UserAppDataPath, "CANchkEDS");
+            Directory.CreateDirectory(checker);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CANchkEDS.exe"), Path.Combine(checker, "CANchkEDS.exe"), true);
+            using (Dialogs("0", "0"))
+            using (MainFrame frame = Frame())
+            {
+                ObjDirWindow window = Open(frame, Temp("check.eds", Eds));
+                EdsMenu(frame, "Check EDS").PerformClick();
+
+                MessageWindow messages = (MessageWindow)CommonWindows.Instance.MessageWindow;
+                ListViewItem finding = messages.Items.Cast<ListViewItem>().Single(i => i.SubItems[i.SubItems.Count - 1].Text.Contains("[2000]"));
+                Assert.Contains("DefaultValue 300", finding.SubItems[finding.SubItems.Count - 1].Text);
+                Assert.Contains(messages.Items.Cast<ListViewItem>(), i => i.SubItems[i.SubItems.Count - 1].Text.Contains("[1018] mandatory object missing"));
+                messages.SingleSelect(finding.Index);
+                Call(messages, "OnItemDblHit", finding);
+                Assert.Equal("2000 - Speed", window.ObjDirTree.SelectedItems.Cast<ListViewItem>().Single().Text);
+                frame.Close();
+            }
+        }
+
+        // J25: Generate output writes the EDS, the HTML documentation, the C header and the C
+        // table of the index range given.
+        [Fact]
+        public void OutputFilesHoldTheIndexRange()
+        {
+            string file = Temp("out.edd", Eds);
+            foreach (string extension in new[] { ".eds", ".html", ".h", ".c" })
+                File.Delete(Path.ChangeExtension(file, extension));
+            using (Dialogs("2000", "2FFF"))
+            using (MainFrame frame = Frame())
+            {
+                Open(frame, file);
+                EdsMenu(frame, "Generate output").PerformClick();
+                frame.Close();
+            }
+            string eds = File.ReadAllText(Path.ChangeExtension(file, ".eds"));
+            Assert.Contains("[ManufacturerObjects]\r\nSupportedObjects=3\r\n1=0x2000\r\n2=0x2001\r\n3=0x2100", eds);
+            Assert.DoesNotContain("[1000]", eds);
+            string html = File.ReadAllText(Path.ChangeExtension(file, ".html"));
+            Assert.Contains("<td>Speed</td><td>VAR</td><td>0x5</td><td>RW</td><td>300</td>", html);
+            Assert.Contains("<td>Limit 1</td>", html);
+            Assert.DoesNotContain("Device type", html);
+            Assert.Contains("#define OD_2100 0x2100", File.ReadAllText(Path.ChangeExtension(file, ".h")));
+            string[] table = File.ReadAllLines(Path.ChangeExtension(file, ".c"));
+            Assert.Equal(4, table.Length);
+            Assert.StartsWith("{0x2100,\t0x2100,\t0x01,\t0x01,\tCO_OBD_ATTR_RW|CO_OBD_ATTR_NUM_VAL|CO_OBD_ATTR_ARRAY,\t2 ", table[3]);
+        }
+
+        // J21: SDO read and write of the tree's entries through the active interface, expedited
+        // (up to 4 bytes) and segmented; the values show in the message window.
+        [Fact]
+        public void SdoReadAndWriteShowTheValues()
+        {
+            var node = new SdoNode { Online = true };
+            node.Values[0x100000] = new byte[] { 0x91, 0x01, 0x00, 0x00 };
+            // a main window closed before disposed the interface manager (one per program)
+            typeof(CanInterfaceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            using (Dialogs("0", "0"))
+            using (MainFrame frame = Frame())
+            {
+                var manager = (CanInterfaceManager)CanInterfaceManager.Instance;
+                manager.SetCanInterface(node);
+                ObjDirWindow window = Open(frame, Temp("sdo.eds", Eds));
+                MessageWindow messages = (MessageWindow)CommonWindows.Instance.MessageWindow;
+                Func<string, bool> shown = text => messages.Items.Cast<ListViewItem>().Any(i => i.SubItems[i.SubItems.Count - 1].Text.Contains(text));
+                Action<ListViewItem, string, string> sdo = (item, action, text) =>
+                {
+                    window.ObjDirTree.SingleSelect(item.Index);
+                    Call(window.ObjDirTree, action, window.ObjDirTree, EventArgs.Empty);
+                    for (int i = 0; i < 300 && !shown(text); i++)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    Assert.True(shown(text), string.Join("\n", messages.Items.Cast<ListViewItem>().Select(i => i.SubItems[i.SubItems.Count - 1].Text)));
+                };
+                try
+                {
+                    sdo(window.ObjDirTree.GetObjectItem(0x1000, true), "OnSDORead", "0x00000191");
+                    SysaTix.ObjDir.ObjectItem limits = window.ObjDirTree.GetObjectItem(0x2100, true);
+                    sdo(limits.GetSubindexItem(1, true), "OnSDOWrite", "DC 05");
+                    Assert.Equal(new byte[] { 0xDC, 0x05 }, node.Values[0x210001]);
+                    sdo(limits.GetSubindexItem(1, true), "OnSDORead", "0x05DC");
+                    sdo(window.ObjDirTree.GetObjectItem(0x2001, true), "OnSDOWrite", "27 bytes written");
+                    Assert.Equal("written over SDO by SysaTix", System.Text.Encoding.ASCII.GetString(node.Values[0x200100]));
+                    node.Values[0x200100] = System.Text.Encoding.ASCII.GetBytes("read back over SDO segments");
+                    sdo(window.ObjDirTree.GetObjectItem(0x2001, true), "OnSDORead", "\"read back over SDO segments\"");
+                }
+                finally
+                {
+                    manager.SetCanInterface(null);
+                }
+                frame.Close();
+            }
+        }
+    }
+}

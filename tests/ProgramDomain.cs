@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace SysaTix.Tests
+{
+    /// <summary>
+    /// Runs SysaTix.exe's own Main in an application domain of its own, where the program is the
+    /// entry assembly (the curve library accepts no other), and calls test code on the program's
+    /// UI thread there. The test code is a static method of the test assembly; its arguments and
+    /// result cross the domain boundary, so they are serializable values.
+    /// </summary>
+    public sealed class ProgramDomain : IDisposable
+    {
+        private readonly AppDomain domain;
+        private readonly Thread thread;
+        private readonly Remote remote;
+        private Exception ended;
+
+        public ProgramDomain(params string[] args)
+        {
+            string dir = Path.GetDirectoryName(typeof(MainFrame).Assembly.Location);
+            domain = AppDomain.CreateDomain("SysaTix", null, new AppDomainSetup { ApplicationBase = dir });
+            thread = new Thread(() =>
+            {
+                try
+                {
+                    domain.ExecuteAssembly(Path.Combine(dir, "SysaTix.exe"), args);
+                }
+                catch (Exception e)
+                {
+                    ended = e;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            remote = (Remote)domain.CreateInstanceAndUnwrap(typeof(Remote).Assembly.FullName, typeof(Remote).FullName);
+            if (!remote.WaitForMainFrame(60000))
+                throw new TimeoutException("SysaTix did not start: " + ended);
+        }
+
+        /// <summary>
+        /// Calls type.method(args) on the program's UI thread and returns its result.
+        /// </summary>
+        public object Call(Type type, string method, params object[] args)
+        {
+            return remote.Call(type.AssemblyQualifiedName, method, args);
+        }
+
+        /// <summary>
+        /// Closes the main window (File > Exit) and waits for the program to end.
+        /// </summary>
+        public void Dispose()
+        {
+            remote.Close();
+            // The domain is not unloaded: that aborts the program's threads, which its own
+            // handler would report as a crash.
+            thread.Join(30000);
+        }
+
+        public class Remote : MarshalByRefObject
+        {
+            public bool WaitForMainFrame(int milliseconds)
+            {
+                for (int i = 0; i < milliseconds / 100; i++)
+                {
+                    MainFrame frame = MainFrame.instance;
+                    if (frame != null && frame.IsHandleCreated && frame.Visible)
+                        return true;
+                    Thread.Sleep(100);
+                }
+                return false;
+            }
+
+            public object Call(string typeName, string method, object[] args)
+            {
+                MethodInfo m = Type.GetType(typeName).GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                object result = null;
+                Exception error = null;
+                MainFrame.instance.Invoke((MethodInvoker)delegate
+                {
+                    try
+                    {
+                        result = m.Invoke(null, args);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        error = e.InnerException;
+                    }
+                });
+                if (error != null)
+                    throw new Exception(error.GetType().Name + ": " + error.Message + "\n" + error.StackTrace);
+                return result;
+            }
+
+            public void Close()
+            {
+                MainFrame frame = MainFrame.instance;
+                if (frame != null && !frame.IsDisposed)
+                    frame.BeginInvoke((MethodInvoker)frame.Close);
+            }
+
+            public override object InitializeLifetimeService()
+            {
+                return null;
+            }
+        }
+    }
+}
