@@ -4,64 +4,54 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using ApplicationSettings;
-using CanComm;
 using CanComm.Filter;
 using CommBase.Filter;
-using SysaTix.LogWindow;
 using Xunit;
 
 namespace SysaTix.Tests.Log
 {
+    [Collection("SysaTix program")]
     public class FilterAndDumpTests
     {
-        private static FilterEntry AddFilter(BradanorLogWindow window, int cobid, FilterAction action)
+        /// <summary>
+        /// The log window's "Filter COB-ID" command: an entry of the COBIDFilter user script
+        /// (filter folder, compiled at start), then its action as the property editor sets it.
+        /// </summary>
+        static FilterEntry AddFilter(int cobid, FilterAction action)
         {
-            // The window's "Filter COB-ID" command, on the COBIDFilter script of the filter folder.
-            window.AddFilter(cobid);
-            FilterEntry entry = ((FilterManager)window.Filter).GetFiltersToArray().Last();
+            Bench.Window().AddFilter(cobid);
+            FilterEntry entry = ((FilterManager)Bench.Window().Filter).GetFiltersToArray().Last();
             entry.Do = action;
             return entry;
         }
 
-        private static string[] DumpedIds(string dir)
-        {
-            try
-            {
-                return Directory.GetFiles(dir).SelectMany(File.ReadAllLines).Select(l => l.Split('\t')[2]).ToArray();
-            }
-            catch (IOException)
-            {
-                return new string[0];
-            }
-        }
-
-        // J13: a filter that colours and one that hides a COB-ID act on the CAN bus window and come
-        // back after a restart (filter.xml).
+        // J14/J15: a filter of the user script that colours one COB-ID and one that hides another
+        // act on the CAN bus window, and come back after a restart (filter.xml).
         [Fact]
         public void ColourAndHideFilters_ActOnTheWindowAndSurviveARestart()
         {
-            File.Delete(Bench.FilterFile);
             for (int run = 0; run < 2; run++)
-            {
-                using (MainFrame frame = new MainFrame(new string[0]))
-                {
-                    frame.Show();
-                    BradanorLogWindow window = Bench.Field<BradanorLogWindow>(frame, "canLogWindow");
-                    if (run == 0)
-                    {
-                        AddFilter(window, 0x181, FilterAction.Highlight).Color = ColorName.Red;
-                        AddFilter(window, 0x182, FilterAction.Hide);
-                    }
-                    Bench.Feed(Bench.Frame(0x181), Bench.Frame(0x182), Bench.Frame(0x183));
-                    Bench.PumpUntil(() => window.Model.Count == 2);
+                using (var program = Bench.Start())
+                    program.Call(typeof(FilterAndDumpTests), nameof(ColourAndHide), run);
+        }
 
-                    Assert.Equal(new[] { "181", "183" }, Bench.Rows(window).Select(r => r[2]));
-                    Assert.Same(Brushes.Red, window.Model.GetChild(0).GetBrush());
-                    Assert.Same(Brushes.Black, window.Model.GetChild(1).GetBrush());
-                    frame.Close();
-                }
+        static void ColourAndHide(int run)
+        {
+            var manager = (FilterManager)Bench.Window().Filter;
+            if (run == 0)
+            {
+                manager.RemoveFilters();
+                AddFilter(0x3A1, FilterAction.Highlight).Color = ColorName.Red;
+                AddFilter(0x3A2, FilterAction.Hide);
             }
-            File.Delete(Bench.FilterFile);
+            Bench.Feed(Bench.Frame(0x3A1), Bench.Frame(0x3A2), Bench.Frame(0x3A3));
+            Bench.PumpUntil(() => Bench.Window().Model.Count == 2);
+
+            Assert.Equal(new[] { "3A1", "3A3" }, Bench.Rows(2));
+            Assert.Same(Brushes.Red, Bench.Window().Model.GetChild(0).GetBrush());
+            Assert.Same(Brushes.Black, Bench.Window().Model.GetChild(1).GetBrush());
+            if (run == 1)
+                manager.RemoveFilters();
         }
 
         private class Messages : ControlsBase.IMessageWindow
@@ -72,7 +62,7 @@ namespace SysaTix.Tests.Log
             public void ClearAllMessages() { }
         }
 
-        // J14: a filter script that doesn't compile is reported with its file and line.
+        // J15: a filter script that doesn't compile is reported with its file and line.
         [Fact]
         public void FilterScript_CompileErrorsGoToTheMessageWindow()
         {
@@ -90,100 +80,74 @@ namespace SysaTix.Tests.Log
             Directory.Delete(dir, true);
         }
 
-        // PEAK trace: a header, then one line per sent or received frame with its time offset.
+        // J13: a dump filter writes the last packages of the log (Options: how many, and how many
+        // after the trigger); a missing-traffic filter writes one dump once its COB-ID stays away
+        // longer than the timeout.
         [Fact]
-        public void TraceFile_HasOneLinePerFrame()
+        public void Dumps_OnTheTriggerAndOnMissingTraffic()
         {
-            string file = Path.GetTempFileName();
-            DateTime t = new DateTime(2024, 1, 2, 3, 4, 5);
-            new PCanLogWriter(file, new ICanPackage[]
+            string dir = Path.Combine(Path.GetTempPath(), "sysatix-dumps-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
             {
-                new CanIncoming(0x181, new byte[] { 0x01, 0xAB }, t),
-                new TextCommentPacket { Message = "note", Time = t },
-                new CanOutgoing("sdo", 0x601, new byte[] { 0x40 }) { Time = t.AddTicks(125000) },
-            }).GenerateLog();
-
-            string[] lines = File.ReadAllLines(file);
-            Assert.Equal(";$FILEVERSION=1.3", lines[0]);
-            Assert.Equal(new[]
+                using (var program = Bench.Start())
+                    program.Call(typeof(FilterAndDumpTests), nameof(TriggerAndMissingDumps), dir);
+            }
+            finally
             {
-                "     1)         0.000 1  Rx        0181 -  2    01 AB",
-                "     2)        12.500 1  Tx        0601 -  1    40",
-            }, lines.Where(l => !l.StartsWith(";")));
-            File.Delete(file);
+                Directory.Delete(dir, true);
+            }
         }
 
-        private static void WithDumpDirectory(Action<string> test)
+        static string[][] Dumps(string dir)
+        {
+            try
+            {
+                return Directory.GetFiles(dir).OrderBy(File.GetLastWriteTime)
+                    .Select(f => File.ReadAllLines(f).Select(l => l.Split('\t')[2]).ToArray()).ToArray();
+            }
+            catch (IOException)
+            {
+                return new string[0][];
+            }
+        }
+
+        static void TriggerAndMissingDumps(string dir)
         {
             Settings settings = Settings.Instance;
             string oldDir = settings.logDumpDirectory;
             int oldCount = settings.logDumpNoOfPackets, oldAfter = settings.NoOfPacketsToLogAfterTrigger, oldTimeout = settings.LogDumpTimeoutValue;
-            string dir = Path.Combine(Path.GetTempPath(), "sysatix-dumps-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            settings.logDumpDirectory = dir;
-            File.Delete(Bench.FilterFile);
+            var manager = (FilterManager)Bench.Window().Filter;
             try
             {
-                test(dir);
+                settings.logDumpDirectory = dir;
+                settings.logDumpNoOfPackets = 2;
+                settings.NoOfPacketsToLogAfterTrigger = 1;
+                settings.LogDumpTimeoutValue = 300;
+                AddFilter(0x2A1, FilterAction.DumpLogFile);
+                AddFilter(0x2A5, FilterAction.DumpLogWhenMissing);
+
+                Bench.Feed(Bench.Frame(0x100), Bench.Frame(0x2A1));
+                Bench.PumpUntil(() => false, 300);
+                Assert.Empty(Dumps(dir));
+                Bench.Feed(Bench.Frame(0x102));
+                Bench.PumpUntil(() => Dumps(dir).Length == 1 && Dumps(dir)[0].Length == 2);
+                Assert.Equal(new[] { "2A1", "102" }, Dumps(dir).Single());
+
+                Bench.Feed(Bench.Frame(0x2A5));
+                Bench.PumpUntil(() => Dumps(dir).Length == 2);
+                Bench.PumpUntil(() => false, 2500);
+                Assert.Equal(new[] { "102", "2A5" }, Dumps(dir)[1]);
+                Assert.Equal(2, Dumps(dir).Length);
             }
             finally
             {
+                manager.RemoveFilters();
                 settings.logDumpDirectory = oldDir;
                 settings.logDumpNoOfPackets = oldCount;
                 settings.NoOfPacketsToLogAfterTrigger = oldAfter;
                 settings.LogDumpTimeoutValue = oldTimeout;
-                Directory.Delete(dir, true);
-                File.Delete(Bench.FilterFile);
             }
-        }
-
-        // J15: a dump filter writes the last packages of the log, as many after the trigger as
-        // the options say.
-        [Fact]
-        public void DumpFilter_WritesTheLastPackagesAfterTheTrigger()
-        {
-            WithDumpDirectory(dir =>
-            {
-                Settings.Instance.logDumpNoOfPackets = 2;
-                Settings.Instance.NoOfPacketsToLogAfterTrigger = 1;
-                using (MainFrame frame = new MainFrame(new string[0]))
-                {
-                    frame.Show();
-                    AddFilter(Bench.Field<BradanorLogWindow>(frame, "canLogWindow"), 0x2A1, FilterAction.DumpLogFile);
-
-                    Bench.Feed(Bench.Frame(0x100), Bench.Frame(0x2A1));
-                    Bench.PumpUntil(() => false, 300);
-                    Assert.Empty(Directory.GetFiles(dir));
-                    Bench.Feed(Bench.Frame(0x102));
-                    Bench.PumpUntil(() => DumpedIds(dir).Length == 2);
-
-                    Assert.Equal(new[] { "2A1", "102" }, DumpedIds(dir));
-                    frame.Close();
-                }
-            });
-        }
-
-        // J15: when the packages a filter waits for stay away longer than the timeout, one dump is
-        // written.
-        [Fact]
-        public void MissingPackets_WriteOneDumpAfterTheTimeout()
-        {
-            WithDumpDirectory(dir =>
-            {
-                Settings.Instance.LogDumpTimeoutValue = 300;
-                using (MainFrame frame = new MainFrame(new string[0]))
-                {
-                    frame.Show();
-                    AddFilter(Bench.Field<BradanorLogWindow>(frame, "canLogWindow"), 0x2A5, FilterAction.DumpLogWhenMissing);
-
-                    Bench.Feed(Bench.Frame(0x2A5));
-                    Bench.PumpUntil(() => Directory.GetFiles(dir).Length > 0);
-                    Bench.PumpUntil(() => false, 1500);
-
-                    Assert.Single(Directory.GetFiles(dir));
-                    frame.Close();
-                }
-            });
         }
     }
 }

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using ApplicationSettings;
 using BravoVel;
 using CanComm;
-using CanComm.Filter;
-using CommBase.Filter;
 using CommBase.Protocol;
 using SysaTix.LogWindow;
 using Xunit;
@@ -18,19 +14,36 @@ using Xunit;
 namespace SysaTix.Tests.Log
 {
     /// <summary>
-    /// The main window with its CAN logs; frames arrive as the active interface's log thread hands
-    /// them on (memory log, then the CAN event the log manager listens to).
+    /// Runs in the program's domain on its UI thread: the main window's CAN bus log, with frames
+    /// as the active interface's log thread hands them on (memory log, then the CAN event).
     /// </summary>
     internal static class Bench
     {
-        public static string FilterFile
+        /// <summary>
+        /// Starts the program and waits until its start is done (splash closed at the end of
+        /// OnLoad): the window is visible before its Load handlers (filters) have run.
+        /// </summary>
+        public static ProgramDomain Start()
         {
-            get { return Path.Combine(Application.UserAppDataPath, "filter.xml"); }
+            var program = new ProgramDomain();
+            for (int i = 0; i < 300 && !(bool)program.Call(typeof(Bench), nameof(Started)); i++)
+                Thread.Sleep(100);
+            return program;
+        }
+
+        static bool Started()
+        {
+            return typeof(SplashScreen).GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null;
         }
 
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public static BradanorLogWindow Window()
+        {
+            return Field<BradanorLogWindow>(MainFrame.instance, "canLogWindow");
         }
 
         public static void Call(object owner, string method)
@@ -61,20 +74,20 @@ namespace SysaTix.Tests.Log
         }
 
         /// <summary>
-        /// The columns of every row of the window: No, Time, ID, Name, Data, ASCII.
+        /// The chosen columns of every row of the window (No, Time, ID, Name, Data, ASCII), joined by "|".
         /// </summary>
-        public static string[][] Rows(BradanorLogWindow window)
+        public static string[] Rows(params int[] columns)
         {
-            INode model = window.Model;
+            INode model = Window().Model;
             return Enumerable.Range(0, model.Count).Select(i =>
             {
                 string[] text = new string[6];
                 model.GetChild(i).GetText(text);
-                return text;
+                return string.Join("|", columns.Select(c => text[c]));
             }).ToArray();
         }
 
-        public static IEnumerable<Control> All(Control parent)
+        static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
             {
@@ -85,9 +98,9 @@ namespace SysaTix.Tests.Log
         }
 
         /// <summary>
-        /// Types the file name into the next open or save dialog and confirms it.
+        /// Clicks the File menu item and types the file name into the dialog it opens.
         /// </summary>
-        public static void AnswerFileDialog(string file)
+        public static void FileMenu(string key, string file)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -100,106 +113,89 @@ namespace SysaTix.Tests.Log
                 All(dialog).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
             };
             timer.Start();
-        }
-
-        public static ToolStripMenuItem FileMenuItem(MainFrame frame, string key)
-        {
             string text = (string)typeof(MainFrame).Assembly.GetType("SysaTix.RM").GetMethod("GetString").Invoke(null, new object[] { key });
-            return ((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == text);
+            ((ToolStripMenuItem)MainFrame.instance.MainMenuStrip.Items[0]).DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == text).PerformClick();
         }
     }
 
+    [Collection("SysaTix program")]
     public class LogWindowTests
     {
-        // J11: live frames show in the CAN bus log window, in scroll, count and jitter mode and
-        // with the data in hex, decimal and binary.
+        // J11: live frames show in scroll, count and jitter mode, the data in hex, decimal and
+        // binary; the tool bar's freeze stops the log and its clear empties it.
         [Fact]
-        public void CanBusWindow_ShowsFramesInEachModeAndNumberFormat()
+        public void CanBusWindow_ModesNumberFormatsFreezeAndClear()
         {
-            File.Delete(Bench.FilterFile);
-            using (MainFrame frame = new MainFrame(new string[0]))
-            {
-                frame.Show();
-                BradanorLogWindow window = Bench.Field<BradanorLogWindow>(frame, "canLogWindow");
-                DateTime t = DateTime.Now;
-                Bench.Feed(new CanIncoming(0x181, new byte[] { 0x0F, 0xA0 }, t), new CanIncoming(0x705, new byte[] { 0x7F }, t.AddMilliseconds(50)),
-                    new CanIncoming(0x181, new byte[] { 0x0F, 0xA1 }, t.AddMilliseconds(150)));
-                Bench.PumpUntil(() => window.Model.Count == 3);
-
-                Assert.Equal(new[] { "-> 0", "181", "0F A0" }, Bench.Rows(window)[0].Where((c, i) => i == 0 || i == 2 || i == 4));
-                Bench.Call(window, "OnShowDec");
-                Assert.Equal("15 160", Bench.Rows(window)[0][4]);
-                Bench.Call(window, "OnShowBin");
-                Assert.Equal("1111 10100000", Bench.Rows(window)[0][4]);
-                Bench.Call(window, "OnShowHex");
-
-                Bench.Call(window, "OnCountMode");
-                string[][] counts = Bench.Rows(window);
-                Assert.Equal(new[] { "-> 2", "181", "0F A1" }, counts[0].Where((c, i) => i == 0 || i == 2 || i == 4));
-                Assert.Equal(new[] { "-> 1", "705" }, counts[1].Where((c, i) => i == 0 || i == 2));
-
-                Bench.Call(window, "OnJitterMode");
-                Assert.Equal("00:00:00.1500000 (+/- 00:00:00)", Bench.Rows(window)[0][3]);
-                frame.Close();
-            }
-            File.Delete(Bench.FilterFile);
+            using (var program = Bench.Start())
+                program.Call(typeof(LogWindowTests), nameof(ModesFormatsFreezeClear));
         }
 
-        // J11: freeze stops the log, unfreezing and clear empty it (tool bar).
-        [Fact]
-        public void FreezeAndClear_FromTheToolBar()
+        static void ModesFormatsFreezeClear()
         {
-            File.Delete(Bench.FilterFile);
-            using (MainFrame frame = new MainFrame(new string[0]))
-            {
-                frame.Show();
-                BradanorLogWindow window = Bench.Field<BradanorLogWindow>(frame, "canLogWindow");
-                ToolStripButton freeze = Bench.Field<ToolStripButton>(frame, "toolFreezeLog");
-                ToolStripItem clear = Bench.Field<ToolStrip>(frame, "toolBar").Items.Cast<ToolStripItem>().SkipWhile(i => i != freeze).ElementAt(1);
+            BradanorLogWindow window = Bench.Window();
+            DateTime t = DateTime.Now;
+            Bench.Feed(new CanIncoming(0x181, new byte[] { 0x0F, 0xA0 }, t), new CanIncoming(0x705, new byte[] { 0x7F }, t.AddMilliseconds(50)),
+                new CanIncoming(0x181, new byte[] { 0x0F, 0xA1 }, t.AddMilliseconds(150)));
+            Bench.PumpUntil(() => window.Model.Count == 3);
 
-                freeze.PerformClick();
-                Bench.Feed(Bench.Frame(0x181, 1));
-                Bench.PumpUntil(() => false, 300);
-                Assert.Equal(0, window.Model.Count);
+            Assert.Equal(new[] { "-> 0|181|0F A0", "-> 1|705|7F", "-> 2|181|0F A1" }, Bench.Rows(0, 2, 4));
+            Bench.Call(window, "OnShowDec");
+            Assert.Equal("15 160", Bench.Rows(4)[0]);
+            Bench.Call(window, "OnShowBin");
+            Assert.Equal("1111 10100000", Bench.Rows(4)[0]);
+            Bench.Call(window, "OnShowHex");
+            Bench.Call(window, "OnCountMode");
+            Assert.Equal(new[] { "-> 2|181|0F A1", "-> 1|705|7F" }, Bench.Rows(0, 2, 4).Take(2));   // then the filtered-count row
+            Bench.Call(window, "OnJitterMode");
+            Assert.Equal("00:00:00.1500000 (+/- 00:00:00)", Bench.Rows(3)[0]);
+            Bench.Call(window, "OnJitterMode");   // back to scroll
 
-                freeze.PerformClick();
-                Bench.Feed(Bench.Frame(0x181, 2), Bench.Frame(0x182, 3));
-                Bench.PumpUntil(() => window.Model.Count == 2);
-                Assert.Equal(2, window.Model.Count);
-                clear.PerformClick();
-                Bench.PumpUntil(() => window.Model.Count == 0);
-                Assert.Equal(0, window.Model.Count);
-                frame.Close();
-            }
-            File.Delete(Bench.FilterFile);
+            ToolStripButton freeze = Bench.Field<ToolStripButton>(MainFrame.instance, "toolFreezeLog");
+            ToolStripItem clear = freeze.Owner.Items[freeze.Owner.Items.IndexOf(freeze) + 1];
+            clear.PerformClick();
+            Bench.PumpUntil(() => window.Model.Count == 0);
+            freeze.PerformClick();
+            Bench.Feed(Bench.Frame(0x182, 1));
+            Bench.PumpUntil(() => false, 300);
+            Assert.Equal(0, window.Model.Count);
+            freeze.PerformClick();
+            Bench.Feed(Bench.Frame(0x183, 2));
+            Bench.PumpUntil(() => window.Model.Count == 1);
+            Assert.Equal(new[] { "183" }, Bench.Rows(2));
         }
 
-        // J12: File > Save CAN log writes the log; File > Open CAN log browses it with the same
-        // frames.
+        // J12: File > Save CAN log writes the text log and the PEAK trace; File > Open CAN log
+        // browses the text log with the same frames.
         [Fact]
         public void SavedLog_ReopensWithTheSameFrames()
         {
-            File.Delete(Bench.FilterFile);
-            string file = Path.Combine(Path.GetTempPath(), "sysatix-log-" + Guid.NewGuid().ToString("N") + ".can");
-            using (MainFrame frame = new MainFrame(new string[0]))
+            string file = Path.Combine(Path.GetTempPath(), "sysatix-log-" + Guid.NewGuid().ToString("N"));
+            try
             {
-                frame.Show();
-                BradanorLogWindow window = Bench.Field<BradanorLogWindow>(frame, "canLogWindow");
-                Bench.Feed(Bench.Frame(0x181, 0x11, 0x22), Bench.Frame(0x285), Bench.Frame(0x705, 0x05));
-                Bench.PumpUntil(() => window.Model.Count == 3);
-                string[][] live = Bench.Rows(window);
-
-                Bench.AnswerFileDialog(file);
-                Bench.FileMenuItem(frame, "log.saveCanLog").PerformClick();
-                Bench.AnswerFileDialog(file);
-                Bench.FileMenuItem(frame, "log.openCanLog").PerformClick();
-                Bench.PumpUntil(() => window.Model.Count == 3);
-
-                Assert.Equal(live.Select(r => r[1] + r[2] + r[4]), Bench.Rows(window).Select(r => r[1] + r[2] + r[4]));
-                frame.Close();
+                using (var program = Bench.Start())
+                    program.Call(typeof(LogWindowTests), nameof(SaveAndReopen), file);
+                Assert.Equal(new[] { "Rx 0181 2 11 22", "Rx 0285 0", "Rx 0705 1 05" },
+                    File.ReadAllLines(file + ".trc").Where(l => !l.StartsWith(";")).Select(l => string.Join(" ", l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(3).Where(w => w != "-"))));
             }
-            File.Delete(file);
-            File.Delete(Bench.FilterFile);
+            finally
+            {
+                File.Delete(file + ".can");
+                File.Delete(file + ".trc");
+            }
+        }
+
+        static void SaveAndReopen(string file)
+        {
+            Bench.Feed(Bench.Frame(0x181, 0x11, 0x22), Bench.Frame(0x285), Bench.Frame(0x705, 0x05));
+            Bench.PumpUntil(() => Bench.Window().Model.Count == 3);
+            string[] live = Bench.Rows(1, 2, 4);
+
+            Bench.FileMenu("log.saveCanLog", file + ".can");
+            Bench.FileMenu("log.saveCanLog", file + ".trc");
+            Bench.FileMenu("log.openCanLog", file + ".can");
+            Bench.PumpUntil(() => Bench.Window().Model.Count == 3);
+
+            Assert.Equal(live, Bench.Rows(1, 2, 4));
         }
     }
 }
