@@ -66,8 +66,10 @@ namespace SysaTix.Tests
             {
                 for (int i = 0; i < milliseconds / 100; i++)
                 {
+                    // Started: the window is shown and its Load (documents, layout) has closed the splash.
                     MainFrame frame = MainFrame.instance;
-                    if (frame != null && frame.IsHandleCreated && frame.Visible)
+                    if (frame != null && frame.IsHandleCreated && frame.Visible
+                        && typeof(SplashScreen).GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
                         return true;
                     Thread.Sleep(100);
                 }
@@ -88,6 +90,8 @@ namespace SysaTix.Tests
                     catch (TargetInvocationException e)
                     {
                         error = e.InnerException;
+                        while (error is TargetInvocationException && error.InnerException != null)
+                            error = error.InnerException;
                     }
                 });
                 if (error != null)

@@ -31,7 +31,7 @@ namespace SysaTix.Tests.Log
         public void ColourAndHideFilters_ActOnTheWindowAndSurviveARestart()
         {
             for (int run = 0; run < 2; run++)
-                using (var program = Bench.Start())
+                using (var program = new ProgramDomain())
                     program.Call(typeof(FilterAndDumpTests), nameof(ColourAndHide), run);
         }
 
@@ -90,7 +90,7 @@ namespace SysaTix.Tests.Log
             Directory.CreateDirectory(dir);
             try
             {
-                using (var program = Bench.Start())
+                using (var program = new ProgramDomain())
                     program.Call(typeof(FilterAndDumpTests), nameof(TriggerAndMissingDumps), dir);
             }
             finally

@@ -19,23 +19,6 @@ namespace SysaTix.Tests.Log
     /// </summary>
     internal static class Bench
     {
-        /// <summary>
-        /// Starts the program and waits until its start is done (splash closed at the end of
-        /// OnLoad): the window is visible before its Load handlers (filters) have run.
-        /// </summary>
-        public static ProgramDomain Start()
-        {
-            var program = new ProgramDomain();
-            for (int i = 0; i < 300 && !(bool)program.Call(typeof(Bench), nameof(Started)); i++)
-                Thread.Sleep(100);
-            return program;
-        }
-
-        static bool Started()
-        {
-            return typeof(SplashScreen).GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null;
-        }
-
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -126,7 +109,7 @@ namespace SysaTix.Tests.Log
         [Fact]
         public void CanBusWindow_ModesNumberFormatsFreezeAndClear()
         {
-            using (var program = Bench.Start())
+            using (var program = new ProgramDomain())
                 program.Call(typeof(LogWindowTests), nameof(ModesFormatsFreezeClear));
         }
 
@@ -172,7 +155,7 @@ namespace SysaTix.Tests.Log
             string file = Path.Combine(Path.GetTempPath(), "sysatix-log-" + Guid.NewGuid().ToString("N"));
             try
             {
-                using (var program = Bench.Start())
+                using (var program = new ProgramDomain())
                     program.Call(typeof(LogWindowTests), nameof(SaveAndReopen), file);
                 Assert.Equal(new[] { "Rx 0181 2 11 22", "Rx 0285 0", "Rx 0705 1 05" },
                     File.ReadAllLines(file + ".trc").Where(l => !l.StartsWith(";")).Select(l => string.Join(" ", l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(3).Where(w => w != "-"))));
