@@ -128,6 +128,7 @@ namespace CanAccess
             this.toolStripVendorComboBox.Items.Clear();
             toolStripVendorComboBox.Items.AddRange(VendorDB.Instance.Vendors.Where(v => v.Products.Any()).OrderBy(v => v.Name).ToArray());
             toolBar1.ItemClicked += ToolBar1_ItemClicked;
+            toolBar1.OverflowButton.DropDown.ItemClicked += ToolBar1_ItemClicked;
             this.toolStripButtonAddFromVendor.ToolTipText = RM.GetString("businfo.tooltip.addAllProductsOfVendor");
             this.toolStripVendorComboBox.Visible = false;
             this.toolStripButtonAddFromVendor.Visible = false;
@@ -362,6 +363,10 @@ namespace CanAccess
 
         private void ToolBar1_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
+            // An item in the overflow reaches the tool bar as the overflow button (Mono) or comes
+            // from both tool bar and overflow (.NET): it is taken from the overflow only.
+            if (sender == toolBar1 && e.ClickedItem.IsOnOverflow)
+                return;
             switch ((string)e.ClickedItem.Tag)
             {
                 // The scan button stays disabled until RefreshAll resets it in its finally block.
