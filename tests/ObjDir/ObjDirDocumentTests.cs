@@ -125,21 +125,68 @@ DefaultValue=10
             throw new MissingMethodException(method);
         }
 
-        internal static ObjDirWindow Open(MainFrame frame, string file)
+        internal static ObjDirWindow Open(string file)
         {
-            frame.OpenFile(file);
-            return (ObjDirWindow)frame.GetDocument(file);
+            MainFrame.instance.OpenFile(file);
+            return (ObjDirWindow)MainFrame.instance.GetDocument(file);
         }
 
         /// <summary>
-        /// The main window, without the documents of an earlier run.
+        /// Closes a document without the save prompt.
         /// </summary>
-        internal static MainFrame Frame()
+        static void Close(ObjDirWindow window)
         {
-            ApplicationSettings.Settings.Instance.openDocuments.Clear();
-            MainFrame frame = new MainFrame(new string[0]);
-            frame.Show();
-            return frame;
+            window.Modified = false;
+            MainFrame.instance.Close(window);
+        }
+
+        /// <summary>
+        /// The main window once its start has settled (its docked windows mapped).
+        /// </summary>
+        static MainFrame Frame()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            return MainFrame.instance;
+        }
+
+        static object Run(string body, params object[] args)
+        {
+            using (var program = new ProgramDomain())
+                return program.Call(typeof(ObjDirDocumentTests), nameof(OnUiThread), body, args);
+        }
+
+        /// <summary>
+        /// Runs a body on the program's UI thread. ProgramDomain's Invoke at times runs it on the
+        /// calling thread under Mono (across the domains), where windows shown wait for ever and
+        /// timers never tick.
+        /// </summary>
+        static object OnUiThread(string body, object[] args)
+        {
+            MethodInfo m = typeof(ObjDirDocumentTests).GetMethod(body, BindingFlags.NonPublic | BindingFlags.Static);
+            object result = null;
+            Exception error = null;
+            MethodInvoker call = () =>
+            {
+                try
+                {
+                    result = m.Invoke(null, args);
+                }
+                catch (TargetInvocationException e)
+                {
+                    error = e.InnerException;
+                }
+            };
+            if (System.Threading.SynchronizationContext.Current is WindowsFormsSynchronizationContext)
+                call();
+            else
+                MainFrame.instance.EndInvoke(MainFrame.instance.BeginInvoke(call));
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            return result;
         }
 
         static ushort[] Indexes(ObjDirWindow window)
@@ -152,8 +199,13 @@ DefaultValue=10
         [Fact]
         public void NewEdsHoldsTheMandatoryObjectsAndComesBackEqual()
         {
+            Run(nameof(NewSaveReopen));
+        }
+
+        static void NewSaveReopen()
+        {
+            MainFrame frame = Frame();
             using (Dialogs("0", "0"))
-            using (MainFrame frame = Frame())
             {
                 ToolStripMenuItem fileNew = Item(((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems, "New");
                 Item(fileNew.DropDownItems, "EDS/DCF").PerformClick();
@@ -165,9 +217,10 @@ DefaultValue=10
                 string file = Temp("new.eds"), again = Temp("again.eds");
                 Assert.True(window.Save(file));
                 Assert.True(frame.Close(window));
-                Assert.True(Open(frame, file).Save(again));
+                window = Open(file);
+                Assert.True(window.Save(again));
                 Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
-                frame.Close();
+                Close(window);
             }
         }
 
@@ -176,10 +229,15 @@ DefaultValue=10
         [Fact]
         public void PropertyEditIsUndoneAndRedone()
         {
+            Run(nameof(EditUndoRedo));
+        }
+
+        static void EditUndoRedo()
+        {
+            MainFrame frame = Frame();
             using (Dialogs("0", "0"))
-            using (MainFrame frame = Frame())
             {
-                ObjDirWindow window = Open(frame, Temp("edit.eds", Eds));
+                ObjDirWindow window = Open(Temp("edit.eds", Eds));
                 SysaTix.ObjDir.ObjectItem item = window.ObjDirTree.GetObjectItem(0x2000, true);
                 Assert.Equal("2000 - Speed", item.Text);
 
@@ -188,13 +246,15 @@ DefaultValue=10
                 Assert.True(window.Modified);
 
                 ToolStripItemCollection edit = ((ToolStripMenuItem)frame.MainMenuStrip.Items[1]).DropDownItems;
+                // the menu items are enabled on idle
+                Application.RaiseIdle(EventArgs.Empty);
                 edit.Cast<ToolStripItem>().First(i => (string)i.Tag == "Undo").PerformClick();
                 Assert.Equal("Speed", window.ObjDirTree.ObjectDirectory.FindObject(0x2000).ParameterName);
                 Assert.Equal("2000 - Speed", window.ObjDirTree.GetObjectItem(0x2000, true).Text);
+                Application.RaiseIdle(EventArgs.Empty);
                 edit.Cast<ToolStripItem>().First(i => (string)i.Tag == "Redo").PerformClick();
                 Assert.Equal("Set speed", window.ObjDirTree.ObjectDirectory.FindObject(0x2000).ParameterName);
-                window.Modified = false;
-                frame.Close();
+                Close(window);
             }
         }
 
@@ -203,10 +263,15 @@ DefaultValue=10
         [Fact]
         public void CodbObjectsAreImportedByEnterAndByDrop()
         {
+            Run(nameof(ImportFromCodb));
+        }
+
+        static void ImportFromCodb()
+        {
+            Frame();
             using (Dialogs("0", "0"))
-            using (MainFrame frame = Frame())
             {
-                ObjDirWindow window = Open(frame, Temp("import.eds", Eds));
+                ObjDirWindow window = Open(Temp("import.eds", Eds));
                 CODBBrowser browser = window.Controls.OfType<CODBBrowser>().Single();
                 Func<ushort, SysaTix.CODB.ObjectItem> entry = id => browser.Items.Cast<ListViewItem>().OfType<SysaTix.CODB.ObjectItem>().First(i => i.ObjectEntry.ObjectID == id);
 
@@ -221,8 +286,7 @@ DefaultValue=10
                 window.Undo(1);
                 Assert.Null(window.ObjDirTree.ObjectDirectory.FindObject(0x1010));
                 Assert.NotNull(window.ObjDirTree.ObjectDirectory.FindObject(0x1017));
-                window.Modified = false;
-                frame.Close();
+                Close(window);
             }
         }
 
@@ -286,11 +350,11 @@ DefaultValue=10
             return timer;
         }
 
-        static ToolStripMenuItem EdsMenu(MainFrame frame, string text)
+        static ToolStripMenuItem EdsMenu(string text)
         {
             // the active document's menu comes on idle
             Application.RaiseIdle(EventArgs.Empty);
-            ToolStripMenuItem eds = frame.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "E&DS");
+            ToolStripMenuItem eds = MainFrame.instance.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "E&DS");
             return Item(eds.DropDownItems, text);
         }
 
@@ -299,15 +363,20 @@ DefaultValue=10
         [Fact]
         public void CheckEdsMessageOpensTheObject()
         {
+            Run(nameof(CheckAndOpenFinding));
+        }
+
+        static void CheckAndOpenFinding()
+        {
+            Frame();
             // installed like the program's checker, in the user's application data folder
             string checker = Path.Combine(Application.UserAppDataPath, "CANchkEDS");
             Directory.CreateDirectory(checker);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CANchkEDS.exe"), Path.Combine(checker, "CANchkEDS.exe"), true);
             using (Dialogs("0", "0"))
-            using (MainFrame frame = Frame())
             {
-                ObjDirWindow window = Open(frame, Temp("check.eds", Eds));
-                EdsMenu(frame, "Check EDS").PerformClick();
+                ObjDirWindow window = Open(Temp("check.eds", Eds));
+                EdsMenu("Check EDS").PerformClick();
 
                 MessageWindow messages = (MessageWindow)CommonWindows.Instance.MessageWindow;
                 ListViewItem finding = messages.Items.Cast<ListViewItem>().Single(i => i.SubItems[i.SubItems.Count - 1].Text.Contains("[2000]"));
@@ -316,7 +385,7 @@ DefaultValue=10
                 messages.SingleSelect(finding.Index);
                 Call(messages, "OnItemDblHit", finding);
                 Assert.Equal("2000 - Speed", window.ObjDirTree.SelectedItems.Cast<ListViewItem>().Single().Text);
-                frame.Close();
+                Close(window);
             }
         }
 
@@ -328,13 +397,7 @@ DefaultValue=10
             string file = Temp("out.edd", Eds);
             foreach (string extension in new[] { ".eds", ".html", ".h", ".c" })
                 File.Delete(Path.ChangeExtension(file, extension));
-            using (Dialogs("2000", "2FFF"))
-            using (MainFrame frame = Frame())
-            {
-                Open(frame, file);
-                EdsMenu(frame, "Generate output").PerformClick();
-                frame.Close();
-            }
+            Run(nameof(GenerateOutput), file);
             string eds = File.ReadAllText(Path.ChangeExtension(file, ".eds"));
             Assert.Contains("[ManufacturerObjects]\r\nSupportedObjects=3\r\n1=0x2000\r\n2=0x2001\r\n3=0x2100", eds);
             Assert.DoesNotContain("[1000]", eds);
@@ -348,21 +411,35 @@ DefaultValue=10
             Assert.StartsWith("{0x2100,\t0x2100,\t0x01,\t0x01,\tCO_OBD_ATTR_RW|CO_OBD_ATTR_NUM_VAL|CO_OBD_ATTR_ARRAY,\t2 ", table[3]);
         }
 
+        static void GenerateOutput(string file)
+        {
+            Frame();
+            using (Dialogs("2000", "2FFF"))
+            {
+                ObjDirWindow window = Open(file);
+                EdsMenu("Generate output").PerformClick();
+                Close(window);
+            }
+        }
+
         // J21: SDO read and write of the tree's entries through the active interface, expedited
         // (up to 4 bytes) and segmented; the values show in the message window.
         [Fact]
         public void SdoReadAndWriteShowTheValues()
         {
+            Run(nameof(SdoReadWrite));
+        }
+
+        static void SdoReadWrite()
+        {
+            Frame();
             var node = new SdoNode { Online = true };
             node.Values[0x100000] = new byte[] { 0x91, 0x01, 0x00, 0x00 };
-            // a main window closed before disposed the interface manager (one per program)
-            typeof(CanInterfaceManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             using (Dialogs("0", "0"))
-            using (MainFrame frame = Frame())
             {
                 var manager = (CanInterfaceManager)CanInterfaceManager.Instance;
                 manager.SetCanInterface(node);
-                ObjDirWindow window = Open(frame, Temp("sdo.eds", Eds));
+                ObjDirWindow window = Open(Temp("sdo.eds", Eds));
                 MessageWindow messages = (MessageWindow)CommonWindows.Instance.MessageWindow;
                 Func<string, bool> shown = text => messages.Items.Cast<ListViewItem>().Any(i => i.SubItems[i.SubItems.Count - 1].Text.Contains(text));
                 Action<ListViewItem, string, string> sdo = (item, action, text) =>
@@ -392,7 +469,7 @@ DefaultValue=10
                 {
                     manager.SetCanInterface(null);
                 }
-                frame.Close();
+                Close(window);
             }
         }
     }
