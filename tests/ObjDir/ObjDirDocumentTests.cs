@@ -140,53 +140,10 @@ DefaultValue=10
             MainFrame.instance.Close(window);
         }
 
-        /// <summary>
-        /// The main window once its start has settled (its docked windows mapped).
-        /// </summary>
-        static MainFrame Frame()
-        {
-            for (int i = 0; i < 20; i++)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(50);
-            }
-            return MainFrame.instance;
-        }
-
         static object Run(string body, params object[] args)
         {
             using (var program = new ProgramDomain())
-                return program.Call(typeof(ObjDirDocumentTests), nameof(OnUiThread), body, args);
-        }
-
-        /// <summary>
-        /// Runs a body on the program's UI thread. ProgramDomain's Invoke at times runs it on the
-        /// calling thread under Mono (across the domains), where windows shown wait for ever and
-        /// timers never tick.
-        /// </summary>
-        static object OnUiThread(string body, object[] args)
-        {
-            MethodInfo m = typeof(ObjDirDocumentTests).GetMethod(body, BindingFlags.NonPublic | BindingFlags.Static);
-            object result = null;
-            Exception error = null;
-            MethodInvoker call = () =>
-            {
-                try
-                {
-                    result = m.Invoke(null, args);
-                }
-                catch (TargetInvocationException e)
-                {
-                    error = e.InnerException;
-                }
-            };
-            if (System.Threading.SynchronizationContext.Current is WindowsFormsSynchronizationContext)
-                call();
-            else
-                MainFrame.instance.EndInvoke(MainFrame.instance.BeginInvoke(call));
-            if (error != null)
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            return result;
+                return program.Call(typeof(ObjDirDocumentTests), body, args);
         }
 
         static ushort[] Indexes(ObjDirWindow window)
@@ -204,7 +161,7 @@ DefaultValue=10
 
         static void NewSaveReopen()
         {
-            MainFrame frame = Frame();
+            MainFrame frame = MainFrame.instance;
             using (Dialogs("0", "0"))
             {
                 ToolStripMenuItem fileNew = Item(((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems, "New");
@@ -234,7 +191,7 @@ DefaultValue=10
 
         static void EditUndoRedo()
         {
-            MainFrame frame = Frame();
+            MainFrame frame = MainFrame.instance;
             using (Dialogs("0", "0"))
             {
                 ObjDirWindow window = Open(Temp("edit.eds", Eds));
@@ -268,7 +225,6 @@ DefaultValue=10
 
         static void ImportFromCodb()
         {
-            Frame();
             using (Dialogs("0", "0"))
             {
                 ObjDirWindow window = Open(Temp("import.eds", Eds));
@@ -368,7 +324,6 @@ DefaultValue=10
 
         static void CheckAndOpenFinding()
         {
-            Frame();
             // installed like the program's checker, in the user's application data folder
             string checker = Path.Combine(Application.UserAppDataPath, "CANchkEDS");
             Directory.CreateDirectory(checker);
@@ -413,7 +368,6 @@ DefaultValue=10
 
         static void GenerateOutput(string file)
         {
-            Frame();
             using (Dialogs("2000", "2FFF"))
             {
                 ObjDirWindow window = Open(file);
@@ -432,7 +386,6 @@ DefaultValue=10
 
         static void SdoReadWrite()
         {
-            Frame();
             var node = new SdoNode { Online = true };
             node.Values[0x100000] = new byte[] { 0x91, 0x01, 0x00, 0x00 };
             using (Dialogs("0", "0"))
