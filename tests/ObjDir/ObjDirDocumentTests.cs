@@ -308,7 +308,8 @@ DefaultValue=10
 
         static ToolStripMenuItem EdsMenu(string text)
         {
-            // the active document's menu comes on idle
+            // the active document's menu comes on idle, the state of its items on every idle after
+            Application.RaiseIdle(EventArgs.Empty);
             Application.RaiseIdle(EventArgs.Empty);
             ToolStripMenuItem eds = MainFrame.instance.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "E&DS");
             return Item(eds.DropDownItems, text);

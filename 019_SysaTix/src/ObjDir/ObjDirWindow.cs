@@ -205,6 +205,10 @@ namespace SysaTix.ObjDir
                 case "New Item":
                 case "Delete Item":
                 case "P&roperties":
+                case "&Select Device Profile...":
+                case "&Check EDS-File":
+                case "&Generate output files":
+                case "SD&O Configuration...":
                     return ControlsBase.UI.Status.Enabled;
 
                 case "Undo":
