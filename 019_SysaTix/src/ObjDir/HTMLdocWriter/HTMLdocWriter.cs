@@ -30,7 +30,7 @@ namespace SysaTix.ObjDir.HTMLdocWriter
 
 			// The current directory is changed for the whole process so that the template name
 			// resolves relative to the application folder.
-			Directory.SetCurrentDirectory(Application.StartupPath);
+			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
 			VelocityEngine ve = new VelocityEngine();
 			ve.Init();

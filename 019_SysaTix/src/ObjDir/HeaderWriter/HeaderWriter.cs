@@ -30,7 +30,7 @@ namespace SysaTix.ObjDir.HeaderWriter
 
 			// The template is looked up by a relative name, so the process's current directory is
 			// set to the application folder first.
-			Directory.SetCurrentDirectory(Application.StartupPath);
+			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
 			VelocityEngine ve = new VelocityEngine();
 			ve.Init();
