@@ -23,7 +23,7 @@ namespace SysaTix.Tests.CanOpen
         }
 
         /// <summary>The bus info window on an interface with the simulated node, shown.</summary>
-        private static BusInfoControl Open(Form form, SimulatedNode node, ActiveCanInterface canInterface)
+        internal static BusInfoControl Open(Form form, SimulatedNode node, ActiveCanInterface canInterface)
         {
             canInterface.Active = node;
             node.Online = true;

@@ -50,12 +50,7 @@ namespace SysaTix.Tests.CanOpen
                 using (var canInterface = new ActiveCanInterface())
                 using (var form = new Form())
                 {
-                    canInterface.Active = node;
-                    node.Online = true;
-                    var control = new BusInfoControl(new NoDocuments()) { CanInterface = canInterface };
-                    control.BusInfo = new BusInfo();
-                    form.Controls.Add(control);
-                    form.Show();
+                    var control = BusInfoTests.Open(form, node, canInterface);
                     var toolBar = control.Controls.OfType<ToolStrip>().Single();
                     ToolStripItem scan = toolBar.Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == "Scan");
                     typeof(ToolStrip).GetMethod("OnItemClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)

@@ -334,29 +334,6 @@ namespace SysaTix.Tests.Gateway
         }
 
         [Fact]
-        public void GatewayInterface_Online_SdoUploadItSendsGetsTheNodesReply()
-        {
-            using (var gatewayInterface = new EvraRel.ValbeVanInterface(null))
-            {
-                var replies = new BlockingCollection<Can.ICanIncoming>();
-                gatewayInterface.PackageReceivedUnfiltered += incoming => { foreach (var i in incoming) replies.Add(i); };
-                gatewayInterface.SelectedGateway = gatewayInterface.Gateways.Single(g => g.SerialNo == GatewayBench.Serial);
-                gatewayInterface.BaudRate = gatewayInterface.SupportedBaudRates.First(b => b.Bps == 250000);
-                gatewayInterface.Online = true;
-
-                Assert.True(gatewayInterface.Send(new CanComm.CanOutgoing("SDO", 0x605, new byte[] { 0x40, 0x00, 0x10, 0x00, 0, 0, 0, 0 })));
-
-                Can.ICanIncoming reply;
-                var until = DateTime.UtcNow.AddSeconds(5);
-                while (replies.TryTake(out reply, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)) && reply.COBID != 0x585)
-                {
-                }
-                Assert.Equal(0x585, reply?.COBID);
-                Assert.Equal(new byte[] { 0x43, 0x00, 0x10, 0x00 }, reply.Data.Take(4));
-            }
-        }
-
-        [Fact]
         public void TxEcho_SentFramesComeBackMarked()
         {
             using (var client = new ControlClient())
@@ -379,6 +356,33 @@ namespace SysaTix.Tests.Gateway
                     client.Await<QuanoTia.ControlCommunication.ReadWriteValuePacket>(p => p.SubIndex == 3 && p.Value == 0);
                     data.Send(0x000, 0x80, 0x05);
                 }
+            }
+        }
+    }
+
+    /// <summary>The gateway plug-in going on- and offline resets the gateway: its own bench.</summary>
+    public class GatewayInterfaceTests : IClassFixture<GatewayBench>
+    {
+        [Fact]
+        public void GatewayInterface_Online_SdoUploadItSendsGetsTheNodesReply()
+        {
+            using (var gatewayInterface = new EvraRel.ValbeVanInterface(null))
+            {
+                var replies = new BlockingCollection<Can.ICanIncoming>();
+                gatewayInterface.PackageReceivedUnfiltered += incoming => { foreach (var i in incoming) replies.Add(i); };
+                gatewayInterface.SelectedGateway = gatewayInterface.Gateways.Single(g => g.SerialNo == GatewayBench.Serial);
+                gatewayInterface.BaudRate = gatewayInterface.SupportedBaudRates.First(b => b.Bps == 250000);
+                gatewayInterface.Online = true;
+
+                Assert.True(gatewayInterface.Send(new CanComm.CanOutgoing("SDO", 0x605, new byte[] { 0x40, 0x00, 0x10, 0x00, 0, 0, 0, 0 })));
+
+                Can.ICanIncoming reply;
+                var until = DateTime.UtcNow.AddSeconds(5);
+                while (replies.TryTake(out reply, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)) && reply.COBID != 0x585)
+                {
+                }
+                Assert.Equal(0x585, reply?.COBID);
+                Assert.Equal(new byte[] { 0x43, 0x00, 0x10, 0x00 }, reply.Data.Take(4));
             }
         }
     }
