@@ -28,6 +28,8 @@ namespace SysaTix.Tests.Commands
 
         static void Click(MainFrame frame, Func<ToolStripItem, bool> which)
         {
+            // The menu's state follows the active document when the program is idle.
+            Application.RaiseIdle(EventArgs.Empty);
             All(frame.MainMenuStrip.Items).First(which).PerformClick();
         }
 
@@ -47,6 +49,7 @@ namespace SysaTix.Tests.Commands
             CommandTreeControl document = (CommandTreeControl)frame.ActiveDocument();
             CommandTree tree = FindTree(document);
 
+            var ni = All(frame.MainMenuStrip.Items).First(i => (string)i.Tag == "New Item"); Application.RaiseIdle(EventArgs.Empty);
             Click(frame, i => (string)i.Tag == "New Item");
             string result = (tree.CANRootFolder.Items[0].Name == Text("newCommand") ? "newItem " : "other ") + tree.CANRootFolder.Items.Count;
             Click(frame, i => (string)i.Tag == "Undo");
