@@ -49,7 +49,6 @@ namespace SysaTix.Tests.Commands
             CommandTreeControl document = (CommandTreeControl)frame.ActiveDocument();
             CommandTree tree = FindTree(document);
 
-            var ni = All(frame.MainMenuStrip.Items).First(i => (string)i.Tag == "New Item"); Application.RaiseIdle(EventArgs.Empty);
             Click(frame, i => (string)i.Tag == "New Item");
             string result = (tree.CANRootFolder.Items[0].Name == Text("newCommand") ? "newItem " : "other ") + tree.CANRootFolder.Items.Count;
             Click(frame, i => (string)i.Tag == "Undo");
