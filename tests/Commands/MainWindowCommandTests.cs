@@ -28,6 +28,8 @@ namespace SysaTix.Tests.Commands
 
         static void Click(MainFrame frame, Func<ToolStripItem, bool> which)
         {
+            // The menu's state follows the active document when the program is idle.
+            Application.RaiseIdle(EventArgs.Empty);
             All(frame.MainMenuStrip.Items).First(which).PerformClick();
         }
 
