@@ -71,14 +71,13 @@ namespace SysaTix
             get
             {
                 // No container may report IsActivated while focus is outside the panel. The
-                // fallback then picks the one whose pane shows content with its own title. With
-                // duplicate titles the first in list order wins, and null means none matched.
+                // fallback then picks the one its pane shows; null means none matched.
                 var ret = this.FirstOrDefault(d => d.IsActivated);
                 if (ret == null)
                 {
                     foreach (var child in this)
                     {
-                        if (child.DockHandler?.Pane?.ActiveContent?.DockHandler?.Form?.Text != null && child.DockHandler.Pane.ActiveContent.DockHandler.Form.Text == child.Text)
+                        if (child.DockHandler?.Pane?.ActiveContent == child)
                         {
                             ret = child;
                             break;

@@ -79,6 +79,7 @@ namespace SysaTix.Tests.DeviceNetEds
                 Menu(Menu(frame.MainMenuStrip.Items, "menu.file").DropDownItems, "menu.file.new").DropDownItems
                     .OfType<ToolStripMenuItem>().First(i => i.Text == Text(typeof(MainFrame), key)).PerformClick();
             }
+            Settle(); // the new document is laid out before its trees are worked
             return frame.ActiveDocument();
         }
 
@@ -157,6 +158,7 @@ namespace SysaTix.Tests.DeviceNetEds
             Assert.NotNull(Item(edsTree, "Params", "Param", "1 - Speed"));
             Set(Item(edsTree, "Device"), "properties.productCode", (ushort)2);
 
+            Application.RaiseIdle(EventArgs.Empty); // the menu's state follows the document on idle
             Menu(Menu(frame.MainMenuStrip.Items, "menu.file").DropDownItems, "menu.file.Save").PerformClick();
             Assert.False(window.Modified);
             string rack = window.EditorPrj.GetRacks()[0].Eds.SaveText();
