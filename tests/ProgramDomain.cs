@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -55,9 +56,16 @@ namespace SysaTix.Tests
         public void Dispose()
         {
             remote.Close();
-            // The domain is not unloaded: that aborts the program's threads, which its own
-            // handler would report as a crash.
-            thread.Join(30000);
+            // A dialog left open (a save prompt at exit) is answered No; a program that still
+            // doesn't end would stay beside the next one in this process: it is unloaded and the
+            // test fails.
+            for (int i = 0; i < 20 && !thread.Join(1000); i++)
+                remote.AnswerDialogs();
+            if (thread.IsAlive)
+            {
+                AppDomain.Unload(domain);
+                throw new TimeoutException("SysaTix did not end");
+            }
         }
 
         public class Remote : MarshalByRefObject
@@ -103,7 +111,41 @@ namespace SysaTix.Tests
             {
                 MainFrame frame = MainFrame.instance;
                 if (frame != null && !frame.IsDisposed)
-                    frame.BeginInvoke((MethodInvoker)frame.Close);
+                    frame.BeginInvoke((MethodInvoker)delegate
+                    {
+                        // The clipboard (Mono on X) stays this program's after it ended, and the
+                        // next program's clipboard reads would wait for it forever: it is given up.
+                        Type x11 = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+                        if (x11 != null)
+                        {
+                            IntPtr display = (IntPtr)x11.GetField("DisplayHandle", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                            foreach (string selection in new[] { "CLIPBOARD", "PRIMARY" })
+                                XSetSelectionOwner(display, (IntPtr)x11.GetField(selection, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), IntPtr.Zero, IntPtr.Zero);
+                        }
+                        frame.Close();
+                    });
+            }
+
+            [System.Runtime.InteropServices.DllImport("libX11")]
+            private static extern int XSetSelectionOwner(IntPtr display, IntPtr selection, IntPtr owner, IntPtr time);
+
+            public void AnswerDialogs()
+            {
+                MainFrame frame = MainFrame.instance;
+                if (frame == null || frame.IsDisposed || !frame.IsHandleCreated)
+                    return;
+                try
+                {
+                    frame.BeginInvoke((MethodInvoker)delegate
+                    {
+                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                            form.DialogResult = DialogResult.No;
+                    });
+                }
+                catch (InvalidOperationException)
+                {
+                    // the window went in the meantime
+                }
             }
 
             public override object InitializeLifetimeService()
