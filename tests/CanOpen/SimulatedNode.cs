@@ -14,7 +14,7 @@ namespace SysaTix.Tests.CanOpen
     /// its identity, keeps the bytes of 0x2001 (block download and upload, one block), follows NMT,
     /// sends its heartbeat every 50 ms; frames of other nodes are put on the bus with Emit.
     /// </summary>
-    internal sealed class SimulatedNode : ICanInterface
+    internal sealed class SimulatedNode : TestCanInterface
     {
         public const int Node = 5;
         private readonly Dictionary<int, uint> dictionary = new Dictionary<int, uint>();
@@ -45,12 +45,12 @@ namespace SysaTix.Tests.CanOpen
 
         public void Emit(int cobId, params byte[] data)
         {
-            PackageReceivedUnfiltered?.Invoke(new ICanIncoming[] { new CanIncoming(cobId, data, DateTime.Now) });
+            Received(new CanIncoming(cobId, data, DateTime.Now));
         }
 
-        public bool Send(ICanOutgoing package)
+        public override bool Send(ICanOutgoing package)
         {
-            PackageSent?.Invoke(package);
+            Sent(package);
             inbox.Add(package);
             return true;
         }
@@ -119,32 +119,9 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        public event Delegates.CanOutgoing PackageSent;
-        public event Delegates.CanOutgoingError PackageSendError;
-        public event Delegates.CanIncoming PackageReceivedUnfiltered;
+        public override string Name => "simulated node";
 
-        public string Name => "simulated node";
-        public string Manufacturer => string.Empty;
-        public string Info => string.Empty;
-        public bool Online { get; set; }
-        public string Save() => string.Empty;
-        public void Load(string xml) { }
-        public CanStatus[] GetStatus() => new CanStatus[0];
-        public WarningLevel GetWarningLevel(out string warning) { warning = string.Empty; return WarningLevel.OK; }
-        public void Reset() { }
-        public IBaudRate[] SupportedBaudRates => new IBaudRate[0];
-        public IBaudRate BaudRate { get; set; }
-        public bool Passive { get; set; }
-        public bool TxEcho { get; set; }
-        public bool CAN20B => false;
-        public bool CAN20AoB => true;
-        public bool CAN20AuB => false;
-        public bool CAN20Aactive { get; set; }
-        public bool CAN20Bactive { get; set; }
-        public IBaudRate DetectBaudrate(int timeout) => null;
-        public bool BaudrateDetectionCapable() => false;
-        public object Clone() => MemberwiseClone();
-        public void Dispose()
+        public override void Dispose()
         {
             heartbeat.Dispose();
             inbox.CompleteAdding();

@@ -12,7 +12,7 @@ namespace SysaTix.Tests.DeviceNet
     /// answers comes in. Active is an ActiveCanInterface on it with the DeviceNet decoder, as the
     /// main window sets it up.
     /// </summary>
-    internal sealed class SlaveBus : ICanInterface
+    internal sealed class SlaveBus : TestCanInterface
     {
         public const int Mac = 10, Tool = 63;
         private const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
@@ -53,43 +53,22 @@ namespace SysaTix.Tests.DeviceNet
                 return; // our own frame
             Type type = frame.GetType();
             var incoming = new CanIncoming((int)(uint)type.GetField("Id").GetValue(frame), (byte[])type.GetField("Data").GetValue(frame), DateTime.Now);
-            PackageReceivedUnfiltered?.Invoke(new Can.ICanIncoming[] { incoming });
+            Received(incoming);
         }
 
-        public bool Send(Can.ICanOutgoing package)
+        public override bool Send(Can.ICanOutgoing package)
         {
-            PackageSent?.Invoke(package);
+            Sent(package);
             send.Invoke(bus, new[] { null, newFrame.Invoke(new object[] { (uint)package.COBID, package.Data }), 0 });
             return true;
         }
 
-        public event Can.Delegates.CanOutgoing PackageSent;
-        public event Can.Delegates.CanOutgoingError PackageSendError { add { } remove { } }
-        public event Can.Delegates.CanIncoming PackageReceivedUnfiltered;
+        public override string Name { get { return "DeviceNet slave bus"; } }
+        public override bool Online { get { return true; } set { } }
+        public override bool CAN20Aactive { get { return true; } set { } }
+        public override object Clone() { return this; }
 
-        public string Name { get { return "DeviceNet slave bus"; } }
-        public string Manufacturer { get { return string.Empty; } }
-        public string Info { get { return string.Empty; } }
-        public bool Online { get { return true; } set { } }
-        public string Save() { return string.Empty; }
-        public void Load(string xmlString) { }
-        public CanStatus[] GetStatus() { return new CanStatus[0]; }
-        public WarningLevel GetWarningLevel(out string warning) { warning = string.Empty; return WarningLevel.OK; }
-        public void Reset() { }
-        public IBaudRate[] SupportedBaudRates { get { return new IBaudRate[0]; } }
-        public IBaudRate BaudRate { get { return null; } set { } }
-        public bool Passive { get { return false; } set { } }
-        public bool TxEcho { get { return false; } set { } }
-        public bool CAN20B { get { return false; } }
-        public bool CAN20AoB { get { return true; } }
-        public bool CAN20AuB { get { return false; } }
-        public bool CAN20Aactive { get { return true; } set { } }
-        public bool CAN20Bactive { get { return false; } set { } }
-        public IBaudRate DetectBaudrate(int timeout) { return null; }
-        public bool BaudrateDetectionCapable() { return false; }
-        public object Clone() { return this; }
-
-        public void Dispose()
+        public override void Dispose()
         {
             Active.Active = null;
             if (ownActive)

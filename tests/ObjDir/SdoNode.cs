@@ -11,16 +11,16 @@ namespace SysaTix.Tests.ObjDir
     /// A CAN interface with CANopen node 5 behind it, answering expedited and segmented SDO
     /// uploads and downloads of the entries in Values (index &lt;&lt; 8 | subindex).
     /// </summary>
-    internal sealed class SdoNode : ICanInterface
+    internal sealed class SdoNode : TestCanInterface
     {
         public const int Node = 5;
         public readonly Dictionary<int, byte[]> Values = new Dictionary<int, byte[]>();
         private List<byte> transfer;        // segmented transfer in progress
         private int entry;
 
-        public bool Send(ICanOutgoing package)
+        public override bool Send(ICanOutgoing package)
         {
-            PackageSent?.Invoke(package);
+            Sent(package);
             byte[] d = package.Data;
             if (package.COBID == 0x600 + Node)
                 ThreadPool.QueueUserWorkItem(s => Answer(d));
@@ -29,7 +29,7 @@ namespace SysaTix.Tests.ObjDir
 
         private void Emit(params byte[] data)
         {
-            PackageReceivedUnfiltered?.Invoke(new ICanIncoming[] { new CanIncoming(0x580 + Node, data, DateTime.Now) });
+            Received(new CanIncoming(0x580 + Node, data, DateTime.Now));
         }
 
         private void Answer(byte[] d)
@@ -78,31 +78,8 @@ namespace SysaTix.Tests.ObjDir
             }
         }
 
-        public event Delegates.CanOutgoing PackageSent;
-        public event Delegates.CanOutgoingError PackageSendError;
-        public event Delegates.CanIncoming PackageReceivedUnfiltered;
+        public override string Name => "SDO node";
 
-        public string Name => "SDO node";
-        public string Manufacturer => string.Empty;
-        public string Info => string.Empty;
-        public bool Online { get; set; }
-        public string Save() => string.Empty;
-        public void Load(string xml) { }
-        public CanStatus[] GetStatus() => new CanStatus[0];
-        public WarningLevel GetWarningLevel(out string warning) { warning = string.Empty; return WarningLevel.OK; }
-        public void Reset() { }
-        public IBaudRate[] SupportedBaudRates => new IBaudRate[0];
-        public IBaudRate BaudRate { get; set; }
-        public bool Passive { get; set; }
-        public bool TxEcho { get; set; }
-        public bool CAN20B => false;
-        public bool CAN20AoB => true;
-        public bool CAN20AuB => false;
-        public bool CAN20Aactive { get; set; }
-        public bool CAN20Bactive { get; set; }
-        public IBaudRate DetectBaudrate(int timeout) => null;
-        public bool BaudrateDetectionCapable() => false;
-        public object Clone() => MemberwiseClone();
-        public void Dispose() { }
+        public override void Dispose() { }
     }
 }
