@@ -414,6 +414,7 @@ namespace SysaTix
             DockContainer container = ContainerOf(document);
             if (container != null)
                 documents.Remove(container);
+            propertyEditor.SelectProperties(null);
             DocumentClosedMore(document);
         }
 

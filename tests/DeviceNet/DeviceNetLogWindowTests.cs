@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using ApplicationSettings;
 using BravoVel;
+using ControlsBase;
 using DeviceNetProtocol;
 using DeviceNetProtocol.Communication;
 using Xunit;
@@ -71,6 +72,21 @@ namespace SysaTix.Tests.DeviceNet
                 PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(package.Properties);
                 Assert.Equal("0; First", properties["Fragment type"].GetValue(package.Properties));
                 Assert.Equal("E; Get attribute single", properties["Service code"].GetValue(package.Properties));
+
+                // J6: a click on the first row shown focuses the window, so the property editor
+                // shows that row's package
+                ToolStripMenuItem view = frame.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "&View");
+                view.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text.Contains("DeviceNet")).PerformClick();
+                Application.DoEvents();
+                MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (int message in new[] { 0x201, 0x202 }) // WM_LBUTTONDOWN, WM_LBUTTONUP at (30, 28)
+                    wndProc.Invoke(window, new object[] { Message.Create(window.Handle, message, (IntPtr)(message == 0x201 ? 1 : 0), (IntPtr)(28 << 16 | 30)) });
+                Application.RaiseIdle(EventArgs.Empty);
+                string clicked = Text(window.FocusedNode.Last())[4];
+                Assert.NotEqual(rows.Last()[4], clicked);
+                object shown = ((Control)CommonWindows.Instance.PropertyEditor).Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                Assert.True(shown != null, "the property editor shows nothing");
+                Assert.Equal(clicked, TypeDescriptor.GetProperties(shown)["Description"].GetValue(shown));
             }
         }
 

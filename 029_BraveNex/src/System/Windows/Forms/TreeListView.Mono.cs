@@ -16,7 +16,11 @@ namespace System.Windows.Forms
 		{
 			base.OnHandleCreated( e );
 			if( onMono )
+			{
 				OwnerDraw = true;
+				// Mono hits a row only on its unindented text; the whole row hits, as the rows are drawn here.
+				FullRowSelect = true;
+			}
 		}
 
 		protected override void OnDrawColumnHeader( DrawListViewColumnHeaderEventArgs e )
