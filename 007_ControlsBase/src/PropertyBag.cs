@@ -302,8 +302,10 @@ namespace ControlsBase
 			{
 				ArrayList attrs = new ArrayList();
 
+				// Mono's property grid files a property under the row labelled like its category, so
+				// a category that is also a property's name gets a trailing space there.
 				if (property.Category != null)
-					attrs.Add(new CategoryAttribute(property.Category));
+					attrs.Add(new CategoryAttribute(properties.IndexOf(property.Category) != -1 ? property.Category + " " : property.Category));
 
 				if (property.Description != null)
 					attrs.Add(new DescriptionAttribute(property.Description));

@@ -181,8 +181,9 @@ DefaultValue=10
             }
         }
 
-        // J22: an opened EDS is a tree; an object's name edited in the property editor is undone
-        // and redone from the Edit menu.
+        // J22: an opened EDS is a tree whose objects and subindexes show their value, limits and
+        // flags in the property editor; an object's name edited there is undone and redone from
+        // the Edit menu.
         [Fact]
         public void PropertyEditIsUndoneAndRedone()
         {
@@ -197,6 +198,19 @@ DefaultValue=10
                 ObjDirWindow window = Open(Temp("edit.eds", Eds));
                 SysaTix.ObjDir.ObjectItem item = window.ObjDirTree.GetObjectItem(0x2000, true);
                 Assert.Equal("2000 - Speed", item.Text);
+
+                // the property editor shows an object's and a subindex's value, limits and flags
+                var editor = (PropertyEditorControl)CommonWindows.Instance.PropertyEditor;
+                foreach (ListViewItem selected in new ListViewItem[] { item, window.ObjDirTree.GetObjectItem(0x2100, true).GetSubindexItem(1, true) })
+                {
+                    window.ObjDirTree.Focus();
+                    window.ObjDirTree.SingleSelect(selected.Index);
+                    foreach (string row in new[] { "Value", "Low limit", "High limit", "Flags" })
+                    {
+                        editor.Select(row);
+                        Assert.Equal(row == "Flags" ? "Flags" : "Value", editor.ParentGridItem?.Label.Trim());
+                    }
+                }
 
                 TypeDescriptor.GetProperties(item.Property)["Name"].SetValue(item.Property, "Set speed");
                 Assert.Equal("2000 - Set speed", item.Text);
