@@ -43,19 +43,7 @@ namespace SysaTix
 
             // The Edit menu's and tool bar's New Item and Delete Item add and delete connections
             // of an active I/O test.
-            menuEdit.DropDownItemClicked += (s, e) => DeviceNetIOTestItem(e.ClickedItem);
-            toolBar.ItemClicked += (s, e) => DeviceNetIOTestItem(e.ClickedItem);
-        }
-
-        private void DeviceNetIOTestItem(ToolStripItem item)
-        {
-            IOConnectionControl document = ActiveDocument() as IOConnectionControl;
-            if (document == null)
-                return;
-            if (item.Tag as string == "New Item")
-                document.OnNew(item, EventArgs.Empty);
-            else if (item.Tag as string == "Delete Item")
-                document.OnDelete(item, EventArgs.Empty);
+            NewAndDeleteItem<IOConnectionControl>(d => d.OnNew, d => d.OnDelete);
         }
 
         private IOConnectionControl NewDeviceNetIOTest()

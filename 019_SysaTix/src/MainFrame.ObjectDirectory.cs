@@ -17,6 +17,9 @@ namespace SysaTix
         {
             documentKinds.Add(Tuple.Create(RM.GetString("fileDlg.eds"), new[] { ".eds", ".edd", ".dcf" }, (Func<IDocument>)(() => CreateObjDirWindow())));
             menuFileNew.DropDownItems.Add(MenuItem("menu.file.new.ElectornicDataSheet", OnFileNewObjectDirectory, "NewFile"));
+            // The Edit menu's and tool bar's New Item and Delete Item add and delete objects and
+            // subindexes of an active EDS.
+            NewAndDeleteItem<ObjDirWindow>(w => w.OnNew, w => w.OnDelete);
         }
 
         /// <summary>

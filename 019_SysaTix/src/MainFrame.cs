@@ -235,6 +235,24 @@ namespace SysaTix
             return button;
         }
 
+        /// <summary>
+        /// The Edit menu's and tool bar's New Item and Delete Item go to the active document when
+        /// it is a T.
+        /// </summary>
+        private void NewAndDeleteItem<T>(Func<T, EventHandler> onNew, Func<T, EventHandler> onDelete) where T : class
+        {
+            ToolStripItemClickedEventHandler clicked = (s, e) =>
+            {
+                T document = ActiveDocument() as T;
+                if (document != null && e.ClickedItem.Tag as string == "New Item")
+                    onNew(document)(e.ClickedItem, EventArgs.Empty);
+                else if (document != null && e.ClickedItem.Tag as string == "Delete Item")
+                    onDelete(document)(e.ClickedItem, EventArgs.Empty);
+            };
+            menuEdit.DropDownItemClicked += clicked;
+            toolBar.ItemClicked += clicked;
+        }
+
         #endregion
 
         #region Docking and window layout

@@ -229,6 +229,57 @@ DefaultValue=10
             }
         }
 
+        // J22: Edit > New Item and Delete Item add and delete a subindex; objects copied from the
+        // Edit menu paste into the same and into a second document; closing a document clears
+        // the property editor.
+        [Fact]
+        public void EditMenuItemsActOnTheEdsDocument()
+        {
+            Run(nameof(EditMenuItems));
+        }
+
+        static void EditMenuItems()
+        {
+            MainFrame frame = MainFrame.instance;
+            ToolStripItemCollection edit = ((ToolStripMenuItem)frame.MainMenuStrip.Items[1]).DropDownItems;
+            Action<ObjDirWindow, ListViewItem, string> click = (window, selected, tag) =>
+            {
+                window.ObjDirTree.Focus();
+                if (selected != null)
+                    window.ObjDirTree.SingleSelect(selected.Index);
+                Application.RaiseIdle(EventArgs.Empty);
+                edit.Cast<ToolStripItem>().First(i => (string)i.Tag == tag).PerformClick();
+            };
+            using (Dialogs("0", "0"))
+            {
+                ObjDirWindow first = Open(Temp("first.eds", Eds)), second = Open(Temp("second.eds", Eds));
+                Func<ObjDirWindow, ushort, Eds.ObjDir.ObjectInfo> find = (window, index) => window.ObjDirTree.ObjectDirectory.FindObject(index);
+
+                click(second, second.ObjDirTree.GetObjectItem(0x2100, true), "New Item");
+                Assert.Equal(3, find(second, 0x2100).Items.Count);
+                click(second, null, "Delete Item");
+                Assert.Equal(2, find(second, 0x2100).Items.Count);
+
+                click(second, second.ObjDirTree.GetObjectItem(0x2001, true), "&Copy");
+                click(second, null, "Delete Item");
+                Assert.Null(find(second, 0x2001));
+                click(second, null, "&Paste");
+                Assert.Equal("Label", find(second, 0x2001)?.ParameterName);
+
+                frame.Activate(first);
+                click(first, first.ObjDirTree.GetObjectItem(0x2001, true), "Delete Item");
+                Assert.Null(find(first, 0x2001));
+                click(first, null, "&Paste");
+                Assert.Equal("Label", find(first, 0x2001)?.ParameterName);
+
+                PropertyGrid grid = ((Control)CommonWindows.Instance.PropertyEditor).Controls.OfType<PropertyGrid>().Single();
+                Assert.NotNull(grid.SelectedObject);
+                Close(first);
+                Assert.Null(grid.SelectedObject);
+                Close(second);
+            }
+        }
+
         // J23: objects of the object database come in by Enter in the browser and by a drop on
         // the tree, with their subindexes; one undo takes an import back.
         [Fact]

@@ -538,7 +538,8 @@ namespace SysaTix.ObjDir
 			if (items.Length == 0) return items;
 			// The array goes onto the clipboard with copy set to true, so it stays available after
 			// the application exits; the entry types must therefore be serializable.
-			Clipboard.SetDataObject(items, true);
+			// A data object holds it under its type's name (Mono's clipboard takes no other objects).
+			Clipboard.SetDataObject(new DataObject(items), true);
 			return items;
 		}
 
