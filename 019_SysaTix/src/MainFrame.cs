@@ -129,7 +129,7 @@ namespace SysaTix
             menuFileNew = MenuItem("menu.file.new", null);
             menuFileOpen = MenuItem("menu.file.Open", OnFileOpen, "FileOpen", Keys.Control | Keys.O);
             menuFileSave = MenuItem("menu.file.Save", OnFileSave, "FileSave", Keys.Control | Keys.S, "&Save");
-            menuFileSaveAs = MenuItem("menu.file.SaveAs", OnFileSaveAs, "FileSaveAs", Keys.None, "&Save");
+            menuFileSaveAs = MenuItem("menu.file.SaveAs", OnFileSaveAs, "FileSaveAs", Keys.None, "Save As");
             menuFileSaveAll = MenuItem("menu.file.SaveAll", OnFileSaveAll, "FileSaveAll", Keys.None, "Save All");
             menuFileMruSeparator = new ToolStripSeparator();
             menuFileExit = MenuItem("menu.file.exit", (s, e) => Close());
@@ -596,7 +596,7 @@ namespace SysaTix
                 string tag = item.Tag as string;
                 if (tag == null)
                     continue;
-                UI.Status status = document == null ? UI.Status.Disabled : document.UpdateUI(tag);
+                UI.Status status = document == null ? UI.Status.Disabled : tag == "Save As" ? UI.Status.Enabled : document.UpdateUI(tag);
                 if (tag == "Save All")
                     status = Documents().Any(d => d.Modified) ? UI.Status.Enabled : UI.Status.Disabled;
                 item.Enabled = (status & UI.Status.Enabled) != 0;

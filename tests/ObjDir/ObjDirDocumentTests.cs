@@ -175,6 +175,9 @@ DefaultValue=10
                 Assert.True(window.Save(file));
                 Assert.True(frame.Close(window));
                 window = Open(file);
+                // File > Save As is there for a document saved and unchanged
+                Application.RaiseIdle(EventArgs.Empty);
+                Assert.True(Item(((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems, "Save as").Enabled);
                 Assert.True(window.Save(again));
                 Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
                 Close(window);
