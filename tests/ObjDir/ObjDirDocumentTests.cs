@@ -329,10 +329,10 @@ DefaultValue=10
 
         /// <summary>
         /// Answers the modal dialogs: message boxes are closed, the export form gets the index
-        /// range, the output form is closed once it is done, the SDO dialogs get node 5, 1500
-        /// and a text.
+        /// range (and Export all), the output form is closed once it is done, the SDO dialogs get
+        /// node 5, 1500 and a text.
         /// </summary>
-        internal static Timer Dialogs(string start, string end)
+        internal static Timer Dialogs(string start, string end, bool exportAll = false)
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -343,6 +343,7 @@ DefaultValue=10
                     {
                         Find(form, "idxStart").Text = start;
                         Find(form, "idxEnd").Text = end;
+                        ((CheckBox)Find(form, "exportAll")).Checked = exportAll;
                         ((Button)Find(form, "button_ODExport")).PerformClick();
                     }
                     else if (form is SysaTix.ObjDir.SDOAccess.SDOConfigDlg)
@@ -414,14 +415,14 @@ DefaultValue=10
         }
 
         // J25: Generate output writes the EDS, the HTML documentation, the C header and the C
-        // table of the index range given.
+        // table of the index range given, or of every object with Export all.
         [Fact]
         public void OutputFilesHoldTheIndexRange()
         {
             string file = Temp("out.edd", Eds);
             foreach (string extension in new[] { ".eds", ".html", ".h", ".c" })
                 File.Delete(Path.ChangeExtension(file, extension));
-            Run(nameof(GenerateOutput), file);
+            Run(nameof(GenerateOutput), file, false);
             string eds = File.ReadAllText(Path.ChangeExtension(file, ".eds"));
             Assert.Contains("[ManufacturerObjects]\r\nSupportedObjects=3\r\n1=0x2000\r\n2=0x2001\r\n3=0x2100", eds);
             Assert.DoesNotContain("[1000]", eds);
@@ -433,11 +434,20 @@ DefaultValue=10
             string[] table = File.ReadAllLines(Path.ChangeExtension(file, ".c"));
             Assert.Equal(4, table.Length);
             Assert.StartsWith("{0x2100,\t0x2100,\t0x01,\t0x01,\tCO_OBD_ATTR_RW|CO_OBD_ATTR_NUM_VAL|CO_OBD_ATTR_ARRAY,\t2 ", table[3]);
+
+            // Export all writes every object of the document, whatever range is typed
+            Run(nameof(GenerateOutput), file, true);
+            Assert.Contains("[MandatoryObjects]\r\nSupportedObjects=2\r\n1=0x1000\r\n2=0x1001", File.ReadAllText(Path.ChangeExtension(file, ".eds")));
+            Assert.Contains("<td>Device type</td>", File.ReadAllText(Path.ChangeExtension(file, ".html")));
+            Assert.Contains("#define OD_1001 0x1001", File.ReadAllText(Path.ChangeExtension(file, ".h")));
+            table = File.ReadAllLines(Path.ChangeExtension(file, ".c"));
+            Assert.Equal(6, table.Length);
+            Assert.StartsWith("{0x1000,", table[0]);
         }
 
-        static void GenerateOutput(string file)
+        static void GenerateOutput(string file, bool exportAll)
         {
-            using (Dialogs("2000", "2FFF"))
+            using (Dialogs("2000", "2FFF", exportAll))
             {
                 ObjDirWindow window = Open(file);
                 EdsMenu("Generate output").PerformClick();

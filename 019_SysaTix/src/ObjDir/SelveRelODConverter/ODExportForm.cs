@@ -15,11 +15,12 @@ namespace SysaTix.ObjDir.SelveRelODConverter
         {
             // Parsed as bare hex digits with no "0x" prefix, so "FFFF" gives 65535. Empty or
             // non-hex text throws FormatException, so read this only after valid entry.
-            get { return int.Parse(this.idxStart.Text, NumberStyles.HexNumber); }
+            // Export all gives the whole range, 0x0000 to 0xFFFF.
+            get { return this.exportAll.Checked ? 0x0000 : int.Parse(this.idxStart.Text, NumberStyles.HexNumber); }
         }
         public int IdxEnd
         {
-            get { return int.Parse(this.idxEnd.Text, NumberStyles.HexNumber); }
+            get { return this.exportAll.Checked ? 0xFFFF : int.Parse(this.idxEnd.Text, NumberStyles.HexNumber); }
         }
         #region Codegenerated Methodes
 
@@ -45,8 +46,7 @@ namespace SysaTix.ObjDir.SelveRelODConverter
 
         private void exportAll_CheckedChanged(object sender, System.EventArgs e)
         {
-            // Disabling only greys out the boxes; IdxStart and IdxEnd still parse whatever text
-            // they hold.
+            // The boxes are greyed out while IdxStart and IdxEnd give the whole range.
             this.idxStart.Enabled = ! this.exportAll.Checked;
             this.idxEnd.Enabled   = ! this.exportAll.Checked;
         }
