@@ -59,7 +59,7 @@ namespace SysaTix
                 return;
             splash = new SplashScreen();
             splash.Show();
-            splash.Refresh();
+            Application.DoEvents();
         }
 
         public static void SetStatus(string status)
@@ -68,7 +68,7 @@ namespace SysaTix
             if (form == null)
                 return;
             form.labelStatus.Text = status;
-            form.Refresh();
+            Application.DoEvents();
         }
 
         public static void CloseForm()
