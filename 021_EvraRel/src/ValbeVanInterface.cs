@@ -23,21 +23,13 @@ namespace EvraRel
 		private readonly MenuItem menuSdoTools;
 		private readonly MenuItem menuFileBrowser;
 		private readonly MenuItem menuRecorder;
-		private readonly string menuName;
 
 		public ValbeVanInterface(IMessageWindow messageWindow)
-			: this(messageWindow, ControlPorts.ValbeVanInterface, ControlPorts.ValbeVanService, "SelveRel USB to CAN", "USB-to-CAN")
+			: base(messageWindow, (int)ControlPorts.ValbeVanInterface, (int)ControlPorts.ValbeVanService)
 		{
 			Device = DeviceEnum.Usb2Can;
-		}
-
-		protected ValbeVanInterface(IMessageWindow messageWindow, ControlPorts controlCommunicationPort, ControlPorts servicePort,
-			string interfaceName, string menuName)
-			: base(messageWindow, (int)controlCommunicationPort, (int)servicePort)
-		{
-			name = interfaceName;
+			name = "SelveRel USB to CAN";
 			manufacturer = "Sample Devices Ltd";
-			this.menuName = menuName;
 
 			menuFirmwareUpdate = new InterfaceMenuItem(RM.GetString("menuFirmwareUpdate"));
 			menuSdoTools = new InterfaceMenuItem(RM.GetString("menuSdoTools"));
@@ -102,7 +94,7 @@ namespace EvraRel
 
 		public override string GetMenuName()
 		{
-			return menuName;
+			return "USB-to-CAN";
 		}
 
 		/// <summary>
