@@ -180,5 +180,56 @@ namespace SysaTix.Tests.Log
 
             Assert.Equal(live, Bench.Rows(1, 2, 4));
         }
+
+        // J11: a log window that joins while the log thread hands a batch on (the main window
+        // adds its windows while a restored interface already logs) gets the batches after it.
+        [Fact]
+        public void LogWindowJoiningDuringABatch_GetsTheNextBatch()
+        {
+            using (var program = new ProgramDomain())
+                program.Call(typeof(LogWindowTests), nameof(JoinDuringBatch));
+        }
+
+        /// <summary>A log window that adds another one to the log manager when it gets its first package.</summary>
+        private class JoiningWindow : ControlsBase.ILogWindow
+        {
+            public readonly List<int> Cobids = new List<int>();
+            public JoiningWindow Joins;
+            public void Add(CommBase.ICommPackage package)
+            {
+                Cobids.Add(((ICanPackage)package).COBID);
+                if (Joins != null)
+                    Bench.Field<LogManager>(MainFrame.instance, "logManager").Add(Joins);
+                Joins = null;
+            }
+            public void Filtered(CommBase.ICommPackage package) { Add(package); }
+            public void UpdateItems() { }
+            public void Clear() { }
+            public bool Freeze { get; set; }
+            public bool FocusLast { get; set; }
+            public event EventHandler<EventArgs> FocusLastChanged { add { } remove { } }
+            public event ControlsBase.LogWindowDelegates.PropagateSelection PropagateSelection { add { } remove { } }
+        }
+
+        static void JoinDuringBatch()
+        {
+            LogManager manager = Bench.Field<LogManager>(MainFrame.instance, "logManager");
+            var joining = new JoiningWindow();
+            var first = new JoiningWindow { Joins = joining };
+            manager.Add(first);
+            try
+            {
+                Bench.Feed(Bench.Frame(0x181));
+                Bench.Feed(Bench.Frame(0x182));
+                Assert.Equal(new[] { 0x181, 0x182 }, first.Cobids);
+                Assert.Equal(new[] { 0x182 }, joining.Cobids);
+            }
+            finally
+            {
+                manager.Remove(first);
+                if (first.Joins == null)
+                    manager.Remove(joining);
+            }
+        }
     }
 }

@@ -199,6 +199,8 @@ namespace SysaTix.LogWindow
                 ICanPackage triggeringPackage = null;
 
                 try {
+                    // Add and Remove swap in a new array from the UI thread: the batch works on one.
+                    var logWindows = this.logWindows;
                     int packageCount = packages.Length;
 
                     // These arrays are shared by every package of the batch. filterIncomplete is
