@@ -157,7 +157,7 @@ namespace SysaTix
                 return;
             }
             active.BaudRate = baudRate;
-            MessageBox.Show(this, string.Format(RM.GetString("mb.detectedBaudrate"), baudRate), RM.GetString("mb.info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(this, string.Format(RM.GetString("mb.detectedBaudrate"), baudRate.Name), RM.GetString("mb.info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
     }
 }

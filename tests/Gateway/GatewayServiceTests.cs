@@ -7,8 +7,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using QuanoTia;
 using QuanoTia.ControlCommunication;
 using ValbeVanCommunication;
@@ -384,6 +386,53 @@ namespace SysaTix.Tests.Gateway
                 Assert.Equal(0x585, reply?.COBID);
                 Assert.Equal(new byte[] { 0x43, 0x00, 0x10, 0x00 }, reply.Data.Take(4));
             }
+        }
+
+        // J10: Interface > Detect baud rate of the main window on the gateway at 125 kbit/s finds
+        // the device's 250 kbit/s and names it as the interface dialog lists it.
+        [Fact]
+        public void DetectBaudrate_NamesTheRateAsTheInterfaceDialog()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("Detected baud rate: CiA 250 kbit/s", program.Call(typeof(GatewayInterfaceTests), nameof(DetectBaudrate)));
+        }
+
+        static string DetectBaudrate()
+        {
+            var manager = (SysaTix.CanInterfaceManager)SysaTix.CanInterfaceManager.Instance;
+            var gatewayInterface = manager.Interfaces.OfType<EvraRel.ValbeVanInterface>().Single();
+            for (int i = 0; i < 100 && !gatewayInterface.Gateways.Any(g => g.SerialNo == GatewayBench.Serial); i++)
+                Thread.Sleep(100);
+            gatewayInterface.SelectedGateway = gatewayInterface.Gateways.Single(g => g.SerialNo == GatewayBench.Serial);
+            gatewayInterface.BaudRate = gatewayInterface.SupportedBaudRates.First(b => b.Bps == 125000);
+            manager.SetCanInterface(gatewayInterface);
+            gatewayInterface.Online = true;
+            string text = null;
+            // the message box (Mono's MessageBoxForm keeps its text in msgbox_text) is read and closed
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                    {
+                        text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                try
+                {
+                    string detect = (string)typeof(MainFrame).Assembly.GetType("SysaTix.RM").GetMethod("GetString").Invoke(null, new object[] { "menu.interface.detectBaudrate" });
+                    ToolStripMenuItem menu = MainFrame.instance.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(m => m.DropDownItems.OfType<ToolStripMenuItem>().Any(i => i.Text == detect));
+                    menu.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == detect).PerformClick();
+                }
+                finally
+                {
+                    gatewayInterface.Online = false;
+                    manager.SetCanInterface(null);
+                }
+            }
+            return text;
         }
     }
 }
