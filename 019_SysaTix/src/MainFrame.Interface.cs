@@ -50,8 +50,8 @@ namespace SysaTix
                 menuInterfaceOnline.Checked = manager.Active != null && manager.Active.Online;
             };
 
-            SplashScreen.SetStatus(RM.GetString("splash.restoreCanConnection"));
-            RestoreInterface();
+            // The interface of the last run goes online once the window is shown with its documents.
+            Shown += (s, e) => RestoreInterface();
 
             Controls.Add(statusBar);
             dockPanel.BringToFront();

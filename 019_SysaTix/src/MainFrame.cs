@@ -571,6 +571,10 @@ namespace SysaTix
 
         private void Application_Idle(object sender, EventArgs e)
         {
+            // Mono raises Idle in the message loop of every thread (a dialog of a worker thread too),
+            // .NET only in the subscriber's: the menus belong to the UI thread.
+            if (InvokeRequired)
+                return;
             IDocument document = ActiveDocument();
             foreach (ToolStripItem item in AllItems(mainMenu.Items).Concat(AllItems(toolBar.Items)))
             {

@@ -213,6 +213,9 @@ namespace SysaTix
 		/// </summary>
 		private void Application_Idle(object sender, EventArgs e)
 		{
+			// Mono raises Idle in the message loop of every thread (the licence wizard of a restored
+			// interface runs on a worker thread), .NET only in the subscriber's: the panels are the UI thread's.
+			if (InvokeRequired) return;
 			try
 			{
 				if (MainFrame.instance.ActiveDocument() != null && MainFrame.instance.ActiveDocument() is IStatusBarText) panels[(int)Panel.Filler].Text = ((IStatusBarText)MainFrame.instance.ActiveDocument()).StatusText;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using CanComm;
 using ControlsBase;
 using Ixxat.Vci3;
@@ -116,6 +117,71 @@ namespace SysaTix.Tests.Licence
                 iface.Online = true;
                 Assert.Equal(shown + 1, closer.Shown);
                 Assert.False(iface.Online);
+            }
+        }
+
+        // J1/J4/J7: with the IXXAT interface of the last run saved and an EDS reopened (whose
+        // missing keys go to the message window), the program starts; the wizard comes when the
+        // restored interface goes online, and after Cancel the interface stays offline while the
+        // program goes on (and File > Exit ends it).
+        [Fact]
+        public void SavedIxxatInterface_StartsTheProgramAndTheWizardThenStaysOffline()
+        {
+            string config;
+            using (var program = new ProgramDomain())
+                config = (string)program.Call(typeof(LicenceTests), nameof(NewEdsOpen), ObjDir.ObjDirDocumentTests.Temp("licence.eds"));
+            XmlDocument doc = new XmlDocument();
+            doc.Load(config);
+            XmlElement saved = doc.CreateElement("Interface");
+            saved.SetAttribute("class", typeof(VCIv3Interface.VCIv3Interface).FullName);
+            saved.InnerXml = DeviceSettings();
+            XmlNode canLogFile = doc.SelectSingleNode("/SysaTixConfig/CanLogFile");
+            canLogFile.ParentNode.InsertAfter(saved, canLogFile);
+            doc.Save(config);
+            try
+            {
+                using (var program = new ProgramDomain())
+                    Assert.Equal("1 wizard, online False", program.Call(typeof(LicenceTests), nameof(RestoredWithoutLicence)));
+            }
+            finally
+            {
+                // the next starts restore no interface and no document
+                doc.Load(config);
+                foreach (XmlNode node in doc.SelectNodes("/SysaTixConfig/Interface | /SysaTixConfig/OpenDocuments/doc"))
+                    node.ParentNode.RemoveChild(node);
+                doc.Save(config);
+            }
+        }
+
+        static string NewEdsOpen(string file)
+        {
+            MainFrame frame = MainFrame.instance;
+            using (ObjDir.ObjDirDocumentTests.Dialogs("0", "0"))
+            {
+                ToolStripMenuItem fileNew = ObjDir.ObjDirDocumentTests.Item(((ToolStripMenuItem)frame.MainMenuStrip.Items[0]).DropDownItems, "New");
+                ObjDir.ObjDirDocumentTests.Item(fileNew.DropDownItems, "EDS/DCF").PerformClick();
+                Assert.True(frame.ActiveDocument().Save(file));
+            }
+            return Path.Combine(Application.UserAppDataPath, "SysaTix.config");
+        }
+
+        static string RestoredWithoutLicence()
+        {
+            using (WizardCloser closer = new WizardCloser())
+            {
+                DateTime end = DateTime.Now.AddSeconds(20);
+                while (closer.Shown == 0 && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                for (int i = 0; i < 50; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                ICanInterface active = ((CanInterfaceManager)CanInterfaceManager.Instance).Active;
+                return closer.Shown + " wizard, online " + active.Online;
             }
         }
     }
