@@ -733,8 +733,22 @@ namespace SysaTix
             }
         }
 
+        private bool closed;
+
+        /// <summary>
+        /// Mono's Application.Exit (after the crash report) closes and disposes the window without
+        /// raising FormClosed, which .NET raises: the parts then save their state and stop their threads here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && !closed)
+                OnFormClosed(new FormClosedEventArgs(CloseReason.ApplicationExitCall));
+            base.Dispose(disposing);
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            closed = true;
             Application.Idle -= Application_Idle;
             // The parts' FormClosed handlers write their state into the settings before they are saved.
             base.OnFormClosed(e);

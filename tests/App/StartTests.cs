@@ -77,5 +77,47 @@ namespace SysaTix.Tests.App
             Assert.Contains("inner", reportText);
             Assert.Equal("outer", memory.GetEvents().First(e => e.LoggerName == "unhandled_exception").ExceptionObject.Message);
         }
+
+        // J2: after the crash report's OK the program ends by itself, having saved what File > Exit
+        // saves; the crash: EDS > Generate output files with the "from" field emptied.
+        [Fact]
+        public void CrashReportEndsTheProgramWithItsSettingsSaved()
+        {
+            string file = ObjDir.ObjDirDocumentTests.Temp("crash.eds", ObjDir.ObjDirDocumentTests.Eds);
+            string config;
+            using (var program = new ProgramDomain())
+                config = (string)program.Call(typeof(StartTests), nameof(CrashInGenerateOutput), file);
+
+            XmlDocument doc = new XmlDocument();
+            doc.Load(config);
+            Assert.NotNull(doc.SelectSingleNode("/SysaTixConfig/OpenDocuments/doc[@file='" + file + "']"));
+            // the next starts reopen no document
+            foreach (XmlNode node in doc.SelectNodes("/SysaTixConfig/OpenDocuments/doc"))
+                node.ParentNode.RemoveChild(node);
+            doc.Save(config);
+        }
+
+        static string CrashInGenerateOutput(string file)
+        {
+            string config = Path.Combine(Application.UserAppDataPath, "SysaTix.config");
+            File.Delete(config);
+            MainFrame frame = MainFrame.instance;
+            frame.OpenFile(file);
+            // the dialogs: the index range, then the crash report, closed as by its OK
+            using (ObjDir.ObjDirDocumentTests.Dialogs(string.Empty, "FFFF"))
+            {
+                try
+                {
+                    ObjDir.ObjDirDocumentTests.EdsMenu("Generate output").PerformClick();
+                }
+                catch (Exception e)
+                {
+                    // as the message loop hands on the exception of a click
+                    Application.OnThreadException(e);
+                }
+            }
+            Assert.True(frame.IsDisposed, "the program goes on after the crash report");
+            return config;
+        }
     }
 }

@@ -306,7 +306,7 @@ DefaultValue=10
             return timer;
         }
 
-        static ToolStripMenuItem EdsMenu(string text)
+        internal static ToolStripMenuItem EdsMenu(string text)
         {
             // the active document's menu comes on idle, the state of its items on every idle after
             Application.RaiseIdle(EventArgs.Empty);
