@@ -50,8 +50,8 @@ namespace SysaTix
                 menuInterfaceOnline.Checked = manager.Active != null && manager.Active.Online;
             };
 
-            SplashScreen.SetStatus(RM.GetString("splash.restoreCanConnection"));
-            RestoreInterface();
+            // The interface of the last run goes online once the window is shown with its documents.
+            Shown += (s, e) => RestoreInterface();
 
             Controls.Add(statusBar);
             dockPanel.BringToFront();
@@ -157,7 +157,7 @@ namespace SysaTix
                 return;
             }
             active.BaudRate = baudRate;
-            MessageBox.Show(this, string.Format(RM.GetString("mb.detectedBaudrate"), baudRate), RM.GetString("mb.info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(this, string.Format(RM.GetString("mb.detectedBaudrate"), baudRate.Name), RM.GetString("mb.info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
     }
 }

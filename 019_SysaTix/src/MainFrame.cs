@@ -590,6 +590,10 @@ namespace SysaTix
 
         private void Application_Idle(object sender, EventArgs e)
         {
+            // Mono raises Idle in the message loop of every thread (a dialog of a worker thread too),
+            // .NET only in the subscriber's: the menus belong to the UI thread.
+            if (InvokeRequired)
+                return;
             IDocument document = ActiveDocument();
             foreach (ToolStripItem item in AllItems(mainMenu.Items).Concat(AllItems(toolBar.Items)))
             {
@@ -748,8 +752,22 @@ namespace SysaTix
             }
         }
 
+        private bool closed;
+
+        /// <summary>
+        /// Mono's Application.Exit (after the crash report) closes and disposes the window without
+        /// raising FormClosed, which .NET raises: the parts then save their state and stop their threads here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && !closed)
+                OnFormClosed(new FormClosedEventArgs(CloseReason.ApplicationExitCall));
+            base.Dispose(disposing);
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            closed = true;
             Application.Idle -= Application_Idle;
             // The parts' FormClosed handlers write their state into the settings before they are saved.
             base.OnFormClosed(e);
