@@ -35,6 +35,14 @@ namespace SysaTix
 
             busInfoControl = new CanAccess.BusInfoControl(this) { CanInterface = activeCanInterface };
             busInfoControl.BusInfo = busInfo;
+            // A device edited in the property editor comes back in a copy of the bus, which then
+            // is the bus of the decoder, the log manager, this window and the settings.
+            busInfo.BusInfoChanged += (modified, original) =>
+            {
+                CanAccess.BusInfoManager.Instance.SetBusInfo(activeCanInterface.Active, modified);
+                activeCanInterface.Protocol = new CanOpenProtocol.CanOpenProtocol(modified);
+                busInfoControl.Select(modified, original);
+            };
             AddToolWindow("menu.view.BusStatus", busInfoControl, DockState.DockLeft);
 
             FormClosed += (s, e) => Settings.Instance.BusInfoString = busInfoControl.BusInfo.Save();

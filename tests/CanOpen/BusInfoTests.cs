@@ -88,5 +88,70 @@ namespace SysaTix.Tests.CanOpen
                 Assert.True(after("stopAll_Click", 0x04));
             }
         }
+
+        // J18: Remove takes the selected device out of the list, Remove all the others; the list
+        // shows exactly the devices that are left.
+        [Fact]
+        public void RemoveAndRemoveAll_LeaveExactlyTheRemainingDevicesListed()
+        {
+            using (var node = new SimulatedNode(1, 1))
+            using (var canInterface = new ActiveCanInterface())
+            using (var form = new Form())
+            {
+                BusInfoControl control = Open(form, node, canInterface);
+                for (int n = 1; n <= 3; n++)
+                    control.BusInfo.AddDevice(new BusInfo.Device { NodeNumber = n });
+                var list = (ListBox)typeof(BusInfoControl).GetField("busInfoList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+                var toolBar = control.Controls.OfType<ToolStrip>().Single();
+                list.SelectedIndex = 0;
+                Invoke(toolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(toolBar.Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == "RemoveDevice")));
+
+                Assert.Equal(new[] { 2, 3 }, control.BusInfo.Devices.Select(d => d.NodeNumber));
+                Assert.Equal(2, list.Items.Count);
+                Application.RaiseIdle(EventArgs.Empty);
+                toolBar.Items.Cast<ToolStripItem>().Single(i => i.Name == "toolStripButtonRemoveAllDevices").PerformClick();
+                Assert.Empty(control.BusInfo.Devices);
+                Assert.Equal(0, list.Items.Count);
+            }
+        }
+
+        // J18 in the main window: a node number set in the property editor is the device's in the
+        // bus info window, the log manager's bus and the CANopen decoder (the SDO of node 5, no
+        // longer hidden by the device, decodes), and again after a restart (settings).
+        [Fact]
+        public void NodeNumberSetInThePropertyEditor_IsTheBusOfTheProgramAndStaysAfterARestart()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("7 True InitiateUplResponse", program.Call(typeof(BusInfoTests), nameof(SetNodeNumber)));
+            using (var program = new ProgramDomain())
+                Assert.Equal("7", program.Call(typeof(BusInfoTests), nameof(RemoveNode7)));
+        }
+
+        static BusInfoControl ProgramBusInfo()
+        {
+            return (BusInfoControl)typeof(MainFrame).GetField("busInfoControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainFrame.instance);
+        }
+
+        static string SetNodeNumber()
+        {
+            BusInfoControl control = ProgramBusInfo();
+            control.BusInfo.AddDevice(new BusInfo.Device { NodeNumber = 5 });
+            var bag = control.BusInfo.Devices.Last().Property;
+            string name = (string)typeof(BusInfo).Assembly.GetType("CanOpenProtocol.RM").GetMethod("GetString").Invoke(null, new object[] { "properties.nodeNumber" });
+            System.ComponentModel.TypeDescriptor.GetProperties(bag)[name].SetValue(bag, "7");
+
+            var active = ((SysaTix.CanInterfaceManager)SysaTix.CanInterfaceManager.Instance).GetActiveCanInterface();
+            CommBase.Protocol.IError[] errors;
+            var sdo = active.Protocol.Analyze(new CanIncoming(0x585, new byte[] { 0x43, 0, 0x10, 0, 0x91, 1, 3, 0 }, DateTime.Now), out errors);
+            return control.BusInfo.Devices.Last().NodeNumber + " " + ReferenceEquals(BusInfoManager.Instance.GetBusInfo(null), control.BusInfo) + " " + sdo.GetType().Name;
+        }
+
+        static string RemoveNode7()
+        {
+            BusInfoControl control = ProgramBusInfo();
+            BusInfo.Device device = control.BusInfo.Devices.LastOrDefault();
+            control.BusInfo.RemoveDevice(device);
+            return device?.NodeNumber.ToString();
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace Eds.DeviceNet.Collections
         /// </summary>
         public event CollectionChange Inserted;
         /// <summary>
-        /// Raised before an item goes out, while it is still in the list.
+        /// Raised once an item went out, before Removed, with the index it had.
         /// </summary>
         public event CollectionChange Removing;
         /// <summary>
@@ -34,16 +34,11 @@ namespace Eds.DeviceNet.Collections
                 Inserted(index, value);
         }
 
-        protected override void OnRemove(int index, object value)
-        {
-            base.OnRemove(index, value);
-            if (Removing != null)
-                Removing(index, value);
-        }
-
         protected override void OnRemoveComplete(int index, object value)
         {
             base.OnRemoveComplete(index, value);
+            if (Removing != null)
+                Removing(index, value);
             if (Removed != null)
                 Removed(index, value);
         }
