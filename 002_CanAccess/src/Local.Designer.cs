@@ -60,7 +60,7 @@ namespace CanAccess {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Apply predefined minimum time offset.
+        ///   Looks up a localized string similar to Apply predefined connection set.
         /// </summary>
         internal static string businfo_context_apply_predef_mscs {
             get {
