@@ -17,7 +17,7 @@ namespace SysaTix.Tests.Log
         /// The log window's "Filter COB-ID" command: an entry of the COBIDFilter user script
         /// (filter folder, compiled at start), then its action as the property editor sets it.
         /// </summary>
-        static FilterEntry AddFilter(int cobid, FilterAction action)
+        internal static FilterEntry AddFilter(int cobid, FilterAction action)
         {
             Bench.Window().AddFilter(cobid);
             FilterEntry entry = ((FilterManager)Bench.Window().Filter).GetFiltersToArray().Last();

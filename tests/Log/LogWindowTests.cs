@@ -148,7 +148,8 @@ namespace SysaTix.Tests.Log
         }
 
         // J12: File > Save CAN log writes the text log and the PEAK trace; File > Open CAN log
-        // browses the text log with the same frames.
+        // browses the text log with the same frames, File > Open CAN log with filters all but
+        // those a filter deletes.
         [Fact]
         public void SavedLog_ReopensWithTheSameFrames()
         {
@@ -163,6 +164,7 @@ namespace SysaTix.Tests.Log
             finally
             {
                 File.Delete(file + ".can");
+                File.Delete(file + ".can.filtered");
                 File.Delete(file + ".trc");
             }
         }
@@ -179,6 +181,18 @@ namespace SysaTix.Tests.Log
             Bench.PumpUntil(() => Bench.Window().Model.Count == 3);
 
             Assert.Equal(live, Bench.Rows(1, 2, 4));
+
+            FilterAndDumpTests.AddFilter(0x705, CommBase.Filter.FilterAction.Delete);
+            try
+            {
+                Bench.FileMenu("log.openCanLogWithFilter", file + ".can");
+                Bench.PumpUntil(() => Bench.Window().Model.Count == 2);
+                Assert.Equal(new[] { "181", "285" }, Bench.Rows(2));
+            }
+            finally
+            {
+                ((CanComm.Filter.FilterManager)Bench.Window().Filter).RemoveFilters();
+            }
         }
     }
 }

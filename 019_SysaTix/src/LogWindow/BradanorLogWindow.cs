@@ -2616,7 +2616,7 @@ namespace SysaTix.LogWindow
 			return;
 		}
 
-		// Packages the filter would hide are written to a sidecar file, which is then browsed.
+		// Packages the filter does not hide are written to a sidecar file, which is then browsed.
 		// Packages that are neither incoming nor outgoing are reported but left out.
 		CanLog filteredLog=new CanLog(fileName+".filtered");
 		try
@@ -2625,7 +2625,7 @@ namespace SysaTix.LogWindow
 			{
 				bool output=false;
 				FilterAction action=filterManager.Filter(package, ref output, out object info);
-				if (action == FilterAction.Hide)
+				if (action != FilterAction.Hide)
 				{
 					if (package is ICanIncoming rec)
 						filteredLog.Received(rec, true);
