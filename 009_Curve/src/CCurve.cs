@@ -712,6 +712,17 @@ namespace Curve
         }
 
         /// <summary>
+        /// Mono sends no paint when a hidden curve is shown again, and the real-time owners fetch
+        /// new data only after a paint (DoUpdateData): one is asked for.
+        /// </summary>
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (Visible)
+                Invalidate();
+        }
+
+        /// <summary>
         /// Draws every shown pane into its buffer image: axes, grid, then each visible series
         /// (dots, line or bars, value texts).
         /// </summary>

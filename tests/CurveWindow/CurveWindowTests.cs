@@ -209,6 +209,41 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
+        // J29: a curve window hidden behind another tab moves on once it is shown again (its
+        // real-time update waits for a paint of the graph).
+        [Fact]
+        public void CurveMovesOnAfterItsTabWasHidden()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("1 9", program.Call(typeof(CurveWindowTests), nameof(HideAndShowAgain)));
+        }
+
+        static string HideAndShowAgain()
+        {
+            Window window = Curves();
+            window.DeleteChannels(window.CurveChannels);
+            window.CreateChannel(0x181, 0, 8, "n");
+            Func<string> last = () =>
+            {
+                CCValues values = window.GetGraph().Values.SingleOrDefault();
+                return values == null || values.Length == 0 ? "" : System.Convert.ToString(values[values.Length - 1]);
+            };
+            var curves = Field<ControlsBase.DockContainer>(MainFrame.instance, "curveContainer");
+            curves.Activate();
+            Feed(new CanIncoming(0x181, new byte[] { 1 }, DateTime.Now));
+            PumpUntil(() => last() == "1");
+            string shown = last();
+
+            Field<BradanorLogWindow>(MainFrame.instance, "canLogWindow").Content.Activate();
+            PumpUntil(() => false);
+            curves.Activate();
+            Feed(new CanIncoming(0x181, new byte[] { 9 }, DateTime.Now));
+            PumpUntil(() => last() == "9");
+            string again = last();
+            window.DeleteChannels(window.CurveChannels);
+            return shown + " " + again;
+        }
+
         static string RMText(string key)
         {
             return (string)typeof(MainFrame).Assembly.GetType("SysaTix.RM").GetMethod("GetString").Invoke(null, new object[] { key });
