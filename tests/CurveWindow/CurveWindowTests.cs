@@ -223,6 +223,7 @@ namespace SysaTix.Tests.CurveWindow
             Window window = Curves();
             window.DeleteChannels(window.CurveChannels);
             window.CreateChannel(0x181, 0, 8, "n");
+            window.GetGraph().RealTimeEnabled = true;   // a log file browsed in an earlier run leaves it off
             Func<string> last = () =>
             {
                 CCValues values = window.GetGraph().Values.SingleOrDefault();
