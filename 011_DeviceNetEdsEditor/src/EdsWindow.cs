@@ -106,8 +106,10 @@ namespace DeviceNetEdsEditor
 			splitter.Dock = DockStyle.Left;
 			edsTree.Dock = DockStyle.Fill;
 			textView.Dock = DockStyle.Fill;
+			textView.Visible = false;
 			edsPanel.Controls.AddRange(new Control[] { edsTree, textView, toolBar1 });
-			// The tree and the source text fill the same place; the one in front is shown.
+			// The tree and the source text fill the same place; the source text is shown only
+			// while it is in front (Mono stacks the windows of docked controls in their own order).
 			edsPanel.Dock = DockStyle.Fill;
 			Controls.AddRange(new Control[] { edsPanel, splitter, modulePanel });
 
@@ -189,6 +191,7 @@ namespace DeviceNetEdsEditor
 			{
 				edsTree.Init(edsEditorPrj, args.Eds);
 				sourceShown = false;
+				textView.Visible = false;
 				edsTree.BringToFront();
 			}
 			RaiseModifiedChanged();
@@ -201,6 +204,7 @@ namespace DeviceNetEdsEditor
 			textView.Text = sourceText;
 			textView.Modified = false;
 			sourceShown = true;
+			textView.Visible = true;
 			textView.BringToFront();
 		}
 

@@ -356,6 +356,7 @@ namespace DeviceNetEdsEditor {
 				edsInst.InitLinearData(v.ID, v.Name);
 			LinearItem linearItem = new LinearItem(edsLinear);
 			this.linearEdsItem.Items.Add(linearItem);
+			this.linearEdsItem.Expand();
 			SingleSelect(linearItem.Index);
 			RaiseShowEds(edsLinear, false);
 		}
