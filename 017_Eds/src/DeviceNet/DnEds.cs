@@ -253,6 +253,7 @@ namespace Eds.DeviceNet
 		{
 			DeviceSection.VendCode = rackEds.DeviceSection.VendCode;
 			DeviceSection.VendName = rackEds.DeviceSection.VendName;
+			DeviceSection.ProdCode = (ushort)(rackEds.DeviceSection.ProdCode + 1);	// Not the rack's own key.
 			DeviceSection.ProdName = RM.GetString("newModule");
 
 			FileSection.InitNow();
