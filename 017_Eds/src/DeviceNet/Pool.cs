@@ -192,9 +192,8 @@ namespace Eds.DeviceNet
 				// Detaching first stops the previous eds from changing this info.
 				UnloadEds();
 				this.eds = eds;
-				// A supplied eds counts as already stored under its own key.
-				key = origKey = new ElectronicKey(eds);
-				origKeyValid = true;
+				// A file stored before stays under origKey until the next Save.
+				key = new ElectronicKey(eds);
 				productName = eds.DeviceSection.ProdName;
 				vendorName = eds.DeviceSection.VendName;
 				Attach();
