@@ -533,7 +533,7 @@ namespace Eds.DeviceNet
 			// Escapes a clone so the stored help string keeps its unescaped text and is not
 			// escaped again on the next save.
 			OptionalTypes.OptString temp = helpString.Clone() as OptionalTypes.OptString;
-			if (temp.Valid)
+			if (temp.Valid && temp.Value.Length > 0)
 				temp.Value = EdsFormatter.EscapeString(temp.Value);
 			formatter.EntryC(temp).
 				EntryC(minimumValue).
