@@ -64,20 +64,6 @@ namespace DeviceNetEdsTextEditor
 				IniLexer.Init(scintilla);
 			}
 		}
-        protected override void OnHandleCreated(EventArgs e)
-        {
-            base.OnHandleCreated(e);
-            // Deferred until handle creation finishes. Assigning scintilla.Text directly skips
-            // this class's Text setter, so the undo buffer is not emptied and the lexer is not
-            // re-initialised.
-            BeginInvoke(new Action(() =>
-            {
-                if (this.scintilla != null)
-                {
-                    this.scintilla.Text += "\r\n";
-                }
-            }));
-        }
         public void Goto(int line)
 		{
 			scintilla.NativeInterface.GotoLine(line -1); // Goto is Zero index based.

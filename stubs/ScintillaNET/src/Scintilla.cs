@@ -292,17 +292,24 @@ namespace ScintillaNET
 			}
 		}
 
-		// Applies a format to a text range.
+		// Applies a format to a text range, line by line: Mono's text box draws part of a line twice
+		// when its format was set together with the line break before it.
 		private void Format(int start, int length, Action apply)
 		{
-			if (length <= 0)
-				return;
-			Batch(() =>
+			for (int end = start + length; start < end; start++)
 			{
-				selectionMoved = true;
-				Select(start, length);
-				apply();
-			});
+				int from = start;
+				while (start < end && !IsLineEnd(lastText[start]))
+					start++;
+				int count = start - from;
+				if (count > 0)
+					Batch(() =>
+					{
+						selectionMoved = true;
+						Select(from, count);
+						apply();
+					});
+			}
 		}
 
 		private void HighlightLine(int line, int marker)
