@@ -18,7 +18,7 @@ namespace SysaTix.Tests.DeviceNetEds
         /// <summary>
         /// A pool with no files and no cache, so each test starts from what it saves itself.
         /// </summary>
-        static void EmptyPool()
+        internal static void EmptyPool()
         {
             Pool.Reset();
             string dir = Path.GetDirectoryName(typeof(Pool).Assembly.Location);
@@ -115,7 +115,7 @@ namespace SysaTix.Tests.DeviceNetEds
             TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), key)].SetValue(bag, value);
         }
 
-        // J34: a vendor's rack and module are made in the editor, edited in the property editor,
+        // J34: a vendor's rack, module and linear file are made in the editor, edited in the property editor,
         // copied and pasted, saved into the pool and come back the same in a new editor.
         [Fact]
         public void RackAndModuleAreEditedSavedIntoThePoolAndReopened()
@@ -136,7 +136,6 @@ namespace SysaTix.Tests.DeviceNetEds
 
             Click(window, "toolBar2", EdsWindow.Icon.NewRack);
             Set(Item(edsTree, "Device"), "properties.productName", "Rack A");
-            Set(Item(edsTree, "Device"), "properties.productCode", (ushort)1);
             Click(window, "toolBar1", EdsWindow.Icon.Param);
             TreeListViewItem param = Item(edsTree, "Params", "Param", "1 -");
             Set(param, "properties.name", "Speed");
@@ -156,7 +155,14 @@ namespace SysaTix.Tests.DeviceNetEds
             Click(window, "toolBar2", EdsWindow.Icon.NewModule);
             window.EditPaste();
             Assert.NotNull(Item(edsTree, "Params", "Param", "1 - Speed"));
-            Set(Item(edsTree, "Device"), "properties.productCode", (ushort)2);
+            // The new module keeps its default key, which must not be the new rack's. A new linear
+            // file goes into the collapsed linear folder and is selected there.
+            TreeListViewItem linearFolder = moduleTree.Items[moduleTree.Items.Count - 1];
+            Assert.False(linearFolder.IsExpanded);
+            Click(window, "toolBar2", EdsWindow.Icon.NewLinear);
+            Assert.Same(linearFolder.Items[0], moduleTree.SelectedItems[0]);
+            Click(window, "toolBar1", EdsWindow.Icon.Param);
+            Set(Item(edsTree, "Param", "1 -"), "properties.name", "Torque"); // no help text
 
             Application.RaiseIdle(EventArgs.Empty); // the menu's state follows the document on idle
             Menu(Menu(frame.MainMenuStrip.Items, "menu.file").DropDownItems, "menu.file.Save").PerformClick();
@@ -166,7 +172,11 @@ namespace SysaTix.Tests.DeviceNetEds
             Assert.Contains("Enum1", rack);
             Assert.Contains("\"Setup\"", rack);
             Assert.Contains("\"Status\"", rack);
+            string linear = window.EditorPrj.GetLinear()[0].Eds.SaveText();
+            Assert.Contains("\"Torque\"", linear);
 
+            MessageWindow messages = (MessageWindow)CommonWindows.Instance.MessageWindow;
+            messages.ClearAllMessages();
             Pool.Reset();
             EdsWindow reopened = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
             Assert.NotSame(window, reopened);
@@ -174,6 +184,8 @@ namespace SysaTix.Tests.DeviceNetEds
             Assert.Single(racks);
             Assert.Equal(rack, racks[0].Eds.SaveText());
             Assert.Equal(module, reopened.EditorPrj.GetModules(racks[0]).Single().Eds.SaveText());
+            Assert.Equal(linear, reopened.EditorPrj.GetLinear().Single().Eds.SaveText());
+            Assert.Empty(messages.Items); // the files read back without errors
         }
 
         // The configuration opens the vendor's pool files to edit; it neither makes nor deletes files.

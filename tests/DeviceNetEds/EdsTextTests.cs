@@ -35,7 +35,7 @@ namespace SysaTix.Tests.DeviceNetEds
         }
 
         // J34: the EDS text editor shows a file; a syntax error found on saving is a message that
-        // leads back to its line.
+        // opens the closed file again, unmodified, at its line.
         [Fact]
         public void TextEditorReportsASyntaxErrorThatLeadsToItsLine()
         {
@@ -57,14 +57,19 @@ namespace SysaTix.Tests.DeviceNetEds
             Application.DoEvents();
 
             Assert.True(document.Save(file));
-            DoubleClickMessage();
+            Assert.True(frame.Close(document));
+            DoubleClickMessage(); // opens the file again, at the error
+            editor = Assert.IsType<EditControl>(frame.GetDocument(file));
+            Application.DoEvents();
             Assert.StartsWith("6, ", editor.StatusText);
-            frame.Close(document);
+            Assert.False(editor.Modified);
+            frame.Close(editor);
             File.Delete(file);
         }
 
         // The source of a pool file is edited as text: errors keep the text shown and lead back to
-        // it; good text becomes the file's new content.
+        // it; good text becomes the file's new content, saved into the pool's cache, and a new key
+        // in it moves the file.
         [Fact]
         public void EditedSourceBecomesTheFileOnlyWithoutErrors()
         {
@@ -75,6 +80,7 @@ namespace SysaTix.Tests.DeviceNetEds
         static void EditSource()
         {
             EdsEditorTests.Settle();
+            EdsEditorTests.EmptyPool();
             EdsWindow window = (EdsWindow)EdsEditorTests.New("menu.file.new.DeviceNetEdsEditor");
             ModuleTree moduleTree = (ModuleTree)typeof(EdsWindow).GetField("moduleTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
             EditControl textView = (EditControl)typeof(EdsWindow).GetField("textView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
@@ -94,6 +100,17 @@ namespace SysaTix.Tests.DeviceNetEds
             showEds.Invoke(moduleTree, new object[] { linear, false });
             Assert.Equal("Test Adapter", linear.Eds.DeviceSection.ProdName);
             Assert.True(linear.Modified);
+            Assert.True(window.Save(null)); // into the pool and its cache
+            string file = linear.EdsInfo.PoolFileName;
+            Assert.Contains(Pool.Instance.GetLinear(1), info => info.Key == linear.EdsInfo.Key);
+
+            // A new key in the source moves the file.
+            showEds.Invoke(moduleTree, new object[] { linear, true });
+            textView.Text = Eds.Replace("ProdCode = 42;", "ProdCode = 43;");
+            showEds.Invoke(moduleTree, new object[] { linear, false });
+            Assert.True(window.Save(null));
+            Assert.False(File.Exists(file));
+            Assert.True(File.Exists(linear.EdsInfo.PoolFileName));
             window.EditorPrj.Delete(linear);
         }
     }
