@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using CanComm;
 using CanComm.Filter;
 using CanUserFilter;
@@ -55,7 +57,7 @@ namespace SysaTix.Tests.CanBus
         public void Actions_ReachTheLogWindowsUnderTheirNames()
         {
             var manager = new FilterManager("test", new Factory());
-            Entry(manager, 0x181, FilterAction.Reject);       // chosen in the filter window
+            var chosen = Entry(manager, 0x181, FilterAction.Reject);       // chosen in the filter window
             Entry(manager, 0x182, FilterAction.PassThru);     // a new entry's default action
             bool unmatched;
 
@@ -64,6 +66,9 @@ namespace SysaTix.Tests.CanBus
             Assert.Equal(FilterAction.Show, Filter(manager, 0x182, out unmatched));
             Assert.Equal(FilterAction.Show, Filter(manager, 0x700, out unmatched));
             Assert.True(unmatched);
+            // The property editor's Action list offers each action once.
+            var offered = TypeDescriptor.GetProperties(chosen.Property)["Action"].Converter.GetStandardValues().Cast<FilterAction>();
+            Assert.Equal(offered.Distinct(), offered);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 
 namespace CommBase.Filter
 {
@@ -67,15 +68,16 @@ namespace CommBase.Filter
         /// </summary>
         Start,
 
-        // Names the filter manager (CanComm) and the log windows use for the actions above.
-        Delete = Discard, Reject = Discard, Hide = Discard, LogHide = Discard,
-        Pass = DiscardAll, DoNothing = DiscardAll,
-        Show = Display, LogShow = Display, PassThru = Display,
-        Stop = FreezeLog, StopLog = FreezeLog,
-        IgnoreDeviceNet = DumpLogFile,
-        IgnoreCanOpen = DumpLogWhenMissing,
-        SetColor = ColorPacket, Highlight = ColorPacket, CanIdColor = ColorPacket,
-        Comment = LogMessage, SetComment = LogMessage, LogFilterComment = LogMessage, FilterProtocol = LogMessage,
+        // Names the filter manager (CanComm) and the log windows use for the actions above; hidden,
+        // so the property editor's action list offers each action once.
+        [Browsable(false)] Delete = Discard, [Browsable(false)] Reject = Discard, [Browsable(false)] Hide = Discard, [Browsable(false)] LogHide = Discard,
+        [Browsable(false)] Pass = DiscardAll, [Browsable(false)] DoNothing = DiscardAll,
+        [Browsable(false)] Show = Display, [Browsable(false)] LogShow = Display, [Browsable(false)] PassThru = Display,
+        [Browsable(false)] Stop = FreezeLog, [Browsable(false)] StopLog = FreezeLog,
+        [Browsable(false)] IgnoreDeviceNet = DumpLogFile,
+        [Browsable(false)] IgnoreCanOpen = DumpLogWhenMissing,
+        [Browsable(false)] SetColor = ColorPacket, [Browsable(false)] Highlight = ColorPacket, [Browsable(false)] CanIdColor = ColorPacket,
+        [Browsable(false)] Comment = LogMessage, [Browsable(false)] SetComment = LogMessage, [Browsable(false)] LogFilterComment = LogMessage, [Browsable(false)] FilterProtocol = LogMessage,
     }
     /// <summary>
     /// Represents a filter for a control device. Must be added with Add
