@@ -4,7 +4,4 @@ using Eds.DeviceNet.Collections;
 
 namespace DeviceNetEdsEditor
 {
-    public partial class EdsEditorPrj
-    {
-    }
 }

@@ -12,7 +12,7 @@ namespace DeviceNetEdsEditor
     /// each cached per EdsInfo so that repeated lookups return the same object, and its Modified
     /// flag survives between calls.
     /// </summary>
-    public partial class EdsEditorPrj
+    public class EdsEditorPrj
     {
         /// <summary>
         /// Modules are gathered from two places: those filed under the vendor, and those that fit

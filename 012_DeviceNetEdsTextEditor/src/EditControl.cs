@@ -156,7 +156,7 @@ namespace DeviceNetEdsTextEditor
 
         public ControlsBase.DocumentType Type
 		{
-			get { return DocumentType.DeviceNetEdsTextEditor; }
+			get { return DocumentType.NotAssigned; }
 		}
         public bool Load(string fileName)
         {

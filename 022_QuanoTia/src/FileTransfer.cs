@@ -28,6 +28,9 @@ namespace QuanoTia
             //synonymes
             FileReadToDestination = FileRead,
             FileWriteFromSource = FileWrite,
+            FileWriteOverwriteFromSource = FileWriteOverwrite,
+            FileWriteWithMD5FromSource = FileWriteWithMD5,
+            FileWriteOverwriteWithMD5FromSource = FileWriteOverwriteWithMD5,
             FileWriteFromSourceOverwrite = FileWriteOverwrite,
             FileWriteFromSourceWithMd5 = FileWriteWithMD5,
             FileWriteFromSourceWithMd5Overwrite = FileWriteOverwriteWithMD5,

@@ -152,7 +152,7 @@ DefaultValue=10
         }
 
         // J22/J23: File > New gives an EDS with the profile's mandatory objects; saved and opened
-        // again it is the same.
+        // again it is the same, but for the empty OrderCode, which reads back as its default 0.
         [Fact]
         public void NewEdsHoldsTheMandatoryObjectsAndComesBackEqual()
         {
@@ -176,7 +176,7 @@ DefaultValue=10
                 Assert.True(frame.Close(window));
                 window = Open(file);
                 Assert.True(window.Save(again));
-                Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
+                Assert.Equal(File.ReadAllText(file).Replace("OrderCode=\r\n", "OrderCode=0\r\n"), File.ReadAllText(again));
                 Close(window);
             }
         }

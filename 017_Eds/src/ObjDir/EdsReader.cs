@@ -615,7 +615,7 @@ namespace Eds.ObjDir
 															new KeyValue("ProductName", string.Empty), ///2
 															new KeyValue("ProductNumber", "0"), ///3
 															new KeyValue("RevisionNumber", "0"), ///4
-															new KeyValue("OrderCode", string.Empty), ///5
+															new KeyValue("OrderCode", "0"), ///5
 															new KeyValue("BaudRate_10", "0"), ///6
 															new KeyValue("BaudRate_20", "0"), ///7
 															new KeyValue("BaudRate_50", "0"), ///8

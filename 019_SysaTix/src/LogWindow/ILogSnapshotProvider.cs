@@ -3,7 +3,7 @@ namespace SysaTix.LogWindow
   /// <summary>
   /// Supplies a read-only copy of the current log for saving.
   /// </summary>
-  public partial interface ILogSnapshotProvider
+  public interface ILogSnapshotProvider
   {
     bool CanProvideSnapshot { get; }
 
