@@ -349,8 +349,8 @@ namespace Eds.DeviceNet
                 if (reference == null) return;
                 this.reference = new OptString(reference);
                 // Keeps the quoting that the parsed reference had in the file.
-                this.reference.Quotes = (reference.Type == Reader.EdsReaderParserTokenTypes.STRING ||
-                    reference.Type == Reader.EdsReaderParserTokenTypes.STRING);
+                this.reference.Quotes = (reference.Type == Antlr.APS3BaseWalker.QuotedParameterReference ||
+                    reference.Type == Antlr.APS3BaseWalker.QuotedSectionReference);
             }
             private Member(OptUShort s, OptString r)
             {

@@ -161,8 +161,8 @@ namespace Eds.DeviceNet
             len = new AstUShort(l);
             path = new AstString(p);
             // Keeps the quoting that the path had in the file; p must not be null here.
-            path.Quotes = p.Type == Reader.EdsReaderParserTokenTypes.STRING ||
-                p.Type == Reader.EdsReaderParserTokenTypes.STRING;
+            path.Quotes = p.Type == Antlr.APS3BaseWalker.QuotedParameterReference ||
+                p.Type == Antlr.APS3BaseWalker.QuotedSectionReference;
             help = new OptString(h);
         }
 
