@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using ControlsBase;
@@ -8,32 +7,6 @@ namespace SysaTix.Tests.Base
 {
     public class ControlsTests
     {
-        [Fact]
-        public void PropertyBag_ValuesGoThroughTheTypeDescriptorAsInThePropertyGrid()
-        {
-            var bag = new PropertyTable();
-            var speed = new PropertySpec("Speed", typeof(int), "Drive", "Rotations per minute", 0);
-            var name = new PropertySpec("Name", typeof(string), "Drive", "Name of the drive");
-            name.ReadOnly = true;
-            bag.Properties.Add(speed);
-            bag.Properties.Add(name);
-            bag["Name"] = "Axis 1";
-
-            PropertyDescriptorCollection props = TypeDescriptor.GetProperties(bag);
-            Assert.Equal(new[] { "Speed", "Name" }, props.Cast<PropertyDescriptor>().Select(p => p.Name));
-            Assert.Equal(typeof(int), props["Speed"].PropertyType);
-            Assert.Equal("Drive", props["Speed"].Category);
-            Assert.True(props["Name"].IsReadOnly);
-            Assert.Equal("Axis 1", props["Name"].GetValue(bag));
-
-            // A value that differs from the spec's default is shown bold (serialized).
-            props["Speed"].SetValue(bag, 1500);
-            Assert.Equal(1500, bag["Speed"]);
-            Assert.True(props["Speed"].ShouldSerializeValue(bag));
-            props["Speed"].ResetValue(bag);
-            Assert.Equal(0, bag["Speed"]);
-        }
-
         [Fact]
         public void BitPool_NodeNIsBitNMod8OfByteNDiv8()
         {

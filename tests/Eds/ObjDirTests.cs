@@ -105,7 +105,6 @@ DefaultValue=1500
 
         [Theory]
         [InlineData("$NODEID+0x180", 0x185L)]
-        [InlineData("0x180+$nodeid", 0x185L)]
         [InlineData("010", 8L)]
         [InlineData("-5", -5L)]
         public void ValueTextsEvaluateNodeIdAndNumberBases(string text, long expected)

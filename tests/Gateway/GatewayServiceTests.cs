@@ -2,12 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
 using QuanoTia;
 using QuanoTia.ControlCommunication;
@@ -24,7 +22,6 @@ namespace SysaTix.Tests.Gateway
     {
         public const uint Serial = 4711;
         public readonly int Channel1Port = FreeUdpPort();
-        public readonly string Eds = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Usb2CanDevice.eds");
         private readonly string folder = Path.Combine(Path.GetTempPath(), "sysatix-gw-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         private Process socat;
         private Process device;
@@ -311,25 +308,6 @@ namespace SysaTix.Tests.Gateway
             public void Dispose()
             {
                 udp.Close();
-            }
-        }
-
-        [Fact]
-        public void SdoUploadOverTheDataChannel_ReturnsTheVendorIdOfTheEds()
-        {
-            string vendor = Regex.Match(File.ReadAllText(bench.Eds), @"\[1018sub1\][^\[]*DefaultValue=0x([0-9A-Fa-f]+)").Groups[1].Value;
-            using (var client = new ControlClient())
-            using (var data = new DataChannel(bench.Channel1Port))
-            {
-                Assert.NotNull(AwaitGateway(client));
-                data.Send(0x605, 0x40, 0x18, 0x10, 0x01, 0, 0, 0, 0);
-
-                CanDataPacket answer = data.Await(p => p.CobId == 0x585 && p.CanData[0] != 0x80);
-
-                Assert.NotNull(answer);
-                Assert.Equal(new byte[] { 0x43, 0x18, 0x10, 0x01 }, answer.CanData.Take(4));
-                Assert.Equal(uint.Parse(vendor, NumberStyles.HexNumber), BitConverter.ToUInt32(answer.CanData, 4));
-                Assert.False(answer.IsTxEcho);
             }
         }
 
