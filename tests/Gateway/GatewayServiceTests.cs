@@ -42,6 +42,9 @@ namespace SysaTix.Tests.Gateway
 
         private void Open()
         {
+            // Mono reads each redirected output on a pool thread that stays blocked while its program
+            // runs (six here): the clients' packet events, raised on the pool, would wait behind them
+            ThreadPool.SetMinThreads(32, 32);
             Directory.CreateDirectory(folder);
             string servicePort = Path.Combine(folder, "gw"), devicePort = Path.Combine(folder, "dev");
             socat = Start("socat", "pty,raw,echo=0,link=" + servicePort + " pty,raw,echo=0,link=" + devicePort);
