@@ -75,8 +75,10 @@ namespace SysaTix.Tests
                 for (int i = 0; i < milliseconds / 100; i++)
                 {
                     // Started: the window is shown and its Load (documents, layout) has closed the splash.
+                    // Mono runs Load inside the window's handle creation and only after it notes the
+                    // UI thread, which InvokeRequired tells: before, Invoke runs on the calling thread.
                     MainFrame frame = MainFrame.instance;
-                    if (frame != null && frame.IsHandleCreated && frame.Visible
+                    if (frame != null && frame.IsHandleCreated && frame.Visible && frame.InvokeRequired
                         && typeof(SplashScreen).GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
                         return true;
                     Thread.Sleep(100);
