@@ -42,9 +42,6 @@ namespace SysaTix.Tests.Gateway
 
         private void Open()
         {
-            // Mono reads each redirected output on a pool thread that stays blocked while its program
-            // runs (six here): the clients' packet events, raised on the pool, would wait behind them
-            ThreadPool.SetMinThreads(32, 32);
             Directory.CreateDirectory(folder);
             string servicePort = Path.Combine(folder, "gw"), devicePort = Path.Combine(folder, "dev");
             socat = Start("socat", "pty,raw,echo=0,link=" + servicePort + " pty,raw,echo=0,link=" + devicePort);
@@ -94,12 +91,30 @@ namespace SysaTix.Tests.Gateway
                 },
             };
             process.StartInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-            process.OutputDataReceived += (sender, e) => ready?.Set();
-            process.ErrorDataReceived += (sender, e) => { };
             process.Start();
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
+            Read(process.StandardOutput, ready);
+            Read(process.StandardError, null);
             return process;
+        }
+
+        /// <summary>
+        /// Reads an output on a thread of its own: Mono's BeginOutputReadLine holds a pool thread per
+        /// output while the program runs, and the clients' packet events, raised on the pool, starve.
+        /// </summary>
+        private static void Read(StreamReader output, ManualResetEvent ready)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    while (output.ReadLine() != null)
+                        ready?.Set();
+                }
+                catch (Exception)
+                {
+                    // the process was disposed
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private static int FreeUdpPort()
