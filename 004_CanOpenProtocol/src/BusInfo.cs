@@ -1460,9 +1460,9 @@ namespace CanOpenProtocol
                 }
                 else if(name == RM.GetString("properties.nodeNumber"))
                 {
-                    string value = (string)e.Value;
-                    // The localized "unknown" entry maps to -1. Any other text must be a decimal
-                    // integer, otherwise int.Parse throws.
+                    string value = (string)new DeviceNodeNoTypeConverter().ConvertFrom(e.Value);
+                    // The localized "unknown" entry maps to -1. Any other text is a node number
+                    // 1..127, otherwise the converter throws and the value stays.
                     device.NodeNumber = (value == RM.GetString("properties.node.unknown")) ? -1 : int.Parse(value);
                 }
                 else if(e.Property.Category == RM.GetString("properties.user"))

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -50,7 +51,10 @@ namespace SysaTix.Tests.Commands
             CANFolder folder = Insert(new CANFolder(tree, tree, "node 5"));
             Insert(new CANCommand(tree, tree, "start", 0x205, "01 02 0A", 0, CANCommand.CMDType.Raw), folder);
             Insert(new CANCommand(tree, tree, "request", 0x185, "", 100, CANCommand.CMDType.RTR)).DLC = 4;
-            Insert(new Symbol(tree, tree, "speed") { Unit = "km/h", Factor = 0.5, BitStart = 8 });
+            Symbol symbol = Insert(new Symbol(tree, tree, "speed") { Unit = "km/h", Factor = 0.5, BitStart = 8, DataType = Tools.EndianHelpers.DataType.Int8 });
+            // The symbol's Data type list offers each type once.
+            var offered = TypeDescriptor.GetProperties(new SymbolPropertyBag(symbol)).Cast<PropertyDescriptor>().Single(p => p.PropertyType == typeof(Tools.EndianHelpers.DataType)).Converter.GetStandardValues().Cast<Tools.EndianHelpers.DataType>();
+            Assert.Equal(offered.Distinct(), offered);
             string file = Path.Combine(Path.GetTempPath(), "commands.ccd");
             Assert.True(tree.Save(file));
             Assert.True(tree.Save(file));
@@ -66,7 +70,7 @@ namespace SysaTix.Tests.Commands
                 CANCommand request = items[1].castCANCommand();
                 Assert.Equal(new object[] { CANCommand.CMDType.RTR, (byte)4, 100 }, new object[] { request.Type, request.DLC, request.CycleTime });
                 Symbol speed = items[2].castSymbol();
-                Assert.Equal(new object[] { "km/h", 0.5, 8 }, new object[] { speed.Unit, speed.Factor, speed.BitStart });
+                Assert.Equal(new object[] { "km/h", 0.5, 8, Tools.EndianHelpers.DataType.Int8 }, new object[] { speed.Unit, speed.Factor, speed.BitStart, speed.DataType });
                 Assert.Equal(2, loaded.FileInfo.History.Count);
             }
             File.Delete(file);
