@@ -111,8 +111,10 @@ namespace SysaTix
                     OpenFile(file);
             }
             IDocument focused = GetDocument(Settings.Instance.focusedDocument);
+            // Each reopened tab activates itself once the message loop runs (DocumentManager): the
+            // focused one is activated after them.
             if (focused != null)
-                Activate(focused);
+                BeginInvoke((MethodInvoker)(() => Activate(focused)));
             SplashScreen.CloseForm();
         }
 
