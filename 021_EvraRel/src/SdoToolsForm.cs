@@ -308,7 +308,12 @@ namespace EvraRel
                         action.TargetSubIndexShowHex = (string)file1.Attribute("TargetSubIndexShowHex") == bool.TrueString;
                     }
                     catch { }
+                    // Mono's grid moves onto its new row when the empty list gets its first item,
+                    // before that item's row exists, and adds a further item there (out of range);
+                    // so the new row is taken away while an item is added.
+                    dgvOperations.AllowUserToAddRows = false;
                     fileActions.Add(action);
+                    dgvOperations.AllowUserToAddRows = true;
                 }
             }
         }
