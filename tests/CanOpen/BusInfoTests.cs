@@ -138,10 +138,11 @@ namespace SysaTix.Tests.CanOpen
             control.BusInfo.AddDevice(new BusInfo.Device { NodeNumber = 5 });
             var bag = control.BusInfo.Devices.Last().Property;
             string name = (string)typeof(BusInfo).Assembly.GetType("CanOpenProtocol.RM").GetMethod("GetString").Invoke(null, new object[] { "properties.nodeNumber" });
-            System.ComponentModel.TypeDescriptor.GetProperties(bag)[name].SetValue(bag, "7");
+            var nodeNumber = System.ComponentModel.TypeDescriptor.GetProperties(bag)[name];
+            nodeNumber.SetValue(bag, "7");
             // Numbers outside 1..127 are refused and the node number stays.
             foreach (string refused in new[] { "200", "0" })
-                Assert.Throws<ArgumentOutOfRangeException>(() => System.ComponentModel.TypeDescriptor.GetProperties(bag)[name].SetValue(bag, refused));
+                Assert.Throws<ArgumentOutOfRangeException>(() => nodeNumber.SetValue(bag, refused));
 
             var active = ((SysaTix.CanInterfaceManager)SysaTix.CanInterfaceManager.Instance).GetActiveCanInterface();
             CommBase.Protocol.IError[] errors;

@@ -1,6 +1,6 @@
 using System;
-using System.IO;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
