@@ -69,7 +69,19 @@ namespace CanAccess
 
             // Runs Scan on a thread-pool thread, so Start returns at once and nothing here blocks
             // the caller.
-            new ScanDelegate(Scan).BeginInvoke(canInterface, null, null);
+            ScanDelegate scan = new ScanDelegate(Scan);
+            scan.BeginInvoke(canInterface, ar =>
+            {
+                try
+                {
+                    scan.EndInvoke(ar);
+                }
+                catch (Exception exc)
+                {
+                    log4net.LogManager.GetLogger("canopen_bus_scan").Error("scan failed", exc);
+                    detectedNodes_Complete(this, null);
+                }
+            }, null);
 		}
 
 		/// <summary>
