@@ -44,6 +44,7 @@ namespace CanAccessControls {
             // Setting the property to null runs DetachEvents, so the bus no longer holds a
             // reference to this control through its handlers.
             if (busInfo != null) BusInfo = null;
+            if (disposing) Application.Idle -= new EventHandler(Application_Idle);
             base.Dispose(disposing);
         }
 
