@@ -208,6 +208,7 @@ namespace CanAccess
             // TimedOut.
             if(Timeout == -1) return;
             while(timeoutEvent.WaitOne(Timeout, false));
+            if(!attached) return;
             Terminate(Terminated.Timeout);
             RaiseTimedOut();
         }
