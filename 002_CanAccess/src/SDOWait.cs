@@ -190,8 +190,8 @@ namespace CanAccess
 			if (objectIndex != this.objectIndex || subindex != this.subindex)
 				return false;
 
-			// e is true only when both low bits are set; s when bit 0 is set.
-			this.e = (package.Data[0] & 0x3) ==  0x3;
+			// e is true when bit 1 is set; s when bit 0 is set.
+			this.e = (package.Data[0] & 0x2) ==  0x2;
 			this.s = (package.Data[0] & 0x1) ==  0x1;
 
 			return true;
