@@ -298,9 +298,17 @@ namespace CanComm
 		}
 		private void RaiseCanStatusChanged(CanStatus[] status)
 		{ 
-			// BeginInvoke runs the handler on a thread-pool thread so the adapter's thread is not
-			// held up. Delegate BeginInvoke accepts only a delegate with a single target.
-			CanStatusChanged?.BeginInvoke(status, null, null);
+			// The handlers run on a thread-pool thread so the adapter's thread is not
+			// held up.
+			Can.Delegates.CanStatusChanged handler = CanStatusChanged;
+			if (handler != null)
+				ThreadPool.QueueUserWorkItem(delegate {
+					try {
+						handler(status);
+					} catch (Exception ex) {
+						log4net.LogManager.GetLogger("CanStatusChanged").Error(ex);
+					}
+				});
 		}
 		private void RaiseProtocolError(ProtocolErrorArgs.ProtocolType protocol, IError[] errors)
 		{
