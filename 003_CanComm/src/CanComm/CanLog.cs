@@ -219,20 +219,23 @@ namespace CanComm
         }
         private void Log(char prefix, ICanPackage package, bool preserveId)
         {
-            // Trimming happens before the new entry is queued, so the queue can briefly hold
-            // CanLogCount + 1 entries.
-            while (Count > Settings.Instance.CanLogCount)
+            lock (this)
             {
-                packages.Dequeue();
-            }
+                // Trimming happens before the new entry is queued, so the queue can briefly hold
+                // CanLogCount + 1 entries.
+                while (Count > Settings.Instance.CanLogCount)
+                {
+                    packages.Dequeue();
+                }
 
-            // With preserveId set, the caller's ID is kept, for example to link a reply to its
-            // request.
-            if (!preserveId)
-            {
-                package.ID = NextId;
+                // With preserveId set, the caller's ID is kept, for example to link a reply to its
+                // request.
+                if (!preserveId)
+                {
+                    package.ID = NextId;
+                }
+                packages.Enqueue(package);
             }
-            packages.Enqueue(package);
 
             // A read-only log keeps entries in memory only.
             if (streamWriter == null)
@@ -293,7 +296,9 @@ namespace CanComm
             {
                 try
                 {
-                    if (start >= Count - 1)
+                    // A page from the last entry on, as paging down at the end asks for, gives null so
+                    // the view stays put; the last entry alone, or a page from 0, is returned.
+                    if (start >= Count - 1 && start + count > Count && start > 0)
                     {
                         return null;
                     }
