@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using CommBase;
 using CommBase.Protocol;
@@ -145,7 +146,8 @@ namespace CanComm
             CanOutgoing package = (obj as CanOutgoing);
             if (package == null)
                 return false;
-            return Time == package.Time && COBID == package.COBID && Data == package.Data;
+            return Time == package.Time && COBID == package.COBID &&
+                (Data == package.Data || (Data != null && package.Data != null && Data.SequenceEqual(package.Data)));
         }
     }
 }
