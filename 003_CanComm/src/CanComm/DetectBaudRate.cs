@@ -33,6 +33,8 @@ namespace CanComm {
 				return;
 			canInterface.PackageReceivedUnfiltered +=new Can.Delegates.CanIncoming(canInterface_PackageReceivedUnfiltered);
 			attached = true;
+			detectThread = new Thread(new ThreadStart(Detect));
+			detectThread.Start();
 		}
 
 		void Detach()
