@@ -32,11 +32,13 @@ namespace CanComm {
         public ICanPackage[] Get(uint start, int count) {
             // A start equal to Count is allowed and yields an empty array; only a start beyond it
             // returns null.
-            if (start > Count) {
-                return null;
-            }
+            lock (packagesLocker) {
+                if (start > Count) {
+                    return null;
+                }
 
-            return packages.Skip((int)start).Take(count).ToArray();
+                return packages.Skip((int)start).Take(count).ToArray();
+            }
         }
 
         public void Received(ICanIncoming[] packages) {
