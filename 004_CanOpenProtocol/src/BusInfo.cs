@@ -441,6 +441,8 @@ namespace CanOpenProtocol
                 catch (Exception ex)
                 {
                     log4net.LogManager.GetLogger("Bus-Info").Error(ex);
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "Device")
+                        reader.Skip();
                 }
             }
 
@@ -517,7 +519,7 @@ namespace CanOpenProtocol
                             reader.ReadEndElement();
                     }
 
-                    if (reader.NodeType == XmlNodeType.EndElement)
+                    if (reader.MoveToContent() == XmlNodeType.EndElement)
                         reader.ReadEndElement();
                 }
                 if (reader.NodeType == XmlNodeType.EndElement)
