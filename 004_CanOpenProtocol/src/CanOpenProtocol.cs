@@ -292,7 +292,7 @@ namespace CanOpenProtocol
             {
                 get
                 {
-                    SubindexEntry subIndex = bNoSub ? null : obj.Subindex[i];
+                    SubindexEntry subIndex = (bNoSub || obj.Subindex == null) ? null : obj.Subindex[i];
                     if (subIndex == null)
                     {
                         // A plain variable object has no subindexes, so sub 0 falls back to the
@@ -316,7 +316,7 @@ namespace CanOpenProtocol
             {
                 get
                 {
-                    return obj.Subindex.Count;
+                    return (obj.Subindex == null) ? 0 : obj.Subindex.Count;
                 }
 				// Writes are ignored.
 				set
@@ -976,6 +976,7 @@ namespace CanOpenProtocol
             int pdoIndex = pdoStartIndex + pdo;
 
             int value = StdMappingEntry.Value(bits, index, sub);
+            bool inPlace = maps != null && pdo < maps.Length && MappingsContiguous(pdo, pdoStartIndex);
 
             // The entry number is zero-based and is stored one sub higher, because sub 0 holds the
             // count. Example: entry 2 goes to sub 3 and raises the count to 3 if it was 2 or less.
@@ -990,7 +991,7 @@ namespace CanOpenProtocol
 
                 // A cached array is patched in place. Otherwise the whole table is reread, which
                 // does nothing between BeginUpdate and EndUpdate.
-                if (maps != null && pdo < maps.Length)
+                if (inPlace)
                     maps[pdo] = GetMapping(pdo, pdoStartIndex);
                 else
                     if (rPdo)
@@ -1000,6 +1001,14 @@ namespace CanOpenProtocol
             }
 
             return res;
+        }
+
+        private bool MappingsContiguous(int pdo, int startPdoMappingPara)
+        {
+            for (int i = 0; i <= pdo; i++)
+                if (GetMapping(i, startPdoMappingPara) == null)
+                    return false;
+            return true;
         }
 
         public void RemoveTPdoMapEntry(int pdo, byte entry)
@@ -1046,6 +1055,9 @@ namespace CanOpenProtocol
             DeviceInfoFromObjDir di = new DeviceInfoFromObjDir();
 
             di.node = node;
+            di.useSdoBlockTransfer = useSdoBlockTransfer;
+            di.sdoBlockTransferSize = sdoBlockTransferSize;
+            di.useSdoBlockTransferFallback = useSdoBlockTransferFallback;
 
             if (objDir is IObjectDirectoryWriteable)
                 di.objDir = (IObjectDirectory)((IObjectDirectoryWriteable)objDir).Clone();
