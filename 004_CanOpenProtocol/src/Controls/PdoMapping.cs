@@ -62,9 +62,9 @@ namespace CanOpenProtocol.Controls {
 
       // ----------------------------------------------------------------
       public string ToString() {
-        // Index and SubIndex are written in hex here, but SubIndex is parsed back as decimal, so
-        // sub-indexes of 10 and above do not round-trip.
-        return String.Format("{0} {1:X} {2:X}", Bits, Index, SubIndex);
+        // Index is written in hex and SubIndex in decimal, matching how the parsing constructor
+        // reads them.
+        return String.Format("{0} {1:X} {2}", Bits, Index, SubIndex);
       }
 
       // ----------------------------------------------------------------
