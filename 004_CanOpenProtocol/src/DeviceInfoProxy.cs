@@ -104,7 +104,8 @@ namespace CanOpenProtocol
 				IMappingEntry[] mEntries = mapping.Entries;
 				this.entries = new Entry[mEntries.Length];
 				for (int i = 0; i < mEntries.Length; i ++)
-					entries[i] = new Entry(mEntries[i]);
+					if (mEntries[i] != null)
+						entries[i] = new Entry(mEntries[i]);
 			}
 
 			/// <summary>
@@ -177,6 +178,9 @@ namespace CanOpenProtocol
 			this.emcy = load.Emcy;
 			this.sync = load.Sync;
 			this.time = load.Time;
+			this.useSdoBlockTransfer = load.UseSdoBlockTransfer;
+			this.sdoBlockTransferSize = load.SdoBlockTransferSize;
+			this.useSdoBlockTransferFallback = load.UseSdoBlockTransferFallback;
 
 			int cobid;
 
@@ -428,14 +432,14 @@ namespace CanOpenProtocol
 		/// </summary>
 		public void RemoveTPdoMapEntry(int pdo, byte entry)
 		{
-			if (pdo >= this.tPdoMapping.Length ||
+			if (pdo >= this.tPdoMapping.Length || this.tPdoMapping[pdo] == null ||
 				entry >= this.tPdoMapping[pdo].Entries.Length)
 				return;
 			this.tPdoMapping[pdo].RemoveAt(entry);
 		}
 		public void RemoveRPdoMapEntry(int pdo, byte entry)
 		{
-			if (pdo >= this.rPdoMapping.Length ||
+			if (pdo >= this.rPdoMapping.Length || this.rPdoMapping[pdo] == null ||
 				entry >= this.rPdoMapping[pdo].Entries.Length)
 				return;
 			this.rPdoMapping[pdo].RemoveAt(entry);
