@@ -264,8 +264,8 @@ namespace CanOpenProtocol
 				IMapping map = maps[pdoNumber];
 				if (map == null) return null;
 
-				// This takes EnabledEntries without checking it against Entries.Length.
-				IPdoField[] fields = new MappingField[map.EnabledEntries];
+				// This takes EnabledEntries, limited to Entries.Length.
+				IPdoField[] fields = new MappingField[Math.Min(map.EnabledEntries, map.Entries.Length)];
 				int off = 0;
 				for (int i=0; i<fields.Length; i++)
 				{
@@ -437,12 +437,13 @@ namespace CanOpenProtocol
 					Properties.Add(psc);
 				}
 
-				// Packs the frame into 'data' big-endian. For frames under 8 bytes the bytes sit
-				// in the low end, unlike MappingField, which pads at the low end.
-				for (int i=0; i<package.CommPackage.Data.Length; i++)
+				// Packs the frame into 'data' big-endian. For frames under 8 bytes the low end is
+				// zero-padded, like MappingField.
+				for (int i=0; i<8; i++)
 				{
 					data <<= 8;
-					data |= package.CommPackage.Data[i];
+					if (i < package.CommPackage.Data.Length)
+						data |= package.CommPackage.Data[i];
 				}
 			}
 		
@@ -460,9 +461,9 @@ namespace CanOpenProtocol
 				{
 					if (GetMapName(me, idx++) == e.Property.Name)
 					{
-						// Example: with offset 0, 64/8 = 8 bytes are required, so any frame
-						// shorter than 8 bytes reports insufficient data for the first entry.
-						if((64-offset)/8 > package.CommPackage.Data.Length)
+						// Example: with offset 0 and 16 bits, 2 bytes are required, so only a
+						// frame shorter than that reports insufficient data for the first entry.
+						if((offset+me.Bits+7)/8 > package.CommPackage.Data.Length)
 						{
 							e.Value = RM.GetString("invalidInsufficientData");
 							return true;
