@@ -1360,7 +1360,7 @@ namespace CanOpenProtocol
           }
           return package;
         }
-        else if (isBlockTransfer)
+        else if (isBlockTransfer && !SdoUpload.Abort.Check(cpkg, this))
         {
           if (BlockDnlEndRequest.Check(cpkg))
           {
@@ -1375,15 +1375,18 @@ namespace CanOpenProtocol
               lock (packagesLocker)
               {
                 // A block end request that arrives with no block segment recorded leaves
-                // lastSegment null, and the assignment that follows throws.
+                // lastSegment null, and no length adjustment is made.
                 lastSegment = packages.Where(p => p is BlockTransferSegment).LastOrDefault() as BlockTransferSegment;
               }
               // The end request carries how many bytes of the final segment are valid. That
               // segment was already counted as 7 bytes when its sub-block was acknowledged, so the
               // surplus is taken back from the total. For example, N = 3 gives 7 - 3 = 4 bytes
               // removed.
-              lastSegment.Length = (int)bde.N;
-              transmitedBytes -= (7 - (int)bde.N);
+              if (lastSegment != null)
+              {
+                lastSegment.Length = (int)bde.N;
+                transmitedBytes -= (7 - (int)bde.N);
+              }
               var blockResponse = packages.FirstOrDefault(p => p is InitiateBlockDnlResponse) as InitiateBlockDnlResponse;
               if (blockResponse != null)
               {
@@ -1445,13 +1448,12 @@ namespace CanOpenProtocol
           InitiateBlockDnlSubBlockResponse subPkg = package as InitiateBlockDnlSubBlockResponse;
           int ackSeq = subPkg?.AckSeq ?? 0;
           // The acknowledged segments are taken as the first ackSeq segments of the most recent
-          // block, which is blockTransferBlockSize segments long, counted back from the newest
-          // segment. For example, 20 segments stored, block size 10 and ackSeq 7 skip 10 and mark
-          // segments 11 to 17. If the block was shorter than the block size, the skip reaches into
-          // the previous block.
+          // block, whose length is the number of segments sent since the last response, counted
+          // back from the newest segment. For example, 20 segments stored, 10 in the current block
+          // and ackSeq 7 skip 10 and mark segments 11 to 17.
           int packageCount = (this.packages).Count(p => p is BlockTransferSegment);
           var segments = this.packages.Where(p => p is BlockTransferSegment)
-            .Skip(packageCount - blockTransferBlockSize).Take(ackSeq)
+            .Skip(packageCount - blockTransferTransmittedPacketsInBlock).Take(ackSeq)
             .Select(p => (p as BlockTransferSegment));
           foreach (var pkg in segments)
           {
