@@ -29,13 +29,13 @@ namespace CanOpenProtocol
       error = null;
       IPackage p = new Time(canPackage, deviceInfo, busInfo);
 
-      // Data is dereferenced without a null check, so a null payload throws here. Exactly six
+      // A null payload is treated as an empty one. Exactly six
       // bytes are valid.
-      if (  canPackage.Data.Length != 6)
+      if (  canPackage.Data == null || canPackage.Data.Length != 6)
       {
         // A short frame is reported as a Warning and a long one as an Error, and either way the
         // package is marked invalid.
-        ErrorLevel level = (canPackage.Data.Length < 6) ? ErrorLevel.Warning : ErrorLevel.Error;
+        ErrorLevel level = (canPackage.Data == null || canPackage.Data.Length < 6) ? ErrorLevel.Warning : ErrorLevel.Error;
         p = InvalidPackage.Make(p);
           
         error = new IError[] 
