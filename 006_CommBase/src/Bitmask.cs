@@ -59,7 +59,7 @@ namespace CommBase
         {
             int start = FirstByte(bitmask);
             
-            if (start > data.Length)
+            if (start < 0 || start > data.Length)
                 return new byte[0];
 
             byte[] result = new byte[data.Length - start];
