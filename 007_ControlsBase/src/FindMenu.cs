@@ -6,11 +6,13 @@ namespace ControlsBase
     {
         public static ToolStripMenuItem Tag(ToolStripItemCollection menuItems, string tag)
         {
-            // Every entry is cast to ToolStripMenuItem, so a separator or other item type in the
-            // collection throws.
-            foreach(ToolStripMenuItem item in menuItems)
-                if ((string)item.Tag == tag)
+            // Entries that are not a ToolStripMenuItem, such as separators, are skipped.
+            foreach(ToolStripItem entry in menuItems)
+            {
+                ToolStripMenuItem item = entry as ToolStripMenuItem;
+                if (item != null && (string)item.Tag == tag)
                     return item;
+            }
             // Null when no item's Tag equals the given string.
             return null;
         }
