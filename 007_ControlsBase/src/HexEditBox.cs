@@ -107,7 +107,7 @@ namespace ControlsBase
         /// </summary>
         private void RaiseOverrun(bool pref)
         {
-            if (this.Overrun == null)
+            if (this.Overrun == null || this.data == null)
                 return;
 
             if (pref && !(this.offset > 0))
