@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Security.Permissions;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace ControlsBase
 {
@@ -117,7 +118,8 @@ namespace ControlsBase
                     SelectionStart) + e.KeyChar.ToString() + Text.Substring(
                     SelectionStart+SelectionLength);
 
-                if (!checkInput(new_word))
+                // A lone negative sign is let through so a negative number can be typed.
+                if (new_word != NumberFormatInfo.GetInstance(formatProvider).NegativeSign && !checkInput(new_word))
                     e.Handled = true;
             }
 
