@@ -447,7 +447,7 @@ namespace ControlsBase
 		/// <summary>
 		/// While stored log data is being shown, the filtered-count row is hidden.
 		/// </summary>
-		bool IsFiltered {get {return !displayingLogData && LogModel.FilteredNode.Instance.Count > 0;}}
+		bool IsFiltered {get {return !displayingLogData && LogModel.FilteredNode.Instance.ID != uint.MaxValue;}}
 
 		/// <summary>
 		/// Adds a package that is filtered.
