@@ -104,7 +104,7 @@ namespace ControlsBase
 			last = ( last + 1 ) % buffer.Length;
 			// After wrapping onto first the buffer is full, and the oldest element has been
 			// overwritten by this add, which leaves first == last.
-			if ( first == last )
+			if ( first == ( last + buffer.Length - 1 ) % buffer.Length )
 			{
 				first = last;
 			}
@@ -204,6 +204,11 @@ namespace ControlsBase
 		public void RemoveFront(int count)
 		{
 			if (count > Count) throw new IndexOutOfRangeException();
+			if (count == Count)
+			{
+				Clear();
+				return;
+			}
 			if (first + count < buffer.Length)
 			{
 				first += count;
@@ -211,7 +216,7 @@ namespace ControlsBase
 			else
 			{
 				// Wraps first around the end, for example Length 10, first 8, count 4 gives first
-				// 2. Removing every element does not mark the buffer EMPTY.
+				// 2. Removing every element is handled above and marks the buffer EMPTY.
 				first = count-(buffer.Length - first);
 			}
 		}
