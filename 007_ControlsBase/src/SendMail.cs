@@ -470,6 +470,8 @@ namespace ControlsBase
         {
             if (disposing == true)
             {
+                message?.Dispose();
+                client?.Dispose();
             }
         }
     }
