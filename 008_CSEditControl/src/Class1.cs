@@ -79,7 +79,7 @@ namespace CSEditControl
 
         private void Scintilla_SelectionChanged(object sender, EventArgs e)
         {
-            CurrentLineChanged?.BeginInvoke(this, EventArgs.Empty, null, null); 
+            CurrentLineChanged?.Invoke(this, EventArgs.Empty); 
         }
 
         /// <summary>
