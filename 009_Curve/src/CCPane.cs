@@ -277,6 +277,7 @@ namespace Curve
             // A 1x1 placeholder keeps image non-null so GraphicContext returns the device-context
             // Graphics instead of replacing it with a new bitmap.
             image = new Bitmap(1, 1);
+            drawsToHdc = true;
             g = Graphics.FromHdcInternal(hdc);
             // Translates by the pane's own offset plus its parent's top, so drawing lands at the
             // pane's position inside the target surface.
@@ -292,6 +293,7 @@ namespace Curve
         }
         internal void ClearGraphics()
         {
+            drawsToHdc = false;
             image = null;
             g = null;
         }
@@ -321,12 +323,13 @@ namespace Curve
 
         void CheckIfImageIsComplete()
         {
-            // Once complete, the buffer becomes the displayed Image and the drawing fields are
+            // Once complete, a bitmap buffer becomes the displayed Image and the drawing fields are
             // dropped, so the next GraphicContext call starts a fresh bitmap instead of drawing
             // over the shown one.
             if(ImageStillOk)
             {
-                Image = image;
+                if (!drawsToHdc)
+                    Image = image;
                 ClearGraphics();
             }
         }
@@ -463,6 +466,7 @@ namespace Curve
         Cursor oldCursor;
         Cursor zoomCursor;
         Bitmap image;
+        bool drawsToHdc;
         Graphics g;
         Helper.CCFangNetz ZoomNet;
     }
