@@ -386,7 +386,7 @@ namespace Curve
 
         /// <summary>
         /// Pressing a visible ruler that sits parked outside the scale brings it back into view.
-        /// This does not start a drag.
+        /// Like any press on a visible ruler, it then starts a drag.
         /// </summary>
         void marker_MouseDown(object sender, MouseEventArgs e)
         {
@@ -401,6 +401,7 @@ namespace Curve
                         // from it.
                         EnsureVisible();
                         Move(0);
+                        Moving = true;
                         return;
                     }
                 }
