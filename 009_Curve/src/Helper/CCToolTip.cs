@@ -58,6 +58,25 @@ namespace Curve.Helper
             }
         }
 
+        private void RemoveMouseLeave(Control control)
+        {
+            control.MouseLeave -= new EventHandler(control_MouseLeave);
+
+            foreach (Control c in control.Controls)
+            {
+                if (c is CCPane)
+                {
+                    RemoveMouseLeave(c);
+                }
+                else if (c is SplitContainer)
+                {
+                    SplitContainer svc = (SplitContainer)c;
+                    RemoveMouseLeave(svc.Panel1);
+                    RemoveMouseLeave(svc.Panel2);
+                }
+            }
+        }
+
         #endregion
 
         protected class ToolTipInfo
@@ -291,7 +310,8 @@ namespace Curve.Helper
         {
             if (disposing == true)
             {
-                AddMouseLeave(control);
+                pane.MouseMove -= new System.Windows.Forms.MouseEventHandler(curve_MouseMove);
+                RemoveMouseLeave(control);
 
                 control.HandleDestroyed -= new EventHandler(control_HandleDestroyed);
                 control.ParentChanged -= new EventHandler(control_ParentChanged);
