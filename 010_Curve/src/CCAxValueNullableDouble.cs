@@ -171,8 +171,8 @@ namespace Curve
     /// <returns>The copy of the value container.</returns>
     public override ICCAxValues Clone(CCAxis ax)
     {
-      // The clone shares the values array and copies only the IsBool flag.
-      return new CCAxValueNullableDouble(ax, values)
+      // The clone gets its own copy of the values array and the IsBool flag.
+      return new CCAxValueNullableDouble(ax, (double?[])values.Clone())
                         {
                           IsBool = IsBool,
                         };

@@ -34,10 +34,10 @@ namespace Curve
     public override bool SetValues(Array v)
     {
       // Only the first element is checked. A null first entry lets any array through to the cast,
-      // which throws unless it is int?[].
+      // which throws unless it is int?[] or int[].
       if (v == null || v.Length == 0 || ((v.GetValue(0) is int) == false && v.GetValue(0)!= null))
         return false;
-      SetValues((int?[])v);
+      SetValues(v is int[] ? Array.ConvertAll((int[])v, x => (int?)x) : (int?[])v);
       return true;
     }
 
@@ -164,8 +164,8 @@ namespace Curve
     /// <returns>The copy of the container.</returns>
     public override ICCAxValues Clone(CCAxis ax)
     {
-      // The clone shares the same values array as the original.
-      return new CCAxValueNullableInt(ax, values);
+      // The clone gets its own copy of the values array.
+      return new CCAxValueNullableInt(ax, (int?[])values.Clone());
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ namespace Curve
     public override void Add(ICCAxValues other)
     {
       // This walks this container's length, so other needs at least as many entries. Null plus a
-      // value gives that value, and min and max are not recomputed. Integer sums wrap on overflow
+      // value gives that value, and min and max are recomputed afterwards. Integer sums wrap on overflow
       // unless checked arithmetic is used.
       for (int i = 0; i < values.Length; i++)
       {
@@ -185,6 +185,7 @@ namespace Curve
         else if (o != null)
           values[i] += o.Value;
       }
+      Reset();
     }
     #endregion
   }

@@ -391,8 +391,8 @@ namespace Curve
 
         public override ICCAxValues Clone(CCAxis ax)
         {
-            // Shares the value array with this series; Add on either one changes both.
-            return new CCAxValueInt(ax, values);
+            // The copy gets its own value array, so Add on either one leaves the other unchanged.
+            return new CCAxValueInt(ax, (int[])values.Clone());
         }
 
         public override void Add(ICCAxValues other)
@@ -519,8 +519,8 @@ namespace Curve
         public override ICCAxValues Clone(CCAxis ax)
         {
             // IsBool is set after construction, so it has to be copied here. The value array
-            // itself is shared.
-            return new CCAxValueDouble(ax, values) { IsBool = this.IsBool };
+            // is copied too.
+            return new CCAxValueDouble(ax, (double[])values.Clone()) { IsBool = this.IsBool };
         }
 
         public override void Add(ICCAxValues other)
@@ -742,7 +742,7 @@ namespace Curve
 
         public override ICCAxValues Clone(CCAxis ax)
         {
-            return new CCAxValueTimeSpan(ax, values);
+            return new CCAxValueTimeSpan(ax, (TimeSpan[])values.Clone());
         }
 
         public override void Add(ICCAxValues other)
@@ -867,7 +867,7 @@ namespace Curve
 
         public override ICCAxValues Clone(CCAxis ax)
         {
-            return new CCAxValueNullableTimeSpan(ax, values);
+            return new CCAxValueNullableTimeSpan(ax, (TimeSpan?[])values.Clone());
         }
 
         public override void Add(ICCAxValues other)
@@ -1003,7 +1003,7 @@ namespace Curve
 
         public override ICCAxValues Clone(CCAxis ax)
         {
-            return new CCAxValueDateTime(ax, values);
+            return new CCAxValueDateTime(ax, (DateTime[])values.Clone());
         }
 
         public override void Add(ICCAxValues other)
@@ -1129,7 +1129,7 @@ namespace Curve
 
         public override ICCAxValues Clone(CCAxis ax)
         {
-            return new CCAxValueNullableDateTime(ax, values);
+            return new CCAxValueNullableDateTime(ax, (DateTime?[])values.Clone());
         }
 
         public override void Add(ICCAxValues other)
