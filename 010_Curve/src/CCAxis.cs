@@ -120,7 +120,7 @@ namespace Curve {
                 Scale = new CCScaleTimeSpan(Name);
                 Style.Mode |= DisplayMode.Unit | DisplayMode.Time | DisplayMode.Range;
             } else
-                if (values.IsBool) {
+                if (values != null && values.IsBool) {
                 Scale = new CCScaleBool(Name);
             } else if (values is CCAxValueDouble || values is CCAxValueNullableDouble) {
                 Scale = new CCScaleDouble(Name);
@@ -246,7 +246,9 @@ namespace Curve {
             SelectScale();
             Style.Mode = other.Style.Mode;
 
-            Horizontal = other.Horizontal;
+            if (Scale != null) {
+                Horizontal = other.Horizontal;
+            }
         }
 
         public void Update(CCAxis other) {
