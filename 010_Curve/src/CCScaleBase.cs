@@ -225,7 +225,7 @@ namespace Curve {
 		}
 
 		private int SetValue(int largeChange, int maximum) {
-			var ret = ((minValueScaled - scrollStart) * 1000000) / scrollRange; // 1.000.000 is the std max value for WinForms scrolling
+			var ret = ((minValueScaled - scrollStart) * maximum) / scrollRange; // maximum is 1.000.000 for WinForms scrolling
 			if (ret == null || double.IsNaN(ret.Value)) {
 				ret = 0.0;
 			}
@@ -329,7 +329,7 @@ namespace Curve {
 
 				// The step is made coarser while ticks are too dense (what 1) or finer while they
 				// are too wide (what 2). Each step changes by a factor from the 2, 2.5, 2 cycle.
-				while ((what == 1 && big < maxBig && big < Length && big > scaleBig) ||
+				while ((what == 1 && big < maxBig && big < Length && big >= scaleBig) ||
 				       (what == 2 && big > minBig)) {
 					factor = GetNextOrder(order);
 					order = what == 1 ? order * factor : order / factor;
@@ -703,6 +703,8 @@ namespace Curve {
 						if (prevValue >= fmin && fmin >= val) {
 							return i;
 						}
+
+						prevValue = val;
 					}
 
 					return int.MinValue;
