@@ -87,9 +87,9 @@ namespace Curve
       // With rounding on, only values within 0.0005 of an integer get a label. For example, 2.0004
       // gives 2000 = 2*1000 and shows "2", while 2.4 gives 2400 and shows an empty label.
       int ii = (int)Math.Round(value.Value * 1000.0);
-      if (i * 1000 != ii)
+      if (ii % 1000 != 0)
         return string.Empty;
-      return i.ToString();
+      return (ii / 1000).ToString();
     }
 
     /// <summary>
