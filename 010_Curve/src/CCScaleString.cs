@@ -57,6 +57,7 @@ namespace Curve
       // With rounding on, only positions within 0.0005 of an integer are labelled. All others get
       // an empty string.
       int ii = (int)Math.Round(value.Value * 1000.0);
+      i = (int)Math.Round(value.Value);
       if (i * 1000 != ii)
         return string.Empty;
       return (axValues.GetValue(i));
