@@ -203,16 +203,24 @@ namespace Curve {
         }
 
         /// <summary>
-        /// An empty format gives an empty label, as in the millisecond and multi-day cases of
-        /// SetFormat.
+        /// An empty format gives an empty label unless milliseconds or days are to be shown, as in
+        /// the millisecond and multi-day cases of SetFormat.
         /// </summary>
         protected string FormatDateTime(double time, string formatStr, bool bInline)
         {
-            if (string.IsNullOrEmpty(formatStr))
+            if (string.IsNullOrEmpty(formatStr) && hasMilliSecs.Length == 0 && !hasDays)
                 return string.Empty;
 
             double ms = 0;
-            string str = FormatDateTime(time, formatStr, bInline, ref ms);
+            string str;
+            if (string.IsNullOrEmpty(formatStr))
+            {
+                // Only the day count and the milliseconds are shown.
+                str = hasDays ? ((int)(time / Day)).ToString() : string.Empty;
+                ms = (long)(time / milliSecs) % 1000;
+            }
+            else
+                str = FormatDateTime(time, formatStr, bInline, ref ms);
 
             // ms is cut to 3, 2 or 1 digits according to hasMilliSecs, e.g. 456 ms gives ".456",
             // ".45" or ".4".
