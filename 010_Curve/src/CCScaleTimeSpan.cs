@@ -125,6 +125,7 @@ namespace Curve
                     sformat = " dd" + sformat;
                     break;
                 }
+                break;
             }
             // Drops the separator that the first added unit leaves at the front.
             if (sformat.Length > 0)
