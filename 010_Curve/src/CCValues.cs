@@ -97,9 +97,11 @@ namespace Curve
                         for (int i = 1; i < values.Length; i++)
                         {
                             double? v2 = Axis.Scale.GetInternal(Values[i]);
-                            // Pairs where either internal value is null are skipped, and v1 only
-                            // advances on non-null pairs. Equal neighbours count as ascending.
+                            // A null v1 takes the next value. Pairs where either internal value
+                            // is null are skipped, and v1 otherwise only advances on non-null
+                            // pairs. Equal neighbours count as ascending.
                             // Example: 1, null, 3, 2 gives false at 3 > 2.
+                            v1 = v1 ?? v2;
                             if (v1 != null && v2 != null)
                             {
                                 if (v1 > v2)
