@@ -99,13 +99,14 @@ public int BarClicked( CCValues values, int n, int locX, int locY, CCValues posi
     if ( ! values.FindValid(ref n, -1))
       return int.MaxValue;
 
-    Nullable<double> v = values.Scale( n);
+    // Rows are counted from the pane top, as the stacked rows are.
+    Nullable<double> v = values.Values.Axis.Pane.yOff + values.Scale( n);
     if ( v == null) return int.MaxValue;
     double yy  = v.Value;
 
     // die obere Grenze wird nicht benötigt (v),
     // außer bei gestapelten Balkendiagrammen
-    double yOff = values.Axis.Scale.Length;
+    double yOff = values.Values.Axis.Pane.yOff + values.Axis.Scale.Length;
     // Pixel row of the zero line, measured from the top of the scale.
     Nullable<double> yNull = yOff - values.Axis.Scale.DoScaleVal( 0.0);
     double ypos;
@@ -172,7 +173,8 @@ public int BarClicked( CCValues values, int n, int locX, int locY, CCValues posi
 	 return int.MaxValue;		// daneben geklickt!
     }
 
-    // innerhalb des Balkens?
+    // innerhalb des Balkens? locY is counted from the plot area top.
+    locY += values.Values.Axis.Pane.yOff;
     if ( locY >= ypos  &&  locY <= yy)
       return (int)val;
   }
