@@ -232,7 +232,8 @@ namespace Curve
 
         /// <summary>
         /// Returns 0 only when visibility, colour, header, every text entry and every width match.
-        /// Any difference gives -1. A null Text or Width on either side counts as different.
+        /// Any difference gives -1. A null Text on either side, or a null Width on only one side,
+        /// counts as different.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -261,7 +262,7 @@ namespace Curve
                     return -1;
 
             if (this.Width == null || other.Width == null)
-                return -1;
+                return this.Width == other.Width ? 0 : -1;
 
             if (this.Width.Count != other.Width.Count)
                 return -1;
