@@ -287,7 +287,12 @@ namespace CurveData
                     // Labelling stops at the first label that would pass maxWidth. That is the
                     // unit label's start, or the start of the range end label, whichever is
                     // smaller. So no tick labels overlap them.
-                    if (prevX > maxWidth) break;
+                    if (prevX > maxWidth)
+                    {
+                        viewer.DrawLine(linePen2, x5, y, x5, y + 5);
+                        x2 += bigScale;
+                        continue;
+                    }
                     if (LabelRotationAngle < 0)
                     {
                         viewer.DrawStringRotated(s3, font, brush, h2 - (float)(size2.Width * Math.Cos(NumericExtensions.ToRadians(LabelRotationAngle)) + size2.Height * 0.5), textY - (float)(size2.Width * Math.Sin(NumericExtensions.ToRadians(LabelRotationAngle))), LabelRotationAngle);
