@@ -295,6 +295,7 @@ namespace Curve.Export
 		{
 			// Reset here because CopyData adds to it.
 			fieldsToExport = 0;
+			cancelRequested = false;
 
             if (curve != null)
             {
