@@ -62,9 +62,15 @@ namespace Curve.Helper
         public double? Value
         {
             get{ return scale.GetInternal(limit);}
-            // Stores the number without touching limitString or raising PropertyChanged, so Format
-            // still returns the old text while limit is non-null.
-            set { limit = value; }
+            // Stores the number, refreshes limitString and notifies listeners of the new value.
+            set
+            {
+                limit = value;
+                limitString = value?.ToString();
+                RaisePropertyChanged();
+                RaisePropertyChanged(nameof(Format));
+                RaisePropertyChanged(nameof(Scaled));
+            }
         }
         public string Format
         {
