@@ -27,11 +27,11 @@ namespace Curve.Helper
         public static bool CheckHorizontalBounds(ref double x1, Rectangle bounds)
         {
             var result = false;
-            if (x1 <= bounds.Left)
+            if (x1 < bounds.Left)
             {
                 x1 = bounds.Left;
             }
-            else if (x1 >= bounds.Right)
+            else if (x1 > bounds.Right)
             {
                 x1 = bounds.Right;
             }
