@@ -172,7 +172,7 @@ namespace DeviceNetEdsEditor.Items
                     if (property == RM.GetString("properties.revision"))
                         eds.AssemblySection.Revision = (int)value;
                     else if (property == RM.GetString("properties.comment"))
-                        eds.AssemblySection.Comment = (string)value;
+                        eds.AssemblySection.Comment = value == null ? null : ((string)value).Replace("\r\n", "\n");
 					else
 						return false;
 					return true;
