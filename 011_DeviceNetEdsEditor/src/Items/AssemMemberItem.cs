@@ -311,13 +311,13 @@ namespace DeviceNetEdsEditor.Items
 			/// <summary>
 			/// Sets the hint of the reference property (Properties[1]) to the size of the
 			/// referenced parameter or assembly. The text after the prefix must parse as a ushort,
-			/// so "Param12" gives 12. Any other text makes ushort.Parse throw.
+			/// so "Param12" gives 12. Any other text leaves the hint empty.
 			/// </summary>
 			void RefreshDescription()
 			{
 				if (member.Reference.StartsWith(prefixe[1]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[1].Length));
+					int number = ParseNumber(member.Reference, prefixe[1]);
 					foreach(ParamNode pn in eds.ParamsSection.ParamNodes)
 						if (pn.Number == number)
 						{
@@ -330,7 +330,7 @@ namespace DeviceNetEdsEditor.Items
 
 				if (member.Reference.StartsWith(prefixe[2]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[2].Length));
+					int number = ParseNumber(member.Reference, prefixe[2]);
 					foreach(ProxyParamNode ppn in eds.ParamsSection.ProxyParamNodes)
 						if (ppn.Number == number)
 						{
@@ -342,7 +342,7 @@ namespace DeviceNetEdsEditor.Items
 				}
 				if (member.Reference.StartsWith(prefixe[3]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[3].Length));
+					int number = ParseNumber(member.Reference, prefixe[3]);
 					foreach(ProxiedParamNode pdn in eds.ParamsSection.ProxiedParamNodes)
 						if (pdn.Number == number)
 						{
@@ -354,7 +354,7 @@ namespace DeviceNetEdsEditor.Items
 				}
 				if (member.Reference.StartsWith(prefixe[4]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[4].Length));
+					int number = ParseNumber(member.Reference, prefixe[4]);
 					foreach(AssemNode an in eds.AssemblySection.AssemNodes)
 						if (an.Number == number)
 						{
@@ -366,7 +366,7 @@ namespace DeviceNetEdsEditor.Items
 				}
 				if (member.Reference.StartsWith(prefixe[5]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[5].Length));
+					int number = ParseNumber(member.Reference, prefixe[5]);
 					foreach(ProxyAssemNode pan in eds.AssemblySection.ProxyAssemNodes)
 						if (pan.Number == number)
 						{
@@ -378,7 +378,7 @@ namespace DeviceNetEdsEditor.Items
 				}
 				if (member.Reference.StartsWith(prefixe[6]))
 				{
-					ushort number = ushort.Parse(member.Reference.Substring(prefixe[6].Length));
+					int number = ParseNumber(member.Reference, prefixe[6]);
 					foreach(ProxiedAssemNode pan in eds.AssemblySection.ProxiedAssemNodes)
 						if (pan.Number == number)
 						{
@@ -392,6 +392,22 @@ namespace DeviceNetEdsEditor.Items
 				// Reached when no prefix matches or no node has the number.
 				this.Properties[1].Description = string.Empty;
 				
+			}
+
+			private static int ParseNumber(string reference, string prefix)
+			{
+				try
+				{
+					return ushort.Parse(reference.Substring(prefix.Length));
+				}
+				catch (FormatException)
+				{
+					return -1;
+				}
+				catch (OverflowException)
+				{
+					return -1;
+				}
 			}
 		}
 
