@@ -553,7 +553,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (prop == RM.GetString("properties.icon"))
 					deviceSection.Icon = (string)value;
 				else if (prop == RM.GetString("properties.comment"))
-					((AstHandle)deviceSection).Comment = (string)value;
+					((AstHandle)deviceSection).Comment = ((string)value).Replace("\r\n", "\n");
 				else
 					return false;
 

@@ -236,7 +236,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (p == RM.GetString("properties.homeUrl"))
 					fileSection.HomeUrl = (string)value;
 				else if (p == RM.GetString("properties.comment"))
-					fileSection.Comment = (string)value;
+					fileSection.Comment = value == null ? null : ((string)value).Replace("\r\n", "\n");
 				else
 					return false;
 				return true;
