@@ -82,10 +82,12 @@ namespace DeviceNetEdsEditor.Items {
     {
         ICommandProcessor cp;
         public static DnEds eds;
+        DnEds fileEds;
 
         public IoInfoFolder( ICommandProcessor cp, DnEds eds) : base("IO-Infos") {
             this.cp = cp;
             IoInfoFolder.eds = eds;
+            this.fileEds = eds;
             this.ImageIndex = (int)EdsTree.Icon.FolderClosed;
             eds.IoInfoSection.Input.Inserted += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(inInserted);
             eds.IoInfoSection.Input.Removed += new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
@@ -98,10 +100,10 @@ namespace DeviceNetEdsEditor.Items {
         /// removed tree item; each line must match a subscription in the constructor.
         /// </summary>
         public override void Remove() {
-            eds.IoInfoSection.Input.Inserted -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(inInserted);
-            eds.IoInfoSection.Input.Removed -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
-            eds.IoInfoSection.Output.Inserted -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(outInserted);
-            eds.IoInfoSection.Output.Removed -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
+            fileEds.IoInfoSection.Input.Inserted -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(inInserted);
+            fileEds.IoInfoSection.Input.Removed -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
+            fileEds.IoInfoSection.Output.Inserted -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(outInserted);
+            fileEds.IoInfoSection.Output.Removed -= new Eds.DeviceNet.Collections.CollectionWithEvents.CollectionChange(conn_Removed);
             base.Remove();
         }
 
@@ -112,8 +114,8 @@ namespace DeviceNetEdsEditor.Items {
             this.ImageIndex = (int)EdsTree.Icon.FolderOpen;
             // Child items are built on every expand and cleared on collapse, so the collapsed
             // folder holds no children and needs none kept in sync.
-            foreach (ConnectionEntry con in eds.IoInfoSection.Input) Items.Add(new IoConItem(true, cp, con, eds));
-            foreach (ConnectionEntry con in eds.IoInfoSection.Output) Items.Add(new IoConItem(false, cp, con, eds));
+            foreach (ConnectionEntry con in fileEds.IoInfoSection.Input) Items.Add(new IoConItem(true, cp, con, fileEds));
+            foreach (ConnectionEntry con in fileEds.IoInfoSection.Output) Items.Add(new IoConItem(false, cp, con, fileEds));
             base.OnBeforeExpand(e);
         }
 
@@ -145,7 +147,7 @@ namespace DeviceNetEdsEditor.Items {
                 item = Find(con);
             }
             else {
-                this.Items.Add(item = new IoConItem(input, cp, con, eds));
+                this.Items.Add(item = new IoConItem(input, cp, con, fileEds));
             }
 
 
@@ -176,7 +178,7 @@ namespace DeviceNetEdsEditor.Items {
         [Browsable(false)]
         public CanPropertyBag Property {
             get {
-                return new Properties(this, cp, eds);
+                return new Properties(this, cp, fileEds);
             }
         }
         /// <summary>
