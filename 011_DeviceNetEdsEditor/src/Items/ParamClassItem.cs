@@ -116,7 +116,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (prop == RM.GetString("properties.cfgAssembly"))
 					paramClass.CfgAssembly = (UInt16)value;
 				else if (prop == RM.GetString("properties.comment"))
-					(paramClass as AstHandle).Comment = (string)value;
+					(paramClass as AstHandle).Comment = ((string)value).Replace("\r\n", "\n");
 				else
 					return false;
 

@@ -111,7 +111,7 @@ namespace DeviceNetEdsEditor.Items {
                 public bool Do() {
                     string propName = property;
                     if (propName == RM.GetString("properties.comment"))
-                        eds.ParamsSection.Comment = (string)value;
+                        eds.ParamsSection.Comment = ((string)value).Replace("\r\n", "\n");
                     else
                         return false;
                     return true;
