@@ -385,14 +385,14 @@ namespace DeviceNetEdsEditor.Items
 				{
 					int index;
 					// A picked drop-down entry like "7 - Torque (Drive)" sets Number 7 and name
-					// "Torque "; a trailing space before the bracket is kept.
+					// "Torque".
 					if ((index = ((string) value).IndexOf (" - ")) != -1)
 					{
 						param.Number = int.Parse (((string) value).Substring (0, index));
 						string paramName = ((string) value).Substring (index + 3);
 						// Cuts off the " (product)" suffix added by ProxiedParamTypeConverter.
-						if (paramName.IndexOf ('(') != -1)
-							paramName = paramName.Substring (0, paramName.IndexOf('('));
+						if (paramName.LastIndexOf (" (") != -1)
+							paramName = paramName.Substring (0, paramName.LastIndexOf(" ("));
 						param.ParameterName = paramName;
 						// Name changed too, so the grid is redrawn to show it.
 						CommonWindows.Instance.PropertyEditor.Refresh();
