@@ -275,7 +275,7 @@ namespace DeviceNetEdsEditor.Items
 				else if (p == RM.GetString("properties.width"))
 					modularSection.Width = (UInt16)value;
 				else if (p == RM.GetString("properties.comment"))
-					modularSection.Comment = (string)value;
+					modularSection.Comment = ((string)value).Replace("\r\n", "\n");
 				else if (p == ModularItem.Properties.slotNames)
 					Instance.SetSlotNames((string)value);
 				else

@@ -568,7 +568,7 @@ namespace DeviceNetEdsEditor.Items
                         eds.ModularSection.Query.Init(qf.ExternalID, qf.Service, qf.Length, qf.Path);
                     }
                     else if (property == RM.GetString("properties.comment"))
-                        eds.ModularSection.Comment = (string)value;
+                        eds.ModularSection.Comment = ((string)value).Replace("\r\n", "\n");
                     else
                         return false;
                     return true;
