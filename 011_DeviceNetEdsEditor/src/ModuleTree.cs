@@ -182,9 +182,8 @@ namespace DeviceNetEdsEditor {
 					break;
 				}
 			}
-			// If no module owns args.Rack, satisfies stays null, and a ModuleItem would be built
-			// from null.
-			if(rackItem == null || !rackItem.IsExpanded) return;
+			// If no module owns args.Rack, satisfies stays null, and nothing is added.
+			if(satisfies == null || rackItem == null || !rackItem.IsExpanded) return;
 			foreach(ModuleItem moduleItem in rackItem.Items)
 				if(moduleItem.Module == satisfies) return;
 			rackItem.Items.Add(new ModuleItem(satisfies));
