@@ -163,6 +163,7 @@ namespace DeviceNetEdsEditor
 		{
 			if( disposing )
 			{
+				Application.Idle -= new EventHandler(Application_Idle);
 				if(components != null)
 				{
 					components.Dispose();
