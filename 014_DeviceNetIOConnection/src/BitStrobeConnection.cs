@@ -158,16 +158,21 @@ namespace DeviceNetIOConnection
 
             // The receive handler is attached only after all nodes are configured, so replies to
             // setup messages are never taken as strobe responses.
-            canInterface.Active.PackageReceivedUnfiltered += new Can.Delegates.CanIncoming(Active_PackageReceivedUnfiltered);
-            bitStrobeTimer = new System.Timers.Timer();
-            bitStrobeTimer.Elapsed += new System.Timers.ElapsedEventHandler(TimeElapsed);
-            bitStrobeTimer.Interval = settings.PackageRate;
-            bitStrobeTimer.Start();
+            lock (lockTimeElapsedCount)
+            {
+                if (disposed)
+                    return;
+                canInterface.Active.PackageReceivedUnfiltered += new Can.Delegates.CanIncoming(Active_PackageReceivedUnfiltered);
+                bitStrobeTimer = new System.Timers.Timer();
+                bitStrobeTimer.Elapsed += new System.Timers.ElapsedEventHandler(TimeElapsed);
+                bitStrobeTimer.Interval = settings.PackageRate;
+                bitStrobeTimer.Start();
 
-            notificationThread = new System.Threading.Thread(new System.Threading.ThreadStart(NotificationThread));
-            notificationThread.Name = "Bitstrobe UI-Update";
-            notificationThread.Priority = System.Threading.ThreadPriority.Lowest;
-            notificationThread.Start();
+                notificationThread = new System.Threading.Thread(new System.Threading.ThreadStart(NotificationThread));
+                notificationThread.Name = "Bitstrobe UI-Update";
+                notificationThread.Priority = System.Threading.ThreadPriority.Lowest;
+                notificationThread.Start();
+            }
         }
 
         public void SetOutputData(byte[] data)
@@ -254,21 +259,21 @@ namespace DeviceNetIOConnection
                 if (signaled == System.Threading.WaitHandle.WaitTimeout || signaled == 0)
                 {
                     //real timeout time to handle it
-                    if (expResponses == null)
-                        return;
-
                     bool notify = false;
-                    for (int i = 0; i < 64; i++)
-                        if (expResponses[i] != null)
-                        {
-                            lock (notifyNodeConnections)
+                    lock (notifyNodeConnections)
+                    {
+                        if (expResponses == null)
+                            return;
+
+                        for (int i = 0; i < 64; i++)
+                            if (expResponses[i] != null)
                             {
                                 notifyNodeConnections[i] = NotifyNodeConnection.CreateTimeout(expResponses[i]);
                                 notify = true;
                             }
-                        }
+                        expResponses = null;
+                    }
                     if (notify) sendNotifications.Set();
-                    expResponses = null;
                 }
             }
             finally

@@ -67,9 +67,17 @@ namespace DeviceNetIOConnection
                         // filter takes for this connection.
                         producedConnID = ByteConverter.ToUShort(new GetAttributeSingle(conPath, 5, 4, 4).Data);
                         producedConnSize = ByteConverter.ToUShort(new GetAttributeSingle(conPath, 5, 4, 7).Data);
-                        rxIOMessageFilter = new RxIOMessageFilter(conPath, RM.GetString("cyclic"), producedConnID, producedConnSize);
-                        rxIOMessageFilter.Received += new RxIOMessageFilter.RxIOMessageReceivedDelegate(rxIOMessageFilter_Received);
-                        rxIOMessageFilter.Aborted += new AbortEventHandler(rxIOMessageFilter_Aborted);
+                        lock (this)
+                        {
+                            if (disposed)
+                            {
+                                cyclicMscs.Dispose();
+                                return;
+                            }
+                            rxIOMessageFilter = new RxIOMessageFilter(conPath, RM.GetString("cyclic"), producedConnID, producedConnSize);
+                            rxIOMessageFilter.Received += new RxIOMessageFilter.RxIOMessageReceivedDelegate(rxIOMessageFilter_Received);
+                            rxIOMessageFilter.Aborted += new AbortEventHandler(rxIOMessageFilter_Aborted);
+                        }
 
 
                         // Written last, once the filter is attached, so that the first produced
@@ -150,9 +158,12 @@ namespace DeviceNetIOConnection
 
             public void Dispose()
             {
-                if (this.disposed)
-                    return;
-                this.disposed = true;
+                lock (this)
+                {
+                    if (this.disposed)
+                        return;
+                    this.disposed = true;
+                }
                 Dispose(true);
                 System.GC.SuppressFinalize(this);
             }

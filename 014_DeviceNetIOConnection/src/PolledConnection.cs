@@ -165,7 +165,15 @@ namespace DeviceNetIOConnection
 					TrimOutputData(consumedConnSize);
 
 					// A due time of 0 sends the first poll immediately.
-					pollTimer = new Timer(new TimerCallback(TimeElapsed), null, 0, actualPackageRate);
+					lock(this)
+					{
+						if (disposed)
+						{
+							polledMscs.Dispose();
+							return;
+						}
+						pollTimer = new Timer(new TimerCallback(TimeElapsed), null, 0, actualPackageRate);
+					}
 				}
 			}
 			catch (ThreadAbortException)
