@@ -489,6 +489,7 @@ namespace DeviceNetIOConnection
 				if( item != null)
 				{
 					item.ModifiedEvent -= new IOConnectionSettings.ModifiedEventHandler( newItem_ModifiedEvent);
+					item.Disconnect();
 					item.Remove();
 					Modified = true;
 				}
@@ -893,10 +894,12 @@ namespace DeviceNetIOConnection
 				nodeConnection.MessageEvent += new BitStrobeConnection.NodeConnection.MessageEventHandler(nodeConnection_MessageEvent);
 			}
 			/// <summary>
-			/// Only valid after Connect; with no node connection set this throws.
+			/// Does nothing when no node connection is set.
 			/// </summary>
 			public void Disconnect()
 			{
+				if( nodeConnection == null)
+					return;
 				nodeConnection.ReceivedData -= new DataEventHandler(nodeConnection_ReceivedData);
 				nodeConnection.MessageEvent -= new BitStrobeConnection.NodeConnection.MessageEventHandler(nodeConnection_MessageEvent);
 				nodeConnection = null;
