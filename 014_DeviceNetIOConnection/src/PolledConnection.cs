@@ -53,9 +53,9 @@ namespace DeviceNetIOConnection
 				// The array is copied so that later changes by the caller do not alter what is
 				// sent.
 				outputData = (byte[])data.Clone();
-				// Until poll messaging is allocated the consumed size is not known;
+				// Until the package rate is set the consumed size is not known;
 				// StartCommunication trims once it has read it.
-				if (polledMscs != null)
+				if (actualPackageRate > 0)
 				{
 					// trim data
 					TrimOutputData(consumedConnSize);
