@@ -90,7 +90,7 @@ namespace DeviceNetIOConnection
 			{
 				lock(this)
 				{
-					return transmissionComplete && bErrorReceived;
+					return bErrorReceived;
 				}
 			}
 		}
