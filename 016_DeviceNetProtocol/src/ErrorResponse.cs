@@ -108,10 +108,10 @@ namespace DeviceNetProtocol
             if (protocol == null)
                 return false;
 
-            // The group and ID conditions are joined with OR, so nearly any group or ID passes;
-            // the service code test below is what decides the match.
-            if (!(package.Group == 2 || package.ID == 3 ||
-                  package.Group == 3 || package.ID == 5) ||
+            // Only group 2 message ID 3 or group 3 message ID 5 pass; the service code test below
+            // then decides the match.
+            if (!((package.Group == 2 && package.ID == 3) ||
+                  (package.Group == 3 && package.ID == 5)) ||
                 (Bitmask.GetData(package.CommPackage.Data, protocol.DataBitmask).Length < 3))
                 return false;
 
