@@ -106,6 +106,8 @@ namespace Eds.CODB
 			ArrayList codbs=null;
 
 			XmlTextReader reader=new XmlTextReader(fileName);
+			try
+			{
 			reader.WhitespaceHandling=WhitespaceHandling.None;
 			// A null resolver keeps the reader from fetching external resources such as DTDs.
 			reader.XmlResolver=null;
@@ -154,6 +156,12 @@ namespace Eds.CODB
 						}
 						break;
 				}
+			}
+
+			}
+			finally
+			{
+				reader.Close();
 			}
 
 			return (DeviceProfile[])profiles.ToArray(typeof(DeviceProfile));
