@@ -418,9 +418,9 @@ namespace Eds.DeviceNet
 
             public object Clone()
             {
-                // The new member gets the same size and reference objects as this one, so an edit
-                // through either member affects both.
-                return new Member(size, reference);
+                // The new member gets its own size and reference objects holding the same values,
+                // so an edit through one member does not affect the other.
+                return new Member((OptUShort)size.Clone(), (OptString)reference.Clone());
             }
 
             #endregion
