@@ -333,10 +333,13 @@ namespace Eds.DeviceNet
 			set	
 			{
 				// An edited comment replaces the before-comment unless only an after-comment
-				// exists; in that case the after-comment is replaced, so a comment is never moved
-				// to the other side of the key.
+				// exists; in that case the after-comment is replaced. When both exist, the edited
+				// text replaces both and is kept before the key.
 				if (keyCommentAfter == null || keyCommentBefore != null)
+				{
 					keyCommentBefore = value;
+					keyCommentAfter = null;
+				}
 				else
 					keyCommentAfter = value;
 			}
