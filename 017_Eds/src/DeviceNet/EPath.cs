@@ -96,11 +96,15 @@ namespace Eds.DeviceNet
 		/// </summary>
 		public static bool operator == (EPath p1, EPath p2)
 		{
+			if ((object)p1 == null)
+				return (object)p2 == null;
 			return p1.Equals(p2);
 		}
 		public override bool Equals(object obj)
 		{
 			EPath path = (EPath)obj;
+			if ((object)path == null)
+				return false;
 			byte[] d1 = (byte[])path;
 			byte[] d2 = (byte[])this;
 			if (d1.Length != d2.Length)
@@ -113,7 +117,11 @@ namespace Eds.DeviceNet
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			byte[] d = (byte[])this;
+			int h = d.Length;
+			foreach (byte b in d)
+				h = unchecked(h * 31 + b);
+			return h;
 		}
 		/// <summary>
 		/// The first pass sizes the array and the second copies the bytes in order. An empty path
