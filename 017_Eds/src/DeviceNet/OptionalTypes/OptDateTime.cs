@@ -58,6 +58,7 @@ namespace Eds.DeviceNet.OptionalTypes {
 				// read.
 				DateTime prevValue = Valid ? Value : DateTime.MinValue;
 				this.value = Convert.ToDateTime(value);
+				valid = true;
 				return !prevValid || prevValue != Value;
 			}
 		}
