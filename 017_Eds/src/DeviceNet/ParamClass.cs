@@ -27,13 +27,13 @@ namespace Eds.DeviceNet
         {
             get
             {
-                // The descriptor is read with the second argument 2, but the setter parses without
-                // it.
+                // The descriptor is read with the second argument 2, and the setter parses with
+                // it as well.
                 return descriptor.GetProp(2);
             }
             set
             {
-                descriptor.SetProp(value);
+                descriptor.SetProp(value, 2);
             }
         }
         internal AstUShort cfgAssembly;
