@@ -424,7 +424,20 @@ namespace Eds.DeviceNet
 			// The second LoadEds returns the already loaded eds without reading it again.
 			if (IsRack(edsInfo.LoadEds()))
 				edsCache.AddRack(new EdsCache.Rack(edsInfo.Key, edsInfo.ProductName, edsInfo.VendorName));
-			else edsCache.AddModule(new EdsCache.Module(edsInfo.Key, edsInfo.ProductName, edsInfo.VendorName));
+			else
+			{
+				edsCache.AddModule(new EdsCache.Module(edsInfo.Key, edsInfo.ProductName, edsInfo.VendorName));
+
+				// Links the module to every rack named in its modular section.
+				var rackKeys = new ArrayList();
+				foreach (RackFields rackInfo in eds.ModularSection.Racks)
+				{
+					rackKeys.Add(new ElectronicKey(rackInfo.VendorID, rackInfo.ProdType, rackInfo.ProdCode,
+						rackInfo.MajorRev, rackInfo.MinorRev));
+				}
+
+				edsCache.AddModuleToRacks(edsInfo.Key, (ElectronicKey[])rackKeys.ToArray(typeof(ElectronicKey)));
+			}
 
 			// The info is now stored under its current key, and later Saves compare against it.
 			edsInfo.origKey = edsInfo.Key;
