@@ -138,6 +138,7 @@ namespace Eds.DeviceNet.Reader {
             for (;;) {
               str = str.Trim();
               strLen = str.Length;
+              if (strLen == 0) break;
               for (len = 0; len < strLen && char.IsLetterOrDigit(str, len); ++len) {
               }
               if (len == 0) {
