@@ -711,7 +711,7 @@ namespace Eds.DeviceNet.Reader {
 			int num = 1;
 			while (true) {
 				string new_name = core + num.ToString();
-				if (first.CheckUnique(new_name) == null)
+				if (first.getText() != new_name && first.CheckUnique(new_name) == null)
 					return new_name;
 				num++;
 			}
