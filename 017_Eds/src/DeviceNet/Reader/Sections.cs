@@ -57,6 +57,8 @@ namespace Eds.DeviceNet.Reader {
 		public void Check() {
 			MyAST ast = MyAST.Root;
 			ast.ClearError();
+			foreach (Section section in this)
+				section.Available = false;
 			while (ast != null) {
 				Check(ast);
 				ast = ast.getNextSibling();
@@ -171,6 +173,7 @@ namespace Eds.DeviceNet.Reader {
 			}
 			internal bool Available {
 				get { return bAvailable; }
+				set { bAvailable = value; }
 			}
 			/// <summary>
 			/// Marks the section present, so CheckRequired reports nothing for it.
