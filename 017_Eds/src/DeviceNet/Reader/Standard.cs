@@ -40,7 +40,7 @@ namespace Eds.DeviceNet.Reader {
 					count = Convert.ToInt32(reader["value"]);
 					reader.Read();
 				}
-				while (count > 0) {
+				while (count > 0 && !reader.EOF) {
 					if (reader.NodeType != XmlNodeType.Element) {
 						reader.Read();
 						continue;
