@@ -122,6 +122,7 @@ namespace Eds.ObjDir
         {
             DummyUsageInfo dst = new DummyUsageInfo(cp);
 
+            dst.Comment = Comment;
             dst.Dummys = (bool[])Dummys.Clone();
             dst.unknownKeyValues = (KeyValue[])unknownKeyValues.Clone();
 
