@@ -205,7 +205,16 @@ namespace Eds.ObjDir
             ObjectInfo.IndexComparer comp = new ObjectInfo.IndexComparer();
             foreach (KeyValue keyValue in objectSectionInfo.GetObjectDeclarations())
             {
-                ushort indexToFind = Convert.ToUInt16(keyValue.ValueString, 16);
+                ushort indexToFind;
+                try
+                {
+                    indexToFind = Convert.ToUInt16(keyValue.ValueString, 16);
+                }
+                catch (Exception)
+                {
+                    Print(keyValue.Line, string.Format(RM.GetString("msg.invalidEntry"), keyValue.KeyName + "=" + keyValue.ValueString));
+                    continue;
+                }
                 int indexInList = objectList.BinarySearch(indexToFind, comp);
                 if (indexInList >= 0)
                     objectSectionInfo.Objects.Add(objectList[indexInList]);
