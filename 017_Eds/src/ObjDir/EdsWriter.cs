@@ -393,15 +393,15 @@ namespace Eds.ObjDir
 					{
 						if (!wroteDataType)
 							w.AppendFormat("DataType=0x{0:X4}\r\n", objectInfo.DataType);
-						if (objectInfo.VarName != String.Empty)
+						if (!wroteDataType && objectInfo.VarName != String.Empty)
 							w.AppendFormat("VarName={0}\r\n", objectInfo.VarName);
 						if (objectInfo.HeaderVarName != String.Empty)
 							w.AppendFormat("HeaderVarName={0}\r\n", objectInfo.HeaderVarName);
 						if (objectInfo.HeaderDataType != String.Empty)
 							w.AppendFormat("HeaderDataType={0}\r\n", objectInfo.HeaderDataType);
-						if (objectInfo.ObjectType == ObjectInfoBase.Type.DEFSTRUCT ||
+						if (!wroteDataType && (objectInfo.ObjectType == ObjectInfoBase.Type.DEFSTRUCT ||
 							objectInfo.ObjectType == ObjectInfoBase.Type.ARRAY ||
-							objectInfo.ObjectType == ObjectInfoBase.Type.RECORD )
+							objectInfo.ObjectType == ObjectInfoBase.Type.RECORD ))
 						{
 							if (objectInfo.LowLimit != String.Empty)
 								w.AppendFormat("LowLimit={0}\r\n", objectInfo.LowLimit);
