@@ -740,8 +740,8 @@ namespace Eds.ObjDir
 
         #region VarName
         /// <summary>
-        /// Copied by the copy constructor but not written by GetObjectData, so after a
-        /// serialization round trip it is empty.
+        /// Copied by the copy constructor and written by GetObjectData. Data saved without it
+        /// reads back as empty.
         /// </summary>
         private string varName = string.Empty;
         public string VarName
@@ -933,6 +933,8 @@ namespace Eds.ObjDir
             comment = info.GetString("comment");
             headerDataType = info.GetString("headerDataType");
             headerVarName = info.GetString("headerVarName");
+            try { varName = info.GetString("varName"); }
+            catch (SerializationException) { varName = string.Empty; }
         }
 
         /// <summary>
@@ -953,6 +955,7 @@ namespace Eds.ObjDir
             info.AddValue("comment", comment);
             info.AddValue("headerDataType", headerDataType);
             info.AddValue("headerVarName", headerVarName);
+            info.AddValue("varName", varName);
         }
         /// <summary>
         /// Has to be called after deserialization and before any Do…Command method. Overrides
