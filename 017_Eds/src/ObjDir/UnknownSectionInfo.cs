@@ -33,9 +33,10 @@ namespace Eds.ObjDir
 			UnknownSectionInfo clone = new UnknownSectionInfo();
 			clone.Name = Name;
 			clone.Comment = Comment;
-			// Throws NullReferenceException when no key values were ever set; the array is copied
+			// Stays null when no key values were ever set; the array is copied
 			// but the KeyValue elements in it are shared with the original.
-			clone.unknownKeyValues = (KeyValue[])unknownKeyValues.Clone();
+			if (unknownKeyValues != null)
+				clone.unknownKeyValues = (KeyValue[])unknownKeyValues.Clone();
 
 			return clone;
 		}
