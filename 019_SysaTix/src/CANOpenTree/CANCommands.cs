@@ -538,6 +538,7 @@ namespace SysaTix.CANOpenTree
 
 
             clone.ShowInBusInfo = ShowInBusInfo;
+            clone.dlc = dlc;
             clone.Owner = null;
 
             return clone;
@@ -714,6 +715,8 @@ namespace SysaTix.CANOpenTree
             }
             catch
             {
+                bNoCompilerError = false;
+                sendAction = info.GetString("sendAction");
             }
         }
 
@@ -920,7 +923,7 @@ namespace SysaTix.CANOpenTree
 
             public bool Do()
             {
-                oldID = canCommand.cobID.ID;
+                oldID = canCommand.cobID.Base;
                 canCommand.cobID.Base = newID;
                 return true;
             }
