@@ -214,13 +214,15 @@ namespace SysaTix.CANOpenTree
       {
         ForeColor = System.Drawing.Color.Black;
 
-        ListView.SendCyclic.UnRegister(canCommand);
+        if (ListView != null)
+          ListView.SendCyclic.UnRegister(canCommand);
       }
       else
       {
         ForeColor = System.Drawing.Color.Red;
 
-        ListView.SendCyclic.Register(canCommand);
+        if (ListView != null)
+          ListView.SendCyclic.Register(canCommand);
       }
 
       SetImage();
