@@ -96,8 +96,10 @@ namespace SysaTix.CANOpenTree
       canCommand.CycleTimeChanged -= new CANCommand.CANCommandDelegate(canCommand_CycleTimeChanged);
       canCommand.TypeChanged -= new CANCommand.CANCommandDelegate(canCommand_TypeChanged);
 
-      // A running cyclic send or send action is stopped before the handlers are detached.
-      Stop();
+      // A running cyclic send or send action is stopped before the handlers are detached; a
+      // row dropped by collapsing its folder has no row shown any more and leaves it running.
+      if (Visible)
+        Stop();
       lock (canCommand)
       {
         canCommand.ActionAborted -= new CANCommand.CANCommandDelegate(canCommand_ActionAborted);

@@ -99,7 +99,8 @@ namespace SysaTix.CANOpenTree
     {
       ImageIndex = 2;
 
-      Items.Clear();
+      while (Items.Count > 0)
+        Items[Items.Count - 1].Remove();
 
     }
     #endregion
