@@ -863,12 +863,12 @@ namespace SysaTix.CANOpenTree
 					}
 				}
 
-				if (item.CobID == symbolPackage.COBID)
+				if (symbolPackage != null && item.CobID == symbolPackage.COBID)
 				{
 					//add new valueset
 					double? dValue = item.InterpretData(package.Package.Data);
 					if (!dValue.HasValue)
-						continue;
+						dValue = item.Data.LastOrDefault();
 					item.Data.Add(dValue);
 
 					continue;
@@ -938,7 +938,7 @@ namespace SysaTix.CANOpenTree
 
 			if (e.ClickedItem.Text == RM.GetString("viewmode.command"))
 			{
-				this.mainContainer.SplitterDistance = this.Height;
+				this.mainContainer.SplitterDistance = this.mainContainer.Height - this.mainContainer.Panel2MinSize - this.mainContainer.SplitterWidth;
 			}
 
 			if (e.ClickedItem.Text == RM.GetString("viewmode.trend"))
