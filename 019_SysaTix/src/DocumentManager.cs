@@ -106,7 +106,7 @@ namespace SysaTix
 
         protected virtual void OnDocumentClosing(object sender, FormClosingEventArgs args)
         {
-            EventHelpers<FormClosingEventArgs>.SignalEventAsync(this.DocumentClosing, sender, args);
+            this.DocumentClosing?.Invoke(sender, args);
         }
 
         protected virtual void OnDocumentClosed(object sender, FormClosedEventArgs args)
