@@ -452,8 +452,9 @@ namespace SysaTix.Filter
 
                 xmlCanTextWriter.WriteEndElement();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, fd.FileName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
