@@ -137,6 +137,8 @@ namespace SysaTix.LogWindow
             {
                 channelFile = XDocument.Load(fileName);
                 curveWindow = channelFile.Element("CurveWindow");
+                if (curveWindow == null)
+                    return false;
 
                 try
                 {
@@ -153,8 +155,8 @@ namespace SysaTix.LogWindow
             }
             var graph = window.GetGraph();
 
-            // When the file loads but has no CurveWindow root, curveWindow is null here and this
-            // line throws; the outer catch does not cover it.
+            // A file without a CurveWindow root has already returned false above, so
+            // curveWindow is not null here.
             List<XElement> elements = new List<XElement>(curveWindow.Descendants("channel"));
             foreach (var xmlchannel in elements)
             {
