@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -170,8 +171,8 @@ namespace SysaTix.LogWindow
                 // A card with a missing attribute or an unparsable number throws here, and the
                 // whole list fails to load.
                 evalcards.Add(new EvaluationCard(card.Attribute("Identification").Value, card.Attribute("DataType").Value,
-                    double.Parse(card.Attribute("PhysicalMaxValue").Value), long.Parse(card.Attribute("DigitalMaxValue").Value),
-                    double.Parse(card.Attribute("PhysicalMinValue").Value), long.Parse(card.Attribute("DigitalMinValue").Value),
+                    double.Parse(card.Attribute("PhysicalMaxValue").Value, CultureInfo.InvariantCulture), long.Parse(card.Attribute("DigitalMaxValue").Value, CultureInfo.InvariantCulture),
+                    double.Parse(card.Attribute("PhysicalMinValue").Value, CultureInfo.InvariantCulture), long.Parse(card.Attribute("DigitalMinValue").Value, CultureInfo.InvariantCulture),
                     card.Attribute("Unit").Value));
             }
             return evalcards;
