@@ -76,6 +76,10 @@ namespace SysaTix.LogWindow
         {
             // copy read-only CAN log to item list
             IReadonlyCanLog allLog = SaveLog?.GetLogSnapshot();
+            if (allLog == null)
+            {
+                return;
+            }
             // Takes the last logDumpNoOfPackets entries. For example, with 500 logged and 200
             // wanted the range starts at 300; if fewer are logged, the whole log is taken.
             int firstIndex = (int)allLog.Count - Settings.Instance.logDumpNoOfPackets;
