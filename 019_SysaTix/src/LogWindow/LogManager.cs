@@ -191,6 +191,8 @@ namespace SysaTix.LogWindow
             // This serialises dispatch with Clear and EndLogMode, so windows are never cleared
             // mid-batch.
             lock (clearLock)   {
+                // Add and Remove swap in a new array from the UI thread: the batch works on one.
+                var logWindows = this.logWindows;
                 // While frozen, incoming packets are dropped, not buffered.
                 if (Freeze)
                     return;
@@ -199,8 +201,6 @@ namespace SysaTix.LogWindow
                 ICanPackage triggeringPackage = null;
 
                 try {
-                    // Add and Remove swap in a new array from the UI thread: the batch works on one.
-                    var logWindows = this.logWindows;
                     int packageCount = packages.Length;
 
                     // These arrays are shared by every package of the batch. filterIncomplete is
@@ -525,8 +525,12 @@ namespace SysaTix.LogWindow
 
             try {
                 ICanPackage[] packages;
-                if (up && startPackage != 0) {
-                    packages = canLog.Get(startPackage >= LogStepSize ? (uint)(startPackage - LogStepSize) : 0, LogStepSize);
+                if (up && startPackage >= LogStepSize) {
+                    packages = canLog.Get((uint)(startPackage - LogStepSize), LogStepSize);
+                } else if (up && startPackage != 0) {
+                    packages = canLog.Get(0, LogStepSize);
+                    if (packages != null)
+                        packages = packages.Take((int)startPackage).ToArray();
                 } else if (!up) {
                     packages = canLog.Get(startPackage, LogStepSize);
                 } else
