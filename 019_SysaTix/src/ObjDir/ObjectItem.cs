@@ -165,9 +165,9 @@ namespace SysaTix.ObjDir
                     RecreatePropertyBag();
                     break;
                 case ObjectInfoBase.ObjectInfoEventArgs.ChangedEle.LowLimit:
-                    // This assumes the bag was already created, because propertyBag is null until
+                    // The bag may not exist yet, because propertyBag is null until
                     // Property is read.
-                    propertyBag.RaisePropertyChanged();
+                    if (propertyBag != null) propertyBag.RaisePropertyChanged();
                     break;
             }
         }
