@@ -212,7 +212,7 @@ namespace SysaTix.ObjDir.SDOAccess
 					return;
 				}
 
-				// Unparsable block size counts as 1 for the range check only. With block transfer
+				// Unparsable block size counts as 0 and fails the range check. With block transfer
 				// off, the size is never range-checked.
 				int blockSizeR = 0;
 				try
@@ -223,7 +223,7 @@ namespace SysaTix.ObjDir.SDOAccess
 				}
 				catch (FormatException)
 				{
-					blockSizeR = 1;
+					blockSizeR = 0;
 				}
 				if (cbUseBlockTransfer.Checked && (blockSizeR < 1 || blockSizeR > 127))
 				{
