@@ -498,9 +498,9 @@ namespace SysaTix.ObjDir.SDOAccess
             if(floatNumber)
             {
                 if(Bytes == 4)
-                    decimalTextBox.Text = BitConverter.ToSingle(Data, 0).ToString();
+                    decimalTextBox.Text = BitConverter.ToSingle(Data, 0).ToString("R");
                 else if(Bytes == 8)
-                    decimalTextBox.Text = BitConverter.ToDouble(Data, 0).ToString();
+                    decimalTextBox.Text = BitConverter.ToDouble(Data, 0).ToString("R");
             }
             else if(Signed)
                 decimalTextBox.Text = GetDataSigned().ToString();
