@@ -146,7 +146,7 @@ namespace SysaTix.Options
                     {
                         string keyword=logDumpNamingConv.Text.Substring(start,end-start);
                         int pos=keywordlist.IndexOf(keyword);
-                        if (pos>=0)
+                        if (pos>=0 && keywordlist.IndexOf("\t",pos)>=0)
                         {
                             // The count is read as the single character after the tab, so each
                             // keyword length must be one digit.
