@@ -514,7 +514,7 @@ namespace SysaTix
         {
           symbolEntry = (SymbolInterpreterItem)value;
           if (cachedSvc == null)
-            cachedSvc = new StandardValuesCollection(symbolEntry.OnEnumerateSymbols.ToArray());
+            cachedSvc = new StandardValuesCollection(symbolEntry.OnEnumerateSymbols.Select(s => s.Name).ToArray());
           return symbolEntry.Symbol?.Name;
         }
 
