@@ -187,6 +187,7 @@ namespace SysaTix
       if (!reader.IsStartElement(GetSectionName()))
         return;
 
+      bool bIsEmptySection = reader.IsEmptyElement;
       reader.Read();
       while (reader.IsStartElement(SymbolInterpreterItem.XmlSectionName))
       {
@@ -201,7 +202,7 @@ namespace SysaTix
       }
       // An empty section element has no end element, so ReadEndElement is only called when one is
       // actually present.
-      if (reader.NodeType == XmlNodeType.EndElement)
+      if (!bIsEmptySection && reader.NodeType == XmlNodeType.EndElement)
         reader.ReadEndElement();
     }
     #endregion // IHavePersistantData Members
