@@ -67,6 +67,7 @@ namespace ValbeVanCommunication
         private readonly object packetWaitingForAckLocker = new object();
         private int sentPacketsNotAcked;
         private DateTime lastPacketSent;
+        private DateTime lastAckPacketSent;
         private ValbeVanPacket packetWaitingForAck;
         private readonly object sendLocker = new object();
         private int sendRetryCount;
@@ -245,9 +246,9 @@ namespace ValbeVanCommunication
                         /* take care of sending packets that require acknowledgments */
                         if (this.packetWaitingForAck != null)
                         {
-                            // Batched sends also update lastPacketSent, so each one pushes back
-                            // the acknowledge deadline.
-                            if ((DateTime.Now - this.lastPacketSent).TotalMilliseconds < this.timeoutForSentPackets)
+                            // The deadline counts from the last send of the acknowledged packet
+                            // only.
+                            if ((DateTime.Now - this.lastAckPacketSent).TotalMilliseconds < this.timeoutForSentPackets)
                             {
                                 continue;
                             }
@@ -284,6 +285,7 @@ namespace ValbeVanCommunication
                             data[1] = 0xFE;
                             this.packetWaitingForAck.RawData.CopyTo(data, 2);
                             this.Send(data, this.packetWaitingForAck.RawData.Length + 2);
+                            this.lastAckPacketSent = DateTime.Now;
                             if (!(this.packetWaitingForAck is INeedAcknowledge))
                             {
                                 this.packetWaitingForAck = null;
@@ -321,14 +323,17 @@ namespace ValbeVanCommunication
                         IPEndPoint client = null;
                         var receiveBuffer = this.udpClient.Receive(ref client);
 
-                        var knownClient =
-                            this.lastClients.Any(
-                                c => c.Address.Equals(client.Address) && c.Port == client.Port);
-                        // A new sender replaces the previous one, so at most one is remembered.
-                        if (!knownClient)
+                        lock (this.sendLocker)
                         {
-                            this.lastClients.Clear();
-                            this.lastClients.Add(client);
+                            var knownClient =
+                                this.lastClients.Any(
+                                    c => c.Address.Equals(client.Address) && c.Port == client.Port);
+                            // A new sender replaces the previous one, so at most one is remembered.
+                            if (!knownClient)
+                            {
+                                this.lastClients.Clear();
+                                this.lastClients.Add(client);
+                            }
                         }
 
                         this.packetFactory.Push(receiveBuffer);

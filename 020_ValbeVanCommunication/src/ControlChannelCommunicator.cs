@@ -327,9 +327,6 @@ namespace ValbeVanCommunication
                         }
                     }
                 }
-                // Set even when nothing was written; the acknowledge timeout is measured from
-                // here.
-                this.lastPacketSent = DateTime.Now;
             }
         }
 
@@ -431,6 +428,7 @@ namespace ValbeVanCommunication
                             // Packets without INeedAcknowledge are sent once and forgotten.
                             this.waitingForAck = this.packetWaitingForAck is QuanoTia.INeedAcknowledge;
                             this.SendPacket(this.packetWaitingForAck);
+                            this.lastPacketSent = DateTime.Now;
                             if (!this.waitingForAck)
                             {
                                 this.packetWaitingForAck = null;
