@@ -269,7 +269,6 @@ namespace ValbeVanCommunication
                     try
                     {
                         this.tcpClient.GetStream().Write(data, 0, dataLength);
-                        this.bytesSent += (uint) dataLength;
                     }
                     catch (Exception ex)
                     {
@@ -309,7 +308,6 @@ namespace ValbeVanCommunication
                                 try
                                 {
                                     client.GetStream().Write(data, 0, dataLength);
-                                    this.bytesSent += (uint) dataLength;
                                 }
                                 catch (SocketException ex)
                                 {
@@ -584,6 +582,11 @@ namespace ValbeVanCommunication
 
                 lock (this.packetWaitingForAckLocker)
                 {
+                    if (this.packetWaitingForAck == null)
+                    {
+                        return;
+                    }
+
                     if (acknowledgePacket.TelegramTypeOriginal == this.packetWaitingForAck.Header.TelegramType &&
                         acknowledgePacket.TelegramVersionOriginal == this.packetWaitingForAck.Header.Version)
                     {
