@@ -424,6 +424,7 @@ namespace EvraRel.FileManager
                 if (saveFileDialog.ShowDialog(this) != DialogResult.OK)
                 {
                     SetWarningMessage("save cancelled");
+                    ToggleControls(true);
                     return;
                 }
                 // The whole stream is read into one array, and the length is cast to int, so files
