@@ -142,7 +142,7 @@ namespace EvraRel.FileManager
 			{
 				throw new InvalidParameterException("file " + source + " does not exist");
 			}
-			string destination = destinationDirectoryContainsFilename ? destinationDirectory : Path.Combine(destinationDirectory, Path.GetFileName(source));
+			string destination = destinationDirectoryContainsFilename ? destinationDirectory : destinationDirectory.TrimEnd('/') + "/" + Path.GetFileName(source);
 			// Remote paths are sent absolute; a leading slash is added when missing.
 			if (!destination.StartsWith("/")) destination = "/" + destination;
 
