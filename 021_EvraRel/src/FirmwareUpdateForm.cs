@@ -285,6 +285,11 @@ namespace EvraRel
                         return;
                     }
 
+                    if (this.firmwareFileType == FirmwareTypeEnum.Unknown)
+                    {
+                        return;
+                    }
+
                     this.filePresent = true;
                 }
             }
