@@ -52,6 +52,7 @@ namespace EvraRel
         private readonly Color originalToolstripTextBackColor;
         private readonly Color originalComboBoxBackColor;
         private RecorderFormCommand CurrentCommand { get; set; }
+        private bool deviceConnected = true;
 
         private string LocalFilePathRecorderConfig => Path.Combine(Path.GetTempPath(), FileNameRecorderConfig);
         private string LocalFilePathRecorderError => Path.Combine(Path.GetTempPath(), FileNameRecorderError);
@@ -1059,11 +1060,18 @@ namespace EvraRel
                         case RecorderFormAction.DeleteFinished:
                             //delete error file next
                             this.SetInfoMessage("Deleting error file started.");
-                            this.tools.StartDeleteFile(this.DestFilePathRecorderError);                            
-                            // The state moves on only after the delete has been started; a
-                            // synchronous throw from StartDeleteFile is not caught here and leaves
-                            // the state at Download_Delete_Config.
-                            this.CurrentCommand = RecorderFormCommand.Download_Delete_Error;
+                            try
+                            {
+                                this.tools.StartDeleteFile(this.DestFilePathRecorderError);                            
+                                // The state moves on only after the delete has been started; a
+                                // synchronous throw from StartDeleteFile ends the command with an error.
+                                this.CurrentCommand = RecorderFormCommand.Download_Delete_Error;
+                            }
+                            catch (Exception e)
+                            {
+                                this.SetErrorMessage("Error while deleting error file: " + e.Message);
+                                commandFinished = true;
+                            }
                             break;
                         default:
                             this.SetErrorMessage("Unknown action while deleting config file: " + action_in.ToString());
@@ -1185,7 +1193,7 @@ namespace EvraRel
 
         /// <summary>
         /// Runs for every painted cell. It turns Download off first and turns it back on only when
-        /// the cell is valid, so the button reflects the last cell formatted, not the whole grid.
+        /// the cell is valid, every cell of the grid is valid and the device is connected.
         /// </summary>
         private void DgvOperations_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
@@ -1288,7 +1296,25 @@ namespace EvraRel
                     return;
             }
 
-            this.buttonDownloadConfiguration.Enabled = true;
+            this.buttonDownloadConfiguration.Enabled = this.deviceConnected && this.IsGridValid();
+        }
+
+        private bool IsGridValid()
+        {
+            foreach (DataGridViewRow row in this.dgvRecorder.Rows)
+            {
+                if (!this.IsTypeValid(row.Cells[ColumnType].Value) ||
+                    !this.IsCanControllerValid(row.Cells[ColumnCanController].Value) ||
+                    !this.IsBaudrateValid(row.Cells[ColumnBaudrate].Value) ||
+                    !this.IsStartConditionValid(row.Cells[ColumnStartCondition].Value) ||
+                    !this.IsFileSizeValid(row.Cells[ColumnFilesize].Value) ||
+                    !this.IsNrOfFilesValid(row.Cells[ColumnNrOfFiles].Value))
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         /// <summary>
@@ -1380,6 +1406,7 @@ namespace EvraRel
         {
             if (this.valbevanInterface.SelectedGateway.SerialNo == e.HwSerialNo)
             {
+                this.deviceConnected = false;
                 this.SetWarningMessage("Device disconnected!");
                 this.buttonDownloadConfiguration.Enabled = false;
                 this.buttonDeleteConfiguration.Enabled = false;
@@ -1396,6 +1423,7 @@ namespace EvraRel
         {
             if (this.valbevanInterface.SelectedGateway.SerialNo == e.HwSerialNo)
             {
+                this.deviceConnected = true;
                 this.SetInfoMessage("Device connected!");
                 this.buttonDownloadConfiguration.Enabled = true;
                 this.buttonDeleteConfiguration.Enabled = true;
