@@ -452,8 +452,8 @@ namespace EvraRel
 						new CANTxFailedException("Tx failed. Select A or B.")));
 			}
 
-			// Only the low 16 bits of COBID are sent.
-			packet.CobId = (uint)(ushort)package.COBID;
+			// The full COBID is sent.
+			packet.CobId = (uint)package.COBID;
 
 			if (package.Data != null)
 			{
