@@ -20,7 +20,7 @@ namespace QuanoTia.ControlCommunication
         public ushort FwSystemVersion { get { return EndianHelpers.GetUInt16LittleEndian(data, 15); } set { EndianHelpers.SetUInt16LittleEndian(data, 15, value); } }
         public ushort FwBootloaderVersion { get { return EndianHelpers.GetUInt16LittleEndian(data, 17); } set { EndianHelpers.SetUInt16LittleEndian(data, 17, value); } }
         public ushort FwAppVersion { get { return EndianHelpers.GetUInt16LittleEndian(data, 19); } set { EndianHelpers.SetUInt16LittleEndian(data, 19, value); } }
-        public byte Info { get { return data[29]; } set { data[29] = value; } }
+        public byte Info { get { return data[39]; } set { data[39] = value; } }
         /// <summary>
         /// Setters keep the other bits of Info: the own bit is cleared and the new value is or-ed
         /// in. For example, Info 0x02 with IsActive set to true gives 0x03.
