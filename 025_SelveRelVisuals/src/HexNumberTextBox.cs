@@ -210,7 +210,7 @@ namespace SelveRel.Visuals
                     {
                         // Assign the string for the checking
                         string strData = iData.GetData(DataFormats.Text).ToString();
-                        string oldText = this.Text;
+                        string oldText = base.Text;
                         if (this.SelectionLength > 0)
                         {
                             if (SelectionStart == 0)
