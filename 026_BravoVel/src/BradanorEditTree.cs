@@ -77,7 +77,7 @@ namespace BravoVel {
 					base.OnHitItem(x,y,dbl,hitPlusMinus, hitPath, column, rcColumn, button);
 				}
 				else
-					if (waitForDblClk) {
+					if (!waitForDblClk) {
 					dblClk=false;
 					waitForDblClk=true;
                     editParams.Set(x,y,dbl, hitPath, column,rcColumn);
