@@ -431,10 +431,14 @@ namespace BravoVel {
         }
 
         private void DoPaint() {
+            Graphics g = null;
+            Region oldClip = null;
+            Region visibleClip = null;
             try {
-                var g = Graphics.FromImage(backBuffer);
-                var oldClip = g.Clip;
-                g.Clip = VisibleRegion(oldClip);
+                g = Graphics.FromImage(backBuffer);
+                oldClip = g.Clip;
+                visibleClip = VisibleRegion(oldClip);
+                g.Clip = visibleClip;
                 // Locks the model object itself, which excludes anything else locking it; Model
                 // must be set before painting.
                 lock (Model) {
@@ -520,6 +524,11 @@ namespace BravoVel {
                 if (!DesignMode) {
                     throw;
                 }
+            }
+            finally {
+                if (visibleClip != null) visibleClip.Dispose();
+                if (oldClip != null) oldClip.Dispose();
+                if (g != null) g.Dispose();
             }
         }
 
