@@ -1011,9 +1011,10 @@ namespace ProtcolWindow.CANopen
 				public void Add(PackageCounter counter)
 				{
 					count += counter.Count;
-					// Only the newest package of the merged counter is added, so each UpdateItems
-					// cycle adds one sample, however many packages it carried.
-					lastPackages.Enqueue(counter.LastPackage);
+					// All packages kept by the merged counter are added, in order, so each
+					// package of an UpdateItems cycle is one sample.
+					foreach (ICanPackage package in counter.lastPackages)
+						lastPackages.Enqueue(package);
 					CleanLastPackageList();
 				}
 
@@ -1373,11 +1374,13 @@ namespace ProtcolWindow.CANopen
 
 			private LogWindow logWindow;
 			private ItemNode[] nodes = new ItemNode[MAX_ITEM_COUNT];
+			private FilteredNode filteredNode;
 
 			public LogModel(LogWindow logWindow)
 			{
 				this.logWindow = logWindow;
 				FilteredNode.InitInstance(logWindow);
+				filteredNode = FilteredNode.Instance;
 			}
 
 			public void GetText(string[] text)
@@ -1403,7 +1406,7 @@ namespace ProtcolWindow.CANopen
 				// With filtering active the last index is the filtered row, not a buffer item.
 				if (logWindow.IsFiltered && childIndex == Count - 1)
 				{
-					return FilteredNode.Instance;
+					return filteredNode;
 				}
 				else
 				{
@@ -2501,11 +2504,9 @@ namespace ProtcolWindow.CANopen
 					{
 						var selected = FocusedNode;
 						if (selected == null || selected.Length != 1) break;
-						if (Model.Count>0 && selected[0].Equals(Model.GetChild(0)))
+						if (Model.Count>0 && itemBuffer.Count>0 && selected[0].Equals(Model.GetChild(0)))
 						{
-							// Assumes the first row is a buffer item. With filtering on and an
-							// empty buffer, the only row is the filtered node and this index is
-							// out of range.
+							// Only taken when the buffer holds items, so index 0 is a buffer item.
 							RaiseEndReached(true, ((ICommPackage)((PackageErrorContainer)itemBuffer[0]).CanPackage).ID);
 							return true;
 						}
@@ -2549,9 +2550,11 @@ namespace ProtcolWindow.CANopen
 						}
 						else
 						{
-							// With filtering on the last row is the filtered node; its ID is that
-							// of the last filtered package.
-							id = ((LogModel.FilteredNode)Model.GetChild(lastIndex - 1)).ID;
+							// With filtering on in scroll mode the last row is the filtered node;
+							// its ID is that of the last filtered package.
+							var filteredNode = Model.GetChild(lastIndex - 1) as LogModel.FilteredNode;
+							if (filteredNode == null) break;
+							id = filteredNode.ID;
 						}
 
 						RaiseEndReached(false, id);
@@ -2611,10 +2614,16 @@ namespace ProtcolWindow.CANopen
 					// afterwards, so a pending filtered info may be published once.
 					UpdateItems();
 
+					if (Model.Count == 0)
+					{
+						displayingLogData = true;
+						return;
+					}
+
 					INode[] selectedItems;
 					if (up)
 					{
-						// Assumes the page is not empty; for an empty page the index is -1.
+						// An empty page returned above, so the index is at least 0.
 						INode parentNode = Model.GetChild(Model.Count - 1);
 						selectedItems = new INode[] { parentNode };
 						if (parentNode.Count > 0 && IsExpanded(selectedItems))
