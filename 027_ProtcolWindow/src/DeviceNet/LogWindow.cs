@@ -440,6 +440,8 @@ namespace ProtcolWindow.DeviceNet
 					if(p.DeviceNet.Stream == null)
 					{
 						PackageErrorContainer error = ((LogModel)Model).ReverseFind((IDeviceNetPackage)p.DeviceNet);
+						if(error == null)
+							return;
 						selectedNodes = new INode[]{new ItemNode(error)};
 					}
 					else
@@ -704,6 +706,7 @@ namespace ProtcolWindow.DeviceNet
 		class LogModel : INode
 		{
 			private LogWindow logWindow;
+			private FilteredNode filteredNode;
 			
 			/// <summary>
 			/// Holds at most MAX_ITEM_COUNT top-level entries. The ring buffer decides what happens
@@ -716,6 +719,7 @@ namespace ProtcolWindow.DeviceNet
 				this.logWindow = logWindow;
 
                 FilteredNode.InitInstance(logWindow);
+                filteredNode = FilteredNode.Instance;
 			}
 
 			public void Add(IDeviceNetPackage package)
@@ -770,7 +774,7 @@ namespace ProtcolWindow.DeviceNet
                 // occupy indexes 0 to itemBuffer.Count-1. With 5000 buffered items and a filter
                 // active, Count is 5001 and index 5000 yields the shared FilteredNode.
                 if (this.logWindow.IsFiltered && childIndex == this.Count-1)
-                    return FilteredNode.Instance;
+                    return filteredNode;
                 else
                     return new ItemNode((PackageErrorContainer)itemBuffer[childIndex]);
 			}
