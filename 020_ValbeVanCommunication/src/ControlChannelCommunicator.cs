@@ -333,20 +333,23 @@ namespace ValbeVanCommunication
         /// </summary>
         public void Send(ControlPacket packet, bool setWriteCounter = true)
         {
-            // Telegram type 0x5 and callers passing false keep the counter already in the header.
-            if (!(packet.Header.TelegramType == 0x5) && setWriteCounter)
+            lock (this.packetsToSend)
             {
-                packet.Header.Counter = ++this.counter;
-            }
+                // Telegram type 0x5 and callers passing false keep the counter already in the header.
+                if (!(packet.Header.TelegramType == 0x5) && setWriteCounter)
+                {
+                    packet.Header.Counter = ++this.counter;
+                }
             
-            var hasCrc16 = packet as QuanoTia.IHaveCheckSum;
-            if (hasCrc16 != null)
-            {
-                // Checksum covers every byte except the last two, which hold it, and is computed
-                // after the counter is stamped.
-                hasCrc16.CheckSum = QuanoTia.Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
+                var hasCrc16 = packet as QuanoTia.IHaveCheckSum;
+                if (hasCrc16 != null)
+                {
+                    // Checksum covers every byte except the last two, which hold it, and is computed
+                    // after the counter is stamped.
+                    hasCrc16.CheckSum = QuanoTia.Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
+                }
+                this.packetsToSend.Enqueue(packet);
             }
-            this.packetsToSend.Enqueue(packet);
 
             /* shortcut to ensure that packets are usually send at once with the first command and without waiting for the sender thread to get a break */
             if (!this.waitingForAck)

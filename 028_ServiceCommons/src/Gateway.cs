@@ -345,23 +345,25 @@ public class Gateway : IDisposable
 
         try
         {
-            if (packet.Header.TelegramType != 5 && setWriteCounter)
-                packet.Header.Counter = ++this.counter;
-
-            if (packet is IHaveCheckSum value)
-                value.CheckSum = Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
-
-            var sendData = new byte[packet.RawData.Length + 2];
-
-            sendData[0] = 0xAF;
-            sendData[1] = 0xFE;
-
-            packet.RawData.CopyTo(sendData, 2);
-
-            // AddRange under the lock keeps each frame contiguous, not interleaved with bytes from
-            // other producers.
             lock (this.writeLocker)
+            {
+                if (packet.Header.TelegramType != 5 && setWriteCounter)
+                    packet.Header.Counter = ++this.counter;
+
+                if (packet is IHaveCheckSum value)
+                    value.CheckSum = Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
+
+                var sendData = new byte[packet.RawData.Length + 2];
+
+                sendData[0] = 0xAF;
+                sendData[1] = 0xFE;
+
+                packet.RawData.CopyTo(sendData, 2);
+
+                // AddRange under the lock keeps each frame contiguous, not interleaved with bytes from
+                // other producers.
                 this.writeBytes.AddRange(sendData);
+            }
 
             this.writeBufferEvent.Set();
         }
