@@ -290,6 +290,9 @@ namespace ServiceCommons
       eotSent = false;
       xmodemTransferStarted = false;
       xmodemRequested = false;
+      IsXModemInit = false;
+      updateState = UpdateStateEnum.Init;
+      xModemRetryCounter = Usb2CanConnector.XModemRetryCount;
 
       // Makes gateway_DataReceived bypass the packet factory for the rest of the update.
       xModemMode = true;
@@ -605,6 +608,7 @@ namespace ServiceCommons
               {
                 //okay - gleich weitersenden
                 sendControlPacket = true;
+                this.fileWriteTimeout.Enabled = false;
 
                 //den Schreibkanal wieder freigeben
                 this.gateway.ReleaseWeakWriteBufferLock();
@@ -614,6 +618,7 @@ namespace ServiceCommons
             {
               //wir senden den fehlercode weiter
               sendControlPacket = true;
+              this.fileWriteTimeout.Enabled = false;
 
               //den Schreibkanal wieder freigeben
               this.gateway.ReleaseWeakWriteBufferLock();
