@@ -612,6 +612,7 @@ namespace System.Windows.Forms
 			{
 				// The whole buffer is copied in every case, including the early returns. Areas
 				// outside the clip keep the content left there by earlier paints.
+				g.Dispose();
 				e.Graphics.DrawImageUnscaled( backBuffer, 0, 0 );
 				base.OnPaint(e);
 			}
@@ -936,8 +937,9 @@ namespace System.Windows.Forms
 					{
 						// The marker is drawn directly onto the window, not into the buffer, so
 						// the next paint of that area removes it.
-						Graphics.FromHwnd(tree.Handle).DrawLine( p, 
-							0, top, tree.Bounds.Width, top  );
+						using( Graphics g = Graphics.FromHwnd(tree.Handle) )
+							g.DrawLine( p, 
+								0, top, tree.Bounds.Width, top  );
 					}
 				}
 				nLastQue = nItem;
