@@ -1629,7 +1629,7 @@ namespace EvraRel
                             break;
                         }
 
-                        if (s.Data.Length == packet.CanDataLen)
+                        if ((s.Data != null ? s.Data.Length : 0) == packet.CanDataLen)
 						{
 							var isMatch = true;
 

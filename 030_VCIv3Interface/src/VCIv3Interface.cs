@@ -357,7 +357,7 @@ namespace VCIv3Interface
 			{
 				if (TxEcho)
 				{
-					pendingSendQueue.Add(package);
+					lock (pendingSendQueue) {pendingSendQueue.Add(package);}
 					return result;
 				}
 				else if (PackageSent != null)
@@ -461,7 +461,7 @@ namespace VCIv3Interface
 				// Releases all handles. The lazy properties reopen them when the line goes online
 				// again.
 				Dispose(false);
-				pendingSendQueue.Clear();
+				lock (pendingSendQueue) {pendingSendQueue.Clear();}
 				Online= true;
 				initialized= true;
 			}
@@ -1016,12 +1016,16 @@ namespace VCIv3Interface
 									if (readMsg.SelfReceptionRequest)
 									{
 										bool identical= true;
+										Can.ICanOutgoing confirmed= null;
+										lock (pendingSendQueue)
+										{
 										for (int j= 0; j < pendingSendQueue.Count; j++)
 										{
 											Can.ICanOutgoing tx= (Can.ICanOutgoing)pendingSendQueue[j];
 											if (readMsg.Identifier == tx.COBID &&
 												readMsg.RemoteTransmissionRequest == tx.RTR)
 											{
+												identical= true;
 												if (tx.RTR)
 												{
 													if (readMsg.DataLength == tx.DLC)
@@ -1034,7 +1038,7 @@ namespace VCIv3Interface
 													}
 
 												}
-												else if (readMsg.DataLength == tx.Data.Length)
+												else if (readMsg.DataLength == (tx.Data != null ? tx.Data.Length : 0))
 												{
 													for (int dig= 0; dig < readMsg.DataLength; dig++)
 													{
@@ -1044,6 +1048,10 @@ namespace VCIv3Interface
 															break;
 														}
 													}
+												}
+												else
+												{
+													identical= false;
 												}
 												if (identical)
 												{
@@ -1074,7 +1082,7 @@ namespace VCIv3Interface
 													lastPackageReceived= msgTime;
 													tx.Time= msgTime.AddTicks(startDateTime.Ticks);
 
-													if (PackageSent != null) {PackageSent(tx);}
+													confirmed= tx;
 													// Removing the confirmed package lets a later echo
 													// of an identical frame confirm the next queued
 													// copy.
@@ -1085,6 +1093,8 @@ namespace VCIv3Interface
 												}
 											}
 										}
+										}
+										if (confirmed != null && PackageSent != null) {PackageSent(confirmed);}
 									}
 								}
 							}
@@ -1125,7 +1135,7 @@ namespace VCIv3Interface
 						}
 						else
 						{
-							Thread.Sleep(BaudRate.Bps/10);
+							Thread.Sleep(100);
 						}
 					}
 				}
