@@ -54,6 +54,24 @@ namespace SysaTix.Tests.CanBus
         }
 
         [Fact]
+        public void TextLog_WithOneFrame_ReadsItBack()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                using (var log = new CanLog(file))
+                    log.Received(new global::Can.ICanIncoming[] { new CanIncoming(0x181, new byte[] { 0x01 }, DateTime.Now) });
+
+                using (var read = new CanLog(file, true))
+                    Assert.Equal(new[] { 0x181 }, read.Get(0, (int)read.Count).Select(p => p.COBID).ToArray());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void MemoryLog_DropsTheOldestPackagesBeyondItsCapacity()
         {
             var log = new MemoryCanLog(3);
