@@ -55,6 +55,35 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
+        /// <summary>An interface that is online but whose sending fails, as when the bus goes offline.</summary>
+        private sealed class FailingInterface : TestCanInterface
+        {
+            public volatile bool Tried;
+            public override string Name => "failing";
+            public override bool Send(Can.ICanOutgoing package) { Tried = true; throw new InvalidOperationException("bus off"); }
+            public override void Dispose() { }
+        }
+
+        // J19: a scan whose sending fails still ends, and the scan button is offered again.
+        [Fact]
+        public void ScanThatCannotSend_EndsAndOffersTheScanAgain()
+        {
+            using (var bus = new FailingInterface { Online = true })
+            using (var canInterface = new ActiveCanInterface { Active = bus })
+            using (var form = new Form())
+            {
+                var control = new BusInfoControl(new NoDocuments()) { CanInterface = canInterface, Dock = DockStyle.Fill, BusInfo = new BusInfo() };
+                form.Controls.Add(control);
+                form.Show();
+                var toolBar = control.Controls.OfType<ToolStrip>().Single();
+                ToolStripItem scan = toolBar.Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == "Scan");
+                Invoke(toolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(scan));
+
+                FieldInfo inProgress = typeof(BusInfoControl).GetField("scanInrogress", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(Ui.Pump(() => bus.Tried && !(bool)inProgress.GetValue(control) && scan.Enabled, 10000));
+            }
+        }
+
         // J19: NMT commands of the bus info menu, to the selected node or to all, change what its heartbeat says.
         [Fact]
         public void NmtCommands_ChangeTheHeartbeatOfTheNode()
