@@ -144,6 +144,30 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
+        // J18: the bus info saved at exit (settings) comes back with every PDO and its mapping.
+        [Fact]
+        public void SavedBusInfo_LoadsBackEveryPdoWithItsMapping()
+        {
+            var device = new BusInfo.Device { NodeNumber = 5 };
+            var pdos = (IDeviceWritable)device.DeviceInfo;
+            pdos.AddRPdo(0x205, 0);
+            pdos.AddRPdoMapEntry(0, 0, 16, 0x6200, 1);
+            pdos.AddRPdo(0x305, 1);
+            pdos.AddRPdoMapEntry(1, 0, 8, 0x6200, 2);
+            pdos.AddTPdo(0x185, 0);
+            pdos.AddTPdoMapEntry(0, 0, 8, 0x6000, 1);
+            var saved = new BusInfo();
+            saved.AddDevice(device);
+
+            var loaded = new BusInfo();
+            loaded.Load(saved.Save());
+
+            IDeviceInfo back = loaded.Devices.Single().DeviceInfo;
+            Assert.Equal(new[] { 0x205, 0x305, 0x185 }, new[] { back.GetCobIDForRPdo(0), back.GetCobIDForRPdo(1), back.GetCobIDForTPdo(0) });
+            Assert.Equal(2, back.GetRPdoMapping()[1].Entries.Single().Subindex);
+            Assert.Equal(0x6000, back.GetTPdoMapping()[0].Entries.Single().Index);
+        }
+
         // J18 in the main window: a node number set in the property editor is the device's in the
         // bus info window, the log manager's bus and the CANopen decoder (the SDO of node 5, no
         // longer hidden by the device, decodes), and again after a restart (settings).
