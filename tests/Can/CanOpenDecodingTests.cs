@@ -84,6 +84,36 @@ namespace SysaTix.Tests.CanBus
         }
 
         [Fact]
+        public void BlockDownload_WithAShortLastBlock_CompletesWithItsCrcChecked()
+        {
+            var stream = (IStream)Frame(0x605, Bytes("C6 00 20 00 11 00 00 00"));   // CRC, 17 bytes
+            Frame(0x585, Bytes("A4 00 20 00 02 00 00 00"));   // CRC, 2 segments a block
+            Frame(0x605, Bytes("01 01 02 03 04 05 06 07"));
+            Frame(0x605, Bytes("02 08 09 0A 0B 0C 0D 0E"));
+            Frame(0x585, Bytes("A2 02 02 00 00 00 00 00"));   // both acknowledged
+            Frame(0x605, Bytes("81 0F 10 11 00 00 00 00"));   // last block: one segment
+            Frame(0x585, Bytes("A2 01 02 00 00 00 00 00"));
+            Frame(0x605, Bytes("D1 13 DB 00 00 00 00 00"));   // 4 bytes unused, CRC DB13
+            Frame(0x585, Bytes("A1 00 00 00 00 00 00 00"));
+
+            Assert.Null(errors);
+            Assert.Equal(Status.Completed, stream.Status);
+            Assert.Contains("17/17 bytes complete, CRC OK", stream.Description);
+        }
+
+        [Fact]
+        public void BlockDownload_AbortedByTheClient_EndsAborted()
+        {
+            var stream = (IStream)Frame(0x605, Bytes("C6 00 20 00 11 00 00 00"));
+            Frame(0x585, Bytes("A4 00 20 00 02 00 00 00"));
+            Frame(0x605, Bytes("01 01 02 03 04 05 06 07"));
+            var abort = Frame(0x605, Bytes("80 00 20 00 00 00 04 05"));
+
+            Assert.Equal(KindOf.SdoAbortTransfer, ((ICanOpenPackage)abort).KindOf);
+            Assert.Equal(Status.Aborted, stream.Status);
+        }
+
+        [Fact]
         public void SegmentWithWrongToggleBit_IsReportedAsError()
         {
             Frame(0x605, Bytes("40 08 10 00 00 00 00 00"));
