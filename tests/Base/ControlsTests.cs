@@ -21,6 +21,17 @@ namespace SysaTix.Tests.Base
             Assert.Equal(0, data[1]);
         }
 
+        // A full ring buffer (the log windows keep their frames in one) drops only its oldest entry on Add.
+        [Fact]
+        public void RingBuffer_AddToAFullBufferDropsOnlyTheOldest()
+        {
+            var ring = new RingBuffer(3);
+            for (int i = 1; i <= 5; i++)
+                ring.Add(i);
+            Assert.Equal(3, ring.Count);
+            Assert.Equal(new object[] { 3, 4, 5 }, new[] { ring[0], ring[1], ring[2] });
+        }
+
         class LazyItem : TreeListViewItem
         {
             public LazyItem(string text) : base(text) { }
