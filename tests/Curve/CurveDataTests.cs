@@ -65,6 +65,32 @@ namespace SysaTix.Tests.CurveLibrary
             return lines;
         }
 
+        // Cumulated bars sum the curves of an axis into a copy; the stacked curves keep their own values.
+        [Fact]
+        public void CumulatedBarsLeaveTheStackedCurvesUnchanged()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("1,2,3 10,20,30", program.Call(typeof(CurveDataTests), nameof(StackBars)));
+        }
+
+        static string StackBars()
+        {
+            using (CCurve curve = NewCurve())
+            {
+                curve.AddX(new CCValues(new[] { 1, 2, 3 }, new CCAxis("Zeit")));
+                CCAxis count = new CCAxis("Anzahl"), level = new CCAxis("Pegel");
+                CCValues a = new CCValues(new int?[] { 1, 2, 3 }, count), c = new CCValues(new double?[] { 10, 20, 30 }, level);
+                foreach (CCValues v in new[] { a, new CCValues(new int?[] { 4, 5, 6 }, count), c, new CCValues(new double?[] { 2, 2, 2 }, level) })
+                {
+                    v.Style.BarCumulative = true;
+                    curve.AddY(v);
+                }
+                curve.BeginUpdate();
+                curve.EndUpdate();
+                return a[0] + "," + a[1] + "," + a[2] + " " + c[0] + "," + c[1] + "," + c[2];
+            }
+        }
+
         // Settings written to the buffer (as the curve window stores them) bring back a changed style.
         [Fact]
         public void StyleComesBackFromThePersistenceBuffer()
