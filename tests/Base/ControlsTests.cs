@@ -32,6 +32,26 @@ namespace SysaTix.Tests.Base
             Assert.Equal(new object[] { 3, 4, 5 }, new[] { ring[0], ring[1], ring[2] });
         }
 
+        class PasteBox : SelveRel.Visuals.HexNumberTextBox
+        {
+            public void SendPaste() { Message m = Message.Create(Handle, 0x302, System.IntPtr.Zero, System.IntPtr.Zero); WndProc(ref m); }
+        }
+
+        // Pasting at the end of a hex box whose text starts with a space (the index boxes of the object
+        // directory export) is checked without an exception.
+        [Fact]
+        public void HexNumberTextBox_PasteAfterALeadingSpace()
+        {
+            using (var box = new PasteBox())
+            {
+                box.Text = "1";
+                box.SelectedText = " ";
+                box.SelectionStart = 2;
+                Clipboard.SetText("2");
+                Assert.Null(Record.Exception(() => box.SendPaste()));
+            }
+        }
+
         class LazyItem : TreeListViewItem
         {
             public LazyItem(string text) : base(text) { }
