@@ -119,5 +119,37 @@ namespace SysaTix.Tests.DeviceNet
             }
             File.Delete(file);
         }
+
+        [Fact]
+        public void DeletingAStartedPolledConnection_ReleasesIt()
+        {
+            string file = Dio("<connection type=\"Poll\" tool=\"63\" device=\"10\" rate=\"50\" acknowledged=\"False\" txdata=\"01 02 03 04\">" + Paths + "</connection>");
+            using (var bus = new SlaveBus())
+            using (var form = new Form())
+            {
+                var control = new IOConnectionControl(bus.Active) { Dock = DockStyle.Fill };
+                form.Controls.Add(control);
+                form.Show();
+                Assert.True(control.Load(file));
+
+                PressEnter(control, 0);
+                Assert.Equal("01 02 03 04", AwaitText(control.Items[0].SubItems[1], "01 02 03 04"));
+                control.OnDelete(control, EventArgs.Empty);
+                Assert.Empty(control.Items);
+                // the deleted connection is released: another master may allocate the slave
+                new AllocateMscs(new Config(bus.Active, 5, SlaveBus.Mac)).Dispose();
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void OverlongSegmentedMessage_IsAnError()
+        {
+            // expected 10 data bytes; two segments bring 7 + 7
+            var message = new RxIOMessage("cyclic", 0x3CA, 10);
+            message.Process(new CanComm.ICanPackage[] { new CanComm.CanIncoming(0x3CA, new byte[8], DateTime.Now), new CanComm.CanIncoming(0x3CA, new byte[8], DateTime.Now) });
+            Assert.True(message.Error);
+            Assert.False(message.Complete);
+        }
     }
 }

@@ -188,6 +188,29 @@ namespace SysaTix.Tests.DeviceNetEds
             Assert.Empty(messages.Items); // the files read back without errors
         }
 
+        // A multi-line comment edited in the property editor reads back with the line breaks typed.
+        [Fact]
+        public void MultiLineCommentsReadBackAsTyped()
+        {
+            using (var program = new ProgramDomain())
+                program.Call(typeof(EdsEditorTests), nameof(EditComments));
+        }
+
+        static void EditComments()
+        {
+            Settle();
+            EmptyPool();
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            TreeListView edsTree = Field<TreeListView>(window, "edsTree");
+            Click(window, "toolBar2", EdsWindow.Icon.NewRack);
+            foreach (string item in new[] { "File", "Device", "Modular" })
+            {
+                Set(Item(edsTree, item), "properties.comment", "first\r\nsecond");
+                CanPropertyBag bag = ((IHaveProperties)Item(edsTree, item)).Property;
+                Assert.Equal("first\r\nsecond", TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), "properties.comment")].GetValue(bag));
+            }
+        }
+
         // The configuration opens the vendor's pool files to edit; it neither makes nor deletes files.
         [Fact]
         public void ConfigurationEditsThePoolFilesOnly()
