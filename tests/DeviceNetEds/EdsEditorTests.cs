@@ -211,6 +211,31 @@ namespace SysaTix.Tests.DeviceNetEds
             }
         }
 
+        // A typed member reference that starts like a parameter but has no number is taken as typed.
+        [Fact]
+        public void TypedMemberReferenceWithoutNumberIsKept()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("ParamA", program.Call(typeof(EdsEditorTests), nameof(TypeMemberReference)));
+        }
+
+        static string TypeMemberReference()
+        {
+            Settle();
+            EmptyPool();
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            TreeListView edsTree = Field<TreeListView>(window, "edsTree");
+            Click(window, "toolBar2", EdsWindow.Icon.NewRack);
+            Click(window, "toolBar1", EdsWindow.Icon.Assem);
+            TreeListViewItem assem = Item(edsTree, "Assemblies", "Assem", "1 -");
+            edsTree.FocusedItem = assem;
+            Click(window, "toolBar1", EdsWindow.Icon.AssemMember);
+            TreeListViewItem member = assem.Items[0];
+            Set(member, "properties.reference", "ParamA");
+            CanPropertyBag bag = ((IHaveProperties)member).Property;
+            return (string)TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), "properties.reference")].GetValue(bag);
+        }
+
         // The configuration opens the vendor's pool files to edit; it neither makes nor deletes files.
         [Fact]
         public void ConfigurationEditsThePoolFilesOnly()
