@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Eds.CODB;
 using Eds.ObjDir;
 using Xunit;
@@ -135,6 +136,34 @@ DefaultValue=1500
 
             new EdsWriter().Write(dcf, od, codb, true);
             Assert.DoesNotContain(";speed set point", File.ReadAllText(dcf));
+        }
+
+        [Fact]
+        public void InvalidObjectDeclarationIsReportedAndReadGoesOn()
+        {
+            var messages = new MessageList();
+            EdsReader.SetMessageWindow(messages);
+            string text = Head + Body.Replace("SupportedObjects=1\n1=0x1800", "SupportedObjects=2\n1=0x1800\n2=0xZZ");
+            ObjectDirectory od = new EdsReader(null).Read(Write("node_baddecl.eds", text));
+
+            Assert.NotNull(od.FindObject(0x1800));
+            Assert.Contains(messages.Messages, m => m.Value.Contains("2=0xZZ"));
+        }
+
+        [Fact]
+        public void DcfWriteGivesVarNameAndLimitsOnce()
+        {
+            EdsReader.SetMessageWindow(new MessageList());
+            string text = Head + Body.Replace("DefaultValue=1500", "DefaultValue=1500\nVarName=speed")
+                .Replace("SubNumber=1", "SubNumber=1\nCompactSubObj=1\nDataType=0x0007\nAccessType=rw\nLowLimit=1\nHighLimit=9");
+            ObjectDirectory od = new EdsReader(null).Read(Write("node_varname.eds", text));
+
+            string dcf = Path.Combine(Path.GetTempPath(), "node_varname_out.eds");
+            Assert.True(new EdsWriter().Write(dcf, od, null, false));
+            string written = File.ReadAllText(dcf);
+            Assert.Single(Regex.Matches(written, "VarName=speed"));
+            Assert.Single(Regex.Matches(written, "LowLimit=1\r\n"));
+            Assert.Single(Regex.Matches(written, "HighLimit=9"));
         }
 
         [Fact]
