@@ -101,6 +101,31 @@ namespace SysaTix.Tests.Commands
             Assert.Equal(sent, bus.Count(0x301));
         }
 
+        // J27: a cyclic RTR command is sent with its own data length every cycle.
+        [Fact]
+        public void CyclicRtrCommandKeepsItsDataLength()
+        {
+            Insert(new CANCommand(tree, tree, "rtr", 0x182, "", 20, CANCommand.CMDType.RTR)).DLC = 2;
+
+            tree.SingleSelect(0);
+            tree.Send();
+            Assert.True(WaitFor(() => bus.Count(0x182) >= 2));
+            tree.Stop();
+            Assert.All(bus.Frames.Where(f => f.COBID == 0x182), f => Assert.Equal((byte)2, f.DLC));
+        }
+
+        // J26: undoing a new base ID gives the command its old COB-ID back.
+        [Fact]
+        public void UndoOfBaseIdRestoresTheCobId()
+        {
+            CANCommand command = Insert(new CANCommand(tree, tree, "b", 0x600, "", 0, CANCommand.CMDType.Raw));
+            command.DoSetNodeNrCommand(5);
+            command.DoSetBaseIDCommand(0x200);
+            Assert.Equal(0x205, command.cobID.ID);
+            tree.Undo(1);
+            Assert.Equal(0x605, command.cobID.ID);
+        }
+
         // J28: a send action written by the user is compiled and runs instead of the plain send.
         [Fact]
         public void SendActionCompilesAndRuns()
