@@ -94,5 +94,37 @@ namespace SysaTix.Tests.CanOpen
                 Assert.Equal("EMCY with wrong length", value("Protocol errors/Error"));
             }
         }
+
+        // J16: in jitter mode every frame of one refresh is a sample. One frame, then 300 ms
+        // later two more in one refresh: the gaps are about 300 ms and about 0, so the jitter
+        // is about 300 ms.
+        [Fact]
+        public void JitterMode_TakesEveryFrameOfARefresh()
+        {
+            using (var node = new SimulatedNode(1, 1))
+            using (var canInterface = new ActiveCanInterface())
+            using (var window = new ProtcolWindow.CANopen.LogWindow())
+            using (var logManager = new SysaTix.LogWindow.LogManager(canInterface))
+            {
+                canInterface.Active = node;
+                node.Online = true;
+                canInterface.Protocol = new CanOpenProtocol.CanOpenProtocol(new BusInfo());
+                logManager.Add(window);
+                typeof(ProtcolWindow.CANopen.LogWindow).GetMethod("OnJitterMode", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+                Func<string> pdo = () => Rows(window).Select(Text).FirstOrDefault(r => r.Contains("TxPDO 1"));
+
+                node.Emit(0x186, 0x01);
+                Assert.True(Ui.Pump(() => { logManager.UpdateLogWindows(); return pdo()?.StartsWith("1 ") == true; }, 5000));
+                System.Threading.Thread.Sleep(300);
+                node.Emit(0x186, 0x02);
+                node.Emit(0x186, 0x03);
+                System.Threading.Thread.Sleep(300);
+                Assert.True(Ui.Pump(() => { logManager.UpdateLogWindows(); return pdo()?.StartsWith("3 ") == true; }, 5000), pdo());
+
+                string row = pdo();
+                TimeSpan jitter = TimeSpan.Parse(row.Substring(row.LastIndexOf("+/- ") + 4).TrimEnd(')'));
+                Assert.True(jitter > TimeSpan.FromMilliseconds(200), row);
+            }
+        }
     }
 }
