@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using EvraRel;
 using QuanoTia;
@@ -46,6 +49,51 @@ namespace SysaTix.Tests.Gateway
 
                     gatewayInterface.SelectedGateway = gateways[2];
                     Assert.Equal(CanControllerInfoEnum.CAN1, gatewayInterface.CommLine);
+                }
+            }
+        }
+
+        [Fact]
+        public void Send_ExtendedFrameGoesOutWithItsWholeIdentifier()
+        {
+            int port;
+            using (var probe = new UdpClient(0))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            // The service names one gateway whose data channel is the test's UDP port.
+            using (var service = new ControlChannelCommunicator((int)ControlPorts.ValbeVanService))
+            using (var device = new Communicator(port))
+            {
+                var frames = new BlockingCollection<CanDataPacket>();
+                service.Init();
+                service.PacketReceived += (s, e) =>
+                {
+                    if (e.Packet is RequestGatewaysPacket)
+                        service.Send(new GatewayInfoPacket { HwSerialNo = 100, HwId = (ushort)HardwareIdEnum.Usb2Can, Port1 = (uint)port, IsActive = true });
+                };
+                device.Init();
+                device.PacketReceived += (s, e) =>
+                {
+                    if (e.Packet is CanDataPacket)
+                        frames.Add((CanDataPacket)e.Packet);
+                };
+
+                using (var gatewayInterface = new ValbeVanInterface(null))
+                {
+                    var deadline = DateTime.Now.AddSeconds(10);
+                    while (gatewayInterface.Gateways.Count < 1 && DateTime.Now < deadline)
+                        Thread.Sleep(100);
+                    gatewayInterface.SelectedGateway = gatewayInterface.Gateways.Single();
+                    gatewayInterface.BaudRate = gatewayInterface.SupportedBaudRates.First(b => b.Bps == 250000);
+                    gatewayInterface.CAN20Aactive = false;
+                    gatewayInterface.CAN20Bactive = true;
+                    gatewayInterface.Online = true;
+
+                    Assert.True(gatewayInterface.Send(new CanComm.CanOutgoing("J1939", 0x18FEF100, new byte[] { 1, 2, 3 })));
+
+                    CanDataPacket frame;
+                    Assert.True(frames.TryTake(out frame, 5000));
+                    Assert.IsType<Can20bDataPacket>(frame);
+                    Assert.Equal(0x18FEF100u, frame.CobId);
                 }
             }
         }
