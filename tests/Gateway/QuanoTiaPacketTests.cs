@@ -25,6 +25,18 @@ namespace SysaTix.Tests.Gateway
         }
 
         [Fact]
+        public void GatewayInfo_FlagsAndPortNameKeepTheirValues()
+        {
+            // As the service fills it: the flags, then the serial port's name.
+            var info = new QuanoTia.ControlCommunication.GatewayInfoPacket { IsActive = false, HasError = false, ComPortName = "COM3" };
+            Assert.False(info.IsActive);
+            Assert.False(info.HasError);
+
+            info.IsActive = true;
+            Assert.Equal("COM3", info.ComPortName);
+        }
+
+        [Fact]
         public void PacketFactory_DecodesAFramedPacketAndDropsOneWithABadCrc()
         {
             var sent = new ReadWriteValuePacket { Index = 1, SubIndex = 1, Value = 125000, Action = ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten };
