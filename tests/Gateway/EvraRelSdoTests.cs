@@ -91,6 +91,30 @@ namespace SysaTix.Tests.Gateway
         }
 
         [Fact]
+        public void AcknowledgedPacket_TimesOutWhileOtherPacketsKeepGoingOut()
+        {
+            // A gateway that never acknowledges, while CAN frames go out more often than the
+            // acknowledge timeout.
+            int port = FreeUdpPort();
+            using (var gateway = new UdpClient(port))
+            using (var communicator = new Communicator(FreeUdpPort()))
+            {
+                var timedOut = new ManualResetEvent(false);
+                communicator.SetTimeout(200);
+                communicator.PacketTimedout += (s, e) => timedOut.Set();
+                communicator.Init();
+                communicator.Connect("127.0.0.1", port);
+
+                communicator.Send(new ReadWriteValuePacket { Index = 0x10, SubIndex = 1, Value = 1 });
+                var until = DateTime.Now.AddSeconds(5);
+                while (!timedOut.WaitOne(50) && DateTime.Now < until)
+                    communicator.Send(new Can20aDataPacket { CobId = 0x100 });
+
+                Assert.True(timedOut.WaitOne(0));
+            }
+        }
+
+        [Fact]
         public void Settings_SucceedOnlyWhenTheGatewayConfirmsThem()
         {
             // The gateway takes master nodes 1..127 and reports an MMC card but no USB disk.
