@@ -431,4 +431,78 @@ namespace SysaTix.Tests.Gateway
             return text;
         }
     }
+
+    /// <summary>The service's firmware update of a gateway (XModem over its serial port), against a boot loader played here.</summary>
+    public class GatewayFirmwareUpdateTests
+    {
+        [Fact]
+        public void FirmwareUpdate_FailsWhenTheBootLoaderKeepsRefusingTheFirstBlock()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sysatix-fw-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(folder);
+            string servicePort = Path.Combine(folder, "gw"), devicePort = Path.Combine(folder, "dev");
+            string image = Path.Combine(folder, "Application.bin");
+            File.WriteAllBytes(image, new byte[2000]);
+            var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + servicePort + " pty,raw,echo=0,link=" + devicePort) { UseShellExecute = false });
+            var gateway = new ServiceCommons.Gateway(HardwareIdEnum.Usb2Can) { Port = servicePort };
+            try
+            {
+                for (int i = 0; i < 50 && !(File.Exists(servicePort) && File.Exists(devicePort)); i++)
+                    Thread.Sleep(100);
+                // the service's log, which the connector writes to
+                using (new ServiceCommons.Log("SysaTixTests", "SysaTixTestGatewayService"))
+                using (var input = new FileStream(devicePort, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1))
+                using (var output = new FileStream(devicePort, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+                using (var connector = new ServiceCommons.Usb2CanConnector(gateway, HardwareIdEnum.Usb2Can))
+                {
+                    var failed = new ManualResetEvent(false);
+                    connector.XModemFailed += (s, e) => failed.Set();
+                    // The boot loader answers the update request with 'C', then each block with NAK.
+                    new Thread(() =>
+                    {
+                        try
+                        {
+                            var buffer = new byte[2048];
+                            int read, blockBytes = -1;
+                            while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                if (blockBytes < 0 && buffer[0] == 0x02)
+                                    blockBytes = 0;
+                                if (blockBytes < 0)
+                                {
+                                    output.Write(new[] { (byte)'C' }, 0, 1);
+                                    output.Flush();
+                                    continue;
+                                }
+                                blockBytes += read;
+                                if (blockBytes >= 1029)
+                                {
+                                    blockBytes = 0;
+                                    output.Write(new byte[] { 0x15 }, 0, 1);
+                                    output.Flush();
+                                }
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            // the port was closed
+                        }
+                    }) { IsBackground = true }.Start();
+
+                    connector.InitUpdate(image);
+
+                    Assert.True(failed.WaitOne(20000));
+                }
+            }
+            finally
+            {
+                gateway.Dispose();
+                if (!socat.HasExited)
+                    socat.Kill();
+                socat.WaitForExit(5000);
+                socat.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
 }
