@@ -53,9 +53,9 @@ namespace DeviceNetIOConnection
 				// The array is copied so that later changes by the caller do not alter what is
 				// sent.
 				outputData = (byte[])data.Clone();
-				// Until poll messaging is allocated the consumed size is not known;
+				// Until the package rate is set the consumed size is not known;
 				// StartCommunication trims once it has read it.
-				if (polledMscs != null)
+				if (actualPackageRate > 0)
 				{
 					// trim data
 					TrimOutputData(consumedConnSize);
@@ -165,7 +165,15 @@ namespace DeviceNetIOConnection
 					TrimOutputData(consumedConnSize);
 
 					// A due time of 0 sends the first poll immediately.
-					pollTimer = new Timer(new TimerCallback(TimeElapsed), null, 0, actualPackageRate);
+					lock(this)
+					{
+						if (disposed)
+						{
+							polledMscs.Dispose();
+							return;
+						}
+						pollTimer = new Timer(new TimerCallback(TimeElapsed), null, 0, actualPackageRate);
+					}
 				}
 			}
 			catch (ThreadAbortException)

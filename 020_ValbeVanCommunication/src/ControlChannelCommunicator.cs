@@ -269,7 +269,6 @@ namespace ValbeVanCommunication
                     try
                     {
                         this.tcpClient.GetStream().Write(data, 0, dataLength);
-                        this.bytesSent += (uint) dataLength;
                     }
                     catch (Exception ex)
                     {
@@ -309,7 +308,6 @@ namespace ValbeVanCommunication
                                 try
                                 {
                                     client.GetStream().Write(data, 0, dataLength);
-                                    this.bytesSent += (uint) dataLength;
                                 }
                                 catch (SocketException ex)
                                 {
@@ -327,9 +325,6 @@ namespace ValbeVanCommunication
                         }
                     }
                 }
-                // Set even when nothing was written; the acknowledge timeout is measured from
-                // here.
-                this.lastPacketSent = DateTime.Now;
             }
         }
 
@@ -338,20 +333,23 @@ namespace ValbeVanCommunication
         /// </summary>
         public void Send(ControlPacket packet, bool setWriteCounter = true)
         {
-            // Telegram type 0x5 and callers passing false keep the counter already in the header.
-            if (!(packet.Header.TelegramType == 0x5) && setWriteCounter)
+            lock (this.packetsToSend)
             {
-                packet.Header.Counter = ++this.counter;
-            }
+                // Telegram type 0x5 and callers passing false keep the counter already in the header.
+                if (!(packet.Header.TelegramType == 0x5) && setWriteCounter)
+                {
+                    packet.Header.Counter = ++this.counter;
+                }
             
-            var hasCrc16 = packet as QuanoTia.IHaveCheckSum;
-            if (hasCrc16 != null)
-            {
-                // Checksum covers every byte except the last two, which hold it, and is computed
-                // after the counter is stamped.
-                hasCrc16.CheckSum = QuanoTia.Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
+                var hasCrc16 = packet as QuanoTia.IHaveCheckSum;
+                if (hasCrc16 != null)
+                {
+                    // Checksum covers every byte except the last two, which hold it, and is computed
+                    // after the counter is stamped.
+                    hasCrc16.CheckSum = QuanoTia.Crc.CalcCrc16(packet.RawData, packet.RawData.Length - 2);
+                }
+                this.packetsToSend.Enqueue(packet);
             }
-            this.packetsToSend.Enqueue(packet);
 
             /* shortcut to ensure that packets are usually send at once with the first command and without waiting for the sender thread to get a break */
             if (!this.waitingForAck)
@@ -431,6 +429,7 @@ namespace ValbeVanCommunication
                             // Packets without INeedAcknowledge are sent once and forgotten.
                             this.waitingForAck = this.packetWaitingForAck is QuanoTia.INeedAcknowledge;
                             this.SendPacket(this.packetWaitingForAck);
+                            this.lastPacketSent = DateTime.Now;
                             if (!this.waitingForAck)
                             {
                                 this.packetWaitingForAck = null;
@@ -586,6 +585,11 @@ namespace ValbeVanCommunication
 
                 lock (this.packetWaitingForAckLocker)
                 {
+                    if (this.packetWaitingForAck == null)
+                    {
+                        return;
+                    }
+
                     if (acknowledgePacket.TelegramTypeOriginal == this.packetWaitingForAck.Header.TelegramType &&
                         acknowledgePacket.TelegramVersionOriginal == this.packetWaitingForAck.Header.Version)
                     {

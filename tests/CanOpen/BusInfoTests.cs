@@ -55,6 +55,35 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
+        /// <summary>An interface that is online but whose sending fails, as when the bus goes offline.</summary>
+        private sealed class FailingInterface : TestCanInterface
+        {
+            public volatile bool Tried;
+            public override string Name => "failing";
+            public override bool Send(Can.ICanOutgoing package) { Tried = true; throw new InvalidOperationException("bus off"); }
+            public override void Dispose() { }
+        }
+
+        // J19: a scan whose sending fails still ends, and the scan button is offered again.
+        [Fact]
+        public void ScanThatCannotSend_EndsAndOffersTheScanAgain()
+        {
+            using (var bus = new FailingInterface { Online = true })
+            using (var canInterface = new ActiveCanInterface { Active = bus })
+            using (var form = new Form())
+            {
+                var control = new BusInfoControl(new NoDocuments()) { CanInterface = canInterface, Dock = DockStyle.Fill, BusInfo = new BusInfo() };
+                form.Controls.Add(control);
+                form.Show();
+                var toolBar = control.Controls.OfType<ToolStrip>().Single();
+                ToolStripItem scan = toolBar.Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == "Scan");
+                Invoke(toolBar, "OnItemClicked", new ToolStripItemClickedEventArgs(scan));
+
+                FieldInfo inProgress = typeof(BusInfoControl).GetField("scanInrogress", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(Ui.Pump(() => bus.Tried && !(bool)inProgress.GetValue(control) && scan.Enabled, 10000));
+            }
+        }
+
         // J19: NMT commands of the bus info menu, to the selected node or to all, change what its heartbeat says.
         [Fact]
         public void NmtCommands_ChangeTheHeartbeatOfTheNode()
@@ -113,6 +142,30 @@ namespace SysaTix.Tests.CanOpen
                 Assert.Empty(control.BusInfo.Devices);
                 Assert.Equal(0, list.Items.Count);
             }
+        }
+
+        // J18: the bus info saved at exit (settings) comes back with every PDO and its mapping.
+        [Fact]
+        public void SavedBusInfo_LoadsBackEveryPdoWithItsMapping()
+        {
+            var device = new BusInfo.Device { NodeNumber = 5 };
+            var pdos = (IDeviceWritable)device.DeviceInfo;
+            pdos.AddRPdo(0x205, 0);
+            pdos.AddRPdoMapEntry(0, 0, 16, 0x6200, 1);
+            pdos.AddRPdo(0x305, 1);
+            pdos.AddRPdoMapEntry(1, 0, 8, 0x6200, 2);
+            pdos.AddTPdo(0x185, 0);
+            pdos.AddTPdoMapEntry(0, 0, 8, 0x6000, 1);
+            var saved = new BusInfo();
+            saved.AddDevice(device);
+
+            var loaded = new BusInfo();
+            loaded.Load(saved.Save());
+
+            IDeviceInfo back = loaded.Devices.Single().DeviceInfo;
+            Assert.Equal(new[] { 0x205, 0x305, 0x185 }, new[] { back.GetCobIDForRPdo(0), back.GetCobIDForRPdo(1), back.GetCobIDForTPdo(0) });
+            Assert.Equal(2, back.GetRPdoMapping()[1].Entries.Single().Subindex);
+            Assert.Equal(0x6000, back.GetTPdoMapping()[0].Entries.Single().Index);
         }
 
         // J18 in the main window: a node number set in the property editor is the device's in the
