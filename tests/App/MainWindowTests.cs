@@ -37,7 +37,7 @@ namespace SysaTix.Tests.App
             return state + " " + common;
         }
 
-        // J1: the docked window layout is written at exit and restored at the next start.
+        // The docked window layout is written at exit and restored at the next start.
         [Fact]
         public void WindowLayoutComesBackAfterARestart()
         {

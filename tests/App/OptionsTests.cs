@@ -20,7 +20,7 @@ namespace SysaTix.Tests.App
             return null;
         }
 
-        // J3: the options dialog opens from the menu, and OK writes its panels into the settings.
+        // The options dialog opens from the menu, and OK writes its panels into the settings.
         [Fact]
         public void OptionsDialogAppliesPanelsToTheSettings()
         {

@@ -11,7 +11,7 @@ namespace SysaTix.Tests.App
 {
     public class StartTests
     {
-        // J1: the main window starts with its menu; File > Exit closes it and writes the settings.
+        // The main window starts with its menu; File > Exit closes it and writes the settings.
         [Fact]
         public void MainWindowExitSavesSettings()
         {
@@ -33,7 +33,7 @@ namespace SysaTix.Tests.App
             return config;
         }
 
-        // J2: an unhandled exception is logged and reported once in the crash report.
+        // An unhandled exception is logged and reported once in the crash report.
         [Fact]
         public void UnhandledExceptionIsLoggedAndReportedOnce()
         {
@@ -78,7 +78,7 @@ namespace SysaTix.Tests.App
             Assert.Equal("outer", memory.GetEvents().First(e => e.LoggerName == "unhandled_exception").ExceptionObject.Message);
         }
 
-        // J2: after the crash report's OK the program ends by itself, having saved what File > Exit
+        // After the crash report's OK the program ends by itself, having saved what File > Exit
         // saves; the crash: EDS > Generate output files with the "from" field emptied.
         [Fact]
         public void CrashReportEndsTheProgramWithItsSettingsSaved()

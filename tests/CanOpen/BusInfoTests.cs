@@ -34,7 +34,7 @@ namespace SysaTix.Tests.CanOpen
             return control;
         }
 
-        // J18: the scan button finds the node and lists it with the names from vendor.xml/products.xml.
+        // The scan button finds the node and lists it with the names from vendor.xml/products.xml.
         [Fact]
         public void ScanButton_ListsTheNodeWithVendorAndProductName()
         {
@@ -64,7 +64,7 @@ namespace SysaTix.Tests.CanOpen
             public override void Dispose() { }
         }
 
-        // J19: a scan whose sending fails still ends, and the scan button is offered again.
+        // A scan whose sending fails still ends, and the scan button is offered again.
         [Fact]
         public void ScanThatCannotSend_EndsAndOffersTheScanAgain()
         {
@@ -84,7 +84,7 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        // J19: NMT commands of the bus info menu, to the selected node or to all, change what its heartbeat says.
+        // NMT commands of the bus info menu, to the selected node or to all, change what its heartbeat says.
         [Fact]
         public void NmtCommands_ChangeTheHeartbeatOfTheNode()
         {
@@ -118,7 +118,7 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        // J18: Remove takes the selected device out of the list, Remove all the others; the list
+        // Remove takes the selected device out of the list, Remove all the others; the list
         // shows exactly the devices that are left.
         [Fact]
         public void RemoveAndRemoveAll_LeaveExactlyTheRemainingDevicesListed()
@@ -144,7 +144,7 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        // J18: the bus info saved at exit (settings) comes back with every PDO and its mapping.
+        // The bus info saved at exit (settings) comes back with every PDO and its mapping.
         [Fact]
         public void SavedBusInfo_LoadsBackEveryPdoWithItsMapping()
         {
@@ -168,7 +168,7 @@ namespace SysaTix.Tests.CanOpen
             Assert.Equal(0x6000, back.GetTPdoMapping()[0].Entries.Single().Index);
         }
 
-        // J18 in the main window: a node number set in the property editor is the device's in the
+        // In the main window: a node number set in the property editor is the device's in the
         // bus info window, the log manager's bus and the CANopen decoder (the SDO of node 5, no
         // longer hidden by the device, decodes), and again after a restart (settings).
         [Fact]

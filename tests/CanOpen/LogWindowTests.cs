@@ -38,7 +38,7 @@ namespace SysaTix.Tests.CanOpen
             return string.Join(" | ", text);
         }
 
-        // J16: the CANopen log window, fed by the log manager with the frames the interface's
+        // The CANopen log window, fed by the log manager with the frames the interface's
         // decoder analysed, shows NMT, heartbeat, SDO as a stream, EMCY and PDO; a row's
         // properties carry its protocol errors.
         [Fact]
@@ -95,7 +95,7 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        // J16: in jitter mode every frame of one refresh is a sample. One frame, then 300 ms
+        // In jitter mode every frame of one refresh is a sample. One frame, then 300 ms
         // later two more in one refresh: the gaps are about 300 ms and about 0, so the jitter
         // is about 300 ms.
         [Fact]

@@ -18,7 +18,7 @@ namespace SysaTix.Tests.CanOpen
             VendorDB.PathName = AppDomain.CurrentDomain.BaseDirectory;
         }
 
-        // J20: a scan that meets an unknown vendor offers the update; confirmed, the list at the
+        // A scan that meets an unknown vendor offers the update; confirmed, the list at the
         // address of the settings adds the vendor (its HTML entities replaced).
         [Fact]
         public void ScanOfAnUnknownVendor_UpdatesTheVendorListFromTheSetAddress()

@@ -43,7 +43,7 @@ namespace SysaTix.Tests.Commands
             return condition();
         }
 
-        // J26: a tree with a folder, a raw command, an RTR command and a symbol is saved and
+        // A tree with a folder, a raw command, an RTR command and a symbol is saved and
         // reopened with its file history (one entry per save).
         [Fact]
         public void CcdFileKeepsTheTreeAndItsHistory()
@@ -76,7 +76,7 @@ namespace SysaTix.Tests.Commands
             File.Delete(file);
         }
 
-        // J27: Send puts the command's frame on the bus; a cyclic command repeats until Stop.
+        // Send puts the command's frame on the bus; a cyclic command repeats until Stop.
         [Fact]
         public void SendPutsTheFrameOnTheBusAndCyclicSendRepeatsUntilStop()
         {
@@ -101,7 +101,7 @@ namespace SysaTix.Tests.Commands
             Assert.Equal(sent, bus.Count(0x301));
         }
 
-        // J27: a cyclic RTR command is sent with its own data length every cycle.
+        // A cyclic RTR command is sent with its own data length every cycle.
         [Fact]
         public void CyclicRtrCommandKeepsItsDataLength()
         {
@@ -114,7 +114,7 @@ namespace SysaTix.Tests.Commands
             Assert.All(bus.Frames.Where(f => f.COBID == 0x182), f => Assert.Equal((byte)2, f.DLC));
         }
 
-        // J26: undoing a new base ID gives the command its old COB-ID back.
+        // Undoing a new base ID gives the command its old COB-ID back.
         [Fact]
         public void UndoOfBaseIdRestoresTheCobId()
         {
@@ -126,7 +126,7 @@ namespace SysaTix.Tests.Commands
             Assert.Equal(0x605, command.cobID.ID);
         }
 
-        // J28: a send action written by the user is compiled and runs instead of the plain send.
+        // A send action written by the user is compiled and runs instead of the plain send.
         [Fact]
         public void SendActionCompilesAndRuns()
         {
@@ -149,7 +149,7 @@ namespace SysaTix.Tests.Commands
             Assert.False(command.HasSendAction);
         }
 
-        // J26: change node numbers renumbers the commands with that node, in folders too, and
+        // Change node numbers renumbers the commands with that node, in folders too, and
         // leaves commands that follow the document's node number; one undo takes it back.
         [Fact]
         public void ChangeNodeNumbersRenumbersFixedNodesInOneUndoStep()

@@ -33,7 +33,7 @@ namespace SysaTix.Tests.Commands
             All(frame.MainMenuStrip.Items).First(which).PerformClick();
         }
 
-        // J26 in the main window: File > New > Command, Edit > New Item, then Undo and Redo of
+        // In the main window: File > New > Command, Edit > New Item, then Undo and Redo of
         // the main window act on the document's command stack.
         [Fact]
         public void UndoAndRedoOfTheMainWindowActOnTheCommandDocument()

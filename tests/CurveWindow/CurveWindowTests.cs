@@ -83,7 +83,7 @@ namespace SysaTix.Tests.CurveWindow
             Field<ToolStripButton>(Curves(), button).PerformClick();
         }
 
-        // J11/J29: "add to curve" of the CAN log makes a channel on the frame's COB-ID (16 bits
+        // "add to curve" of the CAN log makes a channel on the frame's COB-ID (16 bits
         // for 2-3 data bytes); the frames then plot live over the shown span (every frame a point,
         // the last value held until now), and freezing the log pauses the curve.
         [Fact]
@@ -125,7 +125,7 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
-        // J29: the channels come back at the next start (channels.xml, written at exit), and a
+        // The channels come back at the next start (channels.xml, written at exit), and a
         // channel file saved with the tool bar (.lcc.xml) loads them again.
         [Fact]
         public void ChannelsComeBackAfterARestartAndFromAChannelFile()
@@ -162,7 +162,7 @@ namespace SysaTix.Tests.CurveWindow
             return atStart + "|" + Channels();
         }
 
-        // J3/J29: a value type made on the options page (evalCards.xml) is offered in a channel's
+        // A value type made on the options page (evalCards.xml) is offered in a channel's
         // properties and plots the channel in its unit, scaled from the digital to the physical range.
         [Fact]
         public void ValueTypeFromTheOptionsScalesAChannel()
@@ -209,7 +209,7 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
-        // J29: a curve window hidden behind another tab moves on once it is shown again (its
+        // A curve window hidden behind another tab moves on once it is shown again (its
         // real-time update waits for a paint of the graph).
         [Fact]
         public void CurveMovesOnAfterItsTabWasHidden()
@@ -250,7 +250,7 @@ namespace SysaTix.Tests.CurveWindow
             return (string)typeof(MainFrame).Assembly.GetType("SysaTix.RM").GetMethod("GetString").Invoke(null, new object[] { key });
         }
 
-        // J12/J29: browsing a log file gives the curve its frames and the file's time span.
+        // Browsing a log file gives the curve its frames and the file's time span.
         [Fact]
         public void LogFileShowsInTheCurveOverItsSpan()
         {

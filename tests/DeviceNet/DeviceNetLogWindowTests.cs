@@ -14,7 +14,7 @@ using Xunit;
 namespace SysaTix.Tests.DeviceNet
 {
     /// <summary>
-    /// J17: with "Use DeviceNet" on, the main window decodes the active interface's frames and its
+    /// With "Use DeviceNet" on, the main window decodes the active interface's frames and its
     /// DeviceNet log window shows the allocate, explicit and fragmented traffic with properties.
     /// </summary>
     public class DeviceNetLogWindowTests
@@ -73,7 +73,7 @@ namespace SysaTix.Tests.DeviceNet
                 Assert.Equal("0; First", properties["Fragment type"].GetValue(package.Properties));
                 Assert.Equal("E; Get attribute single", properties["Service code"].GetValue(package.Properties));
 
-                // J6: a click on the first row shown focuses the window, so the property editor
+                // A click on the first row shown focuses the window, so the property editor
                 // shows that row's package
                 ToolStripMenuItem view = frame.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "&View");
                 view.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text.Contains("DeviceNet")).PerformClick();

@@ -8,7 +8,7 @@ using Xunit;
 namespace SysaTix.Tests.DeviceNet
 {
     /// <summary>
-    /// J30: explicit messaging of 016 against the stand-in's slave (MAC 10), tool MAC 63.
+    /// Explicit messaging of 016 against the stand-in's slave (MAC 10), tool MAC 63.
     /// </summary>
     public class ExplicitMessagingTests
     {

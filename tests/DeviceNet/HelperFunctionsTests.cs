@@ -6,7 +6,7 @@ using Xunit;
 namespace SysaTix.Tests.DeviceNet
 {
     /// <summary>
-    /// J32: the functions a send-action script calls (013), on the program's active interface.
+    /// The functions a send-action script calls (013), on the program's active interface.
     /// </summary>
     public class HelperFunctionsTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace SysaTix.Tests.DeviceNet
 {
     /// <summary>
-    /// J31: the DeviceNet I/O test document (014) on the stand-in's slave (MAC 10, its inputs read
+    /// The DeviceNet I/O test document (014) on the stand-in's slave (MAC 10, its inputs read
     /// back its outputs), started and stopped with Enter as the user does.
     /// </summary>
     public class IOConnectionTests

@@ -115,7 +115,7 @@ namespace SysaTix.Tests.DeviceNetEds
             TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), key)].SetValue(bag, value);
         }
 
-        // J34: a vendor's rack, module and linear file are made in the editor, edited in the property editor,
+        // A vendor's rack, module and linear file are made in the editor, edited in the property editor,
         // copied and pasted, saved into the pool and come back the same in a new editor.
         [Fact]
         public void RackAndModuleAreEditedSavedIntoThePoolAndReopened()

@@ -34,7 +34,7 @@ namespace SysaTix.Tests.DeviceNetEds
             typeof(MessageWindow).GetMethod("ShowError", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(CommonWindows.Instance.MessageWindow, null);
         }
 
-        // J34: the EDS text editor shows a file; a syntax error found on saving is a message that
+        // The EDS text editor shows a file; a syntax error found on saving is a message that
         // opens the closed file again, unmodified, at its line.
         [Fact]
         public void TextEditorReportsASyntaxErrorThatLeadsToItsLine()

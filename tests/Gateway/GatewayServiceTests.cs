@@ -384,7 +384,7 @@ namespace SysaTix.Tests.Gateway
             }
         }
 
-        // J10: Interface > Detect baud rate of the main window on the gateway at 125 kbit/s finds
+        // Interface > Detect baud rate of the main window on the gateway at 125 kbit/s finds
         // the device's 250 kbit/s and names it as the interface dialog lists it.
         [Fact]
         public void DetectBaudrate_NamesTheRateAsTheInterfaceDialog()

@@ -78,7 +78,7 @@ namespace SysaTix.Tests.Licence
             }
         }
 
-        // J7: SysaTix finds the IXXAT plug-in beside the exe (*Interface.dll, ctor(IMessageWindow)).
+        // SysaTix finds the IXXAT plug-in beside the exe (*Interface.dll, ctor(IMessageWindow)).
         [Fact]
         public void ManagerLoadsIxxatPluginBesideExe()
         {
@@ -94,7 +94,7 @@ namespace SysaTix.Tests.Licence
             }
         }
 
-        // J8: the interface's settings come back from Save as Load was given them.
+        // The interface's settings come back from Save as Load was given them.
         [Fact]
         public void SettingsSaveLoadRoundTrip()
         {
@@ -106,7 +106,7 @@ namespace SysaTix.Tests.Licence
             }
         }
 
-        // J9: without a licence, going online shows the activation wizard and leaves the line offline.
+        // Without a licence, going online shows the activation wizard and leaves the line offline.
         [Fact]
         public void GoingOnlineWithoutLicenceShowsWizardAndStaysOffline()
         {
@@ -120,7 +120,7 @@ namespace SysaTix.Tests.Licence
             }
         }
 
-        // J1/J4/J7: with the IXXAT interface of the last run saved and an EDS reopened (whose
+        // With the IXXAT interface of the last run saved and an EDS reopened (whose
         // missing keys go to the message window), the program starts; the wizard comes when the
         // restored interface goes online, and after Cancel the interface stays offline while the
         // program goes on (and File > Exit ends it).

@@ -25,7 +25,7 @@ namespace SysaTix.Tests.Log
             return entry;
         }
 
-        // J14/J15: a filter of the user script that colours one COB-ID and one that hides another
+        // A filter of the user script that colours one COB-ID and one that hides another
         // act on the CAN bus window, and come back after a restart (filter.xml).
         [Fact]
         public void ColourAndHideFilters_ActOnTheWindowAndSurviveARestart()
@@ -62,7 +62,7 @@ namespace SysaTix.Tests.Log
             public void ClearAllMessages() { }
         }
 
-        // J15: a filter script that doesn't compile is reported with its file and line.
+        // A filter script that doesn't compile is reported with its file and line.
         [Fact]
         public void FilterScript_CompileErrorsGoToTheMessageWindow()
         {
@@ -80,7 +80,7 @@ namespace SysaTix.Tests.Log
             Directory.Delete(dir, true);
         }
 
-        // J13: a dump filter writes the last packages of the log (Options: how many, and how many
+        // A dump filter writes the last packages of the log (Options: how many, and how many
         // after the trigger); a missing-traffic filter writes one dump once its COB-ID stays away
         // longer than the timeout.
         [Fact]

@@ -104,7 +104,7 @@ namespace SysaTix.Tests.Log
     [Collection("SysaTix program")]
     public class LogWindowTests
     {
-        // J11: live frames show in scroll, count and jitter mode, the data in hex, decimal and
+        // Live frames show in scroll, count and jitter mode, the data in hex, decimal and
         // binary; the tool bar's freeze stops the log and its clear empties it.
         [Fact]
         public void CanBusWindow_ModesNumberFormatsFreezeAndClear()
@@ -147,7 +147,7 @@ namespace SysaTix.Tests.Log
             Assert.Equal(new[] { "183" }, Bench.Rows(2));
         }
 
-        // J12: File > Save CAN log writes the text log and the PEAK trace; File > Open CAN log
+        // File > Save CAN log writes the text log and the PEAK trace; File > Open CAN log
         // browses the text log with the same frames, File > Open CAN log with filters all but
         // those a filter deletes.
         [Fact]
@@ -195,7 +195,7 @@ namespace SysaTix.Tests.Log
             }
         }
 
-        // J11: a log window that joins while the log thread hands a batch on (the main window
+        // A log window that joins while the log thread hands a batch on (the main window
         // adds its windows while a restored interface already logs) gets the batches after it.
         [Fact]
         public void LogWindowJoiningDuringABatch_GetsTheNextBatch()

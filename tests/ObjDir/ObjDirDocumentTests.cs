@@ -14,7 +14,7 @@ using Xunit;
 namespace SysaTix.Tests.ObjDir
 {
     /// <summary>
-    /// CANopen EDS/DCF documents in the main window (J22-J25).
+    /// CANopen EDS/DCF documents in the main window.
     /// </summary>
     public class ObjDirDocumentTests
     {
@@ -151,7 +151,7 @@ DefaultValue=10
             return window.ObjDirTree.ObjectDirectory.Objects.Cast<ObjectInfo>().Select(o => o.ObjectID).ToArray();
         }
 
-        // J22/J23: File > New gives an EDS with the profile's mandatory objects; saved and opened
+        // File > New gives an EDS with the profile's mandatory objects; saved and opened
         // again it is the same, but for the empty OrderCode, which reads back as its default 0.
         [Fact]
         public void NewEdsHoldsTheMandatoryObjectsAndComesBackEqual()
@@ -184,7 +184,7 @@ DefaultValue=10
             }
         }
 
-        // J22: an opened EDS is a tree whose objects and subindexes show their value, limits and
+        // An opened EDS is a tree whose objects and subindexes show their value, limits and
         // flags in the property editor; an object's name edited there is undone and redone from
         // the Edit menu.
         [Fact]
@@ -232,7 +232,7 @@ DefaultValue=10
             }
         }
 
-        // J22: Edit > New Item and Delete Item add and delete a subindex; objects copied from the
+        // Edit > New Item and Delete Item add and delete a subindex; objects copied from the
         // Edit menu paste into the same and into a second document; closing a document clears
         // the property editor.
         [Fact]
@@ -283,7 +283,7 @@ DefaultValue=10
             }
         }
 
-        // J23: objects of the object database come in by Enter in the browser and by a drop on
+        // Objects of the object database come in by Enter in the browser and by a drop on
         // the tree, with their subindexes; one undo takes an import back.
         [Fact]
         public void CodbObjectsAreImportedByEnterAndByDrop()
@@ -384,7 +384,7 @@ DefaultValue=10
             return Item(eds.DropDownItems, text);
         }
 
-        // J24/J5: Check EDS runs the checker on the document; its finding is a message whose
+        // Check EDS runs the checker on the document; its finding is a message whose
         // double-click selects the object.
         [Fact]
         public void CheckEdsMessageOpensTheObject()
@@ -414,7 +414,7 @@ DefaultValue=10
             }
         }
 
-        // J25: Generate output writes the EDS, the HTML documentation, the C header and the C
+        // Generate output writes the EDS, the HTML documentation, the C header and the C
         // table of the index range given, or of every object with Export all.
         [Fact]
         public void OutputFilesHoldTheIndexRange()
@@ -455,7 +455,7 @@ DefaultValue=10
             }
         }
 
-        // J21: SDO read and write of the tree's entries through the active interface, expedited
+        // SDO read and write of the tree's entries through the active interface, expedited
         // (up to 4 bytes) and segmented; the values show in the message window.
         [Fact]
         public void SdoReadAndWriteShowTheValues()
