@@ -240,8 +240,7 @@ namespace Eds.DeviceNet
             cp.Path = Path;
             cp.Size = Size;
             cp.Descriptor = Descriptor;
-            // Members are cloned, but each clone shares its size and reference objects with the
-            // original member.
+            // Members are cloned, each with its own size and reference objects.
             foreach (AssemNode.Member m in Members)
                 cp.Members.Add((AssemNode.Member)m.Clone());
             return cp;
