@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using SysaTix.CANOpenTree;
+using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
 
 namespace SysaTix.Tests.Commands
@@ -55,6 +56,43 @@ namespace SysaTix.Tests.Commands
             result += " " + tree.Items.Count;
             Click(frame, i => (string)i.Tag == "Redo");
             result += " " + tree.Items.Count;
+            document.Modified = false;
+            return result;
+        }
+
+        // A modified document's tab closed with Cancel answered on the save prompt stays open
+        // with its changes.
+        [Fact]
+        public void CancelOnTheSavePromptKeepsTheDocumentOpen()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("open modified", program.Call(typeof(MainWindowCommandTests), nameof(CloseTabCancel)));
+        }
+
+        static string CloseTabCancel()
+        {
+            MainFrame frame = MainFrame.instance;
+            Click(frame, i => i.Text == Text("menu.file.new.Command"));
+            CommandTreeControl document = (CommandTreeControl)frame.ActiveDocument();
+            Click(frame, i => (string)i.Tag == "New Item");
+            using (var cancel = new Timer { Interval = 100 })
+            {
+                cancel.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                        form.DialogResult = DialogResult.Cancel;
+                };
+                cancel.Start();
+                // the tab's close button
+                ((DockContent)document.Parent).DockHandler.Pane.CloseActiveContent();
+                // events delivered later come in
+                for (int i = 0; i < 50; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+            }
+            string result = (frame.ActiveDocument() == document && !document.IsDisposed ? "open" : "closed") + (document.Modified ? " modified" : "");
             document.Modified = false;
             return result;
         }
