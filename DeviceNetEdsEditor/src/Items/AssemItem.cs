@@ -555,7 +555,7 @@ namespace DeviceNetEdsEditor.Items
 		/// Checked-list editor for the descriptor. The first entry is the value-edit flag and the
 		/// other fifteen are shown as reserved.
 		/// </summary>
-		public class DescriptorTypeEditor : CheckedListTypeEditor
+		public class DescriptorTypeEditor : BinaryCheckedListTypeEditor
 		{
 			protected override string[] GetNames()
 			{

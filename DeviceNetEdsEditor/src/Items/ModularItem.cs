@@ -397,6 +397,23 @@ namespace DeviceNetEdsEditor.Items
 	}
 
 	/// <summary>
+	/// Checked-list editor for a descriptor stored as binary digits without prefix, e.g. "101".
+	/// </summary>
+	internal class BinaryCheckedListTypeEditor : CheckedListTypeEditor
+	{
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			// The checked list editor works on text with a "0b" prefix, so it is added to
+			// the stored descriptor before editing and removed from a string result, e.g.
+			// "0b0000000000010010" comes back as "0000000000010010".
+			object ret = base.EditValue(context, provider, "0b" + value?.ToString());
+			if (ret is string && ((string)ret).StartsWith("0b"))
+				return ((string)ret).Substring(2);
+			return ret;
+		}
+	}
+
+	/// <summary>
 	/// UITypeEditor that allows the selection of a value from a drop-down list.
 	/// </summary>
 	public class ListBoxTypeEditor : System.Drawing.Design.UITypeEditor

@@ -50,7 +50,7 @@ namespace DeviceNetEdsEditor.Items
 				Properties.Add(new PropertySpec(RM.GetString("properties.maxInst"), typeof(ushort), RM.GetString("properties.misc"), RM.GetString("properties.desc.maxInst")));
 				// The descriptor is edited through a checked-list editor but stored as a plain
 				// string.
-				Properties.Add(new PropertySpec(RM.GetString("properties.descriptor"), typeof(string), RM.GetString("properties.misc"), RM.GetString("properties.desc.descriptor3"), null, typeof(CheckedListTypeEditor), null));
+				Properties.Add(new PropertySpec(RM.GetString("properties.descriptor"), typeof(string), RM.GetString("properties.misc"), RM.GetString("properties.desc.descriptor3"), null, typeof(BinaryCheckedListTypeEditor), null));
 				Properties.Add(new PropertySpec(RM.GetString("properties.cfgAssembly"), typeof(ushort), RM.GetString("properties.misc"), RM.GetString("properties.desc.cfgAssembly")));
 				Properties.Add(new PropertySpec(RM.GetString("properties.comment"), typeof(string), RM.GetString("properties.misc"), RM.GetString("properties.desc.comment5"), null, typeof(CommentEditor), typeof(CommentEditor.SingleLineStringConverter)));
 			}

@@ -404,16 +404,7 @@ namespace DeviceNetEdsEditor.Items {
             /// <summary>
             /// Class to derive the descriptor type editor.
             /// </summary>
-            public class DescriptorTypeEditor : CheckedListTypeEditor {
-                public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-                    // The checked list editor works on text with a "0b" prefix, so it is added to
-                    // the stored descriptor before editing and removed from a string result, e.g.
-                    // "0b0000000000010010" comes back as "0000000000010010".
-                    object ret = base.EditValue(context, provider, "0b" + value?.ToString());
-                    if(ret is string && ((string)ret).StartsWith("0b"))
-                        return ((string)ret).Substring(2);
-                    return ret;
-                }
+            public class DescriptorTypeEditor : BinaryCheckedListTypeEditor {
                 /// <summary>
                 /// Return the names of the check box values.
                 /// </summary>
