@@ -1,9 +1,11 @@
 using System;
 using System.ComponentModel;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using ApplicationSettings;
 using ControlsBase;
 using DeviceNetEdsEditor;
@@ -234,6 +236,54 @@ namespace SysaTix.Tests.DeviceNetEds
             Set(member, "properties.reference", "ParamA");
             CanPropertyBag bag = ((IHaveProperties)member).Property;
             return (string)TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), "properties.reference")].GetValue(bag);
+        }
+
+        /// <summary>
+        /// A descriptor's drop-down: notes the boxes it opens with and checks box Check.
+        /// </summary>
+        class DropDown : ITypeDescriptorContext, IWindowsFormsEditorService
+        {
+            public int Check;
+            public string Opened;
+            public object Instance { get { return this; } }
+            public IContainer Container { get { return null; } }
+            public PropertyDescriptor PropertyDescriptor { get { return null; } }
+            public bool OnComponentChanging() { return true; }
+            public void OnComponentChanged() { }
+            public object GetService(Type type) { return this; }
+            public void CloseDropDown() { }
+            public DialogResult ShowDialog(Form form) { return DialogResult.None; }
+            public void DropDownControl(Control control)
+            {
+                CheckedListBox list = (CheckedListBox)control;
+                Opened = string.Join(",", list.CheckedIndices.Cast<int>());
+                list.SetItemChecked(Check, true);
+            }
+        }
+
+        // The parameter class's descriptor, kept as binary digits, is read and written by its
+        // check boxes.
+        [Fact]
+        public void ParamClassDescriptorBitsAreCheckedInTheDropDown()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("0,2 111", program.Call(typeof(EdsEditorTests), nameof(CheckDescriptor)));
+        }
+
+        static string CheckDescriptor()
+        {
+            Settle();
+            EmptyPool();
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            EdsEditorPrj.Linear linear = window.EditorPrj.CreateLinear();
+            linear.SetEds(new Eds.DeviceNet.Reader.Reader().Read("[File]\r\n[Device]\r\n[ParamClass]\r\n" +
+                "    MaxInst = 0;\r\n    Descriptor = 0b101;\r\n    CfgAssembly = 0;\r\n", "test.eds", CommonWindows.Instance.MessageWindow));
+            typeof(ModuleTree).GetMethod("RaiseShowEds", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<ModuleTree>(window, "moduleTree"), new object[] { linear, false });
+            CanPropertyBag bag = ((IHaveProperties)Item(Field<TreeListView>(window, "edsTree"), "ParamClass")).Property;
+            PropertyDescriptor property = TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), "properties.descriptor")];
+            DropDown dropDown = new DropDown { Check = 1 };
+            property.SetValue(bag, ((UITypeEditor)property.GetEditor(typeof(UITypeEditor))).EditValue(dropDown, dropDown, property.GetValue(bag)));
+            return dropDown.Opened + " " + property.GetValue(bag);
         }
 
         // The configuration opens the vendor's pool files to edit; it neither makes nor deletes files.
