@@ -358,16 +358,7 @@ namespace Eds.DeviceNet
 						var module = new EdsCache.Module(new ElectronicKey(eds), eds.DeviceSection.ProdName,
 							eds.DeviceSection.VendName);
 						edsCache.AddModule(module);
-
-						// Links the module to every rack named in its modular section.
-						var rackKeys = new ArrayList();
-						foreach (RackFields rackInfo in eds.ModularSection.Racks)
-						{
-							rackKeys.Add(new ElectronicKey(rackInfo.VendorID, rackInfo.ProdType, rackInfo.ProdCode,
-								rackInfo.MajorRev, rackInfo.MinorRev));
-						}
-
-						edsCache.AddModuleToRacks(module.Key, (ElectronicKey[])rackKeys.ToArray(typeof(ElectronicKey)));
+						AddModuleToRacks(module.Key, eds);
 					}
 				}
 				catch (Exception)
@@ -407,6 +398,21 @@ namespace Eds.DeviceNet
 		private Hashtable edsCacheModules = new Hashtable();
 		private readonly ArrayList edsInfoList = new ArrayList();
 
+		/// <summary>
+		/// Links the module to every rack named in its modular section.
+		/// </summary>
+		private void AddModuleToRacks(ElectronicKey moduleKey, DnEds eds)
+		{
+			var rackKeys = new ArrayList();
+			foreach (RackFields rackInfo in eds.ModularSection.Racks)
+			{
+				rackKeys.Add(new ElectronicKey(rackInfo.VendorID, rackInfo.ProdType, rackInfo.ProdCode,
+					rackInfo.MajorRev, rackInfo.MinorRev));
+			}
+
+			edsCache.AddModuleToRacks(moduleKey, (ElectronicKey[])rackKeys.ToArray(typeof(ElectronicKey)));
+		}
+
 		private void AddToCache(EdsInfo edsInfo)
 		{
 			// The cached lists would be stale after this add.
@@ -427,16 +433,7 @@ namespace Eds.DeviceNet
 			else
 			{
 				edsCache.AddModule(new EdsCache.Module(edsInfo.Key, edsInfo.ProductName, edsInfo.VendorName));
-
-				// Links the module to every rack named in its modular section.
-				var rackKeys = new ArrayList();
-				foreach (RackFields rackInfo in eds.ModularSection.Racks)
-				{
-					rackKeys.Add(new ElectronicKey(rackInfo.VendorID, rackInfo.ProdType, rackInfo.ProdCode,
-						rackInfo.MajorRev, rackInfo.MinorRev));
-				}
-
-				edsCache.AddModuleToRacks(edsInfo.Key, (ElectronicKey[])rackKeys.ToArray(typeof(ElectronicKey)));
+				AddModuleToRacks(edsInfo.Key, eds);
 			}
 
 			// The info is now stored under its current key, and later Saves compare against it.
