@@ -57,10 +57,9 @@ namespace Curve
       // With rounding on, only positions within 0.0005 of an integer are labelled. All others get
       // an empty string.
       int ii = (int)Math.Round(value.Value * 1000.0);
-      i = (int)Math.Round(value.Value);
-      if (i * 1000 != ii)
+      if (ii % 1000 != 0)
         return string.Empty;
-      return (axValues.GetValue(i));
+      return (axValues.GetValue(ii / 1000));
     }
 
     /// <summary>
