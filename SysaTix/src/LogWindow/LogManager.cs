@@ -528,9 +528,7 @@ namespace SysaTix.LogWindow
                 if (up && startPackage >= LogStepSize) {
                     packages = canLog.Get((uint)(startPackage - LogStepSize), LogStepSize);
                 } else if (up && startPackage != 0) {
-                    packages = canLog.Get(0, LogStepSize);
-                    if (packages != null)
-                        packages = packages.Take((int)startPackage).ToArray();
+                    packages = canLog.Get(0, (int)startPackage);
                 } else if (!up) {
                     packages = canLog.Get(startPackage, LogStepSize);
                 } else
