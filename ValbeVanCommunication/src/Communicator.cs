@@ -67,7 +67,6 @@ namespace ValbeVanCommunication
         private readonly object packetWaitingForAckLocker = new object();
         private int sentPacketsNotAcked;
         private DateTime lastPacketSent;
-        private DateTime lastAckPacketSent;
         private ValbeVanPacket packetWaitingForAck;
         private readonly object sendLocker = new object();
         private int sendRetryCount;
@@ -166,7 +165,6 @@ namespace ValbeVanCommunication
                         }
                     }
                 }
-                this.lastPacketSent = DateTime.Now;
             }
         }
 
@@ -248,7 +246,7 @@ namespace ValbeVanCommunication
                         {
                             // The deadline counts from the last send of the acknowledged packet
                             // only.
-                            if ((DateTime.Now - this.lastAckPacketSent).TotalMilliseconds < this.timeoutForSentPackets)
+                            if ((DateTime.Now - this.lastPacketSent).TotalMilliseconds < this.timeoutForSentPackets)
                             {
                                 continue;
                             }
@@ -285,7 +283,7 @@ namespace ValbeVanCommunication
                             data[1] = 0xFE;
                             this.packetWaitingForAck.RawData.CopyTo(data, 2);
                             this.Send(data, this.packetWaitingForAck.RawData.Length + 2);
-                            this.lastAckPacketSent = DateTime.Now;
+                            this.lastPacketSent = DateTime.Now;
                             if (!(this.packetWaitingForAck is INeedAcknowledge))
                             {
                                 this.packetWaitingForAck = null;
