@@ -959,7 +959,6 @@ namespace CanOpenProtocol
     private int node;
     private const int Timeout = 5000;
     private bool isBlockTransfer;
-    private int blockTransferBlockSize;
     private int blockTransferTransmittedPacketsInBlock;
     private bool? blockTransferCrcOk;
     private int blockPackageCounter;
@@ -1437,7 +1436,6 @@ namespace CanOpenProtocol
         {
           package = InitiateBlockDnlResponse.Make(cpkg, deviceInfo, this, ref error);
           this.isBlockTransfer = true;
-          blockTransferBlockSize = (package as InitiateBlockDnlResponse)?.BlockSize ?? 0;
           blockTransferTransmittedPacketsInBlock = 0;
           AddPackage(package, ref error);
           return package;
@@ -1462,10 +1460,6 @@ namespace CanOpenProtocol
             this.transmitedBytes += pkg.Length;
             pkg.IsAcked = true;
           }
-          // The sub-block response announces the size of the next block, and that size replaces
-          // the current one only after the acknowledgement above has been applied with the old
-          // size.
-          blockTransferBlockSize = (package as InitiateBlockDnlSubBlockResponse)?.BlockSize ?? 0;
           blockTransferTransmittedPacketsInBlock = 0;
           AddPackage(package, ref error);
           return package;
