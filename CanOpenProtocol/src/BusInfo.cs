@@ -1344,13 +1344,16 @@ namespace CanOpenProtocol
 				IDeviceInfo info = device.DeviceInfo;
 				StringBuilder	sb = new StringBuilder();
 				
-				// Only the 128 SDO slots are listed, and a slot where both ids are -1 is skipped.
-				// The output format matches what SdosFromString parses.
-				for(int i=0;i<128;i++)
+				// Only the 128 SDO slots are listed, and slots where both ids are -1 are skipped
+				// after the last slot in use. One before it is listed as (FFFFFFFF, FFFFFFFF), since
+				// SdosFromString fills the slots in order. The output format matches what it parses.
+				int last = 127;
+				while(last >= 0 && info.GetCobIDForRSdo(last) == -1 && info.GetCobIDForTSdo(last) == -1)
+					last--;
+				for(int i=0;i<=last;i++)
 				{
 					int rsdo = info.GetCobIDForRSdo(i);
 					int tsdo = info.GetCobIDForTSdo(i);
-					if(rsdo == -1 && tsdo == -1) continue;
 
 					if(sb.Length == 0)
 						sb.AppendFormat("({0:X}, {1:X})", rsdo, tsdo);

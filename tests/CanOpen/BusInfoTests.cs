@@ -168,6 +168,30 @@ namespace SysaTix.Tests.CanOpen
             Assert.Equal(0x6000, back.GetTPdoMapping()[0].Entries.Single().Index);
         }
 
+        // An SDO edited in the property editor leaves the other SDOs in their slots, also those
+        // after an unused slot.
+        [Fact]
+        public void SdoEditedInThePropertyEditor_LeavesTheOtherSdosInTheirSlots()
+        {
+            var device = new BusInfo.Device { NodeNumber = 5 };
+            var sdos = (IDeviceWritable)device.DeviceInfo;
+            sdos.AddRSdo(0x605, 0);
+            sdos.AddTSdo(0x585, 0);
+            sdos.AddRSdo(0x640, 2);
+            sdos.AddTSdo(0x5C0, 2);
+            var bus = new BusInfo();
+            bus.AddDevice(device);
+            BusInfo edited = null;
+            bus.BusInfoChanged += (modified, original) => edited = modified;
+            string name = (string)typeof(BusInfo).Assembly.GetType("CanOpenProtocol.RM").GetMethod("GetString").Invoke(null, new object[] { "properties.user.sdos" });
+            var property = System.ComponentModel.TypeDescriptor.GetProperties(device.Property)[name];
+            property.SetValue(device.Property, ((string)property.GetValue(device.Property)).Replace("605", "606"));
+
+            IDeviceInfo back = edited.Devices.Single().DeviceInfo;
+            Assert.Equal(new[] { 0x606, -1, 0x640 }, new[] { back.GetCobIDForRSdo(0), back.GetCobIDForRSdo(1), back.GetCobIDForRSdo(2) });
+            Assert.Equal(0x5C0, back.GetCobIDForTSdo(2));
+        }
+
         // In the main window: a node number set in the property editor is the device's in the
         // bus info window, the log manager's bus and the CANopen decoder (the SDO of node 5, no
         // longer hidden by the device, decodes), and again after a restart (settings).
