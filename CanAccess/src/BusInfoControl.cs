@@ -1151,13 +1151,17 @@ namespace CanAccess
 
         /// <summary>
         /// Always removes the first device until the list is empty. Each removal may ask to close
-        /// that device's document first.
+        /// that device's document first; when the user cancels that, the device stays and the
+        /// removal stops there.
         /// </summary>
         private void ToolStripButtonRemoveAllDevices_Click(object sender, EventArgs e)
         {
             while (busInfoList.BusInfo.Devices.Length != 0)
             {
+                int nDevices = busInfoList.BusInfo.Devices.Length;
                 RemoveDevice(0);
+                if (busInfoList.BusInfo.Devices.Length == nDevices)
+                    break;
             }
         }
     }

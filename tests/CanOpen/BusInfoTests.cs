@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using CanAccess;
 using CanComm;
 using CanOpenProtocol;
+using ControlsBase;
 using Xunit;
 
 namespace SysaTix.Tests.CanOpen
@@ -141,6 +142,39 @@ namespace SysaTix.Tests.CanOpen
                 toolBar.Items.Cast<ToolStripItem>().Single(i => i.Name == "toolStripButtonRemoveAllDevices").PerformClick();
                 Assert.Empty(control.BusInfo.Devices);
                 Assert.Equal(0, list.Items.Count);
+            }
+        }
+
+        /// <summary>Every device file is open; the user cancels the first closing asked for, and takes any later one.</summary>
+        private sealed class CancelFirstClose : IDocumentContainer
+        {
+            public int Asked;
+            private readonly IDocument document = new DeviceNetEdsTextEditor.EditControl();
+            public IDocument GetDocument(string fileName) => document;
+            public IDocument Active => null;
+            public void Activate(IDocument document) { }
+            public bool Close(IDocument document) => Asked++ > 0;
+            public void OpenFile(string fileName) { }
+        }
+
+        // Remove all, whose closing of the first device's open file the user cancels, stops
+        // there: it asks once and every device stays.
+        [Fact]
+        public void RemoveAllCancelledAtTheFirstOpenFile_AsksOnceAndKeepsTheDevices()
+        {
+            var documents = new CancelFirstClose();
+            using (var form = new Form())
+            {
+                var control = new BusInfoControl(documents) { Dock = DockStyle.Fill, BusInfo = new BusInfo() };
+                form.Controls.Add(control);
+                form.Show();
+                for (int n = 1; n <= 2; n++)
+                    control.BusInfo.AddDevice(new BusInfo.Device { NodeNumber = n, EdsFileName = "device.eds" });
+                Application.RaiseIdle(EventArgs.Empty);
+                control.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.Name == "toolStripButtonRemoveAllDevices").PerformClick();
+
+                Assert.Equal(1, documents.Asked);
+                Assert.Equal(2, control.BusInfo.Devices.Length);
             }
         }
 
