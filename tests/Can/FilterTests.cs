@@ -3,6 +3,8 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using CanComm;
 using CanComm.Filter;
 using CanUserFilter;
@@ -18,6 +20,11 @@ namespace SysaTix.Tests.CanBus
     public class CobIdFilter : IFilterCan
     {
         public int CobId = 0x181;
+
+        public string Name
+        {
+            get { return "COB-ID " + CobId.ToString("X"); }
+        }
 
         public bool Filter(int cobid, byte[] data, Hashtable userData)
         {
@@ -84,6 +91,25 @@ namespace SysaTix.Tests.CanBus
             Assert.Equal(FilterAction.Stop, manager.Filter(package, ref unmatched, out object info));
             Assert.Equal((int)ApplicationSettings.ColorName.Red, package.BrushIndex);
             Assert.Equal(1, colour.Hits);
+        }
+
+        // A filter of the default colour whose name changes with its settings is renamed in the
+        // filter window's row.
+        [Fact]
+        public void FilterWindow_RenamesARowOfTheDefaultColour()
+        {
+            var manager = new FilterManager("test", new Factory());
+            var entry = Entry(manager, 0x181, FilterAction.Highlight);
+            var window = new SysaTix.Filter.Controls.FilterWindow { FilterManager = manager };
+            using (var form = new Form())
+            {
+                form.Controls.Add(window);
+                form.Show();
+                ((CobIdFilter)entry.Filter.ParameterObject).CobId = 0x182;
+
+                window.GetType().GetMethod("Application_Idle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+                Assert.Equal("COB-ID 182", window.Items[0].Text);
+            }
         }
 
         [Fact]

@@ -435,9 +435,9 @@ namespace SysaTix.Filter.Controls
             default: lastColor = Filter.Color; break;
           }
         }
-        // The indexer throws when lastColor is not in LocalColors; this runs only when
-        // NameNeedUpdate returned true.
-        ForeColor = ApplicationSettings.Colors.LocalColors[lastColor];
+        // A colour missing from LocalColors leaves the fore colour as it is, as NameNeedUpdate
+        // does not count it as a difference.
+        if (ApplicationSettings.Colors.LocalColors.ContainsKey(lastColor)) ForeColor = ApplicationSettings.Colors.LocalColors[lastColor];
       }
 
       public override void DrawItemIcon(System.Drawing.Graphics graphics, System.Drawing.Image image, int x, int y)
