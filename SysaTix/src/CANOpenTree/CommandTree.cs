@@ -638,7 +638,7 @@ namespace SysaTix.CANOpenTree
 					// The click is handled here only if it lies on an item and left of the name
 					// column's right edge, adjusted for horizontal scrolling; clicks in other
 					// columns go to the base handler.
-					if ((i != -1) && (lower < (Columns[0].Width - GetScrollPos() -1)) && ((lParam.flags & LVHITTESTINFO.FLAGS.LVHT_ONITEM) == LVHITTESTINFO.FLAGS.LVHT_ONITEM))
+					if ((i != -1) && (lower < (Columns[0].Width - GetScrollPos() -1)) && ((lParam.flags & LVHITTESTINFO.FLAGS.LVHT_ONITEM) != 0))
 					{
 						TreeListViewItem item = (TreeListViewItem)VisibleItems[i];
 
@@ -665,9 +665,9 @@ namespace SysaTix.CANOpenTree
 
 						if (OnLButtonDown (p)) return;
 
-						// With Shift held, the list view's own range selection is used; otherwise
-						// the item is selected alone and a possible drag is started.
-						if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)		// shift was down
+						// With Shift or Ctrl held, the list view's own range or added selection is used;
+						// otherwise the item is selected alone and a possible drag is started.
+						if ((Control.ModifierKeys & (Keys.Shift | Keys.Control)) != 0)		// shift or ctrl was down
 						{
 							InvokeTreeListViewWndProc (ref m);
 						}
