@@ -147,6 +147,31 @@ namespace SysaTix.Tests.Log
             Assert.Equal(new[] { "183" }, Bench.Rows(2));
         }
 
+        // An outgoing package the interface failed to send shows as an error with relative time
+        // on, and gets its own row in count mode.
+        [Fact]
+        public void SendError_ShowsAsErrorWithRelativeTimeAndInCountMode()
+        {
+            using (var program = new ProgramDomain())
+                program.Call(typeof(LogWindowTests), nameof(SendErrorRows));
+        }
+
+        static void SendErrorRows()
+        {
+            BradanorLogWindow window = Bench.Window();
+            var sent = new CanOutgoing("start", 0x201, new byte[] { 1 });
+            ((CanInterfaceManager)CanInterfaceManager.Instance).GetActiveCanInterface().RaiseCANEvent(
+                new ICanPackage[] { Bench.Frame(0x181), sent, new CANOutgoingErr(sent, new CANTxFailedException("bus off")) }, new IError[0], new IError[0]);
+            Bench.PumpUntil(() => window.Model.Count == 3);
+
+            Bench.Call(window, "OnRelativeTime");
+            Assert.Equal("X", Bench.Rows(0)[2]);
+            Bench.Call(window, "OnRelativeTime");
+            Bench.Call(window, "OnCountMode");
+            Assert.Equal(new[] { "-> 1", "<- 1", "X" }, Bench.Rows(0).Take(3));
+            Bench.Call(window, "OnCountMode");
+        }
+
         // File > Save CAN log writes the text log and the PEAK trace; File > Open CAN log
         // browses the text log with the same frames, File > Open CAN log with filters all but
         // those a filter deletes.

@@ -774,7 +774,7 @@ namespace SysaTix.LogWindow
 			}
 			else
 			{
-				if (package is CanOutgoing)
+				if ((package is CanOutgoing) && !(package is CANOutgoingErr))
 				{
 					return new SentFormatter(item.GetNumber(), (CanOutgoing) package, refTime, baseMode);
 				}
@@ -1500,7 +1500,7 @@ namespace SysaTix.LogWindow
 			} 
 			else 
 			{
-				if (package is CanOutgoing) 
+				if ((package is CanOutgoing) && !(package is ICanOutgoingErr)) 
 				{
 					sent=null;
 					table=sentPackages;
@@ -1871,7 +1871,7 @@ namespace SysaTix.LogWindow
 			} 
 			else 
 			{
-				if (package is CanOutgoing) 
+				if ((package is CanOutgoing) && !(package is ICanOutgoingErr)) 
 				{
 					sent=null;
 					table=sentPackages;
