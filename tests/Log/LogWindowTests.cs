@@ -147,6 +147,28 @@ namespace SysaTix.Tests.Log
             Assert.Equal(new[] { "183" }, Bench.Rows(2));
         }
 
+        // Packages of one COB-ID that arrive between two display updates all count in jitter mode.
+        [Fact]
+        public void JitterMode_CountsEveryPackageOfAnUpdate()
+        {
+            using (var program = new ProgramDomain())
+                program.Call(typeof(LogWindowTests), nameof(JitterOfABatch));
+        }
+
+        static void JitterOfABatch()
+        {
+            BradanorLogWindow window = Bench.Window();
+            DateTime t = DateTime.Now;
+            Bench.Feed(new CanIncoming(0x181, new byte[0], t));
+            Bench.PumpUntil(() => window.Model.Count == 1);
+            Bench.Feed(new CanIncoming(0x181, new byte[0], t.AddMilliseconds(100)), new CanIncoming(0x181, new byte[0], t.AddMilliseconds(300)));
+            Bench.PumpUntil(() => window.Model.Count == 3);
+
+            Bench.Call(window, "OnJitterMode");
+            Assert.Equal("00:00:00.1500000 (+/- 00:00:00.1000000)", Bench.Rows(3)[0]);
+            Bench.Call(window, "OnJitterMode");
+        }
+
         // An outgoing package the interface failed to send shows as an error with relative time
         // on, and gets its own row in count mode.
         [Fact]

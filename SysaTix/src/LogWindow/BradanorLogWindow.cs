@@ -1711,9 +1711,9 @@ namespace SysaTix.LogWindow
 			public void Add(PackageCounter counter) 
 			{
 				count+=counter.Count;
-				// A merge adds only the merged counter's last package, not its whole history. Gaps
-				// therefore span the time between merges.
-				lastPackages.Add(counter.LastPackage);
+				// A merge adds the merged counter's whole history, so every package since the last
+				// merge takes part in the gaps.
+				lastPackages.AddRange(counter.lastPackages);
 				CleanLastPackageList();
 			}
 			
