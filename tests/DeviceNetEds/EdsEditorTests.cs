@@ -238,6 +238,29 @@ namespace SysaTix.Tests.DeviceNetEds
             return (string)TypeDescriptor.GetProperties(bag)[Text(typeof(EdsWindow), "properties.reference")].GetValue(bag);
         }
 
+        // A connection kind enabled in the I/O section's property editor gets its own bit in its type mask.
+        [Fact]
+        public void EnabledConnectionKindsGetTheirOwnTypeMaskBit()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("4 8 16", program.Call(typeof(EdsEditorTests), nameof(EnableConnections)));
+        }
+
+        static string EnableConnections()
+        {
+            Settle();
+            EmptyPool();
+            EdsWindow window = (EdsWindow)New("menu.file.new.DeviceNetEdsEditor");
+            Click(window, "toolBar2", EdsWindow.Icon.NewLinear);
+            Click(window, "toolBar1", EdsWindow.Icon.IoInfo);
+            TreeListViewItem folder = Item(Field<TreeListView>(window, "edsTree"), "IO-Infos");
+            foreach (string key in new[] { "properties.changeOfStateInfo", "properties.cyclicInfo", "properties.multiCastInfo" })
+                Set(folder, key, Text(typeof(EdsWindow), "enabled"));
+            IoInfo info = window.EditorPrj.GetLinear()[0].Eds.IoInfoSection;
+            return string.Join(" ", new[] { IoInfo.ModifiedArgs.ModifiedEle.COS, IoInfo.ModifiedArgs.ModifiedEle.Cyclic, IoInfo.ModifiedArgs.ModifiedEle.MultiCast }
+                .Select(kind => info.GetData(kind, IoInfo.Component.Type)));
+        }
+
         /// <summary>
         /// A descriptor's drop-down: notes the boxes it opens with and checks box Check.
         /// </summary>

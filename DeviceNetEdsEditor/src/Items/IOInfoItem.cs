@@ -288,19 +288,19 @@ namespace DeviceNetEdsEditor.Items {
 
                         bool enabled = String.Compare(RM.GetString("enabled"), (String)value, true) == 0;
                         if (enabled) {
-                            // Enabling writes a fixed starting mask for that kind of connection: 1
-                            // for poll, 2 for strobe, change of state and cyclic, and 4 for
-                            // multicast poll.
+                            // Enabling writes a fixed starting mask for that kind of connection, its
+                            // own bit: 1 for poll, 2 for strobe, 4 for change of state, 8 for cyclic
+                            // and 16 for multicast poll.
                             if (name == infos[(int)infoIdx.Poll])
                                 eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Poll, IoInfo.Component.Type, (ushort)1);
                             else if (name == infos[(int)infoIdx.Strobe])
                                 eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Strobe, IoInfo.Component.Type, (ushort)2);
                             else if (name == infos[(int)infoIdx.Cos])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.COS, IoInfo.Component.Type, (ushort)2);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.COS, IoInfo.Component.Type, (ushort)4);
                             else if (name == infos[(int)infoIdx.Cyclic])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Cyclic, IoInfo.Component.Type, (ushort)2);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.Cyclic, IoInfo.Component.Type, (ushort)8);
                             else if (name == infos[(int)infoIdx.MultiCast])
-                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.MultiCast, IoInfo.Component.Type, (ushort)4);
+                                eds.IoInfoSection.SetData(IoInfo.ModifiedArgs.ModifiedEle.MultiCast, IoInfo.Component.Type, (ushort)16);
                             else
                                 return false;
                         }
