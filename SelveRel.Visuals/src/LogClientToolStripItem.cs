@@ -51,16 +51,13 @@ namespace SelveRel.Visuals
         }
 
         /// <summary>
-        /// Sets no UI properties here. It only stores the message and raises the flag that the poll
-        /// timer picks up. Restarting fadeOutTimer gives every new message the full 5000 ms.
+        /// Runs on a worker thread, so it touches neither UI properties nor timers here. It only
+        /// stores the message and raises the flag that the poll timer picks up on the UI thread.
         /// </summary>
         void client_LogMessageHappened(object sender, LogMessageEventArgs e)
         {
-            this.fadeOutTimer.Stop();
-            this.fadeOutTimer.Interval = 5000;
             this.lastLog = e;
             this.lastLogIsNew = true;
-            this.fadeOutTimer.Start();
         }
 
         Color originalBackColor;
@@ -113,6 +110,10 @@ namespace SelveRel.Visuals
             if (this.lastLogIsNew)
             {
                 this.lastLogIsNew = false;
+                // Restarting fadeOutTimer gives every new message the full 5000 ms.
+                this.fadeOutTimer.Stop();
+                this.fadeOutTimer.Interval = 5000;
+                this.fadeOutTimer.Start();
                 this.ShowMessage();
             }
         }

@@ -105,5 +105,32 @@ namespace SysaTix.Tests.Base
                 Assert.Same(b.Items[0], tree.SelectedItems[0]);
             }
         }
+
+        static void PumpUntil(System.Func<bool> done, int seconds)
+        {
+            var end = System.DateTime.Now.AddSeconds(seconds);
+            while (!done() && System.DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        // A log message shows its first line in the status label, coloured, and fades out after five seconds.
+        [Fact]
+        public void LogClientToolStripItem_ShowsAMessageThenFadesItOut()
+        {
+            var server = new SelveRel.Data.Log.LogServer();
+            using (var label = new SelveRel.Visuals.LogClientToolStripItem(server))
+            {
+                var color = label.BackColor;
+                server.AddErrorMessage("Saved\r\nDetails");
+                PumpUntil(() => label.Text == "Saved", 3);
+                Assert.Equal("Saved", label.Text);
+                PumpUntil(() => label.Text == "", 8);
+                Assert.Equal("", label.Text);
+                Assert.Equal(color, label.BackColor);
+            }
+        }
     }
 }
