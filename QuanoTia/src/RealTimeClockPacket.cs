@@ -4,8 +4,7 @@ using Tools;
 namespace QuanoTia
 {
     /// <summary>
-    /// Layout: command or feedback at 3, seconds since 1970 UTC at 7-10, checksum at 10-11; the
-    /// checksum and the top byte of seconds share byte 10.
+    /// Layout: command or feedback at 3, seconds since 1970 UTC at 7-10, checksum at 11-12.
     /// </summary>
     public class RealTimeClockPacket : ValbeVanPacket, IHaveCheckSum
     {
@@ -101,11 +100,11 @@ namespace QuanoTia
         //|Routing Header|Tagging          |Seconds         |Padding       |CheckSum |
         //|0x01|0x10|0x12|0xFF|0xFF|0xFF  |0xFF|0xFF|0xFF|0xFF|0x00|0x00|0xFF|0xFF|
 
-        // Length from byte: 10 to 11
+        // Length from byte: 11 to 12
         public ushort CheckSum
         {
-            get{ return EndianHelpers.GetUInt16LittleEndian(data, 10); }
-            set { EndianHelpers.SetUInt16LittleEndian(data, 10, value); }
+            get{ return EndianHelpers.GetUInt16LittleEndian(data, 11); }
+            set { EndianHelpers.SetUInt16LittleEndian(data, 11, value); }
         }
 
         public RealTimeClockPacket()

@@ -65,6 +65,22 @@ namespace SysaTix.Tests.Gateway
             Assert.Equal(ReadWriteValuePacket.ReadWriteActionEnum.WriteWritten, received.Action);
         }
     
+        // The checksum of a real time clock packet follows its seconds instead of overwriting their top byte.
+        [Fact]
+        public void PacketFactory_DecodesARealTimeClockPacketWithItsSeconds()
+        {
+            var sent = new RealTimeClockPacket { Command = RealTimeClockPacket.CommandEnum.RtcWrite, Seconds = 0x6543210F };
+            RealTimeClockPacket received = null;
+            var got = new AutoResetEvent(false);
+            using (var factory = new PacketFactory("test"))
+            {
+                factory.PacketReceived += (s, e) => { received = e.Packet as RealTimeClockPacket; got.Set(); };
+                factory.Push(Frame(sent));
+                Assert.True(got.WaitOne(2000));
+            }
+            Assert.Equal(0x6543210Fu, received.Seconds);
+        }
+
         [Fact]
         public void PacketFactory_AnnouncesAFileReadStreamBeforeItsData()
         {
