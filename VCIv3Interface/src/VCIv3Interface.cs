@@ -966,7 +966,9 @@ namespace VCIv3Interface
 						int conLeft= read;
 						if (read > 0)
 						{
-							canReader.ReadMessages(messages);
+							// ReadMessages also takes the frames that came in after FillCount, so its
+							// count, not FillCount, says how many entries this pass holds.
+							read= conLeft= canReader.ReadMessages(messages);
 
 							// flag array to check if message has been processed
 							bool[] processed= new bool[read];
