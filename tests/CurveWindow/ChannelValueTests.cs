@@ -54,6 +54,8 @@ namespace SysaTix.Tests.CurveWindow
             Assert.Equal(",-40,85,210,210", Plotted(channel, 0));
             // From a later sample on (older ones left of the shown span) there is no leading gap.
             Assert.Equal("85,210,210", Plotted(channel, 1));
+            // Past the last sample (nothing newer to draw) the last value is held, as with a card.
+            Assert.Equal("1100", Plotted(raw, 3));
             Assert.Equal("degC", channel.Values.Axis.Style.Unit);
         }
 

@@ -149,7 +149,7 @@ namespace SysaTix.LogWindow
 					// value is repeated, so the list is two longer than the data.
 					if (firstValue == 0)
 						values.Insert(0, null);
-					values.Add(values.Last());
+					values.Add(Data.Last());
 					switch (EvalCard.Identification)
 					{
 						case "Bool (raw data)":
