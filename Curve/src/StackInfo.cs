@@ -93,7 +93,7 @@ public class StackInfo
       {
 	AxRange yRange = new AxRange( ax);
 	// Keyed by axis object; a y axis added after the push is not in the dictionary and Apply
-	// throws for it.
+	// leaves it as it is.
 	y[ax] = yRange;
       }
     }
@@ -103,7 +103,8 @@ public class StackInfo
     {
       x.Apply( curve.AxisX);
       foreach ( CCAxis ax in curve.AxisY)
-	y[ax].Apply( ax);
+	if ( y.ContainsKey( ax))
+	  y[ax].Apply( ax);
     }
     
     

@@ -91,6 +91,26 @@ namespace SysaTix.Tests.CurveLibrary
             }
         }
 
+        // Undo of a zoom level leaves a y axis added after it as it is.
+        [Fact]
+        public void ZoomUndoKeepsAnAxisAddedAfterThePush()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal(true, program.Call(typeof(CurveDataTests), nameof(PushAddAxisPop)));
+        }
+
+        static bool PushAddAxisPop()
+        {
+            CCValues pressure;
+            using (CCurve curve = CurveWithData(out pressure))
+            {
+                StackInfo stack = new StackInfo(curve);
+                stack.Push();
+                curve.AddY(new CCValues(new double[] { 4, 5, 6 }, new CCAxis("Strom")));
+                return stack.Pop();
+            }
+        }
+
         // Settings written to the buffer (as the curve window stores them) bring back a changed style.
         [Fact]
         public void StyleComesBackFromThePersistenceBuffer()
