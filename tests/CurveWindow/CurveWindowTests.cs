@@ -125,6 +125,22 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
+        // A closed curve window no longer listens to the curve library's static error event.
+        [Fact]
+        public void ClosedWindowLeavesTheCurveErrorEvent()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal(false, program.Call(typeof(CurveWindowTests), nameof(CloseAndLookAtErrorEvent)));
+        }
+
+        static bool CloseAndLookAtErrorEvent()
+        {
+            var window = new Window();
+            window.Dispose();
+            var errors = (Delegate)typeof(global::Curve.Log).GetField("SetError", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            return errors.GetInvocationList().Any(d => d.Target == window);
+        }
+
         // The channels come back at the next start (channels.xml, written at exit), and a
         // channel file saved with the tool bar (.lcc.xml) loads them again.
         [Fact]

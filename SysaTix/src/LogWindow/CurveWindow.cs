@@ -811,11 +811,17 @@ namespace SysaTix.LogWindow
         }
 
         /// <summary>
-        /// Releases the components and the controls; disposing the graph saves the channels.
+        /// Unsubscribes the static events and releases the components and the controls; disposing
+        /// the graph saves the channels.
         /// </summary>
         /// <param name="disposing">Call from user or garbage collecor.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Application.Idle -= Application_Idle;
+                Curve.Log.SetError -= CurveLog_SetError;
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
