@@ -125,6 +125,31 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
+        // The first frame after the start, coming from the receive thread, clears the old samples
+        // only after a curve update that holds them has finished.
+        [Fact]
+        public void FirstFrameWaitsForTheCurveUpdateBeforeClearing()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("1", program.Call(typeof(CurveWindowTests), nameof(FrameDuringUpdate)));
+        }
+
+        static string FrameDuringUpdate()
+        {
+            Window window = Curves();
+            window.DeleteChannels(window.CurveChannels);
+            window.CreateChannel(0x181, 0, 8, "n");
+            CurveChannel channel = window.CurveChannels.Single();
+            channel.AssignData(new byte[] { 1 });
+            var receiver = new Thread(() => window.Add(new CanIncoming(0x181, new byte[] { 2 }, DateTime.Now)));
+            lock (Field<object>(window, "dataAssignmentLocker"))
+            {
+                receiver.Start();
+                receiver.Join(500);
+                return System.Convert.ToString(channel.Data.LastOrDefault());
+            }
+        }
+
         // A closed curve window no longer listens to the curve library's static error event.
         [Fact]
         public void ClosedWindowLeavesTheCurveErrorEvent()

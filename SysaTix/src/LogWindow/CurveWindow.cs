@@ -556,9 +556,12 @@ namespace SysaTix.LogWindow
         /// <param name="channels">Channels.</param>
         public void DeleteChannels(IEnumerable<CurveChannel> channels)
         {
-            foreach (var channel in channels.ToList())
+            lock (dataAssignmentLocker)
             {
-                CurveChannels.Remove(channel);
+                foreach (var channel in channels.ToList())
+                {
+                    CurveChannels.Remove(channel);
+                }
             }
 
             UpdateCurve();
@@ -566,7 +569,10 @@ namespace SysaTix.LogWindow
 
         public void DeleteChannels(CurveChannel channel)
         {
-            CurveChannels.Remove(channel);
+            lock (dataAssignmentLocker)
+            {
+                CurveChannels.Remove(channel);
+            }
 
             UpdateCurve();
         }
@@ -857,10 +863,13 @@ namespace SysaTix.LogWindow
             if (initiateRedraw)
             {
                 initiateRedraw = false;
-                foreach (CurveChannel channel in CurveChannels)
+                lock (dataAssignmentLocker)
                 {
-                    XAxisData.Clear();
-                    channel.Data.Clear();
+                    foreach (CurveChannel channel in CurveChannels)
+                    {
+                        XAxisData.Clear();
+                        channel.Data.Clear();
+                    }
                 }
 
                 BeginInvoke((Action)(() =>
