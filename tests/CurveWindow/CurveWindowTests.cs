@@ -203,6 +203,35 @@ namespace SysaTix.Tests.CurveWindow
             return atStart + "|" + Channels();
         }
 
+        // A channel file that cannot be written is reported with its name.
+        [Fact]
+        public void ChannelFileThatCannotBeWrittenIsReported()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Contains("missing.lcc.xml", (string)program.Call(typeof(CurveWindowTests), nameof(SaveIntoMissingFolder)));
+        }
+
+        static string SaveIntoMissingFolder()
+        {
+            string text = "";
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                // Mono's MessageBoxForm keeps its text in msgbox_text.
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                    {
+                        text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                typeof(Window).Assembly.GetType("SysaTix.LogWindow.CurveWindowFileManager").GetMethod("SaveSettings", new[] { typeof(Window), typeof(string) })
+                    .Invoke(null, new object[] { Curves(), Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "missing.lcc.xml") });
+            }
+            return text;
+        }
+
         // A value type made on the options page (evalCards.xml) is offered in a channel's
         // properties and plots the channel in its unit, scaled from the digital to the physical range.
         [Fact]

@@ -107,7 +107,10 @@ namespace SysaTix.LogWindow
 
                 curveWindow.Save(fileName);
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                MessageBox.Show(string.Format(RM.GetString("mb.errorWritingFile"), fileName, e.Message), RM.GetString("mb.error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>
