@@ -203,6 +203,27 @@ namespace SysaTix.Tests.CurveWindow
             return atStart + "|" + Channels();
         }
 
+        // A channel file that cannot be read leaves the channels as they are.
+        [Fact]
+        public void UnreadableChannelFileKeepsTheChannels()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sysatix-" + Guid.NewGuid().ToString("N") + ".lcc.xml");
+            File.WriteAllText(file, "no channels");
+            using (var program = new ProgramDomain())
+                Assert.Equal("speed 389 8 16", program.Call(typeof(CurveWindowTests), nameof(LoadUnreadableFile), file));
+            File.Delete(file);
+        }
+
+        static string LoadUnreadableFile(string file)
+        {
+            Window window = Curves();
+            window.DeleteChannels(window.CurveChannels);
+            window.CreateChannel(0x185, 8, 16, "speed");
+            AnswerFileDialog(file);
+            Click("toolStripButtonLoad");
+            return Channels();
+        }
+
         // A channel file that cannot be written is reported with its name.
         [Fact]
         public void ChannelFileThatCannotBeWrittenIsReported()

@@ -131,9 +131,8 @@ namespace SysaTix.LogWindow
         /// <returns></returns>
         public static bool LoadSettings(CurveWindow window, string fileName)
         {
-            // Channels are cleared before loading, so a missing or unreadable file leaves the
-            // window with no channels and returns false.
-            window.CurveChannels.Clear();
+            // Channels are cleared once the file is read, so a missing or unreadable file leaves
+            // the window's channels as they are and returns false.
             XDocument channelFile;
             XElement curveWindow;
             try
@@ -156,6 +155,7 @@ namespace SysaTix.LogWindow
             {
                 return false;
             }
+            window.CurveChannels.Clear();
             var graph = window.GetGraph();
 
             // A file without a CurveWindow root has already returned false above, so
