@@ -125,6 +125,24 @@ namespace SysaTix.Tests.CurveWindow
             };
         }
 
+        // Deleting the last channel takes its curve off the graph.
+        [Fact]
+        public void DeletedLastChannelLeavesTheGraph()
+        {
+            using (var program = new ProgramDomain())
+                Assert.Equal("1 0", program.Call(typeof(CurveWindowTests), nameof(CreateAndDeleteChannel)));
+        }
+
+        static string CreateAndDeleteChannel()
+        {
+            Window window = Curves();
+            window.DeleteChannels(window.CurveChannels);
+            window.CreateChannel(0x181, 0, 8, "n");
+            int shown = window.GetGraph().Values.Count;
+            window.DeleteChannels(window.CurveChannels);
+            return shown + " " + window.GetGraph().Values.Count;
+        }
+
         // The first frame after the start, coming from the receive thread, clears the old samples
         // only after a curve update that holds them has finished.
         [Fact]

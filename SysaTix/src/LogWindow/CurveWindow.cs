@@ -375,7 +375,7 @@ namespace SysaTix.LogWindow
         /// <returns>If an update actually happened: true; otherwise: false.</returns>
         public bool UpdateCurve()
         {
-            if (CurveChannels.Count == 0)
+            if (CurveChannels.Count == 0 && Graph.Values.Count == 0)
             {
                 return false;
             }
