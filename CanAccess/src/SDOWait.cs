@@ -334,12 +334,15 @@ namespace CanAccess
 
 	class SDOWaitBlockDnlResponse : SDOWait
 	{
+		private int ss;
+
 		public SDOWaitBlockDnlResponse(ICanInterface canInterface,
 		                              int nodeNumber,
 		                              UInt16 objectIndex,
-		                              byte subindex)
+		                              byte subindex, int ss = 2)
 			: base(canInterface, nodeNumber, objectIndex, subindex)
 		{
+			this.ss = ss;
 		}
 
 		protected override bool Expect(ICanIncoming package)
@@ -353,8 +356,8 @@ namespace CanAccess
 			if ((package.Data[0] >> 5 & 0x7) != 5)
 				return false;
 
-			// Low two bits must be 2 for this reply; bits 2 to 4 are ignored.
-			if ((package.Data[0] & 0x3) != 2)
+			// Low two bits must be 2 for a block's reply, 1 for the end's; bits 2 to 4 are ignored.
+			if ((package.Data[0] & 0x3) != ss)
 				return false;
 
 			return true;

@@ -263,7 +263,9 @@ namespace CanAccess
             // CRC-16 with polynomial 0x1021 over all data, starting at 0, as the server checks it.
             ushort crc = Tools.Crc.CalcCrc16(this.transmitData, 0, 0x1021);
             Tools.EndianHelpers.SetUInt16LittleEndian(endBlockDownloadSDORequest, 1, crc);
+            SDOWaitBlockDnlResponse endResponse = new SDOWaitBlockDnlResponse(this.canInterface, this.sdoConfig.NodeNumber, this.objectIndex, this.subindex, 1);
             this.canInterface.Send(new CanOutgoing(RM.GetString("send.sdoWriteBlockEnd"), (ushort)(1536 + this.sdoConfig.NodeNumber), endBlockDownloadSDORequest));
+            if (!endResponse.Wait(this.sdoConfig.Timeout, messageString, this.messageWindow)) return;
 
             this.messageWindow.Print(messageString, -1, -1, string.Format(RM.GetString("msg.bytesWrittenSuccessfully"), this.transmitData.Length));
         }

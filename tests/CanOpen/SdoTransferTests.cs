@@ -23,5 +23,21 @@ namespace SysaTix.Tests.CanOpen
                 Assert.True(Ui.Pump(() => messages.Lines.Contains("Received response from all expected devices"), 2000), string.Join("\n", messages.Lines));
             }
         }
+
+        // A block write whose end the node answers with an abort is reported as an error, not as
+        // written.
+        [Fact]
+        public void BlockWrite_EndAnsweredWithAbort_IsNotReportedWritten()
+        {
+            var messages = new Messages();
+            using (var node = new SimulatedNode(1, 1) { Refuse = true })
+            {
+                var config = new SDOConfig { NodeNumber = SimulatedNode.Node, Timeout = 1000 };
+                new SDOWriteThread(config, node, "label", 0x2001, 0, Encoding.ASCII.GetBytes("ten bytes!"), messages, true, false).ThreadProc();
+
+                Assert.True(Ui.Pump(() => messages.Lines.Contains("Error Received."), 2000), string.Join("\n", messages.Lines));
+                Assert.DoesNotContain("10 bytes written successfully ", messages.Lines);
+            }
+        }
     }
 }

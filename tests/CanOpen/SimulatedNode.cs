@@ -24,6 +24,7 @@ namespace SysaTix.Tests.CanOpen
         private List<byte> segments;      // block download in progress
         private bool lastSegment;
         public byte[] Label = new byte[0];
+        public bool Refuse;               // answers the end of a download with an abort
 
         public SimulatedNode(uint vendor, uint product)
         {
@@ -88,7 +89,7 @@ namespace SysaTix.Tests.CanOpen
             {
                 byte[] data = segments.Take(segments.Count - (d[0] >> 2 & 7)).ToArray();
                 segments = null;
-                if (Tools.Crc.CalcCrc16(data, 0, 0x1021) != (ushort)(d[1] | d[2] << 8))
+                if (Refuse || Tools.Crc.CalcCrc16(data, 0, 0x1021) != (ushort)(d[1] | d[2] << 8))
                     Emit(0x580 + Node, 0x80, 0x01, 0x20, 0x00, 0x04, 0x00, 0x04, 0x05);
                 else
                 {
