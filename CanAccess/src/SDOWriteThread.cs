@@ -235,7 +235,7 @@ namespace CanAccess
                         tries++;
                     } while (!responseReceived && tries < 3);
 
-                    if (tries >= 3)
+                    if (!responseReceived)
                     {
                         this.messageWindow.Print(string.Format(RM.GetString("send.sdoWriteBlockSegment"), i2, blockSize), -1, -1, RM.GetString("msg.sdoResponseTimeout"));
                         SdoError.SendAbort(this.canInterface, SdoErrorEnum.GeneralError, string.Format(RM.GetString("msg.sdoAbort"), this.name), (ushort)(1536 + this.sdoConfig.NodeNumber), this.objectIndex, this.subindex);

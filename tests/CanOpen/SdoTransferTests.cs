@@ -39,5 +39,20 @@ namespace SysaTix.Tests.CanOpen
                 Assert.DoesNotContain("10 bytes written successfully ", messages.Lines);
             }
         }
+
+        // A block whose last segment is lost on the bus three times is acknowledged after the third
+        // resend: the transfer goes on to its end and stores the bytes.
+        [Fact]
+        public void BlockWrite_AcknowledgedOnTheLastResend_Completes()
+        {
+            byte[] text = Encoding.ASCII.GetBytes("ten bytes!");
+            using (var node = new SimulatedNode(1, 1) { Lost = 3 })
+            {
+                var config = new SDOConfig { NodeNumber = SimulatedNode.Node, Timeout = 100 };
+                new SDOWriteThread(config, node, "label", 0x2001, 0, text, new Messages(), true, false).ThreadProc();
+
+                Assert.Equal(text, node.Label);
+            }
+        }
     }
 }

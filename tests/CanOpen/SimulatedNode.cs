@@ -24,6 +24,7 @@ namespace SysaTix.Tests.CanOpen
         private List<byte> segments;      // block download in progress
         private bool lastSegment;
         public byte[] Label = new byte[0];
+        public int Lost;                  // last download segments lost on the bus before one arrives
         public bool Refuse;               // answers the end of a download with an abort
 
         public SimulatedNode(uint vendor, uint product)
@@ -80,6 +81,8 @@ namespace SysaTix.Tests.CanOpen
         {
             if (segments != null && !lastSegment)     // a download segment
             {
+                if ((d[0] & 0x80) != 0 && Lost-- > 0)
+                    return;
                 segments.AddRange(d.Skip(1));
                 lastSegment = (d[0] & 0x80) != 0;
                 if (lastSegment)
