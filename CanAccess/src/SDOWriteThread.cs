@@ -183,6 +183,9 @@ namespace CanAccess
                 lastPacketI = i2;
                 int sequenceNr = 1;
                 CanOutgoing lastPartialSDOMessageBlockDownloadRequest = null;
+                // The acknowledgement waiter is created before the block is sent, so an answer that
+                // comes right after its last segment is not missed.
+                SDOWaitBlockDnlResponse blockResponse = new SDOWaitBlockDnlResponse(this.canInterface, this.sdoConfig.NodeNumber, this.objectIndex, this.subindex);
                 while (i2 < this.transmitData.Length)
                 {
                     // send partial sdo message
@@ -216,7 +219,6 @@ namespace CanAccess
                 i2 += 7;
                 int tries = 0;
                 ICanIncoming blockDownloadSDOResponse = null;
-                SDOWaitBlockDnlResponse blockResponse = new SDOWaitBlockDnlResponse(this.canInterface, this.sdoConfig.NodeNumber, this.objectIndex, this.subindex);
                 if (!blockResponse.Wait(this.sdoConfig.Timeout, messageString, this.messageWindow))
                 {
                     bool responseReceived = false;
@@ -226,10 +228,10 @@ namespace CanAccess
                         {
                             this.messageWindow.Print(string.Format(RM.GetString("send.sdoWriteBlockSegment"), i2, blockSize), -1, -1, RM.GetString("msg.sdoResponseTimeoutRetrying"));
                         }
+                        SDOWaitBlockDnlResponse blockResponse2 = new SDOWaitBlockDnlResponse(this.canInterface, this.sdoConfig.NodeNumber, this.objectIndex, this.subindex);
                         // After a timeout the last segment is sent again to get the server to
                         // answer, up to three times.
                         this.canInterface.Send(lastPartialSDOMessageBlockDownloadRequest); // trigger answer
-                        SDOWaitBlockDnlResponse blockResponse2 = new SDOWaitBlockDnlResponse(this.canInterface, this.sdoConfig.NodeNumber, this.objectIndex, this.subindex);
                         responseReceived = blockResponse2.Wait(this.sdoConfig.Timeout, messageString, this.messageWindow);
                         blockDownloadSDOResponse = blockResponse2.Package;
                         tries++;

@@ -40,13 +40,16 @@ namespace SysaTix.Tests.CanOpen
             }
         }
 
-        // A block whose last segment is lost on the bus three times is acknowledged after the third
-        // resend: the transfer goes on to its end and stores the bytes.
-        [Fact]
-        public void BlockWrite_AcknowledgedOnTheLastResend_Completes()
+        // A node that answers each frame before its Send returns acknowledges a block right after
+        // its last segment, or only on the third resend when that segment is lost three times:
+        // either way the transfer goes on to its end and stores the bytes.
+        [Theory]
+        [InlineData(0)]
+        [InlineData(3)]
+        public void BlockWrite_AcknowledgedAtOnceOrOnTheLastResend_Completes(int lost)
         {
             byte[] text = Encoding.ASCII.GetBytes("ten bytes!");
-            using (var node = new SimulatedNode(1, 1) { Lost = 3 })
+            using (var node = new SimulatedNode(1, 1) { Lost = lost, Prompt = true })
             {
                 var config = new SDOConfig { NodeNumber = SimulatedNode.Node, Timeout = 100 };
                 new SDOWriteThread(config, node, "label", 0x2001, 0, text, new Messages(), true, false).ThreadProc();

@@ -26,6 +26,7 @@ namespace SysaTix.Tests.CanOpen
         public byte[] Label = new byte[0];
         public int Lost;                  // last download segments lost on the bus before one arrives
         public bool Refuse;               // answers the end of a download with an abort
+        public bool Prompt;               // answers each frame at once, before Send returns
 
         public SimulatedNode(uint vendor, uint product)
         {
@@ -53,7 +54,10 @@ namespace SysaTix.Tests.CanOpen
         public override bool Send(ICanOutgoing package)
         {
             Sent(package);
-            inbox.Add(package);
+            if (Prompt)
+                Receive(package.COBID, package.Data);
+            else
+                inbox.Add(package);
             return true;
         }
 
