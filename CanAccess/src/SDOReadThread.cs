@@ -255,21 +255,31 @@ namespace CanAccess
             CanOpenProtocol.SdoUpload.InitiateBlockUploadResponse successfulInitResponse = CanOpenProtocol.SdoUpload.InitiateBlockUploadResponse.MakeLoose(initResponse.Package);
             // 0xa7 tells the server to start sending the first block.
             upload = new CanOutgoing("start block upload", (ushort)(1536 + this.sdoConfig.NodeNumber), new byte[8] { 0xa7, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
-            this.canInterface.Send(upload);
 
             int lastPacketI = 0;
             bool transfer_complete = false;
             this.allPacketsReceived = new AutoResetEvent(false);
+            this.packetsReceived = new List<ICanIncoming>();
             // Block segments carry no command specifier, so they are read from all incoming frames
-            // instead of a waiter that matches on protocol fields.
+            // instead of a waiter that matches on protocol fields; this starts before the start
+            // request is sent so a first block that comes at once is kept.
             this.canInterface.PackageReceivedUnfiltered += CanInterface_PackageReceivedUnfiltered;
+            this.canInterface.Send(upload);
             DateTime timeout = DateTime.Now;
+            SDOWaitBlockUploadFinishedResponse respone = null;
             do
             {
-                // The list is swapped before each wait; frames of the last block that were not
-                // acknowledged are dropped and the server resends them.
-                this.packetsReceived = new List<ICanIncoming>();
                 this.allPacketsReceived.WaitOne(this.sdoConfig.Timeout);
+                // The list is swapped after each wait under the lock the receive thread adds under,
+                // so frames that come meanwhile, e.g. the next block right after the
+                // acknowledgement, go into the next list; frames of the last block that were not
+                // acknowledged are dropped and the server resends them.
+                List<ICanIncoming> packetsReceived;
+                lock (this.allPacketsReceived)
+                {
+                    packetsReceived = this.packetsReceived;
+                    this.packetsReceived = new List<ICanIncoming>();
+                }
                 int max_seq = 0;
                 foreach (ICanIncoming p in packetsReceived)
                 {
@@ -311,6 +321,9 @@ namespace CanAccess
                 // send confirm message
                 CanOutgoing confirmMessage = new CanOutgoing(messageString, (ushort)(1536 + this.sdoConfig.NodeNumber), 
                     new byte[8] { 0xa2, (byte)max_seq /* ackseq */, (byte)this.sdoConfig.SdoBlockTransferSize /* blksize */, 0x00, 0x00, 0x00, 0x00, 0x00 });
+                // The end frame waiter listens before the last block is confirmed, so an end frame
+                // that comes at once is not missed.
+                if (transfer_complete) respone = new SDOWaitBlockUploadFinishedResponse(this.canInterface, this.sdoConfig.NodeNumber);
                 this.canInterface.Send(confirmMessage);
             }
             while (!transfer_complete);
@@ -318,7 +331,6 @@ namespace CanAccess
             this.canInterface.PackageReceivedUnfiltered -= CanInterface_PackageReceivedUnfiltered;
             this.allPacketsReceived.Dispose();
 
-            SDOWaitBlockUploadFinishedResponse respone = new SDOWaitBlockUploadFinishedResponse(this.canInterface, this.sdoConfig.NodeNumber);
             if (!respone.Wait(this.sdoConfig.Timeout, messageString, this.messageWindow))
             {
                 SdoError.SendAbort(this.canInterface, SdoErrorEnum.GeneralError, string.Format(RM.GetString("msg.sdoAbort"), this.name), (ushort)(1536 + this.sdoConfig.NodeNumber), this.objectIndex, this.subindex);
@@ -412,11 +424,14 @@ namespace CanAccess
         {
             foreach (ICanIncoming package in incoming.Where(i => i.COBID == 0x580 + this.sdoConfig.NodeNumber).Where(i => i.Data.Length == 8))
             {
-                this.packetsReceived.Add(package);
-                if ((package.Data[0] & 0x80) > 0 || this.packetsReceived.Count >= this.sdoConfig.SdoBlockTransferSize)
+                lock (this.allPacketsReceived)
                 {
-                    this.allPacketsReceived.Set();
-                    return;
+                    this.packetsReceived.Add(package);
+                    if ((package.Data[0] & 0x80) > 0 || this.packetsReceived.Count >= this.sdoConfig.SdoBlockTransferSize)
+                    {
+                        this.allPacketsReceived.Set();
+                        return;
+                    }
                 }
             }
         }

@@ -57,5 +57,21 @@ namespace SysaTix.Tests.CanOpen
                 Assert.Equal(text, node.Label);
             }
         }
+
+        // A block read in blocks of two segments from a node that answers each frame before its
+        // Send returns, so each next block comes right after the acknowledgement: all bytes arrive.
+        [Fact]
+        public void BlockRead_NodeAnsweringAtOnce_ReceivesEveryBlock()
+        {
+            byte[] text = Encoding.ASCII.GetBytes("41 bytes: six segments, the last has six.");
+            using (var node = new SimulatedNode(1, 1) { Label = text, Prompt = true })
+            {
+                var config = new SDOConfig { NodeNumber = SimulatedNode.Node, SdoBlockTransferSize = 2, Timeout = 100 };
+                var read = new SDOReadThread(config, node, "label", 0x2001, 0, new Messages(), true, false);
+                read.ThreadProc();
+
+                Assert.Equal(text, read.ReceivedData);
+            }
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace SysaTix.Tests.CanOpen
 {
     /// <summary>
     /// A CAN interface with one CANopen node (5) behind it: it answers expedited SDO uploads from
-    /// its identity, keeps the bytes of 0x2001 (block download and upload, one block), follows NMT,
+    /// its identity, keeps the bytes of 0x2001 (block download in one block, block upload), follows NMT,
     /// sends its heartbeat every 50 ms; frames of other nodes are put on the bus with Emit.
     /// </summary>
     internal sealed class SimulatedNode : TestCanInterface
@@ -23,6 +23,7 @@ namespace SysaTix.Tests.CanOpen
         private byte state = 0x7F;
         private List<byte> segments;      // block download in progress
         private bool lastSegment;
+        private int uploadBlock, uploaded; // block upload: segments per block, bytes acknowledged
         public byte[] Label = new byte[0];
         public int Lost;                  // last download segments lost on the bus before one arrives
         public bool Refuse;               // answers the end of a download with an abort
@@ -110,17 +111,24 @@ namespace SysaTix.Tests.CanOpen
                 lastSegment = false;
                 Emit(0x580 + Node, 0xA4, d[1], d[2], d[3], 127, 0, 0, 0);
             }
-            else if (d[0] == 0xA4)                    // initiate upload, with the size
+            else if (d[0] == 0xA4)                    // initiate upload, with the size; blocks of the size asked for
+            {
+                uploadBlock = d[4];
                 Emit(0x580 + Node, 0xC6, d[1], d[2], d[3], (byte)Label.Length, 0, 0, 0);
-            else if (d[0] == 0xA7)                    // start upload: all in one block
-                for (int seq = 1; (seq - 1) * 7 < Label.Length; seq++)
+            }
+            else if (d[0] == 0xA7 || d[0] == 0xA2 && (uploaded += d[1] * 7) < Label.Length)
+            {                                         // start upload, or block acknowledged: the next block
+                if (d[0] == 0xA7)
+                    uploaded = 0;
+                for (int seq = 1; seq <= uploadBlock && uploaded + (seq - 1) * 7 < Label.Length; seq++)
                 {
                     byte[] segment = new byte[8];
-                    segment[0] = (byte)(seq * 7 >= Label.Length ? 0x80 | seq : seq);
-                    Array.Copy(Label, (seq - 1) * 7, segment, 1, Math.Min(7, Label.Length - (seq - 1) * 7));
+                    segment[0] = (byte)(uploaded + seq * 7 >= Label.Length ? 0x80 | seq : seq);
+                    Array.Copy(Label, uploaded + (seq - 1) * 7, segment, 1, Math.Min(7, Label.Length - uploaded - (seq - 1) * 7));
                     Emit(0x580 + Node, segment);
                 }
-            else if (d[0] == 0xA2)                    // block acknowledged: end, unused bytes and CRC
+            }
+            else if (d[0] == 0xA2)                    // last block acknowledged: end, unused bytes and CRC
             {
                 ushort crc = Tools.Crc.CalcCrc16(Label, 0, 0x1021);
                 Emit(0x580 + Node, (byte)(0xC1 | (6 - (Label.Length + 6) % 7) << 2), (byte)crc, (byte)(crc >> 8), 0, 0, 0, 0, 0);
