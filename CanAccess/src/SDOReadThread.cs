@@ -367,8 +367,10 @@ namespace CanAccess
             bool displayedData = false;
             Object value = null;
 
-            // Typed values are read from the start of the data; a shorter answer than the type
-            // needs would throw here.
+            // Typed values are read from the start of the data. The 32-bit reads, which serve the
+            // 24-bit types too, take the segment bytes with the last segment's unused ones behind
+            // them, as the expedited path reads its frame, so a 3-byte answer does not throw; for
+            // the shorter types a shorter answer than the type needs would throw here.
             switch (DataType)
             {
                 case EndianHelpers.DataType.SByte:
@@ -380,7 +382,7 @@ namespace CanAccess
                     displayedData = true;
                     break;
                 case EndianHelpers.DataType.Int24:
-                    value = BitConverter.ToInt32(ReceivedData, 0);
+                    value = BitConverter.ToInt32(data.ToArray(), 0);
                     displayedData = true;
                     break;
                 case EndianHelpers.DataType.Byte:
@@ -392,7 +394,7 @@ namespace CanAccess
                     displayedData = true;
                     break;
                 case EndianHelpers.DataType.UInt24:
-                    value = BitConverter.ToUInt32(ReceivedData, 0);
+                    value = BitConverter.ToUInt32(data.ToArray(), 0);
                     displayedData = true;
                     break;
             }

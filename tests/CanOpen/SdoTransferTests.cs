@@ -73,5 +73,19 @@ namespace SysaTix.Tests.CanOpen
                 Assert.Equal(text, read.ReceivedData);
             }
         }
+
+        // A block read of a 3-byte UNSIGNED24, shown through the 32-bit type, gives its bytes.
+        [Fact]
+        public void BlockRead_ThreeByteUnsigned24_GivesItsBytes()
+        {
+            using (var node = new SimulatedNode(1, 1) { Label = new byte[] { 1, 2, 3 } })
+            {
+                var config = new SDOConfig { NodeNumber = SimulatedNode.Node, SdoBlockTransferSize = 127, Timeout = 1000 };
+                var read = new SDOReadThread(config, node, "label", 0x2001, 0, new Messages(), true, false) { DataType = Tools.EndianHelpers.DataType.UInt24 };
+                read.ThreadProc();
+
+                Assert.Equal(new byte[] { 1, 2, 3 }, read.ReceivedData);
+            }
+        }
     }
 }
