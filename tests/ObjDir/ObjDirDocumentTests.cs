@@ -488,6 +488,10 @@ DefaultValue=10
                 try
                 {
                     sdo(window.ObjDirTree.GetObjectItem(0x1000, true), "OnSDORead", "0x00000191");
+                    // an 8-bit entry is shown like the wider ones, with no save to a file waiting
+                    node.Values[0x100100] = new byte[] { 0x2A };
+                    sdo(window.ObjDirTree.GetObjectItem(0x1001, true), "OnSDORead", "0x2A");
+                    Assert.Null(typeof(CanAccess.SDOReadThread).GetField("saveData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
                     SysaTix.ObjDir.ObjectItem limits = window.ObjDirTree.GetObjectItem(0x2100, true);
                     sdo(limits.GetSubindexItem(1, true), "OnSDOWrite", "DC 05");
                     Assert.Equal(new byte[] { 0xDC, 0x05 }, node.Values[0x210001]);

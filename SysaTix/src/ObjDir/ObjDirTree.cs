@@ -1168,12 +1168,12 @@ namespace SysaTix.ObjDir
 			if (!ValidateSDOConfig()) return;
 
 			SDOReadThread thread = new SDOReadThread(sdoConfig, canInterface.Active, name, objectIndex, subindex, messageWindow, UseSdoBlockTransfer, UseSdoBlockTransferFallback);
-			// String and 16-bit or wider integer types are shown as text and never saved; every
-			// other type, including 8-bit integers, raises a save dialog through the static
-			// SaveData event once the read completes.
+			// String and integer types are shown as text and never saved; every other type raises
+			// a save dialog through the static SaveData event once the read completes.
 			switch ((Eds.ObjDir.ObjectInfoBase.DataTypes)dataType)
 			{
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.VISIBLE_STRING:
+				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer8:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer16:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer24:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer32:
@@ -1181,6 +1181,7 @@ namespace SysaTix.ObjDir
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer48:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer56:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Integer64:
+				case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned8:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned16:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned24:
 				case Eds.ObjDir.ObjectInfoBase.DataTypes.Unsigned32:
