@@ -232,6 +232,28 @@ DefaultValue=10
             }
         }
 
+        // A file that cannot be read (held locked) leaves an empty document naming no file, so
+        // File > Save asks for a name and the file keeps its contents.
+        [Fact]
+        public void FailedLoadIsNotSavedOverTheFile()
+        {
+            Run(nameof(FailedLoadSave));
+        }
+
+        static void FailedLoadSave()
+        {
+            string file = Temp("locked.eds", Eds);
+            using (Dialogs("0", "0"))
+            {
+                var window = (ObjDirWindow)Call(MainFrame.instance, "CreateObjDirWindow");
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    Assert.False(window.Load(file));
+                Call(MainFrame.instance, "Save", window, false);
+                Assert.Equal(Eds, File.ReadAllText(file));
+                window.Dispose();
+            }
+        }
+
         // Edit > New Item and Delete Item add and delete a subindex; objects copied from the
         // Edit menu paste into the same and into a second document; closing a document clears
         // the property editor.

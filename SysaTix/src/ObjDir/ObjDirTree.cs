@@ -408,8 +408,8 @@ namespace SysaTix.ObjDir
 			EdsReader reader = new EdsReader(this.CP);
 			try
 			{
-				// On a read failure an empty directory replaces the old one and the file name is
-				// still stored, so a later Save writes to the file that failed to load.
+				// On a read failure an empty directory replaces the old one and no file name is
+				// kept, so a later Save asks for one instead of writing over the file that failed.
 				ObjectDirectory = reader.Read(p_filename);
 			}
 			catch (Exception e)
@@ -422,7 +422,7 @@ namespace SysaTix.ObjDir
 			// The tooltip is created again for every load; the instance it replaces is not
 			// disposed here.
 			multilineCommentToolTip = CreateTooltip();
-			fileName = p_filename;
+			fileName = bOTLoaded ? p_filename : string.Empty;
 			// Loading resets Modified even though building the tree may have raised ChangedEvent.
 			SetModified(false);
 			return bOTLoaded;
