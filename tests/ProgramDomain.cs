@@ -51,6 +51,25 @@ namespace SysaTix.Tests
         }
 
         /// <summary>
+        /// On the program's UI thread: hands the text of each message box shown while the returned
+        /// timer runs to read and closes the box (Mono's MessageBoxForm keeps its text in msgbox_text).
+        /// </summary>
+        public static System.Windows.Forms.Timer CloseMessageBoxes(Action<string> read)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                {
+                    read((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                    form.Close();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
         /// Closes the main window (File > Exit) and waits for the program to end.
         /// </summary>
         public void Dispose()

@@ -253,18 +253,8 @@ namespace SysaTix.Tests.CurveWindow
         static string SaveIntoMissingFolder()
         {
             string text = "";
-            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            using (ProgramDomain.CloseMessageBoxes(t => text = t))
             {
-                // Mono's MessageBoxForm keeps its text in msgbox_text.
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
-                    {
-                        text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                        form.Close();
-                    }
-                };
-                timer.Start();
                 typeof(Window).Assembly.GetType("SysaTix.LogWindow.CurveWindowFileManager").GetMethod("SaveSettings", new[] { typeof(Window), typeof(string) })
                     .Invoke(null, new object[] { Curves(), Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "missing.lcc.xml") });
             }

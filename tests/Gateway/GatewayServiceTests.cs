@@ -404,18 +404,9 @@ namespace SysaTix.Tests.Gateway
             manager.SetCanInterface(gatewayInterface);
             gatewayInterface.Online = true;
             string text = null;
-            // the message box (Mono's MessageBoxForm keeps its text in msgbox_text) is read and closed
-            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            // the message box is read and closed
+            using (ProgramDomain.CloseMessageBoxes(t => text = t))
             {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
-                    {
-                        text = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                        form.Close();
-                    }
-                };
-                timer.Start();
                 try
                 {
                     string detect = (string)typeof(MainFrame).Assembly.GetType("SysaTix.RM").GetMethod("GetString").Invoke(null, new object[] { "menu.interface.detectBaudrate" });
